@@ -1,0 +1,18 @@
+namespace MSQL.MLang
+{
+    /// <summary>
+    /// Typ klíče
+    /// </summary>
+    public enum KeyType
+    {
+        /// <summary>
+        /// Textový
+        /// </summary>
+        Text = 0,
+
+        /// <summary>
+        /// Číselný
+        /// </summary>
+        Number = 1
+    }
+}

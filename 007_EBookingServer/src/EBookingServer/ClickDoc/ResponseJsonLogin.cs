@@ -1,0 +1,13 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace EBookingServer.ClickDoc
+{
+    internal class ResponseJsonLogin
+    {
+        public ResponseJsonLogin()
+        {
+        }
+    }
+
+}

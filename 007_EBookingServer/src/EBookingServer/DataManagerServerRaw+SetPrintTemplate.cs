@@ -1,0 +1,57 @@
+using cz.valvivex.com;
+using cz.valvivex.com.EBooking;
+
+using EbookingContract.Filtering;
+using EbookingContract.Paging;
+using cz.valvivex.com.ElectronicficialBoard.Data.Filters;
+using EBooking;
+using EbookingContract;
+using MSQL;
+
+namespace EBookingServer
+{
+    using System.Runtime.CompilerServices;
+
+    using cz.valvivex.com.EBooking.Expressions;
+
+    using EbookingContract.Filtering.Expressions;
+    using EbookingContract.Paging;
+
+    using Npgsql;
+
+    public partial class DataManagerServerRaw
+    {
+        #region Methods
+
+        /// <summary>
+        /// Sets the print template.
+        /// </summary>
+        /// <param name="template">
+        /// The template.
+        /// </param>
+        /// <param name="setTemplate">
+        /// The set template.
+        /// </param>
+        /// <param name="setFavourites">
+        /// The set favourites.
+        /// </param>
+        public void SetPrintTemplate(PrintTemplate template, bool setTemplate, bool setFavourites)
+        {
+            if (setTemplate)
+            {
+                string[] colnames = PrintTemplate.GetTableDescription();
+                object[] columnValues = template.CreateDbRecord();
+                this.con.Set("print_templates", colnames, columnValues);
+            }
+
+            if (setFavourites)
+            {
+                this.SetPrintTemplateFavourite(template);
+            }
+        }
+
+        #endregion
+
+
+    }
+}

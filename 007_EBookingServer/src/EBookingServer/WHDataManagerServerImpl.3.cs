@@ -1,0 +1,367 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.ExceptionServices;
+using Dapper;
+using EBooking.EServices;
+using cz.valvivex.com.EBooking;
+using cz.valvivex.com.EbookingTypes;
+using cz.valvivex.ebooking.cms;
+using cz.valvivex.ebooking.ServerUtility;
+using EbookingLib;
+using EvroViomgr;
+using valvivexLib;
+using System.Data;
+using System.IO;
+using EbookingContract;
+using System.Xml.Linq;
+using System.Xml.XPath;
+using EBookingServer.Util;
+using System.Runtime.Caching;
+using EBooking.Migration;
+using EBookingServer.WAIT;
+using Npgsql;
+using MSQLsrvo;
+using Newtonsoft.Json;
+using System.Diagnostics;
+using System.Reflection;
+
+namespace EBookingServer
+{
+    public partial class WHDataManagerServerImpl : IEServicesWHDataManager
+    {
+        TimeSegmentDef[] 
+            GetActiveTimeSegmentsFromOldWH(DateTime migrateFromDate)
+        {
+            var calendarsTimeSegments = 
+                from ts 
+                in parent.GetAllActiveTimeSegmentsFromAllCalendars()
+                group ts by ts.CalendarID
+                into calGroup
+                select calGroup;
+            var calTSGroups = new Queue<TimeSegmentDef>();
+            foreach(var calTSs in calendarsTimeSegments)
+            {
+                var repTypeGroups = 
+                    from ts in calTSs
+                    group ts by ts.TimeStarts.DayOfWeek
+                    into repTypeGroup
+                    select repTypeGroup;
+                foreach(var withRepType in repTypeGroups)
+                {
+                    var tempEnumToArray =
+                        (from ts in withRepType
+                         orderby ts.TimeStarts
+                         select ts).ToArray();
+                    foreach(var migTS in
+                        from fromEnd in tempEnumToArray
+                        where fromEnd.TimeStarts > migrateFromDate
+                        select fromEnd)
+                    {
+                        calTSGroups.Enqueue(migTS);
+                    }
+                    foreach(var migTS in
+                        from fromStart in tempEnumToArray
+                        where fromStart.TimeStarts == migrateFromDate
+                        select fromStart)
+                    {
+                        calTSGroups.Enqueue(migTS);
+                    }
+                    var migTSTempList = tempEnumToArray
+                        .Where(ts => ts.TimeStarts < migrateFromDate)
+                        .OrderByDescending(ts => ts, new MigrationTimeSegmentDefComparer())
+                        .ToList();
+                    bool hasRangeStart = false;
+                    bool hasRangeEnd = false;
+                    while (migTSTempList.Count > 0)
+                    {
+                        var current = migTSTempList.First();
+                        migTSTempList.Remove(current);
+                        calTSGroups.Enqueue(current);
+                        foreach (var other in migTSTempList.Where(r => r.Repetition == current.Repetition).ToArray())
+                        {
+                            migTSTempList.Remove(other);
+                            calTSGroups.Enqueue(other);
+                        }
+                        if (current.Repetition == RepeatPeriod.Everyday)
+                        {
+                            break;
+                        }
+
+                        if (current.Repetition == RepeatPeriod.Wintertime)
+                        {
+                            if (hasRangeEnd)
+                            {
+                                break;
+                            }
+                            else
+                            {
+                                hasRangeStart = true;
+                            }
+                        }
+                        else if(current.Repetition == RepeatPeriod.Summertime)
+                        {
+                            if (hasRangeStart)
+                            {
+                                break;
+                            }
+                            else
+                            {
+                                hasRangeEnd = true;
+                            }
+                        }
+                    }
+
+
+                }
+            }
+            return calTSGroups.ToArray();
+        }
+
+        string
+            GetActivityLabel(string label, int unittime)
+        {
+            string resultActLabel = label;
+            if (string.IsNullOrEmpty(label))
+            {
+                resultActLabel = string.Format("Činnost ({0} min.)", unittime);
+            }
+
+            return resultActLabel;
+        }
+
+        GlobalActivityDef[]
+            GetCalendarsActivities(GlobalActivityDef[] activities, IEnumerable<Guid> calIds)
+        {
+            var calendarDefs = calIds.Select(pc => GetCalendarWHDefinition(pc));
+            var calendarsActivitiesIDs = calendarDefs.SelectMany(
+                caldef => caldef.UsersWHRules.SelectMany(
+                    userrule => userrule.Value.SelectMany(
+                        rule => rule.DaysDefinitions.SelectMany(
+                            dd => dd.DaySegments.SelectMany(ds => ds.ActivityGroups.SelectMany(actGroup => actGroup.GetGAcitivtyUids()))
+                            )
+                        )
+                    )
+                ).ToArray(); 
+
+            return activities.Where(act => calendarsActivitiesIDs.Contains(act.ID)).ToArray();
+        }
+        DaySegmentDef[]
+            GetDaysegmentsFromMigrationGroup(GlobalActivityDef[] oldWHActivities, GlobalActivityDef[] currentCalendarActs, MigrationTSGroup ruleGroup)
+        {
+            return ruleGroup.TimeSegments.Select(timeseg =>
+                new DaySegmentDef(StandardExtensions.Max(timeseg.TimeStarts.TimeOfDay, new TimeSpan()), new TimeSpan(23, 59, (int)TimeSpan.TicksPerSecond))
+                {
+                    ActivityGroups = new List<ActivityGroup>()
+                        {
+                            new ActivityGroup()
+                            {
+                                ActivityDefs = new List<ActivityDef>() {new ActivityDef(currentCalendarActs.First(cca => cca.ID == 
+                                    GetGlobalActivityByTimeSegmnet(oldWHActivities, timeseg).ID), 0)}
+                            }
+                        }
+                }
+            ).ToArray();
+        }
+
+        GlobalActivityDef
+            GetGlobalActivityByTimeSegmnet(GlobalActivityDef[] globalActivities, TimeSegmentDef ts)
+        {
+            return globalActivities.FirstOrDefault(ga => ga.Label == GetActivityLabel(ts.Label, ts.UnitTime) && ga.IsEservicesEnabled == (ts.Type == TimeSegmentType.Eservice) &&
+                ga.RecommendedDuration == ts.UnitTime);
+        }
+
+        WHRuleDefWrapper[]
+            GetRealIntersectedRules(WHRuleDefWrapper[] rulesIntersected, WHRuleDefWrapper[] userRuleWrapperperWithoutCurrent)
+        {
+            var realIntersectedDef = new Queue<WHRuleDefWrapper>();
+            foreach (var ruleIntersected in rulesIntersected)
+            {
+                if (ruleIntersected.Type == WHRuleType.Week)
+                {
+                    realIntersectedDef.Enqueue(ruleIntersected);
+                }
+                else
+                {
+                    var sameWholeWeekRules = userRuleWrapperperWithoutCurrent.Where(
+                        r =>
+                        {
+                            bool isAFroneAToB = r.EndDate < ruleIntersected.StartDate;
+                            bool isABeforeB = r.StartDate > ruleIntersected.EndDate;
+                            bool isCase1 = !(isAFroneAToB || isABeforeB) && r.Type == WHRuleType.Date;
+                            return isCase1;
+                        }
+                        ).ToArray();
+
+                    var sameWeekDayRules = userRuleWrapperperWithoutCurrent.Where(
+                        r =>
+                        {
+                            bool isAFroneAToB = r.EndDate < ruleIntersected.StartDate;
+                            bool isABeforeB = r.StartDate > ruleIntersected.EndDate;
+                            bool isCase2 = !(isAFroneAToB || isABeforeB) && r.Type == WHRuleType.Day;
+                            return isCase2;
+                        }
+                        ).ToArray();
+
+                    if (sameWholeWeekRules.Count() == 0 && sameWeekDayRules.Count() == 0)
+                    {
+                        realIntersectedDef.Enqueue(ruleIntersected);
+                    }
+                    else if (ruleIntersected.Type != WHRuleType.Date && sameWeekDayRules.Count() <= 0)
+                    {
+                        var wouldBeRealRule = new WHRuleDefWrapper(ruleIntersected.Rule.CloneUsingDataContractSerializer(), ruleIntersected.EndDate);
+                        foreach (var weekRule in sameWholeWeekRules)
+                        {
+                            List<DayOfWeekInIdentifier> allpossibleDayOfWeekTypes = new List<DayOfWeekInIdentifier>();
+
+                            var dayDef = weekRule.DaysDefinitions.FirstOrDefault();
+
+                            if (dayDef != null)
+                            {
+                                allpossibleDayOfWeekTypes.Add(dayDef.DayOfWeek);
+                                allpossibleDayOfWeekTypes.AddRange(dayDef.DayOfWeek.SplitDayOfWeekInIdentifier());
+
+                                wouldBeRealRule.DaysDefinitions = wouldBeRealRule.DaysDefinitions.Where(dd => !allpossibleDayOfWeekTypes.Contains(dd.DayOfWeek)).ToArray();
+                            }
+                        }
+                        realIntersectedDef.Enqueue(wouldBeRealRule);
+                    }
+
+                }
+            }
+
+            return realIntersectedDef.ToArray();
+        }
+
+        List<DaySegmentDefWrapper> GetUserDaySegsReadyToBeTimeSegments(DayDefinition dayDef)
+        {
+            var cleanedUserDaySegs = new Queue<DaySegmentDefWrapper>();
+
+            if (dayDef != null && dayDef.DaySegments != null)
+            {
+                var daySegsToBeProcessed = new List<DaySegmentDefWrapper>(
+                    dayDef.DaySegments
+                    .Where(
+                        daySegm => daySegm.EndTime > daySegm.StartTime
+                        )
+                        .OrderBy(daySegm => daySegm.StartTime)
+                        .Select(daySegm => new DaySegmentDefWrapper(daySegm))
+                        .ToArray()
+                    );
+                while (daySegsToBeProcessed.Count > 0)
+                {
+                    var daySeg = daySegsToBeProcessed.First();
+                    daySegsToBeProcessed.RemoveAt(0);
+
+                    var secondDaySeg = daySegsToBeProcessed.FirstOrDefault(ds => ds.StartTime < daySeg.EndTime);
+                    if (secondDaySeg == null)
+                    {
+                        cleanedUserDaySegs.Enqueue(daySeg);
+                    }
+                    else
+                    {
+                        daySegsToBeProcessed.Remove(secondDaySeg);
+
+                        // pokud chybí začátek dennního rozvrhu
+                        if (daySeg.StartTime < secondDaySeg.StartTime)
+                        {
+                            var firstDaySeg = new DaySegmentDefWrapper((DaySegmentDef)daySeg);
+                            firstDaySeg.EndTime = secondDaySeg.StartTime;
+                            cleanedUserDaySegs.Enqueue(firstDaySeg);
+                        }
+
+                        if (secondDaySeg.EndTime >= daySeg.EndTime)
+                        {
+                            /* první rozvrh začínající na stejný čas, druhý kratší a pro rozdíl je 
+                             * bez ActivityGroup
+                             */
+                            var firstDaySeg = new DaySegmentDefWrapper((DaySegmentDef)daySeg);
+                            firstDaySeg.StartTime = secondDaySeg.StartTime;
+                            firstDaySeg.ActivityGroups.AddRange(secondDaySeg.ActivityGroups);
+                            daySegsToBeProcessed.Insert(0, firstDaySeg);
+
+                            if (secondDaySeg.EndTime > daySeg.EndTime)
+                            {
+                                /* druhy delsi, zbytek se ulozi do fronty 
+                                 */
+                                firstDaySeg = new DaySegmentDefWrapper((DaySegmentDef)secondDaySeg);
+                                firstDaySeg.StartTime = daySeg.EndTime;
+                                daySegsToBeProcessed.Insert(0, firstDaySeg);
+                            }
+                        }
+                        else
+                        {
+                            /* první začínající na stejný a končící na stejný kvůli aplikaci ActivityGroups
+                             */
+                            var firstDaySeg = new DaySegmentDefWrapper((DaySegmentDef)daySeg);
+                            firstDaySeg.StartTime = secondDaySeg.StartTime;
+                            firstDaySeg.EndTime = secondDaySeg.EndTime;
+                            firstDaySeg.ActivityGroups.AddRange(secondDaySeg.ActivityGroups);
+                            daySegsToBeProcessed.Insert(0, firstDaySeg);
+
+                            /* zbytek 
+                             */
+                            firstDaySeg = new DaySegmentDefWrapper((DaySegmentDef)daySeg);
+                            firstDaySeg.StartTime = secondDaySeg.EndTime;
+                            daySegsToBeProcessed.Insert(0, firstDaySeg);
+                        }
+                        daySegsToBeProcessed.Sort(new DaySegmentDefWrapperComparer());
+                    }
+                }
+            }
+
+            return cleanedUserDaySegs.ToList();
+        }
+
+        DateTime
+            GetWHRuleEndDate(WHRuleDef whRule, CalendarWHDef currentCalendarDef)
+        {
+            DateTime endDate = WHRuleAbstract.END_DATE;
+            if (whRule.Type == WHRuleType.Date)
+            {
+                endDate = whRule.StartDate.AddDays(1);
+            }
+            else if (whRule.Type == WHRuleType.Day)
+            {
+                endDate = whRule.StartDate.AddDays(7);
+            }
+            else
+            {
+                WHRuleDef[] userWHRules;
+                if (currentCalendarDef.UsersWHRules.TryGetValue(whRule.UserID, out userWHRules))
+                {
+                    var nextWeekRule = userWHRules.OrderBy(r => r.StartDate).FirstOrDefault(r => r.StartDate > whRule.StartDate && r.Type == WHRuleType.Week);
+                    if (nextWeekRule != null)
+                    {
+                        endDate = nextWeekRule.StartDate;
+                    }
+
+                }
+            }
+
+            return endDate;
+        }
+
+        bool
+            isGetWorkingHoursDateInCacheRange(DateTime date)
+        {
+            DateTime calendarSixMonthLimit = DateTime.Today.AddDays(6 * 31);
+            return (date >= DateTime.Today) && (date < calendarSixMonthLimit);
+        }
+
+        System.Xml.Linq.XDocument LoadDefaultActivitiesXDoc()
+        {
+            string xmlFileName = "default_activities.xml";
+            string pathToWHFile = Path.Combine(Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName), "WorkingHours", xmlFileName);
+            System.Xml.Linq.XDocument defaultActivitiesXDoc = null;
+            using (Stream resStream = File.Exists(pathToWHFile) ?
+                File.OpenRead(pathToWHFile) :
+                (Assembly.GetExecutingAssembly().GetManifestResourceStream(string.Format("EBookingServer.WorkingHours.{0}", xmlFileName))))
+            {
+                defaultActivitiesXDoc = System.Xml.Linq.XDocument.Load(resStream);
+            }
+
+            return defaultActivitiesXDoc;
+        }
+    }
+}

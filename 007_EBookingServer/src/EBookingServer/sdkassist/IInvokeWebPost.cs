@@ -1,0 +1,7 @@
+namespace EBookingServer.sdkassist
+{
+public interface IInvokeWebPost
+	{
+		int InvokeWebPost(string function, string data, out string output);
+	}
+}

@@ -1,0 +1,8 @@
+using System.Data.SqlClient;
+
+namespace EBooking.EServices
+{
+	public class DbManipulator
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using valvivex.lib;
+using System;
+
+namespace EBooking
+{
+    public interface IDatabaseAisInfoResolver
+    {
+        IDatabaseAisInfo GetDatabaseAisInfoByDbId(Guid dbId);
+    }
+}

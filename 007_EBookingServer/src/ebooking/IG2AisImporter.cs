@@ -1,0 +1,9 @@
+using System.Xml;
+
+namespace EBooking
+{
+    interface IG2AisImporter
+    {
+       void ImportDataFromAIS(XmlElement g2Data);
+    }
+}

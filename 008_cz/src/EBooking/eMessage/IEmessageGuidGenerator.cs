@@ -1,0 +1,10 @@
+using System;
+
+namespace EBooking.eMessage
+{
+    public interface IEmessageGuidGenerator
+    {
+        string GenerateCreationDate(Guid appointmentId);
+        string GenerateEmessageGuidForAppointment(Guid appointmentId);
+    }
+}

@@ -1,0 +1,10 @@
+namespace EbookingContract
+{
+    public enum ActionType
+    {
+        Create,
+        Modify,
+        Cancel,
+        Remove
+    };
+}

@@ -1,0 +1,9 @@
+using System.Runtime.Serialization;
+
+namespace EbookingContract
+{
+    [DataContract(Namespace = "http://cz.valvivex.com/")]
+    public class Response
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace EBookingServer.sdkassist
+{
+    public interface ISdkAppointmentRequestModificatable : ISdkAppointmentRequest
+    {
+        new string AppointmentUid { set; }
+    }
+}

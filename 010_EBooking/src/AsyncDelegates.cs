@@ -1,0 +1,6 @@
+using cz.valvivex.com.EBooking;
+
+namespace EBooking
+{
+    public delegate void NewAppointmentSavedHandler(object sender, AppointmentCli newApp);
+}

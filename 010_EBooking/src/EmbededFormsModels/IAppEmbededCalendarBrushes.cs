@@ -1,0 +1,7 @@
+namespace EBooking.EmbededFormsModels
+{
+    public interface IAppEmbededCalendarBrushes
+    {
+        string[,] GetAppBrushesDefs();
+    }
+}

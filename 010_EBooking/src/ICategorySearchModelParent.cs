@@ -1,0 +1,5 @@
+namespace EBooking {
+    public interface ICategorySearchModelParent {
+        cz.valvivex.com.EBooking.Category[] GetCategories();
+    }
+}

@@ -1,0 +1,6 @@
+namespace EBooking {
+    public interface IClientCache {
+        string ServerVersion { get; }
+        string ServiceInstanceID { get; }
+    }
+}

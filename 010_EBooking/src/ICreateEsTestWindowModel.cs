@@ -1,0 +1,5 @@
+namespace EBooking {
+    public interface ICreateEsTestWindowModel {
+        EsTester.EsTestWindowModel CreateEsTesterModel();
+    }
+}

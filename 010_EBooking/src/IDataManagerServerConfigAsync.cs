@@ -1,0 +1,5 @@
+namespace EBooking {
+    public interface IDataManagerServerConfigAsync {
+        System.Xml.XmlElement SetConfigPart(EbookingContract.ConfigPart[] confPart);
+    }
+}

@@ -1,0 +1,5 @@
+namespace EBooking {
+    public interface IDayNoteFormModelParent : System.ComponentModel.INotifyPropertyChanged {
+        EBooking.IDayNoteFormModelDataManager DayNoteFormModelDataManager { get; }
+    }
+}

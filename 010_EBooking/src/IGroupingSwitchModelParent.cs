@@ -1,0 +1,6 @@
+namespace EBooking {
+    public interface IGroupingSwitchModelParent : System.ComponentModel.INotifyPropertyChanged {
+        bool GroupByCalen { get; }
+        void SetGroupByCalen(bool value);
+    }
+}

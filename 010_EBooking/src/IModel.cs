@@ -1,0 +1,5 @@
+namespace EBooking {
+    public interface IModel {
+        void Init(System.Windows.Threading.Dispatcher dispatcher);
+    }
+}

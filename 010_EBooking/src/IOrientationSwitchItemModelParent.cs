@@ -1,0 +1,5 @@
+namespace EBooking {
+    public interface IOrientationSwitchItemModelParent : System.ComponentModel.INotifyPropertyChanged {
+        OrientationSwitchItemType SelectedValue { get;  set; }
+    }
+}

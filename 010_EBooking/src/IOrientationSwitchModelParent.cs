@@ -1,0 +1,5 @@
+namespace EBooking {
+    public interface IOrientationSwitchModelParent : System.ComponentModel.INotifyPropertyChanged {
+        OrientationSwitchItemType CalendarControlOrientation { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace EBooking
+{
+    public interface IPatientSearchNoteConfig
+    {
+        #region Properties
+
+        bool? PatientSearchNoteDissabled { get; }
+
+        #endregion
+    }
+}

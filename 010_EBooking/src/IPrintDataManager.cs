@@ -1,0 +1,24 @@
+namespace EBooking
+{
+    using System.ServiceModel;
+
+    using valvivex.com.archiv;
+    using EbookingContract;
+
+    using cz.valvivex.com.EBooking;
+
+    using EBooking.EServices;
+
+    public interface IPrintDataManager
+    {
+        #region Public Properties
+
+        string AisType { get; }
+
+        string AisUrl { get; }
+
+        string PrintTypeAppSetting { get; }
+
+        #endregion
+    }
+}

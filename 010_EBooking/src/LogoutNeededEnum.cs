@@ -1,0 +1,12 @@
+namespace EBooking
+{
+    public enum LogoutNeededEnum
+    {
+        //ano
+        YES,
+        //ne
+        NO,
+        //nevíme
+        UNKNOWN,
+    }
+}

@@ -1,0 +1,9 @@
+namespace EBooking
+{
+    public enum OrientationSwitchItemType
+    {
+        Horizontal = 0,
+
+        Vertical = 1,
+    }
+}

@@ -1,0 +1,8 @@
+namespace EBooking
+{
+    public enum PrintFileType
+    {
+        PDF = 0,
+        TXT = 1,
+    }
+}

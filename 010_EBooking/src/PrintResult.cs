@@ -1,0 +1,15 @@
+namespace EBooking
+{
+    public enum PrintResult
+    {
+        #region Constants
+
+        Close,
+
+        Sms,
+
+        Email
+
+        #endregion
+    }
+}

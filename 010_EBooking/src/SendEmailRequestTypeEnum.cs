@@ -1,0 +1,15 @@
+namespace EBooking
+{
+    public enum SendEmailRequestTypeEnum
+    {
+        SendEmailByApp,
+        SendEmailByApps,
+        SendEmailByDateRefs,
+
+        /// <summary>
+        /// Format nr. 3
+        /// for Print Main Window
+        /// </summary>
+        SendEmailByPrintDataModels,
+    }
+}

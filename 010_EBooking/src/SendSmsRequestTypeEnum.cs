@@ -1,0 +1,8 @@
+namespace EBooking
+{
+    public enum SendSmsRequestTypeEnum
+    {
+        SendSmsByAppIds,
+        SendSmsByDate,
+    }
+}

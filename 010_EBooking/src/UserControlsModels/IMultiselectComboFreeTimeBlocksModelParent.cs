@@ -1,0 +1,7 @@
+namespace EBooking.UserControlsModels
+{
+    public interface IMultiselectComboFreeTimeBlocksModelParent
+    {
+        SelectableObject[] SelectedFreeTimeBlocksAllItems { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using cz.valvivex.com.EBooking;
+
+namespace EBooking.WorkingHours
+{
+    public interface IActiveUserModelParent
+    {
+        Subject<User> ActiveUser { get; }
+        User[] GetUsers();
+    }
+}

@@ -1,0 +1,7 @@
+namespace EBooking.WorkingHours
+{
+    public interface IGlobalActivityPresenterEmbededParent
+    {
+        void MoveMeToAnotherSide(GlobalActivityPresenterEmbeded globalAct);
+    }
+}

@@ -1,0 +1,16 @@
+using cz.valvivex.com.EBooking;
+using System;
+
+namespace EBooking.WorkingHours
+{
+    public interface IScalePartParent
+    {
+        /// <summary>
+        /// Ukazuje zda WH věci lze průběžně editovat přímo v GUI (tj. co se týče práv a nastavení). Pokud ne, je to z nějakého důvodu zakázáno (např. kvůli MSS) a měly být zakázány i další související funkce, třeba dvojklik na scale pro vytvoření rozvrhu
+        /// </summary>
+        bool CalendarWHEditAllowed { get; }
+        DateTime FirstVisibleDate { get; }
+        DateTime LastVisibleDate { get; }
+        void CreateNewRule(DateTime dateTime, WHRuleType type);
+    }
+}

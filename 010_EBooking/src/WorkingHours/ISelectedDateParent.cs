@@ -1,0 +1,7 @@
+namespace EBooking.WorkingHours
+{
+    public interface ISelectedDateParent
+    {
+        void RemoveSelectedDate(SelectedDate selectedDate);
+    }
+}

@@ -1,0 +1,9 @@
+using System.ComponentModel;
+
+namespace EBooking.WorkingHours
+{
+    public interface IUserWHInfoPresenterParent : INotifyPropertyChanged
+    {
+        UserWHInfoPresenter SelectedItem { get; set; }
+    }
+}

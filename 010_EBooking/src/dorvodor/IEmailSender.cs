@@ -1,0 +1,7 @@
+namespace dorvodor
+{
+    public interface IEmailSender
+    {
+        void SendEmail(Email email);
+    }
+}
