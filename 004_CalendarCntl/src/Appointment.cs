@@ -17,7 +17,7 @@ namespace CalendarCntl
     private bool isEventSms;
     private bool isEventTodoTask;
     private bool isEventFromClickDoc;
-    private ParticipationBySmsReply participationBySmsReply = ParticipationBySmsReply.None;
+    private ParticipationBySmsReply participationBySmsReply = ParticipationBySmsReply.Unknown;
 
     internal Appointment(IAppointment iapp)
     {

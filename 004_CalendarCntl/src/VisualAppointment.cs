@@ -56,7 +56,7 @@ namespace CalendarCntl
         private bool isEventSms;
         private bool isEventTodoTask;
         private bool isEventFromClickDoc;
-        private ParticipationBySmsReply participationBySmsReply = ParticipationBySmsReply.Reserved;
+        private ParticipationBySmsReply participationBySmsReply = ParticipationBySmsReply.Unknown;
 
         internal VisualAppointment(VisualDateSegment ds, IAppointment iapp, string[] AppLabels) : this()
         {
@@ -98,7 +98,7 @@ namespace CalendarCntl
 
         internal VisualAppointment(VisualDateSegment ds, bool free, TimeSpan time, TimeSpan duration, string label,
             string activity,
-            string notice, int unitt = 0, AppointmentFace cols = AppointmentFace.Undefined,
+            string notice, int unitt = 0, AppointmentFace cols = AppointmentFace.Default,
             AppointmentSource src = AppointmentSource.ExternalData, IList<IPatient> patients = null,
             bool eventSms = false, bool eventEmail = false, bool eventNote = false, bool eventTodoTask = false, string email = "", string phone = "", string[] appLabels = null, 
             bool eventFromClickDoc = false) : this()
@@ -126,9 +126,9 @@ namespace CalendarCntl
             PreAppointment = false;
             ClickDocNotifyOff = false;
             Patients = patients;
-            PresenceState = PresenceState.None;
+            PresenceState = PresenceState.Unknown;
             ParticipationConfirmed = false;
-            participationBySmsReply = ParticipationBySmsReply.Reserved;
+            participationBySmsReply = ParticipationBySmsReply.Unknown;
 
             isEventSms = eventSms;
             isEventEmail = eventEmail;
@@ -1411,13 +1411,13 @@ namespace CalendarCntl
 
         internal bool NewDrag(Point xy, FrameworkElement exsrc)
         {
-            UICommand = AppointmentUICommand.NewAppointment;
+            UICommand = AppointmentUICommand.New;
             return StartDrag(xy, exsrc);
         }
 
         internal void NewResize()
         {
-            UICommand = AppointmentUICommand.NewResize;
+            UICommand = AppointmentUICommand.NewResized;
             SetFocus();
             IsPointed = true;
             IsSelected = true;
@@ -1548,7 +1548,7 @@ namespace CalendarCntl
             ForceRedraw();
 
             if (IsNew)
-                if (Base.UIFinishNewAppointment(this, AppointmentUICommand.NewResize) == null)
+                if (Base.UIFinishNewAppointment(this, AppointmentUICommand.NewResized) == null)
                     Detach();
             UpdateMouseCursor();
             UIUnselect();
@@ -1961,7 +1961,7 @@ namespace CalendarCntl
                 dc.DrawRoundedRectangle(Brushes.White, null, new Rect(r0.Right - cbrw, r0.Top, cbrw, r0.Height), 0, 0);
             }
 
-            if (PresenceState == PresenceState.Arrived)
+            if (PresenceState == PresenceState.Presented)
             {
                 cbrw = 5;
                 dc.DrawRoundedRectangle(Brushes.Red, null, new Rect(r0.Left, r0.Top, cbrw, r0.Height), 0, 0);
@@ -2049,18 +2049,18 @@ namespace CalendarCntl
                 dc.DrawText(formattedText, new Point(r0.Right - formattedText.Width, r0.Top - 2));
             }
 
-            if (participationBySmsReply != ParticipationBySmsReply.Reserved)
+            if (participationBySmsReply != ParticipationBySmsReply.Unknown)
             {
                 string participationBySmsReplyCode;
                 Brush participationBySmsReplyBrush;
 
                 switch (participationBySmsReply)
                 {
-                    case ParticipationBySmsReply.No:
+                    case ParticipationBySmsReply.Declined:
                         participationBySmsReplyCode = "✗";
                         participationBySmsReplyBrush = Brushes.Red;
                         break;
-                    case ParticipationBySmsReply.Yes:
+                    case ParticipationBySmsReply.Confirmed:
                         participationBySmsReplyCode = "✓";
                         participationBySmsReplyBrush = Brushes.Green;
                         break;

@@ -522,8 +522,8 @@ namespace CalendarCntl
             // to the icon and text.
             switch (this.Type)
             {
-                case TimeSegmentType.Working:
-                case TimeSegmentType.ContinualWorking:
+                case TimeSegmentType.Timed:
+                case TimeSegmentType.Web:
                     {
                         Size cell = Base.HourCellSize;
                         if (Base.Orientation == CalendarOrientation.Horizontal)
@@ -640,7 +640,7 @@ namespace CalendarCntl
                 {
                     case TimeSegmentType.UnusualAbsence:
                         break;
-                    case TimeSegmentType.ContinualWorking:
+                    case TimeSegmentType.Web:
                         {
                             dc.DrawRectangle(Brush, null, Rect.Inflate(iconbounds, 2,2));
                             var image = DrawingEx.IconFromEmbededRes("Images.zavinac.png", null);

@@ -50,7 +50,7 @@ namespace EBooking
 
                 if (this.parent.MouseHoverItemModel == this)
                 {
-                    if (this.Type == ContactType.EMAIL_ADDRESS || this.Type == ContactType.EMAIL_ADDRESS2)
+                    if (this.Type == ContactType.PersonalEmail || this.Type == ContactType.WorkEmail)
                         visibility = Visibility.Visible;
                 }
                 
@@ -63,10 +63,10 @@ namespace EBooking
             get
             {
                 string label = this.Value;
-                if (this.Type == ContactType.WORK_MOBILE
-                    || this.Type == ContactType.WORK_PHONE
-                    || this.Type == ContactType.OWN_MOBILE
-                    || this.Type == ContactType.OWN_PHONE)
+                if (this.Type == ContactType.WorkMobile
+                    || this.Type == ContactType.WorkPhone
+                    || this.Type == ContactType.PersonalMobile
+                    || this.Type == ContactType.HomePhone)
                 {
                     if (this.Value.Trim().Length == 9)
                     {
@@ -120,10 +120,10 @@ namespace EBooking
 
                 if (this.parent.MouseHoverItemModel == this)
                 {
-                    if (this.Type == ContactType.OWN_MOBILE ||
-                        this.Type == ContactType.OWN_PHONE ||
-                        this.Type == ContactType.WORK_MOBILE ||
-                        this.Type == ContactType.WORK_PHONE)
+                    if (this.Type == ContactType.PersonalMobile ||
+                        this.Type == ContactType.HomePhone ||
+                        this.Type == ContactType.WorkMobile ||
+                        this.Type == ContactType.WorkPhone)
                         visibility = Visibility.Visible;
                 }
                 

@@ -94,7 +94,7 @@ namespace EBooking
         bool isSetState = false;
         if (!this.IsMarkedNotPresNotExcAbsence)
         {
-          isSetState = this.presenceState == PresenceState.NotPresentAbsenceExcused;
+          isSetState = this.presenceState == PresenceState.NotPresentedButExcused;
         }
 
         return isSetState;
@@ -104,7 +104,7 @@ namespace EBooking
     [Bindable(true)]
     public bool IsMarkedNotPresNotExcAbsence
     {
-      get { return this.presenceState == PresenceState.NotPresentAbsenceNotExcused; }
+      get { return this.presenceState == PresenceState.NotPresentedNotExcused; }
     }
 
     public PresenceState PresenceState { get => presenceState; set => presenceState = value; }

@@ -118,7 +118,7 @@ namespace EBooking
                 _startDate = DateTime.Now.Date;
                 _duration = 15;
                 //setting default values for form controls
-                _appFace = AppointmentFace.Unknown;
+                _appFace = AppointmentFace.Default;
                 _isFreeAppointment = false;
                 _isPrivateEvent = false;
                 _isWithoutPatient = false;
@@ -671,11 +671,11 @@ namespace EBooking
         {
             get
             {
-                return _presenceState == PresenceState.NotPresentedWithExcuse;
+                return _presenceState == PresenceState.NotPresentedButExcused;
             }
             set
             {
-                SetPresenceFromCode(PresenceState.NotPresentedWithExcuse);
+                SetPresenceFromCode(PresenceState.NotPresentedButExcused);
             }
         }
 
@@ -683,11 +683,11 @@ namespace EBooking
         {
             get
             {
-                return _presenceState == PresenceState.NotPresentedWithoutExcuse;
+                return _presenceState == PresenceState.NotPresentedNotExcused;
             }
             set
             {
-                SetPresenceFromCode(PresenceState.NotPresentedWithoutExcuse);
+                SetPresenceFromCode(PresenceState.NotPresentedNotExcused);
             }
         }
 
@@ -830,7 +830,7 @@ namespace EBooking
 
                 if (_selectedActivityType == null)
                 {
-                    _appFace = AppointmentFace.Unknown; //se nastavi barva zelena, z calendarbrushes se beru na prvnim miste zelene barvy
+                    _appFace = AppointmentFace.Default; //se nastavi barva zelena, z calendarbrushes se beru na prvnim miste zelene barvy
                     _selectedActivityName = "";
 
                     if (oldval != value)

@@ -26,7 +26,7 @@ namespace EBooking
         {
             switch (ev.ProtocolType)
             {
-                case ProtocolType.Sms:
+                case ProtocolType.SMS:
                     if (ev is EventData)
                     {
                         var evData = ev as EventData;

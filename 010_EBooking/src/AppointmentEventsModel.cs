@@ -40,10 +40,10 @@ namespace EBooking
             this.parent = parent;
             _events = new List<object>();
             if (this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.Appointment)
-                && this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.History)
-                && this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.Sms)
-                && this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.Progress)
-                && this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.ClickDoc))
+                && this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.AppHistory)
+                && this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.SMS)
+                && this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.AppEServices)
+                && this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.AppClickDoc))
             {
                 _allChecked = true;
                 _historyChecked = _SMSChecked = _eServicesChecked = _EmailChecked = _ToDoTaskChecked = _ClickDocChecked = false;
@@ -51,12 +51,12 @@ namespace EBooking
             else
             {
                 _allChecked = false;
-                _historyChecked = this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.History);
-                _SMSChecked = this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.Sms);
-                _eServicesChecked = this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.Progress);
-                _EmailChecked = this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.Notification);
+                _historyChecked = this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.AppHistory);
+                _SMSChecked = this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.SMS);
+                _eServicesChecked = this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.AppEServices);
+                _EmailChecked = this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.Email);
                 _ToDoTaskChecked = this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.ToDoTask);
-                _ClickDocChecked = this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.ClickDoc);
+                _ClickDocChecked = this.parent.Config.LastDisplayedProtocolTypes.HasFlag(ProtocolType.AppClickDoc);
             }
 
             if (parent != null)
@@ -144,7 +144,7 @@ namespace EBooking
         {
             get
             {
-                int count = GetEventsCount(ProtocolType.ClickDoc);
+                int count = GetEventsCount(ProtocolType.AppClickDoc);
                 if (count > 0)
                 {
                     clickDocEventsVisible = true;
@@ -181,19 +181,19 @@ namespace EBooking
                 {
                     if (_SMSChecked)
                     {
-                        result |= ProtocolType.Sms;
+                        result |= ProtocolType.SMS;
                     }
                     if (_historyChecked)
                     {
-                        result |= ProtocolType.History;
+                        result |= ProtocolType.AppHistory;
                     }
                     if (_eServicesChecked)
                     {
-                        result |= ProtocolType.Progress;
+                        result |= ProtocolType.AppEServices;
                     }
                     if (_EmailChecked)
                     {
-                        result |= ProtocolType.Notification;
+                        result |= ProtocolType.Email;
                     }
                     if (_ToDoTaskChecked)
                     {
@@ -201,7 +201,7 @@ namespace EBooking
                     }
                     if (_ClickDocChecked)
                     {
-                        result |= ProtocolType.ClickDoc;
+                        result |= ProtocolType.AppClickDoc;
                     }
                 }
                 return result;
@@ -232,7 +232,7 @@ namespace EBooking
         {
             get
             {
-                int count = GetEventsCount(ProtocolType.Notification);
+                int count = GetEventsCount(ProtocolType.Email);
                 if (count > 0)
                 {
                     emailEventsVisible = true;
@@ -279,7 +279,7 @@ namespace EBooking
         {
             get
             {
-                int count = GetEventsCount(ProtocolType.Progress);
+                int count = GetEventsCount(ProtocolType.AppEServices);
                 if (count > 0)
                 {
                     eServicesEventsVisible = true;
@@ -340,7 +340,7 @@ namespace EBooking
         {
             get
             {
-                return String.Format("Historie({0})", GetEventsCount(ProtocolType.History));
+                return String.Format("Historie({0})", GetEventsCount(ProtocolType.AppHistory));
             }
         }
 
@@ -376,7 +376,7 @@ namespace EBooking
         {
             get
             {
-                int count = GetEventsCount(ProtocolType.Sms);
+                int count = GetEventsCount(ProtocolType.SMS);
                 if (count > 0)
                 {
                     sMSEventsVisible = true;

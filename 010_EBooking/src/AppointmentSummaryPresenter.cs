@@ -17,7 +17,7 @@ namespace EBooking
 
         public Guid Id => data.Id;
 
-        public bool IsAppFromWeb => data.Source == AppointmentSource.WebClient || data.Source == AppointmentSource.ClickDocServer;
+        public bool IsAppFromWeb => data.Source == AppointmentSource.Web || data.Source == AppointmentSource.ClickDoc;
 
         public string Label => data.Label ?? string.Empty;
 

@@ -13,7 +13,7 @@ namespace EBooking
         {
             BitmapImage image = null;
 
-            if (avatarType == AvatarType.Upload)
+            if (avatarType == AvatarType.CUSTOM_IMAGE)
             {
                 image = BitmapExtensions.GetBitmapImageFromBitmap(
                 BitmapExtensions.GetBitmapFromBase64String(avatarString), BitmapCacheOption.OnLoad);
@@ -21,7 +21,7 @@ namespace EBooking
             else
             {
                 var imageName = avatarString;
-                if (avatarType == AvatarType.Unknown)
+                if (avatarType == AvatarType.NONE)
                 {
                     imageName = AvatarHelper.DEFAULT_AVATAR_NAME;
                 }

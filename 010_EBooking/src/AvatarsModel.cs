@@ -81,7 +81,7 @@ namespace EBooking
             var image = resizeImage(86,86,filepath);
 
             var avatarWrapper = new AvatarWrapper(this);
-            avatarWrapper.Type = AvatarType.Upload;
+            avatarWrapper.Type = AvatarType.CUSTOM_IMAGE;
             avatarWrapper.UserID = parent.LoginInfo.AisUserId.ToString();
 
             var avatarImage = BitmapExtensions.GetBitmapImageFromBitmap(image, BitmapCacheOption.OnLoad);
@@ -99,7 +99,7 @@ namespace EBooking
             {
                 if (UserAvatar != null)
                 {
-                    if (UserAvatar.Type == AvatarType.Upload)
+                    if (UserAvatar.Type == AvatarType.CUSTOM_IMAGE)
                     {
                         UserAvatar.AvatarImage.StreamSource.Dispose();
                     }
@@ -130,10 +130,10 @@ namespace EBooking
                 {
                     switch (userAvatar.Type)
                     {
-                        case AvatarType.Default:
+                        case AvatarType.AVATAR:
                             UserAvatar = AvailableAvatars.FirstOrDefault(a => a.AvatarString == userAvatar.AvatarString);
                             break;
-                        case AvatarType.Upload:
+                        case AvatarType.CUSTOM_IMAGE:
 
                             var avatar = new AvatarWrapper(this, userAvatar);
 
@@ -189,7 +189,7 @@ namespace EBooking
                     select new AvatarWrapper(this, new AvatarDef()
                     {
                         AvatarString = kv.Key,
-                        Type = AvatarType.Default,
+                        Type = AvatarType.AVATAR,
                         UserID = parent.LoginInfo.AisUserId.ToString() 
                     })
                         {

@@ -249,11 +249,11 @@ namespace EBooking
       get{
         string res=string.Empty;
         switch (this.DisplNameType) {
-          case CalendarsPanelDisplNameTypes.autoselect:
-          case CalendarsPanelDisplNameTypes.name:
+          case CalendarsPanelDisplNameTypes.ByLength:
+          case CalendarsPanelDisplNameTypes.FullName:
             res=this.calendar.Name??string.Empty;
             break;
-          case CalendarsPanelDisplNameTypes.shortname:
+          case CalendarsPanelDisplNameTypes.ShortName:
             res=this.calendar.ShortName??string.Empty;
             break;
           default:
@@ -277,7 +277,7 @@ namespace EBooking
             labelMaxLen_ScrollBar=labelMaxLen_Med;
           }
         }
-        else if (this.TextSizeType==CalendarsPanelTextSizeTypes.normal) {
+        else if (this.TextSizeType==CalendarsPanelTextSizeTypes.Normal) {
           if(this.parent.IsScrollBarVisible) {
             labelMaxLen_ScrollBar=labelMaxLen_Norm_SB;
           }
@@ -294,7 +294,7 @@ namespace EBooking
           }
         }
 
-        if (this.DisplNameType==CalendarsPanelDisplNameTypes.autoselect&&res.Length>labelMaxLen_ScrollBar) {
+        if (this.DisplNameType==CalendarsPanelDisplNameTypes.ByLength&&res.Length>labelMaxLen_ScrollBar) {
           res=this.calendar.ShortName??string.Empty;
         }
         if(res.Length>labelMaxLen_ScrollBar) {

@@ -109,13 +109,13 @@ namespace EBooking
 		{
 			get
 			{
-				return this.calendarsPanelDisplNameType == CalendarsPanelDisplNameTypes.Full;
+				return this.calendarsPanelDisplNameType == CalendarsPanelDisplNameTypes.FullName;
 			}
 
 			set
 			{
 				this.modified = true;
-				this.calendarsPanelDisplNameType = CalendarsPanelDisplNameTypes.Full;
+				this.calendarsPanelDisplNameType = CalendarsPanelDisplNameTypes.FullName;
 
 				propertyChanged("CalendarsPanelDisplNameByLength");
 				propertyChanged("CalendarsPanelDisplNameFull");
@@ -128,12 +128,12 @@ namespace EBooking
 		{
 			get
 			{
-				return this.calendarsPanelDisplNameType == CalendarsPanelDisplNameTypes.Short;
+				return this.calendarsPanelDisplNameType == CalendarsPanelDisplNameTypes.ShortName;
 			}
 			set
 			{
 				this.modified = true;
-				this.calendarsPanelDisplNameType = CalendarsPanelDisplNameTypes.Short;
+				this.calendarsPanelDisplNameType = CalendarsPanelDisplNameTypes.ShortName;
 
 				propertyChanged("CalendarsPanelDisplNameByLength");
 				propertyChanged("CalendarsPanelDisplNameFull");
@@ -194,13 +194,13 @@ namespace EBooking
 		{
 			get
 			{
-				return this.calendarsPanelSortType == CalendarsPanelSortTypes.ByFullName;
+				return this.calendarsPanelSortType == CalendarsPanelSortTypes.FullName;
 			}
 
 			set
 			{
 				this.modified = true;
-				this.calendarsPanelSortType = CalendarsPanelSortTypes.ByFullName;
+				this.calendarsPanelSortType = CalendarsPanelSortTypes.FullName;
 
 				propertyChanged("CalendarsPanelSortCustom");
 				propertyChanged("CalendarsPanelSortByShortName");
@@ -213,12 +213,12 @@ namespace EBooking
 		{
 			get
 			{
-				return this.calendarsPanelSortType == CalendarsPanelSortTypes.ByShortName;
+				return this.calendarsPanelSortType == CalendarsPanelSortTypes.ShortName;
 			}
 			set
 			{
 				this.modified = true;
-				this.calendarsPanelSortType = CalendarsPanelSortTypes.ByShortName;
+				this.calendarsPanelSortType = CalendarsPanelSortTypes.ShortName;
 
 				propertyChanged("CalendarsPanelSortCustom");
 				propertyChanged("CalendarsPanelSortByShortName");

@@ -448,7 +448,7 @@ namespace EBooking
                 if (value != this.inner.CalendarsPanelTextSizeType)
                 {
                     this.configPartSubject.OnNext(new ConfigPart() { PropertyName = "CalendarsPanelTextSizeType", ElementLocation = "user", SubElement = "calendarsPanel", ParameterName = "textSizeType", Value = (int)value });
-                    this.configPartSubject.OnNext(new ConfigPart() { PropertyName = "CalendarsPanelFontMagnified", ElementLocation = "user", SubElement = "calendarsPanel", ParameterName = "fontMagnified", Value = value == CalendarsPanelTextSizeTypes.Magnified });
+                    this.configPartSubject.OnNext(new ConfigPart() { PropertyName = "CalendarsPanelFontMagnified", ElementLocation = "user", SubElement = "calendarsPanel", ParameterName = "fontMagnified", Value = value == CalendarsPanelTextSizeTypes.Large });
                     this.inner.CalendarsPanelTextSizeType = value;
                 }
             }

@@ -224,14 +224,14 @@ namespace EBooking
 			{
 				ret = Observable.FromAsyncPattern<Guid, EbookingContract.DocType, object[]>(
 					server.BeginGetProtocolDocument,
-					server.EndGetProtocolDocument)(appguid, DocType.Appointment)
+					server.EndGetProtocolDocument)(appguid, DocType.eBooking_Appointment)
 					.Select(x => x.ToList());
 			}
 			else
 			{
 				List<object> mergedList = new List<object>();
 				GetEventsBySourceRequest req = new GetEventsBySourceRequest { SourceId = appguid, SourceType = "appointment" };
-				var AnyEventTypes = StreamedInvoke<GetEventsBySourceRequest, GetEventsBySourceResponse>((int)EbookingOperation.GetEventsBySource, StreamedInvokes.getEventsBySource.ToString(), req);
+				var AnyEventTypes = StreamedInvoke<GetEventsBySourceRequest, GetEventsBySourceResponse>((int)EbookingOperation.GetEventsBySource, StreamedInvokes.GetEventsBySource.ToString(), req);
 				if (AnyEventTypes.events.Count() > 0)
 				{
 					List<EventData> events = new List<EventData>();
@@ -255,7 +255,7 @@ namespace EBooking
 						}
 						else
 						{
-							eventItem.ProtocolType = ProtocolType.Undefined;
+							eventItem.ProtocolType = ProtocolType.None;
 						}
 						events.Add(eventItem);
 					}

@@ -453,21 +453,21 @@ namespace EBooking
         public EMessageInitializationProblems[] SendSmsByAppId(System.Guid[] appsID, System.Guid eventType, int dlgOwnerHandle, bool smsForAbsencesToo, SmsForActionTypeEnum smsTypeAction)
         {
             var smsInAutoMode = false;
-            if(smsTypeAction==SmsForActionTypeEnum.NewApp)
+            if(smsTypeAction==SmsForActionTypeEnum.CreateApp)
                 if (Config != null)
                 {
                     if(Config.SmsInAutoMode.HasValue)
                         smsInAutoMode = Config.SmsInAutoMode.Value;
                 }
 
-            if (smsTypeAction == SmsForActionTypeEnum.ReservationCancel)
+            if (smsTypeAction == SmsForActionTypeEnum.CancelApp)
                 if (Config != null)
                 {
                     if (Config.SmsInAutoModeAfterChDate.HasValue)
                         smsInAutoMode = Config.SmsInAutoModeAfterChDate.Value;
                 }
 
-            if (smsTypeAction == SmsForActionTypeEnum.Storno)
+            if (smsTypeAction == SmsForActionTypeEnum.CancelApp)
                 if (Config != null)
                 {
                     if (Config.SmsInAutoModeAfterStorno.HasValue)

@@ -58,10 +58,10 @@ namespace EBooking
                 List<string> emailaddrs = richApp.Patients.Select(p =>
                 {
                     string contactEmail = string.Empty;
-                    Contact cont = p.Contacts.Where(c => c.Type == ContactType.EMAILHOME).FirstOrDefault();
+                    Contact cont = p.Contacts.Where(c => c.Type == ContactType.PersonalEmail).FirstOrDefault();
                     if (cont == null)
                     {
-                        cont = p.Contacts.Where(c => c.Type == ContactType.EMAILWORK).FirstOrDefault();
+                        cont = p.Contacts.Where(c => c.Type == ContactType.WorkEmail).FirstOrDefault();
                     }
                     if (cont != null)
                     {

@@ -27,9 +27,9 @@ namespace EBooking
             {
                 if (parent.ImplementationFormModelDataManager != null)
                 {
-                    SMSSelectedActivitiesModel = new MultiselectComboActivitiesModel(this, SmsForActionTypeEnum.Reservation);
-                    SMSForChDateSelectedActivitiesModel = new MultiselectComboActivitiesModel(this, SmsForActionTypeEnum.ChDate);
-                    SMSForStornoSelectedActivitiesModel = new MultiselectComboActivitiesModel(this, SmsForActionTypeEnum.Delete);
+                    SMSSelectedActivitiesModel = new MultiselectComboActivitiesModel(this, SmsForActionTypeEnum.CreateApp);
+                    SMSForChDateSelectedActivitiesModel = new MultiselectComboActivitiesModel(this, SmsForActionTypeEnum.ChDateApp);
+                    SMSForStornoSelectedActivitiesModel = new MultiselectComboActivitiesModel(this, SmsForActionTypeEnum.CancelApp);
                     SMSForReminderSelectedCalendarsModel = new MultiSelectCalendarsModel(this, "");
                     sMSForReminderSelectedCalendarsGuidsSubscribtion = SMSForReminderSelectedCalendarsModel.SelectedCalendarGuids.Subscribe(selectedCals =>
                     {

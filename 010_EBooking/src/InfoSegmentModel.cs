@@ -22,7 +22,7 @@ namespace EBooking
         {
             foreach (var avatar in Avatars)
             {
-                if (avatar.Type == cz.valvivex.com.EBooking.AvatarType.Photo)
+                if (avatar.Type == cz.valvivex.com.EBooking.AvatarType.CUSTOM_IMAGE)
                 {
                     avatar.AvatarImage.StreamSource.Dispose();
                 }

@@ -219,7 +219,7 @@ namespace EBooking {
                 // requested only for ThisMonth.
                 dateRefs = workload.GetDateSegmentsToPrint(allcalendars);
                 Boolean printHoliday = false;
-                if (workload.PrintPlanMode == cz.valvivex.com.EBooking.PrintPlanModeEnum.ThisMonth) {
+                if (workload.PrintPlanMode == cz.valvivex.com.EBooking.PrintPlanModeEnum.month) {
                     printHoliday = true;
                 }
                 printData = dataManager.GetPrintData(workload.PrintPlanMode, dateRefs, workload.PatientID, workload.PatientAppointments, printHoliday);

@@ -74,8 +74,8 @@ namespace EBooking
             // Prev.
             if (DisplayRangeEx == DisplayRangeTypeEx.Day)
             {
-                if (navCmd == NavigationCommand.PageDown) navCmd = NavigationCommand.Next;
-                if (navCmd == NavigationCommand.PageUp) navCmd = NavigationCommand.Prev;
+                if (navCmd == NavigationCommand.NextPage) navCmd = NavigationCommand.Next;
+                if (navCmd == NavigationCommand.PreviousPage) navCmd = NavigationCommand.Previous;
             }
 
             var startDate = curRef.Date;
@@ -100,11 +100,11 @@ namespace EBooking
             {
                 startDate = moveDate(startDate, 1);
             }
-            else if (navCmd == NavigationCommand.Prev)
+            else if (navCmd == NavigationCommand.Previous)
             {
                 startDate = moveDate(startDate, -1);
             }
-            else if (navCmd == NavigationCommand.PageDown)
+            else if (navCmd == NavigationCommand.NextPage)
             {
                 // Week and two-week ranges both page by seven days; the two-week layout is set
                 // later through firstDayForRange.
@@ -134,7 +134,7 @@ namespace EBooking
                     startDate = moveMonth(startDate, 1);
                 }
             }
-            else if (navCmd == NavigationCommand.PageUp)
+            else if (navCmd == NavigationCommand.PreviousPage)
             {
                 if (isDisplayRangeTypeExWeek(DisplayRangeEx))
                 {
@@ -193,10 +193,10 @@ namespace EBooking
                 else if (DisplayRangeEx == DisplayRangeTypeEx.TwoWeeks)
                 {
                     if (navCmd == NavigationCommand.Up) firstDayForRange = beginOfWeek(startDate);
-                    if (navCmd == NavigationCommand.Prev) firstDayForRange = beginOfWeek(startDate);
+                    if (navCmd == NavigationCommand.Previous) firstDayForRange = beginOfWeek(startDate);
                     if (navCmd == NavigationCommand.Next) firstDayForRange = beginOfWeek(startDate.AddDays(-1));
-                    if (navCmd == NavigationCommand.PageUp) firstDayForRange = beginOfWeek(e.NavDateSegment.Date.AddDays(-1));
-                    if (navCmd == NavigationCommand.PageDown) firstDayForRange = beginOfWeek(e.NavDateSegment.Date);
+                    if (navCmd == NavigationCommand.PreviousPage) firstDayForRange = beginOfWeek(e.NavDateSegment.Date.AddDays(-1));
+                    if (navCmd == NavigationCommand.NextPage) firstDayForRange = beginOfWeek(e.NavDateSegment.Date);
                 }
                 else if (DisplayRangeEx == DisplayRangeTypeEx.Month)
                 {
@@ -207,7 +207,7 @@ namespace EBooking
             // When Next or Prev arrives while the cursor and NavDateSegment are on different days,
             // the count drops to 0 and an empty segment list is published, but the cursor still
             // moves.
-            if (navCmd == NavigationCommand.Next || navCmd == NavigationCommand.Prev)
+            if (navCmd == NavigationCommand.Next || navCmd == NavigationCommand.Previous)
             {
                 if (curRef.Date.Date != e.NavDateSegment.Date.Date)
                 {

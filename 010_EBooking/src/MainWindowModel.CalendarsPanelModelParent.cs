@@ -25,7 +25,7 @@ namespace EBooking
         {
             // A failed role check ends the request here. The message is shown only when
             // MessageService is set; otherwise the request ends silently.
-            var response = dataManager.IsLoggedUserInRole(EbookingContract.PermissionRole.ClickDocWebUse, null, null, calendarId);
+            var response = dataManager.IsLoggedUserInRole(EbookingContract.PermissionRole.ClickDocWebCalContributor, null, null, calendarId);
             if (!response.Successful)
             {
                 if (MessageService != null) MessageService("Vyžadováno oprávnění", response.ErrorMessage);
@@ -34,7 +34,7 @@ namespace EBooking
 
             // Process.Start with a URL hands it to the shell, which opens it in the default
             // browser.
-            var openLink = dataManager.GetClickDocWebCalUserLink(calendarId, EbookingContract.ClickDoc.ClickDocLinkDestination.ApplicationList);
+            var openLink = dataManager.GetClickDocWebCalUserLink(calendarId, EbookingContract.ClickDoc.ClickDocLinkDestination.SMART_AGENDA);
 
             if (!string.IsNullOrEmpty(openLink))
             {
@@ -64,14 +64,14 @@ namespace EBooking
         /// </summary>
         public void ClickDocWebCalPendingAppsOpenRequested(Guid calendarId)
         {
-            var response = dataManager.IsLoggedUserInRole(EbookingContract.PermissionRole.ClickDocWebUse, null, null, calendarId);
+            var response = dataManager.IsLoggedUserInRole(EbookingContract.PermissionRole.ClickDocWebCalContributor, null, null, calendarId);
             if (!response.Successful)
             {
                 if (MessageService != null) MessageService("Vyžadováno oprávnění", response.ErrorMessage);
                 return;
             }
 
-            var openLink = dataManager.GetClickDocWebCalUserLink(calendarId, EbookingContract.ClickDoc.ClickDocLinkDestination.ApprovalRequestList);
+            var openLink = dataManager.GetClickDocWebCalUserLink(calendarId, EbookingContract.ClickDoc.ClickDocLinkDestination.PENDING_APPOINTMENTS);
 
             if (!string.IsNullOrEmpty(openLink))
             {
@@ -100,7 +100,7 @@ namespace EBooking
                 // Evaluated on every read with Guid.Empty as the calendar, so the check is not
                 // tied to one calendar and each read asks dataManager again. True means the role
                 // check failed.
-                return !dataManager.IsLoggedUserInRole(EbookingContract.PermissionRole.ClickDocApplicationTransfer, null, null, Guid.Empty).Successful;
+                return !dataManager.IsLoggedUserInRole(EbookingContract.PermissionRole.ClickDocAppApprovalContributor, null, null, Guid.Empty).Successful;
             }
         }
     }

@@ -622,7 +622,7 @@ namespace EBooking
         {
             get
             {
-                CalendarsPanelDisplNameTypes value = CalendarsPanelDisplNameTypes.SurnameGivenName;
+                CalendarsPanelDisplNameTypes value = CalendarsPanelDisplNameTypes.FullName;
 
                 if (this.Config != null)
                 {

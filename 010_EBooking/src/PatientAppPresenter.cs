@@ -128,7 +128,7 @@ namespace EBooking
                 }
                 else
                 {
-                    return ((this.presenceState == PresenceState.NOT_PRESENT_BUT_EXCUSED) && this.parent.MarkNotPresentButExcusedPatients);
+                    return ((this.presenceState == PresenceState.NotPresentedButExcused) && this.parent.MarkNotPresentButExcusedPatients);
                 }
             }
         }
@@ -143,7 +143,7 @@ namespace EBooking
                 {
                     // True only when the presence state is not present and not excused, and the
                     // parent's matching marking switch is on.
-                    return ((this.presenceState == PresenceState.NOT_PRESENT_NOT_EXCUSED) && this.parent.MarkNotPresentNotExcusedPatients);
+                    return ((this.presenceState == PresenceState.NotPresentedNotExcused) && this.parent.MarkNotPresentNotExcusedPatients);
                 }
             }
         }

@@ -228,7 +228,7 @@ namespace EBooking
 
         public PermissionResponse IsCurrentUserInRoleCalendarContributor(Guid calendarId)
         {
-            return parent.PatientSummaryDataManager.IsLoggedUserInRole(EbookingContract.PermissionRole.CALENDAR_CONTRIBUTOR, null, null, calendarId);
+            return parent.PatientSummaryDataManager.IsLoggedUserInRole(EbookingContract.PermissionRole.CalendarContributor, null, null, calendarId);
         }
 
         public void ModelReady()

@@ -46,7 +46,7 @@ namespace EBooking
         public PrintDataModel(IPrintDataModelParent parent, PrintDataDef printData, Dispatcher dispatcher)
         {
             _parent = parent;
-            if (printData.Cancelled || ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(printData.StatusWeb) == ApprovalStatus.Approved || ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(printData.StatusWeb) == ApprovalStatus.Declined)
+            if (printData.Cancelled || ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(printData.StatusWeb) == ApprovalStatus.Schvaleno || ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(printData.StatusWeb) == ApprovalStatus.Zamitnuto)
             {
                 this.appProtocolSubscription = this.appProtocolRequest.ObserveOn(dispatcher)
                     .Throttle(TimeSpan.FromMilliseconds(300))
@@ -114,11 +114,11 @@ namespace EBooking
             {
                 switch (printData.ParticipationBySmsReply)
                 {
-                    case ParticipationBySmsReply.Yes:
+                    case ParticipationBySmsReply.Confirmed:
                         ParticipationConfirmed = "Ano"; break;
-                    case ParticipationBySmsReply.No:
+                    case ParticipationBySmsReply.Declined:
                         ParticipationConfirmed = "Ne"; break;
-                    case ParticipationBySmsReply.Uncertain:
+                    case ParticipationBySmsReply.Unrecognized:
                         ParticipationConfirmed = "?"; break;
                     default:
                         ParticipationConfirmed = string.Empty; break;
@@ -137,7 +137,7 @@ namespace EBooking
 
             setToolTip();
 
-            if (printData.Cancelled || ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(printData.StatusWeb) == ApprovalStatus.Approved || ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(printData.StatusWeb) == ApprovalStatus.Declined)
+            if (printData.Cancelled || ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(printData.StatusWeb) == ApprovalStatus.Schvaleno || ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(printData.StatusWeb) == ApprovalStatus.Zamitnuto)
             {
                 appProtocolRequest.OnNext(printData.AppointmentID);
             }
@@ -269,7 +269,7 @@ namespace EBooking
                 {
                     if (parent.TemplateModel != null && parent.TemplateModel.WithoutNotesOfESPatients)
                     {
-                        if (this.AppSource == AppointmentSource.OutlookReservation || AppSource == AppointmentSource.MeetingArrived)
+                        if (this.AppSource == AppointmentSource.MsOutlook || AppSource == AppointmentSource.MeetingArrived)
                         {
                             return "";
                         }
@@ -439,7 +439,7 @@ namespace EBooking
                 this.ToolTipPresence = $"{this.Patient}\n{this.StartDate.ToString("d.M.yyyy")} {this.BeginTime:h\\:mm}, {this.Duration}min.\n{this.Presence}";
             }
 
-            if (ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(this.StatusWeb) == ApprovalStatus.Approved)
+            if (ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(this.StatusWeb) == ApprovalStatus.Schvaleno)
             {
                 string details = "";
                 if (this._events != null)
@@ -447,7 +447,7 @@ namespace EBooking
                     foreach (var eventObj in this._events)
                     {
                         HistoryData historyData = eventObj as HistoryData;
-                        if (historyData != null && historyData.ActionType == ActionType.Change)
+                        if (historyData != null && historyData.ActionType == ActionType.Modify)
                         {
                             if (historyData.ChangeList.Where(x => x.FieldName == "Potvrzení objednávky").Count() > 0)
                             {
@@ -468,7 +468,7 @@ namespace EBooking
                 }
             }
 
-            if (ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(this.StatusWeb) == ApprovalStatus.Declined)
+            if (ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(this.StatusWeb) == ApprovalStatus.Zamitnuto)
             {
                 string details = "";
                 if (this._events != null)
@@ -476,7 +476,7 @@ namespace EBooking
                     foreach (var eventObj in this._events)
                     {
                         HistoryData historyData = eventObj as HistoryData;
-                        if (historyData != null && historyData.ActionType == ActionType.New && historyData.ProtocolType == ProtocolType.Rejected)
+                        if (historyData != null && historyData.ActionType == ActionType.Create && historyData.ProtocolType == ProtocolType.Rejected)
                         {
                             string author = string.Format("{0} (id:{1})", string.IsNullOrEmpty(historyData.Author) ? "-" : historyData.Author, string.IsNullOrEmpty(historyData.AisAuthUserId) ? "-" : historyData.AisAuthUserId);
                             string date = historyData.ProtocolDateTime.ToString("d.M.yyyy HH:mm");
@@ -502,7 +502,7 @@ namespace EBooking
                     foreach (var eventObj in this._events)
                     {
                         HistoryData historyData = eventObj as HistoryData;
-                        if (historyData != null && historyData.ActionType == ActionType.New)
+                        if (historyData != null && historyData.ActionType == ActionType.Create)
                         {
                             string author = string.Format("{0} (id:{1})", string.IsNullOrEmpty(historyData.Author) ? "-" : historyData.Author, string.IsNullOrEmpty(historyData.AisAuthUserId) ? "-" : historyData.AisAuthUserId);
                             string date = historyData.ProtocolDateTime.ToString("d.M.yyyy HH:mm");

@@ -578,7 +578,7 @@ namespace EBooking
             gridControlFactory.AddHandler(Grid.MouseDownEvent, new MouseButtonEventHandler(this.RowGrid_mouseClick));
             gridControlFactory.SetBinding(Grid.BackgroundProperty, new Binding("BackgroundColorRow"));
 
-            if (this.parent.PrintPlanMode == PrintPlanModeEnum.DailySchedulePresence ||
+            if (this.parent.PrintPlanMode == PrintPlanModeEnum.presenceSummary ||
                 this.parent.PrintPlanMode == PrintPlanModeEnum.CynolinBreakSchedule || this.parent.PrintPlanMode == PrintPlanModeEnum.CynolinMonthlyResolution)
             {
                 gridControlFactory.SetBinding(Grid.ToolTipProperty, new Binding("ToolTipPresence") { FallbackValue = "Popis není dostupný." });

@@ -112,7 +112,7 @@ namespace EBooking
                 bool result = false;
                 if (this.SelectedTemplate != null)
                 {
-                    result = (SelectedTemplate.Type == cz.valvivex.com.EBooking.PrintPlanModeEnum.eDayMode);
+                    result = (SelectedTemplate.Type == cz.valvivex.com.EBooking.PrintPlanModeEnum.day);
                 }
                 return result;
             }
@@ -139,7 +139,7 @@ namespace EBooking
                 bool result = false;
                 if (this.SelectedTemplate != null)
                 {
-                    result = (SelectedTemplate.Type == cz.valvivex.com.EBooking.PrintPlanModeEnum.ePatientMode);
+                    result = (SelectedTemplate.Type == cz.valvivex.com.EBooking.PrintPlanModeEnum.patientSummary);
                 }
                 return result;
             }

@@ -52,7 +52,7 @@ namespace EBooking
                     {
                         return new[] { new DateSegmentRef() { CalendarId = Calendar, Date = Date } };
                     }
-                case PrintPlanModeEnum.WEEK:
+                case PrintPlanModeEnum.week:
                     List<DateSegmentRef> wl = new List<DateSegmentRef>();
                     // Converts DayOfWeek (Sunday = 0) to days since Monday: Wednesday 3 gives (3 +
                     // 6) % 7 = 2, so i - 2 starts the week on Monday; Sunday 0 gives 6, stepping
@@ -78,7 +78,7 @@ namespace EBooking
                         }
                     }
                     return wl.ToArray();
-                case PrintPlanModeEnum.MONTH:
+                case PrintPlanModeEnum.month:
                     List<DateSegmentRef> ml = new List<DateSegmentRef>();
                     // d is the first of Date's month and DaysInMonth gives the count, so a 30-day
                     // month yields 30 entries per calendar regardless of Date's day.
@@ -102,7 +102,7 @@ namespace EBooking
                         }
                     }
                     return ml.ToArray();
-                case PrintPlanModeEnum.PATIENT:
+                case PrintPlanModeEnum.patientSummary:
                 case PrintPlanModeEnum.CUSTOM:
                     List<DateSegmentRef> cl = new List<DateSegmentRef>();
                     Guid[] calendars = SelectedCals;

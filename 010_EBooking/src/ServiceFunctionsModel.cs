@@ -219,28 +219,28 @@ namespace EBooking
                 // The phone is taken by priority: mobile, then abroad, home and work. The first
                 // contact with a non-empty value wins, so an empty mobile with a home number set
                 // exports the home number. If none matches, the field is left empty.
-                cz.valvivex.com.EBooking.Contact c = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.PHONEMOBIL);
+                cz.valvivex.com.EBooking.Contact c = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.PersonalMobile);
                 if (c != null && !string.IsNullOrEmpty(c.ContactValue))
                 {
                     sb.Append(c.ContactValue + ";");
                 }
                 else
                 {
-                    c = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.PHONEABROAD);
+                    c = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.PhoneAbroad);
                     if (c != null && !string.IsNullOrEmpty(c.ContactValue))
                     {
                         sb.Append(c.ContactValue + ";");
                     }
                     else
                     {
-                        c = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.PHONEHOME);
+                        c = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.HomePhone);
                         if (c != null && !string.IsNullOrEmpty(c.ContactValue))
                         {
                             sb.Append(c.ContactValue + ";");
                         }
                         else
                         {
-                            c = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.PHONEWORK);
+                            c = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.WorkPhone);
                             if (c != null && !string.IsNullOrEmpty(c.ContactValue))
                             {
                                 sb.Append(c.ContactValue + ";");
@@ -255,14 +255,14 @@ namespace EBooking
                 }
                 // The e-mail follows the same pattern, falling back from EMAIL to EMAILHOME and
                 // then to an empty field.
-                cz.valvivex.com.EBooking.Contact mail = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.EMAIL);
+                cz.valvivex.com.EBooking.Contact mail = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.PersonalEmail);
                 if (mail != null && !string.IsNullOrEmpty(mail.ContactValue))
                 {
                     sb.Append(mail.ContactValue + ";");
                 }
                 else
                 {
-                    mail = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.EMAILHOME);
+                    mail = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.PersonalEmail);
                     if(mail != null && !string.IsNullOrEmpty(mail.ContactValue))
                     {
                         sb.Append(mail.ContactValue + ";");

@@ -17,15 +17,15 @@ namespace EBooking
 
             switch (this.seRequest.SmsTypeAction)
             {
-                case EbookingContract.SmsForActionTypeEnum.ScheduleAppointment:
+                case EbookingContract.SmsForActionTypeEnum.CreateApp:
                     // Get all templates
                     this.AllSmsTemplates = this.parent.AllSmsTemplates.Select(x => ConfigHelper.GetSmsTemplateFromXml(x)).ToArray();
                     break;
-                case EbookingContract.SmsForActionTypeEnum.ChangeDateAppointment:
+                case EbookingContract.SmsForActionTypeEnum.ChDateApp:
                     // Get alternative Templates
                     this.AllSmsTemplates = this.parent.AllSmsForChDateTemplates.Select(x => ConfigHelper.GetSmsTemplateFromXml(x)).ToArray();
                     break;
-                case EbookingContract.SmsForActionTypeEnum.StornoAppointment:
+                case EbookingContract.SmsForActionTypeEnum.CancelApp:
                     // Get alternative Templates
                     this.AllSmsTemplates = this.parent.AllSmsForStornoTemplates.Select(x => ConfigHelper.GetSmsTemplateFromXml(x)).ToArray();
                     break;
@@ -44,13 +44,13 @@ namespace EBooking
 
                 switch (this.seRequest.SmsTypeAction)
                 {
-                    case EbookingContract.SmsForActionTypeEnum.ScheduleAppointment:
+                    case EbookingContract.SmsForActionTypeEnum.CreateApp:
                         ret = ConfigHelper.GetSmsTemplateFromXml(this.parent.DefaultSmsTemplate);
                         break;
-                    case EbookingContract.SmsForActionTypeEnum.ChangeDateAppointment:
+                    case EbookingContract.SmsForActionTypeEnum.ChDateApp:
                         ret = ConfigHelper.GetSmsTemplateFromXml(this.parent.DefaultSmsForChDateTemplate);
                         break;
-                    case EbookingContract.SmsForActionTypeEnum.StornoAppointment:
+                    case EbookingContract.SmsForActionTypeEnum.CancelApp:
                         ret = ConfigHelper.GetSmsTemplateFromXml(this.parent.DefaultSmsForStornoTemplate);
                         break;
                 }
@@ -63,13 +63,13 @@ namespace EBooking
                 XmlDocument OutTribe = ConfigHelper.GetXmlFromSmsTemplate(value);
                 switch (this.seRequest.SmsTypeAction)
                 {
-                    case EbookingContract.SmsForActionTypeEnum.ScheduleAppointment:
+                    case EbookingContract.SmsForActionTypeEnum.CreateApp:
                         this.parent.DefaultSmsTemplate = OutTribe;
                         break;
-                    case EbookingContract.SmsForActionTypeEnum.ChangeDateAppointment:
+                    case EbookingContract.SmsForActionTypeEnum.ChDateApp:
                         this.parent.DefaultSmsForChDateTemplate = OutTribe;
                         break;
-                    case EbookingContract.SmsForActionTypeEnum.StornoAppointment:
+                    case EbookingContract.SmsForActionTypeEnum.CancelApp:
                         this.parent.DefaultSmsForStornoTemplate = OutTribe;
                         break;
                 }

@@ -36,7 +36,7 @@ namespace EBooking
         {
             get
             {
-                return Data.Source == AppointmentSource.EbookingMobile || Data.Source == AppointmentSource.EbookingWeb;
+                return Data.Source == AppointmentSource.Mobile || Data.Source == AppointmentSource.Web;
             }
         }
 

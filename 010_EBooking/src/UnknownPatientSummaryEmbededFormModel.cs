@@ -508,7 +508,7 @@ namespace EBooking
                 dirtyApp.WebSynchronized = false;
                 dirtyApp.Label = string.Format("{0} {1}", UnknownPatientDetailModel.SureName, UnknownPatientDetailModel.ForeName);
 
-                if (origApp.Source == AppointmentSource.ClickDocServer)
+                if (origApp.Source == AppointmentSource.ClickDoc)
                 {
                     dirtyApp.Note = UnknownPatientDetailModel.GetNoteWithFormatedDataByClickDoc();
                 }
@@ -553,7 +553,7 @@ namespace EBooking
                     dirtyApp.Patients = new List<Patient> { SelectedPatient };
                     dirtyApp.Label = SelectedPatient.Name;
 
-                    if (origApp.Source == AppointmentSource.ClickDocServer)
+                    if (origApp.Source == AppointmentSource.ClickDoc)
                     {
                         dirtyApp.Note = UnknownPatientDetailModel.GetNoteWithFormatedDataByClickDoc();
                     }

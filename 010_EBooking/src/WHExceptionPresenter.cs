@@ -37,7 +37,7 @@ namespace EBooking
         {
             get
             {
-                AppointmentFace color = AppointmentFace.Color1;
+                AppointmentFace color = AppointmentFace.Face1;
 
                 if (model != null)
                 {
@@ -230,11 +230,11 @@ namespace EBooking
                     {
                         if (value.Where(s => s.Id == PlanningSource.ALL_ORG_WHEXC_ID).FirstOrDefault() != null)
                         {
-                            Type = WHExceptionType.Organization;
+                            Type = WHExceptionType.ALL_INSTITUTION;
                         }
                         else
                         {
-                            Type = WHExceptionType.Single;
+                            Type = WHExceptionType.ONE_SOURCE;
                         }
                     }
 
@@ -299,7 +299,7 @@ namespace EBooking
         {
             get
             {
-                WHExceptionType result = WHExceptionType.Organization;
+                WHExceptionType result = WHExceptionType.ALL_INSTITUTION;
 
                 if (model != null)
                 {

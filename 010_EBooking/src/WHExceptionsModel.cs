@@ -144,7 +144,7 @@ public List<PlanningSource> GetAllPlanningSources()
 {
 List<PlanningSource> planningSources = datamanager.GetPlanningSources().OrderBy(ps => ps.Name).ToList();
 planningSources.Insert(0, PlanningSource.GetAllOrgPlanningSource());
-planningSources.Insert(0, new PlanningSource(Guid.Empty, "žádný", PlanningSourceType.DISABLED));
+planningSources.Insert(0, new PlanningSource(Guid.Empty, "žádný", PlanningSourceType.NONE));
 return planningSources;
 }
 
@@ -352,7 +352,7 @@ selectedItem = WHExceptions.FirstOrDefault();
 private void NewWHExceptionClick() {
 previouslySelectedItem = selectedItem != null ? selectedItem.Clone() : null;
 IsEditMode = isNewWHexception = true;
-selectedItem = new WHExceptionPresenter(this, new WHExceptionDef() { StartDate = DateTime.Now, EndDate = DateTime.Now, IsAllDay = true, Type = EbookingContract.WHExceptionType.RIDING, StartTime = TimeSpan.FromTicks(0), EndTime = TimeSpan.FromTicks(0), Id = Guid.NewGuid(), Sources = new PlanningSource[] { }, Note = string.Empty, Color = AppointmentFace.FACE1 });
+selectedItem = new WHExceptionPresenter(this, new WHExceptionDef() { StartDate = DateTime.Now, EndDate = DateTime.Now, IsAllDay = true, Type = EbookingContract.WHExceptionType.RIDING, StartTime = TimeSpan.FromTicks(0), EndTime = TimeSpan.FromTicks(0), Id = Guid.NewGuid(), Sources = new PlanningSource[] { }, Note = string.Empty, Color = AppointmentFace.Face1 });
 NotifyView();
 }
 

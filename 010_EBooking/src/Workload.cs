@@ -66,7 +66,7 @@ namespace EBooking
         }
 
         //overime, ze jestli je to pracovni doba (z appointmentu pro dany den)
-        var pracovniDobaAppointments = appointments.Where(app => app.Source == AppointmentSource.PG && app.Date.Date == dateRq.Date).ToArray();
+        var pracovniDobaAppointments = appointments.Where(app => app.Source == AppointmentSource.WhException && app.Date.Date == dateRq.Date).ToArray();
 
         var hasAppointments = pracovniDobaAppointments.Any();
 
@@ -217,7 +217,7 @@ namespace EBooking
       if (isWholeDayHoliday)
       {
         var holiday = appointments.Where(
-          app => app.Source == AppointmentSource.PG && (app.Duration == 1439 || (app.EndTime - app.BeginTime).TotalSeconds == 86399) && app.Date == dateRq.Date)
+          app => app.Source == AppointmentSource.WhException && (app.Duration == 1439 || (app.EndTime - app.BeginTime).TotalSeconds == 86399) && app.Date == dateRq.Date)
             .FirstOrDefault();
         if (null != holiday)
         {
@@ -229,7 +229,7 @@ namespace EBooking
       if (isPartDayHoliday)
       {
         var holiday = appointments.Where(
-          app => app.Source == AppointmentSource.PG && app.Date == dateRq.Date)
+          app => app.Source == AppointmentSource.WhException && app.Date == dateRq.Date)
             .FirstOrDefault();
         if (null != holiday)
         {

@@ -152,7 +152,7 @@ namespace EBooking.Forms
 			bool resourceTypePerson = true;
 			CalendarActiveWrapper selectedCalendar = (CalendarActiveWrapper)dataGrid.SelectedItem;
 			if (selectedCalendar != null) {
-				resourceTypePerson = selectedCalendar.ResourceType == cz.valvivex.com.EBooking.ResourceType.room;
+				resourceTypePerson = selectedCalendar.ResourceType == cz.valvivex.com.EBooking.ResourceType.Room;
 			}
 
 			modify = false;
@@ -283,12 +283,12 @@ namespace EBooking.Forms
 
                 // With rooms unchecked, every non-person calendar is dropped; with persons
                 // unchecked, person calendars are dropped.
-                if (!(bool)this.roomsCb.Value && c.ResourceType != cz.valvivex.com.EBooking.ResourceType.person)
+                if (!(bool)this.roomsCb.Value && c.ResourceType != cz.valvivex.com.EBooking.ResourceType.User)
                 {
                     continue;
                 }
 
-                if (!(bool)this.personsCb.Value && c.ResourceType == cz.valvivex.com.EBooking.ResourceType.person)
+                if (!(bool)this.personsCb.Value && c.ResourceType == cz.valvivex.com.EBooking.ResourceType.User)
                 {
                     continue;
                 }
@@ -353,7 +353,7 @@ namespace EBooking.Forms
                 CalendarActiveWrapper selectedCalendar = (CalendarActiveWrapper)dataGrid.SelectedItem;
                 if (selectedCalendar != null)
                 {
-                    resourceTypePerson = selectedCalendar.ResourceType == cz.valvivex.com.EBooking.ResourceType.room;
+                    resourceTypePerson = selectedCalendar.ResourceType == cz.valvivex.com.EBooking.ResourceType.Room;
                 }
                 this.activeForm(true, resourceTypePerson);
             }
@@ -423,9 +423,9 @@ namespace EBooking.Forms
             // The owner type is shown as one of two fixed labels. save maps the label back,
             // treating "Pracoviště" as room and anything else as person. Owner fields are hidden
             // for rooms.
-            this.ownerTypeLB.Value = cal.ResourceType == cz.valvivex.com.EBooking.ResourceType.room ? "Pracoviště" : "Osoba";
-            aisOwnerTb.Visibility = cal.ResourceType == cz.valvivex.com.EBooking.ResourceType.room ? Visibility.Collapsed : Visibility.Visible;
-            aisOwnerIdTb.Visibility = cal.ResourceType == cz.valvivex.com.EBooking.ResourceType.room ? Visibility.Collapsed : Visibility.Visible;
+            this.ownerTypeLB.Value = cal.ResourceType == cz.valvivex.com.EBooking.ResourceType.Room ? "Pracoviště" : "Osoba";
+            aisOwnerTb.Visibility = cal.ResourceType == cz.valvivex.com.EBooking.ResourceType.Room ? Visibility.Collapsed : Visibility.Visible;
+            aisOwnerIdTb.Visibility = cal.ResourceType == cz.valvivex.com.EBooking.ResourceType.Room ? Visibility.Collapsed : Visibility.Visible;
 
 
             this.isEServicesActiveCb.Value = cal.EServicesActive;
@@ -503,7 +503,7 @@ namespace EBooking.Forms
                 newCalendar.SmsTemplateId = this.smsTemplateModel.SelectedTemplate.Id;
             }
             
-            newCalendar.ResourceType = this.ownerTypeLB.Value.ToString() == "Pracoviště" ? cz.valvivex.com.EBooking.ResourceType.room : cz.valvivex.com.EBooking.ResourceType.person;
+            newCalendar.ResourceType = this.ownerTypeLB.Value.ToString() == "Pracoviště" ? cz.valvivex.com.EBooking.ResourceType.Room : cz.valvivex.com.EBooking.ResourceType.User;
 
             // The active flag is read before any write, so `oldActive` holds the current state.
             // Active is written only after SetCalendar succeeds, and apart from the change record
@@ -634,7 +634,7 @@ namespace EBooking.Forms
             modifyBt.IsEnabled = !mode;
 
             // New stays enabled in browse mode only for users in the calendar management role.
-            bool permission = this.permissionManger.IsLoggedUserInRole(PermissionRole.ManagementOfEResourcesCalendars, null, null, Guid.Empty).Successful;
+            bool permission = this.permissionManger.IsLoggedUserInRole(PermissionRole.DefineCalendarContributor, null, null, Guid.Empty).Successful;
 
             if (!mode) 
             {

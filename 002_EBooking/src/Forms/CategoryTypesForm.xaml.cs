@@ -612,7 +612,7 @@ namespace EBooking.Forms
         {
             // Only the AdminType role is checked, with null arguments and an empty Guid. The
             // Successful flag of the result decides the outcome.
-            if (!permissionManger.IsLoggedUserInRole(PermissionRole.AdminType, null, null, Guid.Empty).Successful)
+            if (!permissionManger.IsLoggedUserInRole(PermissionRole.ActivityAndCategoriesContributor, null, null, Guid.Empty).Successful)
             {
                 name0.IsEnabled = false;
                 name1.IsEnabled = false;

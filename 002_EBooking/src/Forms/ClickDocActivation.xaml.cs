@@ -73,15 +73,15 @@ namespace EBooking.Forms
             {
                 // Production is the fallback when neither radio button is checked, for example
                 // when the stored environment matched neither case on load.
-                ClickDocEnvironment enviroment = ClickDocEnvironment.production;
+                ClickDocEnvironment enviroment = ClickDocEnvironment.PRODUCTION;
 
                 if (envAcceptance.IsChecked == true)
                 {
-                    enviroment = ClickDocEnvironment.test;
+                    enviroment = ClickDocEnvironment.ACCEPTANCE;
                 }
                 if (envProduction.IsChecked == true)
                 {
-                    enviroment = ClickDocEnvironment.production;
+                    enviroment = ClickDocEnvironment.PRODUCTION;
                 }
                 // new Guid throws FormatException on text that is not in GUID form, and a null
                 // Value throws on ToString; either way the catch below skips activation.
@@ -130,10 +130,10 @@ namespace EBooking.Forms
             ClickDocInfo clickDocInfo = dataManager.GetClickDocInfo();
             switch (clickDocInfo.Environment)
             {
-                case ClickDocEnvironment.test:
+                case ClickDocEnvironment.ACCEPTANCE:
                     envAcceptance.IsChecked = true;
                     break;
-                case ClickDocEnvironment.production:
+                case ClickDocEnvironment.PRODUCTION:
                     envProduction.IsChecked = true;
                     break;
             }

@@ -400,7 +400,7 @@ namespace EBooking.Forms
         globalActDef.Color = this.app.Color;
         globalActDef.RecommendedDuration = this.app.Duration;
         globalActDef.Label = this.app.Activity;
-        globalActDef.State = ActivityState.Enabled;
+        globalActDef.State = ActivityState.ENABLED;
         globalActDef.Note = string.Empty;
 
         // The definition is first registered globally and then added to the rule day segment that

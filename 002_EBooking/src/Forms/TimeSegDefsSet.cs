@@ -44,10 +44,10 @@ namespace EBooking.Forms {
         {
             get 
             {
-                if (repetition == RepeatPeriod.rpEvery) return "Týdně";
-                else if (repetition == RepeatPeriod.rpOdd) return "Lichý týden";
-                else if (repetition == RepeatPeriod.rpEven) return "Sudý týden";
-                else if (repetition == RepeatPeriod.rpSingleDay) return "Žádné - pouze tento den";
+                if (repetition == RepeatPeriod.Weekly) return "Týdně";
+                else if (repetition == RepeatPeriod.Odd) return "Lichý týden";
+                else if (repetition == RepeatPeriod.Even) return "Sudý týden";
+                else if (repetition == RepeatPeriod.None) return "Žádné - pouze tento den";
                 return "";
             }
         }

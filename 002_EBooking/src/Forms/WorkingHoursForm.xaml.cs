@@ -149,7 +149,7 @@ namespace EBooking.Forms
 					}
 			};
 
-			if (!permissionManger.IsLoggedUserInRole(EbookingContract.PermissionRole.SaveWorkingHoursDef, null, null, parent.TopSelectedCalendar.Id).Successful)
+			if (!permissionManger.IsLoggedUserInRole(EbookingContract.PermissionRole.WorkingHoursCalendarContributor, null, null, parent.TopSelectedCalendar.Id).Successful)
 				{
 				buttonsPanel.IsEnabled = false;
 				ScrollView.IsEnabled = false;
@@ -251,7 +251,7 @@ namespace EBooking.Forms
 				nSd.Id = Guid.NewGuid();
 				nSd.CalendarId = parent.TopSelectedCalendar.Id;
 				nSd.DayType = getDayTypeFromCtrl();
-				nSd.Type = cz.valvivex.com.EBooking.TimeSegmentType.Regular;
+				nSd.Type = cz.valvivex.com.EBooking.TimeSegmentType.Timed;
 				nSd.StartDate = this.startDate;
 				nSd.Repetition = this.getRepeatPeriodFromCtrl();
 				nSd.BeginTime = new TimeSpan(8, 0, 0);
@@ -272,7 +272,7 @@ namespace EBooking.Forms
 				this.repeatCb.IsEnabled = true;
 				// Repetition goes back to weekly after nSd has already taken the value shown in
 				// the control.
-				this.repetition = cz.valvivex.com.EBooking.RepeatPeriod.AllPeriods;
+				this.repetition = cz.valvivex.com.EBooking.RepeatPeriod.Weekly;
 				this.repeatCb.Value = this.setRepeatPeriodToCtrl(this.repetition);
 				this.startDateTb.Focus();
 				this.updateForm(nSd);
@@ -532,7 +532,7 @@ namespace EBooking.Forms
 				{
 				if (ActiveSeg != null)
 					{
-					ActiveSeg.Type = cz.valvivex.com.EBooking.TimeSegmentType.Regular;
+					ActiveSeg.Type = cz.valvivex.com.EBooking.TimeSegmentType.Timed;
 					}
 				webTypeChB.IsEnabled = true;
 				webTypeChB.Value = false;
@@ -544,7 +544,7 @@ namespace EBooking.Forms
 
 				allDayChB.IsEnabled = false;
 				allDayChB.Value = false;
-				repeatCb.Value = this.setRepeatPeriodToCtrl(cz.valvivex.com.EBooking.RepeatPeriod.AllPeriods);
+				repeatCb.Value = this.setRepeatPeriodToCtrl(cz.valvivex.com.EBooking.RepeatPeriod.Weekly);
 				}
 			repeatCb_LostFocus(repeatCb);
 			}
@@ -886,18 +886,18 @@ namespace EBooking.Forms
 		private cz.valvivex.com.EBooking.RepeatPeriod getRepeatPeriodFromCtrl()
 			{
 			string ctrlValue = (string)repeatCb.Value;
-			cz.valvivex.com.EBooking.RepeatPeriod ret = cz.valvivex.com.EBooking.RepeatPeriod.AllPeriods;
+			cz.valvivex.com.EBooking.RepeatPeriod ret = cz.valvivex.com.EBooking.RepeatPeriod.Weekly;
 			if (ctrlValue == "Týdně")
 				{
-				ret = cz.valvivex.com.EBooking.RepeatPeriod.AllPeriods;
+				ret = cz.valvivex.com.EBooking.RepeatPeriod.Weekly;
 				}
 			if (ctrlValue == "Lichý týden")
 				{
-				ret = cz.valvivex.com.EBooking.RepeatPeriod.OddPeriod;
+				ret = cz.valvivex.com.EBooking.RepeatPeriod.Odd;
 				}
 			if (ctrlValue == "Sudý týden")
 				{
-				ret = cz.valvivex.com.EBooking.RepeatPeriod.EvenPeriod;
+				ret = cz.valvivex.com.EBooking.RepeatPeriod.Even;
 				}
 			if (ctrlValue == "Žádné - pouze tento den")
 				{
@@ -922,9 +922,9 @@ namespace EBooking.Forms
 				}
 			if ((bool)webTypeChB.Value)
 				{
-				return cz.valvivex.com.EBooking.TimeSegmentType.OnlineReservation;
+				return cz.valvivex.com.EBooking.TimeSegmentType.Web;
 				}
-			return cz.valvivex.com.EBooking.TimeSegmentType.Regular;
+			return cz.valvivex.com.EBooking.TimeSegmentType.Timed;
 			}
 
 		/// <summary>
@@ -1018,7 +1018,7 @@ namespace EBooking.Forms
 				this.startDate = new DateTime(date.Year, date.Month, 1);
 				this.startDateTb.Value = this.startDate;
 				this.prevStartDate = this.startDate;
-				this.repetition = cz.valvivex.com.EBooking.RepeatPeriod.AllPeriods;
+				this.repetition = cz.valvivex.com.EBooking.RepeatPeriod.Weekly;
 				this.repeatCb.Value = this.setRepeatPeriodToCtrl(this.repetition);
 				this.setVisualSegments();
 				}
@@ -1250,18 +1250,18 @@ namespace EBooking.Forms
 				}
 
 			string ctrlValue = cxtb.Value.ToString();
-			cz.valvivex.com.EBooking.RepeatPeriod ret = cz.valvivex.com.EBooking.RepeatPeriod.EvenPeriod;
+			cz.valvivex.com.EBooking.RepeatPeriod ret = cz.valvivex.com.EBooking.RepeatPeriod.Even;
 			if ("Sudý týden" == ctrlValue)
 				{
-				ret = cz.valvivex.com.EBooking.RepeatPeriod.EvenPeriod;
+				ret = cz.valvivex.com.EBooking.RepeatPeriod.Even;
 				}
 			if ("Lichý týden" == ctrlValue)
 				{
-				ret = cz.valvivex.com.EBooking.RepeatPeriod.OddPeriod;
+				ret = cz.valvivex.com.EBooking.RepeatPeriod.Odd;
 				}
 			if ("Týdně" == ctrlValue)
 				{
-				ret = cz.valvivex.com.EBooking.RepeatPeriod.AllPeriods;
+				ret = cz.valvivex.com.EBooking.RepeatPeriod.Weekly;
 				}
 			if ("Žádné - pouze tento den" == ctrlValue)
 				{
@@ -1592,7 +1592,7 @@ namespace EBooking.Forms
 				allDayChB.IsEnabled = false;
 				allDayChB.Value = false;
 				}
-			if (seg.SegmentData.Type == cz.valvivex.com.EBooking.TimeSegmentType.OnlineReservation)
+			if (seg.SegmentData.Type == cz.valvivex.com.EBooking.TimeSegmentType.Web)
 				{
 				webTypeChB.IsEnabled = true;
 				webTypeChB.Value = true;
@@ -1603,7 +1603,7 @@ namespace EBooking.Forms
 				allDayChB.IsEnabled = false;
 				allDayChB.Value = false;
 				}
-			if (seg.SegmentData.Type == cz.valvivex.com.EBooking.TimeSegmentType.Regular)
+			if (seg.SegmentData.Type == cz.valvivex.com.EBooking.TimeSegmentType.Timed)
 				{
 				webTypeChB.IsEnabled = true;
 				webTypeChB.Value = false;
@@ -1728,15 +1728,15 @@ namespace EBooking.Forms
 		/// </summary>
 		private string setRepeatPeriodToCtrl(cz.valvivex.com.EBooking.RepeatPeriod per)
 			{
-			if (per == cz.valvivex.com.EBooking.RepeatPeriod.AllPeriods)
+			if (per == cz.valvivex.com.EBooking.RepeatPeriod.Weekly)
 				{
 				return "Týdně";
 				}
-			if (per == cz.valvivex.com.EBooking.RepeatPeriod.OddPeriod)
+			if (per == cz.valvivex.com.EBooking.RepeatPeriod.Odd)
 				{
 				return "Lichý týden";
 				}
-			if (per == cz.valvivex.com.EBooking.RepeatPeriod.EvenPeriod)
+			if (per == cz.valvivex.com.EBooking.RepeatPeriod.Even)
 				{
 				return "Sudý týden";
 				}
@@ -2138,7 +2138,7 @@ namespace EBooking.Forms
 				{
 				if ((blockedTypeChB.Value == null) || (!((bool)blockedTypeChB.Value)))
 					{
-					ActiveSeg.Type = cz.valvivex.com.EBooking.TimeSegmentType.OnlineReservation;
+					ActiveSeg.Type = cz.valvivex.com.EBooking.TimeSegmentType.Web;
 					}
 				freeTypeChB.IsEnabled = false;
 				freeTypeChB.Value = false;

@@ -461,7 +461,7 @@ namespace EBooking.FormsEmbeded
 
             // A new appointment puts focus on the patient field in new-patient mode, otherwise on
             // the activity field.
-            if (model.Command == AppointmentUICommand.Create)
+            if (model.Command == AppointmentUICommand.New)
             {
                 if (this.newPatientCb != null && this.newPatientCb.Value is bool &&
                         (bool)this.newPatientCb.Value && this.newPatientCb.IsVisible)

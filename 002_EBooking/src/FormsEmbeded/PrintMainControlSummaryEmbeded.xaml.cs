@@ -179,11 +179,11 @@ namespace EBooking.FormsEmbeded
                 printWindow.ShowDialog();
                 // ShowDialog has returned by now, so Result holds the user's choice; a single
                 // value can match at most one of the two sends.
-                if (printMainModel.Result == PrintResult.SendEmail)
+                if (printMainModel.Result == PrintResult.Email)
                 {
                     sendEmailLogic(printMainModel);
                 }
-                if (printMainModel.Result == PrintResult.SendSms)
+                if (printMainModel.Result == PrintResult.Sms)
                 {
                     sendSmsLogic(printMainModel);
                 }
@@ -404,7 +404,7 @@ namespace EBooking.FormsEmbeded
                 object result = this._ShowAsEmptyWnd(form, position, default(QuitMode), AnimationMode.Fade, mainModel.AnimationTime);
                 // Only a Send result from the form sends the SMS; closing the form in any other
                 // way sends nothing.
-                if (result != null && result is SmsTemplateSelectAndSendForm.ResultAction && (SmsTemplateSelectAndSendForm.ResultAction) result == SmsTemplateSelectAndSendForm.ResultAction.Send){
+                if (result != null && result is SmsTemplateSelectAndSendForm.ResultAction && (SmsTemplateSelectAndSendForm.ResultAction) result == SmsTemplateSelectAndSendForm.ResultAction.SEND){
                     mainModel.SendSmsByRequest(sendSmsRequest);
                 }
             }

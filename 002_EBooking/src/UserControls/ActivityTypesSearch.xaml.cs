@@ -116,7 +116,7 @@ namespace EBooking.UserControls
 
                     // A free time block is returned as the FreeTimeBlock generated with the same
                     // ID, or null if none matches, instead of as the wrapped Activity.
-                    if(act.ContextType == ActivityContextType.FreeTimeBlock)
+                    if(act.ContextType == ActivityContextType.SELECTED_FREE_TIME_BLOCKS)
                     {
                         var freeTimeBlock = FreeTimeBlock.GenerateFreeTimeBlocks().FirstOrDefault(item => item.ID == act.ID);
                         this._QuitMyWnd(freeTimeBlock);
@@ -230,10 +230,10 @@ namespace EBooking.UserControls
             // Free time blocks are added from the parent only when requested and only if the
             // parent's dictionary has no such group yet; they are added to the dictionary the
             // parent returned.
-            if (this.displayFreeTimeBlocksAsActivities && !activitiesDictionary.ContainsKey(ActivityContextType.FreeTimeBlock))
+            if (this.displayFreeTimeBlocksAsActivities && !activitiesDictionary.ContainsKey(ActivityContextType.SELECTED_FREE_TIME_BLOCKS))
             { 
                 Activity[] actFreeTimeBlock = this.parent.GetUserSelectedFreeTimeBlocksAsActivities();
-                activitiesDictionary.Add(ActivityContextType.FreeTimeBlock, actFreeTimeBlock);
+                activitiesDictionary.Add(ActivityContextType.SELECTED_FREE_TIME_BLOCKS, actFreeTimeBlock);
             }
 
             // Groups are ordered by context type and each group's activities by label, so rows of
@@ -279,7 +279,7 @@ namespace EBooking.UserControls
             {
                 List<ActivityWrapper> onlyWAHActivities = new List<ActivityWrapper>();
                 // Keeps only time-slot rows; this filter is applied after the category filter.
-                onlyWAHActivities = allActivities.Where(aw => aw.ContextType == ActivityContextType.TimeSlot).ToList();
+                onlyWAHActivities = allActivities.Where(aw => aw.ContextType == ActivityContextType.CURRENT_TIME_SEGMENT).ToList();
                 allActivities = onlyWAHActivities;
             }
 

@@ -53,7 +53,7 @@ namespace EBooking.UserControls {
                     switch (historyData.ActionType) {
                         case ActionType.Create:
                             return element.FindResource("SimpleExpandableTemplate") as DataTemplate;
-                        case ActionType.Change:
+                        case ActionType.Modify:
                             // A Change entry with no items in ChangeList has nothing to expand and
                             // gets the simple template; one with 3 changes gets
                             // HistoryExpandableTemplate.

@@ -30,9 +30,9 @@ namespace EBooking.UserControls {
             this.Background = DrawingEx.ToSolidBrush("#FF7092BE");
             if (vh is VisualHeaderGroup) {
                 VisualHeaderGroup gvh = vh as VisualHeaderGroup;
-                if (gvh.DateHeaderContentType == VisualDateHeader.HeaderDateContentType.ByCalendar) {
+                if (gvh.DateHeaderContentType == VisualDateHeader.HeaderDateContentType.CalendarName) {
                     this.InitHeaderGroupedByCalendar(vh);
-                } else if (gvh.DateHeaderContentType == VisualDateHeader.HeaderDateContentType.ByDate) {
+                } else if (gvh.DateHeaderContentType == VisualDateHeader.HeaderDateContentType.Date) {
                     this.InitHeaderGroupedByDate(vh);
                 }
             } else {

@@ -100,17 +100,17 @@ namespace EBooking.WorkingHours
                     DateTime startDate = model.StartDateNormal;
 
                     //urceni type rulu podle radky kterou uzivatel zvolil kolecko
-                    WHRuleType type = WHRuleType.Normal;
+                    WHRuleType type = WHRuleType.NORMAL;
 
                     // pro weeek je to datum rulu , pokud prijde ruke na vice nez jedne dni, tak startDate musi ziskat datum prvniho dne obsahujiciho datum.
                     if (model.IsWeek) {
                         // Week is tested before one-day, so if both flags were set the week option
                         // wins; with neither set the rule stays Normal with StartDateNormal.
-                        type = WHRuleType.Week;
+                        type = WHRuleType.ONE_WEEK;
                         startDate = model.StartDateWeekMonday;
                     }
                     else if (model.IsOneday) {
-                        type = WHRuleType.OneDay;
+                        type = WHRuleType.ONE_DAY;
                         startDate = model.StartDateDay;
                     }
 
@@ -129,13 +129,13 @@ namespace EBooking.WorkingHours
                     }
                     catch (SameRuleLevelExistsException) {
                         //pro type day
-                        if(type == WHRuleType.OneDay) {
+                        if(type == WHRuleType.ONE_DAY) {
                             string msgDuplicateRule = "Nelze zakládat denní výjimku v týdnu, ve kterém již existuje týdenní výjimka.";
                             this.plusButton._ShowAsMessageBox("Chyba", msgDuplicateRule, new[] { CxButton.OK }, CxMessageIcons.Error);
                         }
                         
                         //pro typ eweek
-                        if (type == WHRuleType.Week) {
+                        if (type == WHRuleType.ONE_WEEK) {
                             string msgDuplicateRule = "Nelze zakládat týdenní výjimku na týden, ve kterém již existuje denní výjimka.";
                             this.plusButton._ShowAsMessageBox("Chyba", msgDuplicateRule, new[] { CxButton.OK }, CxMessageIcons.Error);
                         }

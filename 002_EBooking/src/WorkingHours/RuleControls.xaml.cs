@@ -81,9 +81,9 @@ namespace EBooking.WorkingHours
 						string captionStr = "Kopírovat pravidlo bez časového omezení";
 						// The caption starts as the normal-rule text and is replaced for one-week
 						// and one-day rules.
-						if (rule.Type == WHRuleType.OneWeekRule)
+						if (rule.Type == WHRuleType.ONE_WEEK)
 							captionStr = "Kopírovat týdenní výjimku";
-						else if (rule.Type == WHRuleType.OneDayRule)
+						else if (rule.Type == WHRuleType.ONE_DAY)
 							captionStr = "Kopírovat denní výjimku";
 
 						uc._ShowAsMessageBub(captionStr, copyRuleControl,

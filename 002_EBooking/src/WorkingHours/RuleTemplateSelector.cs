@@ -22,16 +22,16 @@ namespace EBooking.WorkingHours
 			{
 				switch (rule.Type)
 				{
-					case WHRuleType.NormalRule:
+					case WHRuleType.NORMAL:
 						tmplKey = "normalruletemplate";
 						break;
-					case WHRuleType.OneWeekRule:
+					case WHRuleType.ONE_WEEK:
 						tmplKey = "oneweekruletemplate";
 						break;
-					case WHRuleType.OneDayRule:
+					case WHRuleType.ONE_DAY:
 						tmplKey = "onedayruletemplate";
 						break;
-					case WHRuleType.UnknownRule:
+					case WHRuleType.EMPTY:
 						tmplKey = "emptyruletemplate";
 						break;
 					default:

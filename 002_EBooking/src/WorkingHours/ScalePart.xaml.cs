@@ -147,15 +147,15 @@ namespace EBooking.WorkingHours
 			{
 				if (response == "addNormal")
 				{
-					_model.CreateNewRule(WHRuleType.NormalRule);
+					_model.CreateNewRule(WHRuleType.NORMAL);
 				}
 				else if (response == "addOneweek")
 				{
-					_model.CreateNewRule(WHRuleType.OneWeekRule);
+					_model.CreateNewRule(WHRuleType.ONE_WEEK);
 				}
 				else if (response == "addOneday")
 				{
-					_model.CreateNewRule(WHRuleType.OneDayRule);
+					_model.CreateNewRule(WHRuleType.ONE_DAY);
 				}
 			}
 		}
@@ -168,15 +168,15 @@ namespace EBooking.WorkingHours
 				// plain double-click creates a normal rule; Ctrl wins when both keys are held.
 				if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
 				{
-					_model.CreateNewRule(WHRuleType.OneDayRule);
+					_model.CreateNewRule(WHRuleType.ONE_DAY);
 				}
 				else if (Keyboard.IsKeyDown(Key.LeftAlt) || Keyboard.IsKeyDown(Key.RightAlt))
 				{
-					_model.CreateNewRule(WHRuleType.OneWeekRule);
+					_model.CreateNewRule(WHRuleType.ONE_WEEK);
 				}
 				else //without key
 				{
-					_model.CreateNewRule(WHRuleType.NormalRule);
+					_model.CreateNewRule(WHRuleType.NORMAL);
 				}
 			}
 		}

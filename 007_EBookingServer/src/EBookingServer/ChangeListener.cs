@@ -71,10 +71,10 @@ namespace EBookingServer
         public virtual object GetDocument(EbookingContract.DocType docType, Guid docId) {
             object result = null;
             switch (docType) {
-                case EbookingContract.DocType.ActivityType:
+                case EbookingContract.DocType.eBooking_ActivityType:
                     result = this.inner.GetActivityType(docId);
                     break;
-                case EbookingContract.DocType.Calendar:
+                case EbookingContract.DocType.eBooking_Calendar:
                     result = this.inner.GetCalendar(docId);
                     break;
             }
@@ -98,7 +98,7 @@ namespace EBookingServer
         public override object GetDocument(EbookingContract.DocType docType, Guid docId) {
             object result = null;
             switch(docType) {
-                case EbookingContract.DocType.Appointment:
+                case EbookingContract.DocType.eBooking_Appointment:
                     result = this.inner.GetAppointmentById(docId);
                     break;
                 default:

@@ -31,7 +31,7 @@ namespace EBookingServer
 			this.actionType = actionType;
 			this.atom = atom;
 
-			if ((actionType == ActionType.Modify) || (actionType == ActionType.Delete) || (actionType == ActionType.Copy))
+			if ((actionType == ActionType.Modify) || (actionType == ActionType.Remove) || (actionType == ActionType.Copy))
 			{
 				originalObject = atom.GetDocument(this.docType, this.docId);
 			}
@@ -44,14 +44,14 @@ namespace EBookingServer
 			var changeRecord = string.Empty;
 
 			// nacist novy objekt jen pri vkladani/modifikaci
-			if ((actionType == ActionType.Insert) || (actionType == ActionType.Modify))
+			if ((actionType == ActionType.Create) || (actionType == ActionType.Modify))
 			{
 				newObject = atom.GetDocument(docType, docId);
 			}
 
 			switch (docType)
 			{
-				case DocType.TimeSegment:
+				case DocType.eBooking_TimeSegmentDef:
 					var origTimeSegment = originalObject as TimeSegmentDef;
 					var timeSegment = newObject as TimeSegmentDef;
 					if ((timeSegment != null) && (origTimeSegment != null))
@@ -60,7 +60,7 @@ namespace EBookingServer
 					}
 					break;
 
-				case DocType.Calendar:
+				case DocType.eBooking_Calendar:
 					var origCalendar = originalObject as Calendar;
 					var calendar = newObject as Calendar;
 					if ((calendar != null) && (origCalendar != null))
@@ -69,7 +69,7 @@ namespace EBookingServer
 					}
 					break;
 
-				case DocType.ActivityType:
+				case DocType.eBooking_ActivityType:
 					var origActivityType = originalObject as ActivityType;
 					var activityType = newObject as ActivityType;
 					if ((activityType != null) && (origActivityType != null))
@@ -78,7 +78,7 @@ namespace EBookingServer
 					}
 					break;
 
-				case DocType.Appointment:
+				case DocType.eBooking_Appointment:
 					var origApp = originalObject as Appointment;
 					var app = newObject as Appointment;
 					if ((app != null) && (origApp != null))
@@ -108,7 +108,7 @@ namespace EBookingServer
 				oldAppointment = origApp,
 				ActionType = actionType,
 			};
-			if ((actionType != ActionType.Insert) && (appLog.oldAppointment != null))
+			if ((actionType != ActionType.Create) && (appLog.oldAppointment != null))
 			{
 				int? oldUserId;
 				DateTime? oldTimestamp;

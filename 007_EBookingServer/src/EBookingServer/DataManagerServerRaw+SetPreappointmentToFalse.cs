@@ -17,8 +17,8 @@ namespace EBookingServer
         {
             Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+SetPreappointmentToFalse|{1}|{2}|{3}", this.ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId), this.dbid, appointmentUid));
             var changeLog = new ChangeLog(
-                EbookingContract.ActionType.Update,
-                DocType.Appointment,
+                EbookingContract.ActionType.Modify,
+                DocType.eBooking_Appointment,
                 appointmentUid,
                 new DataManagerChangeLogAppointmentAdaptor(this.loginInfo, this, this.DelayedG2ChangeNotifier)
             );

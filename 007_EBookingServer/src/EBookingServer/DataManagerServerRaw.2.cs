@@ -510,7 +510,7 @@ namespace EBookingServer
 
             if (clickDocCalendars != null && clickDocCalendars.Length > 0 && con.Database.Schema.ExistsTable("holidays_clickdoc"))
             {
-                Dictionary<string, cz.valvivex.com.EBooking.PlanningSource> allCalendars = clickDocCalendars.Select(calId => new cz.valvivex.com.EBooking.PlanningSource(calId, "-", cz.valvivex.com.EBooking.PlanningSourceType.Calendar)).ToArray().ToDictionary(source => source.Id.ToString());
+                Dictionary<string, cz.valvivex.com.EBooking.PlanningSource> allCalendars = clickDocCalendars.Select(calId => new cz.valvivex.com.EBooking.PlanningSource(calId, "-", cz.valvivex.com.EBooking.PlanningSourceType.CALENDAR)).ToArray().ToDictionary(source => source.Id.ToString());
 
                 cz.valvivex.com.EBooking.WHExceptionDef[] whExceptions = GetWHExceptions(Guid.Empty, allCalendars);
 

@@ -80,7 +80,7 @@ namespace EBookingServer
 
         public void SetActivityType(ActivityType act, ActivityType origAct)
         {
-            var chLog = new ChangeLog((origAct == null) ? ActionType.Add : ActionType.Update, DocType.ActivityType, act.Id, new DataManagerChangeLogAdaptor(loginInfo, this));
+            var chLog = new ChangeLog((origAct == null) ? ActionType.Create : ActionType.Modify, DocType.eBooking_ActivityType, act.Id, new DataManagerChangeLogAdaptor(loginInfo, this));
             var descr = ActivityType.GetTableDescription();
             var rec = act.CreateDbRecord();
             con.Set("activity_types", descr, rec);
@@ -128,7 +128,7 @@ namespace EBookingServer
             origApp = GetAppointmentById(app.Id);
 
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|origApp|{DateTime.Now:o}|R{Thread.CurrentThread.ManagedThreadId}|{origApp}");
-            var chLog = new ChangeLog((origApp == null || origApp.Id == Guid.Empty) ? ActionType.Add : ActionType.Update, DocType.Appointment, app.Id, new DataManagerChangeLogAppointmentAdaptor(loginInfo,this,DelayedG2ChangeNotifier));
+            var chLog = new ChangeLog((origApp == null || origApp.Id == Guid.Empty) ? ActionType.Create : ActionType.Modify, DocType.eBooking_Appointment, app.Id, new DataManagerChangeLogAppointmentAdaptor(loginInfo,this,DelayedG2ChangeNotifier));
             var descr = Appointment.GetTableDescription();
             var rec = app.CreateDbRecord(origApp != null && origApp.Canceled && app.Canceled);
             con.Set("appointments", descr, rec); // Insert for new, update for exiting one
@@ -167,7 +167,7 @@ namespace EBookingServer
 
             // Write presence state
             // Only when new appointment is made with precence state current or some other than none or when origApp.PresenceState != app.PresenceState
-            if (((origApp == null) && (app.PresenceState != PresenceState.none)) || ((origApp != null) && (origApp.PresenceState != app.PresenceState)))
+            if (((origApp == null) && (app.PresenceState != PresenceState.Unknown)) || ((origApp != null) && (origApp.PresenceState != app.PresenceState)))
             {
                 descr = PresenceConstants.GetTableDescription();
                 rec = new object[descr.Length];
@@ -203,7 +203,7 @@ namespace EBookingServer
             }
 
             // Write appointment and request
-            if (app.Source == AppointmentSource.Eservices && app.EsAppointmentRequest != null)
+            if (app.Source == AppointmentSource.Web && app.EsAppointmentRequest != null)
             {
                 var rq = new AppointmentRequest(app.EsAppointmentRequest);
                 var rec2 = new object[] { app.Id, rq.AppointmentUid, app.EsAppointmentRequest.OuterXml };
@@ -217,7 +217,7 @@ namespace EBookingServer
 
             if (con.Database.Schema.ExistsTable("appointment_clickdoc"))
             {
-                if ((app.Source == AppointmentSource.Eservices || app.Source == AppointmentSource.ClickDoc) && app.ClickDocAppointmentRequest != null)
+                if ((app.Source == AppointmentSource.Web || app.Source == AppointmentSource.ClickDoc) && app.ClickDocAppointmentRequest != null)
                 {
                     var rq = new ClickDocAppointmentRequest(app.ClickDocAppointmentRequest);
                     var rec2 = new object[] { app.Id, rq.AppointmentIdClickDoc, !string.IsNullOrEmpty(rq.AppointmentIdAis), app.ClickDocAppointmentRequest.OuterXml };
@@ -249,7 +249,7 @@ namespace EBookingServer
 
         public void SetCalendar(Calendar calen, Calendar origCalen, Guid aisDbId, int aisUserId, string compName)
         {
-            var chLog = new ChangeLog((origCalen == null) ? ActionType.Add : ActionType.Update, DocType.Calendar, calen.Id, new DataManagerChangeLogAdaptor(loginInfo, this));
+            var chLog = new ChangeLog((origCalen == null) ? ActionType.Create : ActionType.Modify, DocType.eBooking_Calendar, calen.Id, new DataManagerChangeLogAdaptor(loginInfo, this));
             var descr = Calendar.GetTableDescription();
             var rec = calen.CreateDbRecord();
             con.Set("calendars", descr, rec);
@@ -262,7 +262,7 @@ namespace EBookingServer
             
             if (con.Database.Schema.ExistsTable("calendarsgroups"))
             {
-                var chLog = new ChangeLog((origCalendarsGroup == null) ? ActionType.Add : ActionType.Update, DocType.CalendarsGroup, calendarsGroup.Id, new DataManagerChangeLogAdaptor(loginInfo, this));
+                var chLog = new ChangeLog((origCalendarsGroup == null) ? ActionType.Create : ActionType.Modify, DocType.eBooking_CalendarsGroup, calendarsGroup.Id, new DataManagerChangeLogAdaptor(loginInfo, this));
                 var descr = CalendarsGroup.GetTableDescription();
                 var rec = calendarsGroup.CreateDbRecord();
                 con.Set("calendarsgroups", descr, rec);
@@ -302,11 +302,11 @@ namespace EBookingServer
                 rec = item.CreateDbRecord();
                 con.Set("categories", descr, rec);
 
-                var actionType = (changeDesr == "") ? ActionType.Add : ActionType.Update;
+                var actionType = (changeDesr == "") ? ActionType.Create : ActionType.Modify;
                 var tempId = Guid.Empty.ToString();
                 tempId = tempId.Substring(0, tempId.Length - item.Id.ToString().Length) + item.Id.ToString();
                 var newGuid = Guid.Parse(tempId);
-                SetDocumentLog(newGuid, DocType.Category, actionType, changeDesr, loginInfo);
+                SetDocumentLog(newGuid, DocType.eBooking_Category, actionType, changeDesr, loginInfo);
             }
 
             cache.RevokeCategories(aisDbId);

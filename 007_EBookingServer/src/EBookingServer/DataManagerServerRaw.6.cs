@@ -102,7 +102,7 @@ namespace EBookingServer {
                 string[] parameters = new string[] { "@state" };
                 string tableColumns = string.Join(", ", GlobalActivityDef.GetTableDescription()) + ", es_activity_id";
 
-                var ga_results = con.Query("SELECT " + tableColumns + " FROM " + tableName + " WHERE " + whereClause, parameters, new object[] { ActivityState.Deleted });
+                var ga_results = con.Query("SELECT " + tableColumns + " FROM " + tableName + " WHERE " + whereClause, parameters, new object[] { ActivityState.CANCELED });
                 for (int i = 0; i < ga_results.GetLength(0); i++) {
                     var ga = new GlobalActivityDef();
                     ga.ID = (Guid)ga_results[i, 0];
@@ -134,7 +134,7 @@ namespace EBookingServer {
                 string[] parameters = new string[] { "@esactid:Guid", "@state" };
                 string[] tableColumns = GlobalActivityDef.GetTableDescription();
 
-                var ga_results = con.Query("SELECT " + string.Join(", ", tableColumns) + " FROM " + tableName + " WHERE " + whereClause, parameters, new object[] { esActivity.ID, ActivityState.Deleted });
+                var ga_results = con.Query("SELECT " + string.Join(", ", tableColumns) + " FROM " + tableName + " WHERE " + whereClause, parameters, new object[] { esActivity.ID, ActivityState.CANCELED });
                 for (int i = 0; i < ga_results.GetLength(0); i++) {
                     var ga = new GlobalActivityDef();
                     ga.ID = (Guid)ga_results[i, 0];
@@ -254,7 +254,7 @@ namespace EBookingServer {
                 columns = UserActivityDef.GetTableDescription();
                 string whereClause = "user_id = @userid AND state != @state";
                 string[] parameters = new string[] { "@userid", "@state" };
-                var ua_results = con.Query("SELECT " + string.Join(", ", columns) + " FROM " + tableName + " WHERE " + whereClause, parameters, new object[] { userid, ActivityState.Deleted});
+                var ua_results = con.Query("SELECT " + string.Join(", ", columns) + " FROM " + tableName + " WHERE " + whereClause, parameters, new object[] { userid, ActivityState.CANCELED});
                 for (int i = 0; i < ua_results.GetLength(0); i++) {
                     var ua = new UserActivityDef();
                     ua.ID = (Guid)ua_results[i, 0];

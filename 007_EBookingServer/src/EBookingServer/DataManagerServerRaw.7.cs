@@ -37,7 +37,7 @@ namespace EBookingServer
                     // get whexceptions
                     sql = "SELECT " + whExcColDesc + " FROM wh_exceptions WHERE exception_type = @typeAll";
                     param = new string[] { "@typeAll" };
-                    vals = new object[] { WHExceptionType.all };
+                    vals = new object[] { WHExceptionType.ALL_INSTITUTION };
                 }
                 else
                 {
@@ -48,7 +48,7 @@ namespace EBookingServer
                         + "LEFT OUTER JOIN wh_exceptions_sources ON wh_exceptions.exception_id = wh_exceptions_sources.exception_id "
                         + " WHERE (wh_exceptions_sources.source_id = @sourceIDfilter OR wh_exceptions.exception_type = @typeAll)";
                     param = new string[] { "@sourceIDfilter", "@typeAll" };
-                    vals = new object[] { sourceIDfilter, WHExceptionType.all };
+                    vals = new object[] { sourceIDfilter, WHExceptionType.ALL_INSTITUTION };
                 }
                 object[,] result = con.Query(sql, param, vals);
                 for (int i = 0; i < result.GetLength(0); i++)
@@ -56,7 +56,7 @@ namespace EBookingServer
                     var csj = ParseWHException(result, i);
                     Queue<PlanningSource> newPSources = new Queue<PlanningSource>();
                     
-                    if (csj.Type != WHExceptionType.all)
+                    if (csj.Type != WHExceptionType.ALL_INSTITUTION)
                     {
 
                         #region připojím zdroje z dictionary k whexceptions
@@ -199,10 +199,10 @@ namespace EBookingServer
             foreach (var var in allWorkingHoursForDate)
             {
                 if (var.StartDate > lowestDateForTimeSegemnt && var.StartDate <= currentDS
-                  && ((var.Repetition != RepeatPeriod.Once) ||
+                  && ((var.Repetition != RepeatPeriod.None) ||
                       (var.StartDate == currentDS)))
                 {
-                    if (var.Repetition == RepeatPeriod.Once && var.StartDate == currentDS)
+                    if (var.Repetition == RepeatPeriod.None && var.StartDate == currentDS)
                         timeSegsTemp.Enqueue(new TimeSegment(ds, var, var.Id));
                 }
             }
@@ -226,10 +226,10 @@ namespace EBookingServer
                     break; // nebudeme hledat nic když jsme v lichem tydnu
 
                 if (tsegdef.StartDate > lowestDateForTimeSegemnt && tsegdef.StartDate <= currentDS
-                  && ((tsegdef.Repetition != RepeatPeriod.Once) ||
+                  && ((tsegdef.Repetition != RepeatPeriod.None) ||
                       (tsegdef.StartDate == currentDS)))
                 {
-                    if (tsegdef.Repetition == RepeatPeriod.WEven)
+                    if (tsegdef.Repetition == RepeatPeriod.Even)
                         // pokud jsme se nikdy nepokusili dostat neco co muze byt lichy predtim ( objeveni nove rady)
                         if ((lastWeekUsedDate == new DateTime(1, 1, 1, 0, 0, 0)) || (lastWeekUsedDate == tsegdef.StartDate))
                         {
@@ -257,10 +257,10 @@ namespace EBookingServer
                     break; // nebudeme hledat nic když jsme v sudym tydnu
 
                 if (tsegdef.StartDate > lowestDateForTimeSegemnt && tsegdef.StartDate <= currentDS
-                  && ((tsegdef.Repetition != RepeatPeriod.Once) ||
+                  && ((tsegdef.Repetition != RepeatPeriod.None) ||
                       (tsegdef.StartDate == currentDS)))
                 {
-                    if (tsegdef.Repetition == RepeatPeriod.WOdd)
+                    if (tsegdef.Repetition == RepeatPeriod.Odd)
                         // pokud jsme se nikdy nepokusili dostat neco co muze byt lichy predtim ( objeveni nove rady)
                         if ((lastWeekUsedDate == new DateTime(1, 1, 1, 0, 0, 0)) || (lastWeekUsedDate == tsegdef.StartDate))
                         {
@@ -288,7 +288,7 @@ namespace EBookingServer
             foreach (var tsegdef in allWorkingHoursForDate)
             {
                 if (tsegdef.StartDate > lowestDateForTimeSegemnt && tsegdef.StartDate <= currentDS
-                  && ((tsegdef.Repetition != RepeatPeriod.Once) ||
+                  && ((tsegdef.Repetition != RepeatPeriod.None) ||
                       (tsegdef.StartDate == currentDS)))
                 {
                     if (tsegdef.Repetition == RepeatPeriod.Day)
@@ -524,7 +524,7 @@ namespace EBookingServer
                 con.Query(sqlDelSource, new string[] { "@exid:Guid" }, new object[] { whexception.Id });
 
                 // insert PlanningSources
-                if (whexception.Type != WHExceptionType.all)
+                if (whexception.Type != WHExceptionType.ALL_INSTITUTION)
                 {
                     foreach (var planSource in whexception.Sources)
                     {
@@ -590,7 +590,7 @@ namespace EBookingServer
                         {
                             // vysledek je ruzny, update
 
-                            ChangeLog change = new ChangeLog(ActionType.Modified, DocType.CalendarLog, tsd.Id, new DataManagerChangeLogAdaptor(loginInfo, this));
+                            ChangeLog change = new ChangeLog(ActionType.Modify, DocType.eBooking_TimeSegmentDef, tsd.Id, new DataManagerChangeLogAdaptor(loginInfo, this));
                             object[] values = tsd.CreateDbRecord();
 
                             con.Update("working_hours", tabledescription, values);
@@ -603,7 +603,7 @@ namespace EBookingServer
                 if (!contained)
                 {
                     // je to nova, neni v tabulce
-                    ChangeLog change = new ChangeLog(ActionType.Modified, DocType.CalendarLog, tsd.Id, new DataManagerChangeLogAdaptor(loginInfo, this));
+                    ChangeLog change = new ChangeLog(ActionType.Modify, DocType.eBooking_TimeSegmentDef, tsd.Id, new DataManagerChangeLogAdaptor(loginInfo, this));
                     object[] values = tsd.CreateDbRecord();
 
                     con.Set("working_hours", tabledescription, values);
@@ -628,7 +628,7 @@ namespace EBookingServer
                 if (!contained)
                 {
                     // je v tabulce, odstran
-                    ChangeLog change = new ChangeLog(ActionType.Modified, DocType.CalendarLog, otsd.Id, new DataManagerChangeLogAdaptor(loginInfo, this));
+                    ChangeLog change = new ChangeLog(ActionType.Modify, DocType.eBooking_TimeSegmentDef, otsd.Id, new DataManagerChangeLogAdaptor(loginInfo, this));
                     val[0] = otsd.Id;
 
                     con.Update("working_hours", tabledes, val);

@@ -211,7 +211,7 @@ namespace EBookingServer
         private void RevokeWHByWHException(WHExceptionDef wHExceptionDef, PlanningSource[] sources)
         {
             var uniqueAffectedSources = new List<Guid>();
-            if (wHExceptionDef.Type == WHExceptionType.Global)
+            if (wHExceptionDef.Type == WHExceptionType.ALL_INSTITUTION)
             {
                 uniqueAffectedSources.AddRange(sources.Select(item => item.Id).ToArray());
             }
@@ -230,7 +230,7 @@ namespace EBookingServer
 
         private void RevokeWHExceptions(WHExceptionDef whexception, PlanningSource[] sources)
         {
-            if (whexception.Type == WHExceptionType.Global)
+            if (whexception.Type == WHExceptionType.ALL_INSTITUTION)
             {
                 cache.RevokeAllWHExceptions();
                 return;

@@ -98,7 +98,7 @@ namespace EBookingServer
 
         public void CancelActivityType(Guid actId)
         {
-            var chl = new ChangeLog(ActionType.Cancel, DocType.ActivityType, actId, new DataManagerChangeLogAdaptor(loginInfo, this));
+            var chl = new ChangeLog(ActionType.Cancel, DocType.eBooking_ActivityType, actId, new DataManagerChangeLogAdaptor(loginInfo, this));
 
             string[] cols = new string[] { "id", "canceled" };
             object[] vals = new object[] { actId, true };
@@ -115,7 +115,7 @@ namespace EBookingServer
         {
             Trace.WriteLineIf(ssIntf.Enabled, String.Format("[{0}]|+CancelAppointment|{1}|{2}|{3}|{4}", ssIntf.DisplayName, String.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId), dbid, AppointmentId, loginInfo));
 
-            var chl = new ChangeLog(ActionType.Cancel, DocType.Appointment, AppointmentId, new DataManagerChangeLogAppointmentAdaptor(this.loginInfo, this ,this.DelayedG2ChangeNotifier));
+            var chl = new ChangeLog(ActionType.Cancel, DocType.eBooking_Appointment, AppointmentId, new DataManagerChangeLogAppointmentAdaptor(this.loginInfo, this ,this.DelayedG2ChangeNotifier));
 
             var cols = new string[] { "id", "canceled", "web_synchronized" };
             var vals = new Object[] { AppointmentId, true, false };

@@ -1071,7 +1071,7 @@ namespace EBookingServer
             Guid toDoId = Guid.Empty;
             if (Guid.TryParse(toDoTask.Id, out toDoId))
             {
-                this.SetDocumentLog(toDoId, DocType.TODO, string.IsNullOrEmpty(crtChangeRec) ? ActionType.Create : ActionType.Update, crtChangeRec, loginInfo);
+                this.SetDocumentLog(toDoId, DocType.eBooking_ToDoTask, string.IsNullOrEmpty(crtChangeRec) ? ActionType.Create : ActionType.Modify, crtChangeRec, loginInfo);
             }
         }
 

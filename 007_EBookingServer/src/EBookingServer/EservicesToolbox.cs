@@ -21,19 +21,19 @@ namespace EBookingServer
 					var email = ExtractElement(esApp, "emailaddress");
 					if (!string.IsNullOrWhiteSpace(email))
 					{
-						yield return new Contact { Type = ContactType.Email, ContactValue = email };
+						yield return new Contact { Type = ContactType.PersonalEmail, ContactValue = email };
 					}
 
 					var mobile = ExtractElement(esApp, "mobilenumber");
 					if (!string.IsNullOrWhiteSpace(mobile))
 					{
-						yield return new Contact { Type = ContactType.Mobile, ContactValue = mobile };
+						yield return new Contact { Type = ContactType.PersonalMobile, ContactValue = mobile };
 					}
 
 					var phone = ExtractElement(esApp, "phonenumber");
 					if (!string.IsNullOrWhiteSpace(phone))
 					{
-						yield return new Contact { Type = ContactType.Phone, ContactValue = phone };
+						yield return new Contact { Type = ContactType.HomePhone, ContactValue = phone };
 					}
 				}
 			}

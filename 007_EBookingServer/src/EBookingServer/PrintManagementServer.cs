@@ -184,7 +184,7 @@ namespace EBookingServer
 
             Appointment[] printAppointments;
 
-            if (printPlanModeEnum == PrintPlanModeEnum.PatientSummary)
+            if (printPlanModeEnum == PrintPlanModeEnum.patientSummary)
             {
                 UpdateAppointmentWithContact(appointments);
                 printAppointments = appointments;
@@ -218,7 +218,7 @@ namespace EBookingServer
         public PrintDataDef[] GetPrintDataForPatientSummary(DateTime startDate, DateTime endDate, string patientid, bool? includeDeletedApps)
         {
             Appointment[] printAppointments = getAppsForPatientSummaryEmbededCore(patientid, includeDeletedApps, startDate, endDate);
-            var printData = getPrintDataCore(PrintPlanModeEnum.PatientSummaryEmbeded, null, printAppointments);
+            var printData = getPrintDataCore(PrintPlanModeEnum.patientSummaryEmbeded, null, printAppointments);
             return printData.ToArray();
         }
 
@@ -258,7 +258,7 @@ namespace EBookingServer
 
             var config = new ConfigWrapper(_dataManagerServer.GetConfig(aisUserId.ToString(System.Globalization.CultureInfo.InvariantCulture), compName), aisUserId.ToString(System.Globalization.CultureInfo.InvariantCulture), compName);
 
-            if (config.PrintWorkingHoursWithNoApp.HasValue && config.PrintWorkingHoursWithNoApp.Value && printFormMode != PrintPlanModeEnum.PatientSummary)
+            if (config.PrintWorkingHoursWithNoApp.HasValue && config.PrintWorkingHoursWithNoApp.Value && printFormMode != PrintPlanModeEnum.patientSummary)
             {
                 //doplni prazdne bunky v case tisku
                 appointmentsArray = AddFreeApps(dateRef, appointmentsArray).ToArray();
@@ -282,19 +282,19 @@ namespace EBookingServer
             string xslFilename;
             switch (printFormMode)
             {
-                case PrintPlanModeEnum.DailyPlan:
+                case PrintPlanModeEnum.day:
                     xslFilename = "dailyPlanPrint.xsl";
                     break;
-                case PrintPlanModeEnum.DailyPlanWithAllCalendars:
+                case PrintPlanModeEnum.dayWithAllCalendars:
                     xslFilename = "dailyWithAllCalendarsPlanPrint.xsl";
                     break;
-                case PrintPlanModeEnum.WeeklyPlan:
+                case PrintPlanModeEnum.week:
                     xslFilename = "weeklyPlanPrint.xsl";
                     break;
-                case PrintPlanModeEnum.MonthlyPlan:
+                case PrintPlanModeEnum.month:
                     xslFilename = "monthlyPlanPrint.xsl";
                     break;
-                case PrintPlanModeEnum.PatientSummary:
+                case PrintPlanModeEnum.patientSummary:
                     xslFilename = "patientSummaryPrint.xsl";
                     break;
                 default:
@@ -652,7 +652,7 @@ namespace EBookingServer
 
             Calendar[] calendars = _dataManagerServer.GetCalendars();
             TimeSegment[] workingHours = null;
-            if (printPlanModeEnum != PrintPlanModeEnum.PatientSummary && printPlanModeEnum != PrintPlanModeEnum.PatientSummaryEmbeded)
+            if (printPlanModeEnum != PrintPlanModeEnum.patientSummary && printPlanModeEnum != PrintPlanModeEnum.patientSummaryEmbeded)
             {
                 workingHours = _dataManagerServer.GetWorkingHours(dateRefs);
             }
@@ -745,15 +745,15 @@ namespace EBookingServer
                     }
                     printData.Add(ap);
 
-                    if (printPlanModeEnum == PrintPlanModeEnum.PatientSummaryExtended || printPlanModeEnum == PrintPlanModeEnum.PatientSummaryEmbeded)
+                    if (printPlanModeEnum == PrintPlanModeEnum.PatientSummaryExtended || printPlanModeEnum == PrintPlanModeEnum.patientSummaryEmbeded)
                     {
-                        ap.MarkPoorPresenceNotPresentedNotExcused = app.PresenceState == PresenceState.NotPresentNotExcused;
-                        ap.MarkPoorPresenceNotPresentedButExcused = app.PresenceState == PresenceState.NotPresentButExcused;
+                        ap.MarkPoorPresenceNotPresentedNotExcused = app.PresenceState == PresenceState.NotPresentedNotExcused;
+                        ap.MarkPoorPresenceNotPresentedButExcused = app.PresenceState == PresenceState.NotPresentedButExcused;
                     }
                 }
             }
 
-            if (printPlanModeEnum != PrintPlanModeEnum.PatientSummary && printPlanModeEnum != PrintPlanModeEnum.PatientSummaryExtended && printPlanModeEnum != PrintPlanModeEnum.PatientSummaryEmbeded)
+            if (printPlanModeEnum != PrintPlanModeEnum.patientSummary && printPlanModeEnum != PrintPlanModeEnum.PatientSummaryExtended && printPlanModeEnum != PrintPlanModeEnum.patientSummaryEmbeded)
             {
                 bool markNotPresentNotExcusedPatients = config.MarkNotPresentNotExcusedPatients.HasValue && config.MarkNotPresentNotExcusedPatients.Value;
                 bool markNotPresentButExcusedPatients = config.MarkNotPresentButExcusedPatients.HasValue && config.MarkNotPresentButExcusedPatients.Value;
@@ -774,7 +774,7 @@ namespace EBookingServer
             }
 
             //fake volne aplikace
-            if (printPlanModeEnum != PrintPlanModeEnum.PatientSummary && printPlanModeEnum != PrintPlanModeEnum.PatientSummaryExtended && printPlanModeEnum != PrintPlanModeEnum.PatientSummaryEmbeded)
+            if (printPlanModeEnum != PrintPlanModeEnum.patientSummary && printPlanModeEnum != PrintPlanModeEnum.PatientSummaryExtended && printPlanModeEnum != PrintPlanModeEnum.patientSummaryEmbeded)
             {
                 foreach (TimeSegment wSegment in workingHours)
                 {
@@ -820,7 +820,7 @@ namespace EBookingServer
                                     PrintDataDef ap = new PrintDataDef(
                                         la.Name, string.Empty, string.Empty, userName, wSegment.Date, new TimeSpan(free.Ticks), new TimeSpan(freeEndTime.Ticks),
                                         intFreeMinuteDuration, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, la.Id, Guid.Empty, string.Empty, la.ShortName, false, DateTime.MaxValue,
-                                        string.Empty, string.Empty, string.Empty, AppointmentSource.NotSpecified, false, CalendarCntlTypes.ParticipationBySmsReply.Undefined, "white");
+                                        string.Empty, string.Empty, string.Empty, AppointmentSource.Undefined, false, CalendarCntlTypes.ParticipationBySmsReply.Unknown, "white");
                                     printData.Add(ap);
                                 }
                             }
@@ -839,10 +839,10 @@ namespace EBookingServer
             bool ret = false;
             switch (printPlanModeEnum)
             {
-                case PrintPlanModeEnum.DailyPlan:
-                case PrintPlanModeEnum.DailyPlanWithAllCalendars:
-                case PrintPlanModeEnum.WeeklyPlan:
-                case PrintPlanModeEnum.MonthlyPlan:
+                case PrintPlanModeEnum.day:
+                case PrintPlanModeEnum.dayWithAllCalendars:
+                case PrintPlanModeEnum.week:
+                case PrintPlanModeEnum.month:
                     ret = true;
                     break;
             }

@@ -404,7 +404,7 @@ namespace EBookingServer
                 bool flag = false;
                 for (int j = 0; j < workingHours.Length; j++)
                 {
-                    if (workingHours[j].Type == TimeSegmentType.eWork)
+                    if (workingHours[j].Type == TimeSegmentType.Web)
                     {
                         flag = true;
                         break;
@@ -450,7 +450,7 @@ namespace EBookingServer
                     }
                     if (flag2)
                     {
-                        ChangeLog changeLog = new ChangeLog(ActionType.Edit, DocType.Appointment, appointment.Id, new DataManagerChangeLogAppointmentAdaptor(loginInfo, this, DelayedG2ChangeNotifier));
+                        ChangeLog changeLog = new ChangeLog(ActionType.Modify, DocType.eBooking_Appointment, appointment.Id, new DataManagerChangeLogAppointmentAdaptor(loginInfo, this, DelayedG2ChangeNotifier));
                         string[] columns = new string[4] { "id", "begin_time", "end_time", "web_synchronized" };
                         object[] array2 = new object[4] { appointment.Id, appointment.BeginTime.ToString(), appointment.EndTime.ToString(), false };
                         con.Update("appointments", columns, array2);

@@ -327,7 +327,7 @@ namespace EBookingServer
             if (checkProblematicTimeSegments && isCalEsActive)
             {
                 //zjistím, jestli je v daném pravidle nějaký ES dayDefinition
-                var daysToCheck = newRule.DaysDefinitions.Where(dd => dd.DaySegments.Where(ds => ds.Type == TimeSegmentType.ES).Count() > 0);
+                var daysToCheck = newRule.DaysDefinitions.Where(dd => dd.DaySegments.Where(ds => ds.Type == TimeSegmentType.Web).Count() > 0);
                 if (daysToCheck.Count() > 0)
                 {
                     problematicEsTimeSegments.Enqueue(new MigrationEsInvalidRuleInfo

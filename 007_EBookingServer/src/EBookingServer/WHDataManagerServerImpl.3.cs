@@ -167,7 +167,7 @@ namespace EBookingServer
         GlobalActivityDef
             GetGlobalActivityByTimeSegmnet(GlobalActivityDef[] globalActivities, TimeSegmentDef ts)
         {
-            return globalActivities.FirstOrDefault(ga => ga.Label == GetActivityLabel(ts.Label, ts.UnitTime) && ga.IsEservicesEnabled == (ts.Type == TimeSegmentType.Eservice) &&
+            return globalActivities.FirstOrDefault(ga => ga.Label == GetActivityLabel(ts.Label, ts.UnitTime) && ga.IsEservicesEnabled == (ts.Type == TimeSegmentType.Web) &&
                 ga.RecommendedDuration == ts.UnitTime);
         }
 
@@ -177,7 +177,7 @@ namespace EBookingServer
             var realIntersectedDef = new Queue<WHRuleDefWrapper>();
             foreach (var ruleIntersected in rulesIntersected)
             {
-                if (ruleIntersected.Type == WHRuleType.Week)
+                if (ruleIntersected.Type == WHRuleType.ONE_WEEK)
                 {
                     realIntersectedDef.Enqueue(ruleIntersected);
                 }
@@ -188,7 +188,7 @@ namespace EBookingServer
                         {
                             bool isAFroneAToB = r.EndDate < ruleIntersected.StartDate;
                             bool isABeforeB = r.StartDate > ruleIntersected.EndDate;
-                            bool isCase1 = !(isAFroneAToB || isABeforeB) && r.Type == WHRuleType.Date;
+                            bool isCase1 = !(isAFroneAToB || isABeforeB) && r.Type == WHRuleType.ONE_DAY;
                             return isCase1;
                         }
                         ).ToArray();
@@ -198,7 +198,7 @@ namespace EBookingServer
                         {
                             bool isAFroneAToB = r.EndDate < ruleIntersected.StartDate;
                             bool isABeforeB = r.StartDate > ruleIntersected.EndDate;
-                            bool isCase2 = !(isAFroneAToB || isABeforeB) && r.Type == WHRuleType.Day;
+                            bool isCase2 = !(isAFroneAToB || isABeforeB) && r.Type == WHRuleType.ONE_DAY;
                             return isCase2;
                         }
                         ).ToArray();
@@ -207,7 +207,7 @@ namespace EBookingServer
                     {
                         realIntersectedDef.Enqueue(ruleIntersected);
                     }
-                    else if (ruleIntersected.Type != WHRuleType.Date && sameWeekDayRules.Count() <= 0)
+                    else if (ruleIntersected.Type != WHRuleType.ONE_DAY && sameWeekDayRules.Count() <= 0)
                     {
                         var wouldBeRealRule = new WHRuleDefWrapper(ruleIntersected.Rule.CloneUsingDataContractSerializer(), ruleIntersected.EndDate);
                         foreach (var weekRule in sameWholeWeekRules)
@@ -317,11 +317,11 @@ namespace EBookingServer
             GetWHRuleEndDate(WHRuleDef whRule, CalendarWHDef currentCalendarDef)
         {
             DateTime endDate = WHRuleAbstract.END_DATE;
-            if (whRule.Type == WHRuleType.Date)
+            if (whRule.Type == WHRuleType.ONE_DAY)
             {
                 endDate = whRule.StartDate.AddDays(1);
             }
-            else if (whRule.Type == WHRuleType.Day)
+            else if (whRule.Type == WHRuleType.ONE_DAY)
             {
                 endDate = whRule.StartDate.AddDays(7);
             }
@@ -330,7 +330,7 @@ namespace EBookingServer
                 WHRuleDef[] userWHRules;
                 if (currentCalendarDef.UsersWHRules.TryGetValue(whRule.UserID, out userWHRules))
                 {
-                    var nextWeekRule = userWHRules.OrderBy(r => r.StartDate).FirstOrDefault(r => r.StartDate > whRule.StartDate && r.Type == WHRuleType.Week);
+                    var nextWeekRule = userWHRules.OrderBy(r => r.StartDate).FirstOrDefault(r => r.StartDate > whRule.StartDate && r.Type == WHRuleType.ONE_WEEK);
                     if (nextWeekRule != null)
                     {
                         endDate = nextWeekRule.StartDate;

@@ -32,7 +32,7 @@ namespace EBookingServer
                               ID = Guid.NewGuid(),
                               Label = act.Label,
                               RecommendedDuration = act.Duration,
-                              State = ActivityState.Enabled,
+                              State = ActivityState.ENABLED,
                               Color = (int)act.Color == -1 ? AppointmentFace.White : act.Color,
                           };
                 parent.SetGlobalActivity(def);

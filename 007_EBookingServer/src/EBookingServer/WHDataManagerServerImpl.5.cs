@@ -72,7 +72,7 @@ namespace EBookingServer
                 List<MigrationTSGroup> result = new List<MigrationTSGroup>();
                 foreach (DayOfWeek dayOfWeek in activeTSs.Select(ts => ts.DayType).Distinct())
                 {
-                    MigrationTSGroup[] groups = groupedData.Where(mg => mg.RepType != RepeatPeriod.Once && mg.DayOfWeek == dayOfWeek).ToArray();
+                    MigrationTSGroup[] groups = groupedData.Where(mg => mg.RepType != RepeatPeriod.None && mg.DayOfWeek == dayOfWeek).ToArray();
                     for (int i = 0; i < groups.Length; i++)
                     {
                         MigrationTSGroup groupedData1 = groups[i];
@@ -112,13 +112,13 @@ namespace EBookingServer
                     result.AddRange(groups);
                 }
 
-                foreach (var onesDays2Add in groupedData.Where(d => d.RepType == RepeatPeriod.Once).ToArray().Where(data => data.DayOfWeek == data.StartDate.DayOfWeek).SelectMany(mg => mg.TimeSegments).GroupBy(ts => ts.StartDate, ts => ts))
+                foreach (var onesDays2Add in groupedData.Where(d => d.RepType == RepeatPeriod.None).ToArray().Where(data => data.DayOfWeek == data.StartDate.DayOfWeek).SelectMany(mg => mg.TimeSegments).GroupBy(ts => ts.StartDate, ts => ts))
                 {
                     var ts = onesDays2Add.First();
                     DateTime changeDate = ts.StartDate;
-                    WHRuleDef whRuleDef = CreateWHRule(calendar.Id, userid, changeDate, WHRuleType.OneDay);
+                    WHRuleDef whRuleDef = CreateWHRule(calendar.Id, userid, changeDate, WHRuleType.ONE_DAY);
                     WHRuleDef originalWHRuleDef = whRuleDef.CloneUsingDataContractSerializer();
-                    whRuleDef.DaysDefinitions = new DayDefinition[] { new DayDefinition(ts.DayType.ConvertFromDayOfWeek()){ID = Guid.NewGuid(), DaySegments = onesDays2Add.Select(x => g2parent.GetCategoriesAsDaySegment(calendar.ConfigDef.TSSeparatorDef, x, currentCalendarActs)).Where(ds => ( ds.Type == TimeSegmentType.Lunch || ds.Type == TimeSegmentType.Work || ds.Type == TimeSegmentType.Other)).ToArray() }}; 
+                    whRuleDef.DaysDefinitions = new DayDefinition[] { new DayDefinition(ts.DayType.ConvertFromDayOfWeek()){ID = Guid.NewGuid(), DaySegments = onesDays2Add.Select(x => g2parent.GetCategoriesAsDaySegment(calendar.ConfigDef.TSSeparatorDef, x, currentCalendarActs)).Where(ds => ( ds.Type == TimeSegmentType.Lunch || ds.Type == TimeSegmentType.Timed || ds.Type == TimeSegmentType.Other)).ToArray() }}; 
                     CheckProblematicRule(problematicRules, isArtificial, esWasActive, whRuleDef, calendar);
                     parent.SetWHRule(originalWHRuleDef, whRuleDef);
                 }
@@ -130,13 +130,13 @@ namespace EBookingServer
                     MigrationTSGroup[] forDate = result.Where(mg => mg.StartDate <= changeDate && mg.EndDate > changeDate).ToArray();
 
                     var dayDictionary = new Dictionary<DayOfWeekInIdentifier, List<DaySegmentDef>>();
-                    dayDictionary.Add(DayOfWeekInIdentifier.Monday, new List<DaySegmentDef>());
-                    dayDictionary.Add(DayOfWeekInIdentifier.Tuesday, new List<DaySegmentDef>());
-                    dayDictionary.Add(DayOfWeekInIdentifier.Wednesday, new List<DaySegmentDef>());
-                    dayDictionary.Add(DayOfWeekInIdentifier.Thursday, new List<DaySegmentDef>());
-                    dayDictionary.Add(DayOfWeekInIdentifier.Friday, new List<DaySegmentDef>());
-                    dayDictionary.Add(DayOfWeekInIdentifier.Saturday, new List<DaySegmentDef>());
-                    dayDictionary.Add(DayOfWeekInIdentifier.Sunday, new List<DaySegmentDef>());
+                    dayDictionary.Add(DayOfWeekInIdentifier.PONDELI, new List<DaySegmentDef>());
+                    dayDictionary.Add(DayOfWeekInIdentifier.UTERY, new List<DaySegmentDef>());
+                    dayDictionary.Add(DayOfWeekInIdentifier.STREDA, new List<DaySegmentDef>());
+                    dayDictionary.Add(DayOfWeekInIdentifier.CTVRTEK, new List<DaySegmentDef>());
+                    dayDictionary.Add(DayOfWeekInIdentifier.PATEK, new List<DaySegmentDef>());
+                    dayDictionary.Add(DayOfWeekInIdentifier.SOBOTA, new List<DaySegmentDef>());
+                    dayDictionary.Add(DayOfWeekInIdentifier.NEDELE, new List<DaySegmentDef>());
 
                     foreach (MigrationTSGroup daySegmentsByDate in forDate)
                     {
@@ -173,7 +173,7 @@ namespace EBookingServer
                                 }
                             }
 
-                            DayOfWeekInIdentifier newDay = DayOfWeekInIdentifier.Monday;
+                            DayOfWeekInIdentifier newDay = DayOfWeekInIdentifier.PONDELI;
 
                             if (daySegmentsByDate.RepType == RepeatPeriod.Even)
                             {
@@ -282,10 +282,10 @@ namespace EBookingServer
                 case WHRuleType.DateInterval:
                     result = string.Format("pravidlo od {0} do {1}", startDate.ToString(@"d'.'M'.'yyyy"), endDate.ToString(@"d'.'M'.'yyyy"));
                     break;
-                case WHRuleType.WeekException:
+                case WHRuleType.ONE_WEEK:
                     result = string.Format("týdenní výjimka od {0} do {1}", startDate.ToString(@"d'.'M'.'yyyy"), endDate.ToString(@"d'.'M'.'yyyy"));
                     break;
-                case WHRuleType.OneDay:
+                case WHRuleType.ONE_DAY:
                     result = string.Format("jednodenní výjimka na {0}", startDate.ToString(@"d'.'M'.'yyyy"));
                     break;
             }

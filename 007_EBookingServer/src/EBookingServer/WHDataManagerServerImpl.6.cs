@@ -117,7 +117,7 @@ namespace EBookingServer
 
             }
             //Transformation from one day rule - all day definitions are inherited
-            else if (result.Type == WHRuleType.OneDayRule)
+            else if (result.Type == WHRuleType.ONE_DAY)
             {
                 //Both rules can not exist at the same time.
                 WHRuleDefWrapper ligthHouseDefUser =
@@ -282,7 +282,7 @@ namespace EBookingServer
 
                         validationResultMsg.Append($"Kolizní časy - zadané časy: {dayDef.DaySegmentStartTime.ToString("hh\\:mm")} - {dayDef.DaySegmentEndTime.ToString("hh\\:mm")}, stávající časy: {t.DaySegmentStartTime.ToString("hh\\:mm")} - {t.DaySegmentEndTime.ToString("hh\\:mm")}.");
 
-                        result.AddError(new ValidationError(ValidationErrorType.SegmentIntersection, validationResultMsg.ToString()));
+                        result.AddError(new ValidationError(ValidationErrorType.DAYSEGMENT_OVERLAPS, validationResultMsg.ToString()));
                     }
                 }
             }
@@ -421,7 +421,7 @@ namespace EBookingServer
 
                 if (originalCalendarMD5 != currentCalendarMD5)
                 {
-                    result.AddError(new ValidationError(ValidationErrorType.OldDataError, "Zastaralá data pracovní doby na klientské aplikaci."));
+                    result.AddError(new ValidationError(ValidationErrorType.OLD_DATA, "Zastaralá data pracovní doby na klientské aplikaci."));
                 }
             }
             catch
@@ -454,12 +454,12 @@ namespace EBookingServer
                 {
                     if (whRules.Where(r => r.Id == whrule.Id).FirstOrDefault() == null)
                     {
-                        result.AddError(new ValidationError(ValidationErrorType.MissingRule, "Pravidlo, které se chystáte editovat, již neexistuje."));
+                        result.AddError(new ValidationError(ValidationErrorType.RULE_NOT_EXISTS, "Pravidlo, které se chystáte editovat, již neexistuje."));
                     }
                 }
                 else
                 {
-                    result.AddError(new ValidationError(ValidationErrorType.MissingRule, "Pravidlo, které se chystáte editovat, již neexistuje."));
+                    result.AddError(new ValidationError(ValidationErrorType.RULE_NOT_EXISTS, "Pravidlo, které se chystáte editovat, již neexistuje."));
                 }
             }
             catch

@@ -37,7 +37,7 @@ namespace EBookingServer
                     holiday.EndDate = edate.Date;
                     holiday.EndTime = edate.TimeOfDay;
 
-                    if (weDef.Type == WHExceptionType.Holidays)
+                    if (weDef.Type == WHExceptionType.ALL_INSTITUTION)
                     {
                         foreach (var item in sourceIDfilter)
                         {
@@ -89,7 +89,7 @@ namespace EBookingServer
                         holiday.EndDate = e.Date;
                         holiday.EndTime = e.TimeOfDay;
 
-                        if (weDef.Type == WHExceptionType.Holidays)
+                        if (weDef.Type == WHExceptionType.ALL_INSTITUTION)
                         {
                             foreach (var item in sourceIDfilter)
                             {
@@ -127,7 +127,7 @@ namespace EBookingServer
             var globalActivities = GetGlobalActivities();
 
             var alreadyUsedActivitiesIDs = new List<Guid>();
-            var tsActKontext = new ActivityContextGroup(ActivityContextType.TimeSegmentActivity);
+            var tsActKontext = new ActivityContextGroup(ActivityContextType.CURRENT_TIME_SEGMENT);
             if (timeSegmentWHInfo != null)
             {
                 var tsActivitiesIDs = timeSegmentWHInfo.Activities.Select(a => a.ActivityID).ToArray();
@@ -157,21 +157,21 @@ namespace EBookingServer
                 )
             ).ToArray();
             var userActs = restActs.Where(act => userActivitiesIDs.Contains(act.ID)).ToArray();
-            retKontext.Enqueue(new ActivityContextGroup(ActivityContextType.FavouriteActivity) { Activities = userActs });
+            retKontext.Enqueue(new ActivityContextGroup(ActivityContextType.LOGGED_USER) { Activities = userActs });
             alreadyUsedActivitiesIDs.AddRange(userActs.Select(a => a.ID));
             restActs = globalActivities.Where(a => !alreadyUsedActivitiesIDs.Contains(a.ID)).ToArray();
 
             var pinActs = GetCalendarsActivities(restActs, pinnedCalendars);
 
-            retKontext.Enqueue(new ActivityContextGroup(ActivityContextType.PinnedCalendarActivity) { Activities = pinActs });
+            retKontext.Enqueue(new ActivityContextGroup(ActivityContextType.PINNED_CALENDARS) { Activities = pinActs });
             alreadyUsedActivitiesIDs.AddRange(pinActs.Select(a => a.ID));
             restActs = globalActivities.Where(a => !alreadyUsedActivitiesIDs.Contains(a.ID)).ToArray();
 
             var activeActs = GetCalendarsActivities(restActs, activeCalendars.Except(pinnedCalendars).ToArray());
-            retKontext.Enqueue(new ActivityContextGroup(ActivityContextType.ActiveCalendarActivity) { Activities = activeActs });
+            retKontext.Enqueue(new ActivityContextGroup(ActivityContextType.ACTIVE_CALENDARS) { Activities = activeActs });
             alreadyUsedActivitiesIDs.AddRange(activeActs.Select(a => a.ID));
             restActs = globalActivities.Where(a => !alreadyUsedActivitiesIDs.Contains(a.ID)).ToArray();
-            retKontext.Enqueue(new ActivityContextGroup(ActivityContextType.AllActivities) { Activities = restActs });
+            retKontext.Enqueue(new ActivityContextGroup(ActivityContextType.ALL) { Activities = restActs });
             return retKontext.ToArray();
         }
 
@@ -217,7 +217,7 @@ namespace EBookingServer
                 holiday.EndDate = e.ToString("yyyyMMddHHmmss");
                 holiday.Name = weDef.Note;
 
-                if (weDef.Type == WHExceptionType.Holidays)
+                if (weDef.Type == WHExceptionType.ALL_INSTITUTION)
                 {
                     holiday.HolidayOwnerType = PlanningSourceType.Holidays;
                     if (!weDef.IsAllDay)
@@ -269,7 +269,7 @@ namespace EBookingServer
 
             return cals
                     .Where(cal => string.IsNullOrWhiteSpace(cal.OwnerAisId) || cal.OwnerAisId.IsWorkplaceCalendar() || usersDictionary.ContainsKey(cal.OwnerAisId))
-                    .Select(cal => new PlanningSource(cal.Id, cal.Name, PlanningSourceType.Calendar)).ToArray();
+                    .Select(cal => new PlanningSource(cal.Id, cal.Name, PlanningSourceType.CALENDAR)).ToArray();
         }
 
         public UserActivityDef[] GetUserActivities(string userid)

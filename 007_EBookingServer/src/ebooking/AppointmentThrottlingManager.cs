@@ -186,21 +186,21 @@ namespace EBooking
 			bool localChange = false;
 			switch (pendingInfo.infoLast.ActionType)
 			{
-				case EbookingContract.ActionType.Add:
-				case EbookingContract.ActionType.Update:
+				case EbookingContract.ActionType.Create:
+				case EbookingContract.ActionType.Modify:
 					if (pendingInfo.infoLast.newAppointment != null && !pendingInfo.infoLast.newAppointment.PreAppointment) {
-						if (pendingInfo.infoLast.ActionType == EbookingContract.ActionType.Update &&
+						if (pendingInfo.infoLast.ActionType == EbookingContract.ActionType.Modify &&
 							pendingInfo.infoLast.oldAppointment != null &&
 							pendingInfo.infoLast.oldAppointment.PreAppointment) {
 								//transakce zmenila preAppointment na appointment, 
 								//vyuzieme situaci na premenu na add
-								pendingInfo.infoLast.ActionType = EbookingContract.ActionType.Add;
+								pendingInfo.infoLast.ActionType = EbookingContract.ActionType.Create;
 								pendingInfo.infoLast.oldAppointment = null;
 						}
 						localChange = true;
 					}
 					break;
-				case EbookingContract.ActionType.Delete:
+				case EbookingContract.ActionType.Remove:
 				case EbookingContract.ActionType.Undelete:
 					if (pendingInfo.infoLast.oldAppointment != null && !pendingInfo.infoLast.oldAppointment.PreAppointment)
 						localChange = true;

@@ -75,8 +75,8 @@ namespace EBooking
                                 CalendarId = dateSegmentAppointment.Key.DateSegment.CalendarId,
                                 Patients = new List<Patient>(),
                                 Canceled = false,
-                                Source = AppointmentSource.EBookingBackground,
-                                PresenceState = PresenceState.Undefined,
+                                Source = AppointmentSource.EBooking,
+                                PresenceState = PresenceState.Unknown,
                             };
 
                             var apps = dateSegmentAppointment.Appointments.Union(new[] { app }).ToArray();
@@ -195,7 +195,7 @@ namespace EBooking
                             String tt = acdm.ShortText;
 
                             // skip changes without fields
-                            if ((eventTypeChanges == ProtocolType.Appointment) && (actionType == ActionType.U) && (items.Count == 0))
+                            if ((eventTypeChanges == ProtocolType.Appointment) && (actionType == ActionType.Modify) && (items.Count == 0))
                             {
                                 continue;
                             }
@@ -513,25 +513,25 @@ namespace EBooking
                 string itemTypeName = string.Empty;
                 switch (printPlanType)
                 {
-                    case PrintPlanModeEnum.DailyPlan:
+                    case PrintPlanModeEnum.day:
                         itemTypeName = "daily_print_template.xml";
                         break;
-                    case PrintPlanModeEnum.MonthlyPlan:
+                    case PrintPlanModeEnum.month:
                         itemTypeName = "monthly_print_template.xml";
                         break;
-                    case PrintPlanModeEnum.PatientSummary:
+                    case PrintPlanModeEnum.patientSummary:
                         itemTypeName = "patient_print_template.xml";
                         break;
-                    case PrintPlanModeEnum.PatientSummaryEmbeded:
+                    case PrintPlanModeEnum.patientSummaryEmbeded:
                         itemTypeName = "patientSummaryEmbeded_print_template.xml";
                         break;
-                    case PrintPlanModeEnum.PresenceMonitor:
+                    case PrintPlanModeEnum.presenceSummary:
                         itemTypeName = "presence_print_template.xml";
                         break;
-                    case PrintPlanModeEnum.EsSummary:
+                    case PrintPlanModeEnum.ESSummary:
                         itemTypeName = "esSummary_print_template.xml";
                         break;
-                    case PrintPlanModeEnum.WeeklyPlan:
+                    case PrintPlanModeEnum.week:
                         itemTypeName = "weekly_print_template.xml";
                         break;
                 }
@@ -805,7 +805,7 @@ namespace EBooking
 
            switch (soapAction)
             {
-                case StreamedInvokes.GetEvent:
+                case StreamedInvokes.SetEvent:
                     CallRequest<EventData> setEventBinding = (CallRequest<EventData>)new DataContractSerializer(typeof(CallRequest<EventData>)).ReadObject(input);
                     var setEventBindingResult = SetEvent(setEventBinding.Context, setEventBinding.Payload, out var logEventInfo);
                     logEventInfos = new[] { logEventInfo };
@@ -814,7 +814,7 @@ namespace EBooking
                     break;
 
 
-                case StreamedInvokes.GetEvents:
+                case StreamedInvokes.SetEvents:
                     CallRequest<SetEventRequests> setEventsBinding = (CallRequest<SetEventRequests>)new DataContractSerializer(typeof(CallRequest<SetEventRequests>)).ReadObject(input);
                     var setEventsBindinResponse = SetEvents(setEventsBinding.Context, setEventsBinding.Payload, out logEventInfos);
                     new DataContractSerializer(setEventsBindinResponse.GetType()).WriteObject(result, setEventsBindinResponse);
@@ -914,7 +914,7 @@ namespace EBooking
                 ResourceType rt = c.ResourceType;
                 if (ret)
                 {
-                    c.ResourceType = ResourceType.Individual;
+                    c.ResourceType = ResourceType.User;
                 }
                 else
                 {
@@ -1477,7 +1477,7 @@ namespace EBooking
             c.Name = user.Name;
             c.ShortName = user.ShortName;
             c.Abbrev = user.Abbrev;
-            c.ResourceType = ResourceType.Individual;
+            c.ResourceType = ResourceType.User;
             c.OwnerAisId = this.dbid.ToString() + "_" + user.AisId.ToString();
             SetCalendar(c, null, this.dbid, aisUserId, compName);
 
@@ -1503,12 +1503,12 @@ namespace EBooking
         {
             string oldHeader = String.Empty;
 
-            if ((printPlanType == PrintPlanModeEnum.DailyPlan) || (printPlanType == PrintPlanModeEnum.PatientSummary))
+            if ((printPlanType == PrintPlanModeEnum.day) || (printPlanType == PrintPlanModeEnum.patientSummary))
             {
                 string hNodeName = string.Empty;
-                if (printPlanType == PrintPlanModeEnum.DailyPlan)
+                if (printPlanType == PrintPlanModeEnum.day)
                     hNodeName = "user/machine/printForm/@printHeaderDailyPlan"; // pro denni plany
-                if (printPlanType == PrintPlanModeEnum.PatientSummary)
+                if (printPlanType == PrintPlanModeEnum.patientSummary)
                     hNodeName = "user/machine/printForm/@printHeader"; // pro univerzalni plany
 
                 try

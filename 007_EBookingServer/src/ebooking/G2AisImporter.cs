@@ -253,7 +253,7 @@ namespace EBooking
                         cz.valvivex.com.EBooking.Appointment gApp = null;
 
                         gApp = new cz.valvivex.com.EBooking.Appointment();
-                        gApp.Source = AppointmentSource.eBooking_IMPORT;
+                        gApp.Source = AppointmentSource.AISG2;
                         Guid gAppId = Guid.Empty;
                         // A missing or malformed guid leaves Guid.Empty, and a fresh id is
                         // generated in its place.
@@ -917,7 +917,7 @@ namespace EBooking
             temp.DayType = dow;
             temp.Label = "Volná pracovní doba";
             temp.Repetition = RepeatPeriod.None;
-            temp.Type = TimeSegmentType.UnAvailable;
+            temp.Type = TimeSegmentType.Blocked;
             temp.UnitTime = 15; // nemělo by být potřeba, ale u free musím vložit něco
             temp.CalendarId = user;
             return temp;

@@ -168,10 +168,10 @@ namespace EBooking
                     pac.Contacts = new List<Contact>();
 
                     if (parts.Length >= 4 && parts[3].Length > 0)
-                        pac.Contacts.Add(new Contact(ContactType.Phone, parts[3]));
+                        pac.Contacts.Add(new Contact(ContactType.HomePhone, parts[3]));
 
                     if (parts.Length >= 5 && parts[4].Length > 0)
-                        pac.Contacts.Add(new Contact(ContactType.Email, parts[4]));
+                        pac.Contacts.Add(new Contact(ContactType.PersonalEmail, parts[4]));
                 }
 
                 if (parts.Length >= 6)
@@ -1138,7 +1138,7 @@ namespace EBooking
                             var value = this.TrimString(temp.Value.ToString());
                             if (false == string.IsNullOrEmpty(value))
                             {
-                                pac.Contacts.Add(new Contact(ContactType.Phone, value));
+                                pac.Contacts.Add(new Contact(ContactType.HomePhone, value));
                             }
 
                             break;
@@ -1159,7 +1159,7 @@ namespace EBooking
                             var value = this.TrimString(temp.Value.ToString());
                             if (false == string.IsNullOrEmpty(value))
                             {
-                                pac.Contacts.Add(new Contact(ContactType.Email, value));
+                                pac.Contacts.Add(new Contact(ContactType.PersonalEmail, value));
                             }
 
                             break;

@@ -455,7 +455,7 @@ namespace EBooking
         {
             this.appId = app.Id;
 
-            if (app.Source == AppointmentSource.ElectronicScreening && app.Note.Contains("PACIENT:"))
+            if (app.Source == AppointmentSource.Web && app.Note.Contains("PACIENT:"))
             {
                 esParse(app);
             } else if (app.Source == AppointmentSource.ClickDoc && app.Note.Contains("PACIENT:"))

@@ -98,7 +98,7 @@ namespace EBooking
                 if (null != patient.Contacts && patient.Contacts.Count > 0)
                 {
                     contact =
-                        patient.Contacts.Where(c => c.Type == ContactType.Phone || c.Type == ContactType.WorkMobile || c.Type == ContactType.HomePhone || c.Type == ContactType.WorkPhone)
+                        patient.Contacts.Where(c => c.Type == ContactType.HomePhone || c.Type == ContactType.WorkMobile || c.Type == ContactType.HomePhone || c.Type == ContactType.WorkPhone)
                             .OrderBy(c => c.Type)
                             .FirstOrDefault();
                 }

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using EBooking.ClickDoc;
 using cz.valvivex.com.EBooking;
+using Calendar = cz.valvivex.com.EBooking.Calendar;
 
 namespace EbookingContract
 {
@@ -90,7 +91,7 @@ namespace EbookingContract
             switch (at)
             {
                 case ActionType.Create:
-                    if (_app.Source == AppointmentSource.ESERVICES)
+                    if (_app.Source == AppointmentSource.Web)
                     {
                         var prereview = false;
 
@@ -108,7 +109,7 @@ namespace EbookingContract
 
                         _description = GetAppointmentDescription(false, prereview);
                     }
-                    else if (this._app.Source == AppointmentSource.CLICKDOC)
+                    else if (this._app.Source == AppointmentSource.ClickDoc)
                     {
                         this._shortText = RECEIVE_CLICKDOC;
                         this._eventtype = ProtocolType.AppClickDoc;
@@ -132,7 +133,7 @@ namespace EbookingContract
                 case ActionType.Modify:
                     if (changeList.Contains("PreAppointment"))
                     {
-                        if (_app.Source == AppointmentSource.CLICKDOC)
+                        if (_app.Source == AppointmentSource.ClickDoc)
                         {
                             _shortText = ACCEPT_CLICKDOC;
                             _eventtype = ProtocolType.AppClickDoc;

@@ -7,9 +7,6 @@ using System.Xml;
 using System.Xml.Linq;
 using CalendarCntl.Contract;
 using valvivex.lib.evrovio;
-using valvivex.lib.types;
-using valvivex.lib.types.collections;
-using PlanManager.Contract;
 using valvivex.lib.service;
 using cz.valvivex.com.EBooking;
 using EBooking;
@@ -118,7 +115,7 @@ namespace EbookingContract
         public static bool IntersectionExistMinimal(IIntersectionExistServerImpl server, ILoginInfo loginInfo, IAppointmentIntersection app)
         {
             var dsr = new DateSegmentRef(app.CalendarId, app.Date);
-            var apps = server.GetAppointments(new[] { dsr }, loginInfo.AisUserId).Where(x => !x.FreeAppointment).ToArray();
+            var apps = server.GetAppointments(new[] { dsr }, loginInfo.AisUserId, null).Where(x => !x.FreeAppointment).ToArray();
             var retval = false;
             foreach (var a in apps)
             {
@@ -347,7 +344,7 @@ namespace EbookingContract
             {
                 if (seg.BeginTime <= app.BeginTime && seg.EndTime >= app.EndTime)
                 {
-                    const TimeSegmentType blockedSegType = TimeSegmentType.WorksBlocked;
+                    const TimeSegmentType blockedSegType = TimeSegmentType.Blocked;
                     if (seg.Type != blockedSegType)
                         break;
 
@@ -391,7 +388,7 @@ namespace EbookingContract
             {
                 if (seg.BeginTime <= app.BeginTime && seg.EndTime >= app.EndTime)
                 {
-                    const TimeSegmentType blockedSegType = TimeSegmentType.WorksBlocked;
+                    const TimeSegmentType blockedSegType = TimeSegmentType.Blocked;
                     if (seg.Type != blockedSegType)
                         break;
 

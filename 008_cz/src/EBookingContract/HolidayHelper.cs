@@ -66,7 +66,7 @@ namespace EbookingContract
         public static bool IsPartDayHoliday(IEnumerable<CalendarCntl.Contract.IAppointment> appointments, CalendarCntl.Contract.IDateSegmentRef dateRq)
         {
             var result = false;
-            var holidayIsNotWholeDay = appointments.Where(x => x.Date == dateRq.Date && x.Source == AppointmentSource.HOLIDAY).ToArray();
+            var holidayIsNotWholeDay = appointments.Where(x => x.Date == dateRq.Date && x.Source == AppointmentSource.WhException).ToArray();
             if (holidayIsNotWholeDay != null && holidayIsNotWholeDay.Length > 0)
             {
                 result = true;
@@ -85,7 +85,7 @@ namespace EbookingContract
                                              CalendarCntl.Contract.IDateSegmentRef dateRq)
         {
             var result = false;
-            var holidayIsWholeDay = appointments.Where(x => x.Date == dateRq.Date && x.Source == AppointmentSource.HOLIDAY && (x.Duration == 1439 || (x.EndTime - x.BeginTime).TotalSeconds == 86399)).ToArray();
+            var holidayIsWholeDay = appointments.Where(x => x.Date == dateRq.Date && x.Source == AppointmentSource.WhException && (x.Duration == 1439 || (x.EndTime - x.BeginTime).TotalSeconds == 86399)).ToArray();
             if (holidayIsWholeDay != null && holidayIsWholeDay.Length > 0)
             {
                 result = true;

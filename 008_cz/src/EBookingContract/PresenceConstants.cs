@@ -51,17 +51,17 @@ namespace EbookingContract
 
         public static PresenceState GetPresenceStateById(string guidText)
         {
-            PresenceState state = PresenceState.Undefined;
+            PresenceState state = PresenceState.Unknown;
             switch (guidText)
             {
                 case PATIENT_NOT_PRESENTED_WITH_EXCUSE:
-                    state = PresenceState.NotPresentedWithExcuse;
+                    state = PresenceState.NotPresentedButExcused;
                     break;
                 case PATIENT_NOT_PRESENTED_WITHOUT_EXCUSE:
-                    state = PresenceState.NotPresentedWithNoExcuse;
+                    state = PresenceState.NotPresentedNotExcused;
                     break;
                 case PATIENT_PRESENTED:
-                    state = PresenceState.IsPresent;
+                    state = PresenceState.Presented;
                     break;
                 case PATIENT_REBOOKED:
                     state = PresenceState.Rebooked;
@@ -76,13 +76,13 @@ namespace EbookingContract
             string eventId = string.Empty;
             switch (state)
             {
-                case PresenceState.IsPresent:
+                case PresenceState.Presented:
                     eventId = PATIENT_PRESENTED;
                     break;
-                case PresenceState.NotPresentedWithExcuse:
+                case PresenceState.NotPresentedButExcused:
                     eventId = PATIENT_NOT_PRESENTED_WITH_EXCUSE;
                     break;
-                case PresenceState.NotPresentedWithNoExcuse:
+                case PresenceState.NotPresentedNotExcused:
                     eventId = PATIENT_NOT_PRESENTED_WITHOUT_EXCUSE;
                     break;
                 case PresenceState.Rebooked:

@@ -198,7 +198,7 @@ namespace EBooking.EServices
 
         public AppointmentRequestOperation GenerateAppointmentOperation(Nullable<OperationType> forcedOperationType = null)
         {
-            OperationType? os = formData.OperationDirty ? formData.Operation : (forcedOperationType.HasValue ? forcedOperationType.Value : Request.RecommendedDecition.GetValueOrDefault(OperationType.Accept));
+            OperationType? os = formData.OperationDirty ? formData.Operation : (forcedOperationType.HasValue ? forcedOperationType.Value : Request.RecommendedDecition.GetValueOrDefault(OperationType.accept));
             if (os == null)
                 throw new ArgumentNullException("Operation");
             if (formData.Note != null)

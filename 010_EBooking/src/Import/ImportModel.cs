@@ -46,7 +46,7 @@ namespace EBooking.Import
             get
             {
                 bool a = true;
-                if (importResult == EbookingContract.ImportDataStatus.NOT_OK || importResult == EbookingContract.ImportDataStatus.Exception)
+                if (importResult == EbookingContract.ImportDataStatus.FAILED || importResult == EbookingContract.ImportDataStatus.FAILED)
                 {
                     a = false;
                 }
@@ -62,7 +62,7 @@ namespace EBooking.Import
                 string a = string.Empty;
                 switch (importResult)
                 {
-                    case EbookingContract.ImportDataStatus.OK:
+                    case EbookingContract.ImportDataStatus.DONE:
                         if (isYearParsed())
                         {
                             a = string.Format("Import dat {0} - {1} proběhl úspěšně.", startYear, endYear);
@@ -73,7 +73,7 @@ namespace EBooking.Import
                         }
                         break;
 
-                    case EbookingContract.ImportDataStatus.NOT_OK:
+                    case EbookingContract.ImportDataStatus.FAILED:
                         if (isYearParsed())
                         {
                             a = string.Format("Import dat {0} - {1} selhal. Status:{2}", startYear, endYear, importResult);
@@ -84,7 +84,7 @@ namespace EBooking.Import
                         }
                         break;
 
-                    case EbookingContract.ImportDataStatus.Exception:
+                    case EbookingContract.ImportDataStatus.FAILED:
                         if (isYearParsed())
                         {
                             a = string.Format("Import dat {0} - {1} selhal.\n Status:{2}", startYear, endYear, importResult);

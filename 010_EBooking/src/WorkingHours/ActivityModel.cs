@@ -71,7 +71,7 @@ namespace EBooking.WorkingHours
     {
       get
       {
-        return dataManager.IsLoggedUserInRole(EbookingContract.PermissionRole.ActivityContributor, null, null, Guid.Empty).Successful;
+        return dataManager.IsLoggedUserInRole(EbookingContract.PermissionRole.ActivityAndCategoriesContributor, null, null, Guid.Empty).Successful;
       }
     }
 

@@ -264,7 +264,7 @@ namespace EBooking.WorkingHours
 
         public CalendarCntlTypes.ParticipationBySmsReply ParticipationBySmsReply
         {
-            get { return CalendarCntlTypes.ParticipationBySmsReply.MayBe; }
+            get { return CalendarCntlTypes.ParticipationBySmsReply.Unrecognized; }
         }
 
         public bool PrivateEvent
@@ -316,19 +316,19 @@ namespace EBooking.WorkingHours
 
             switch (type)
             {
-                case TimeSegmentType.TST_PATIENT:
+                case TimeSegmentType.Timed:
                     typeString = "Časový";
                     break;
 
-                case TimeSegmentType.TST_WEB:
+                case TimeSegmentType.Web:
                     typeString = "Webový";
                     break;
 
-                case TimeSegmentType.TST_USER_FREE:
+                case TimeSegmentType.Free:
                     typeString = "Volný";
                     break;
 
-                case TimeSegmentType.TST_USER_BREAK:
+                case TimeSegmentType.Blocked:
                     typeString = "Blokovaný";
                     break;
             }

@@ -880,13 +880,13 @@ namespace EBooking.WorkingHours
                     string ret = string.Empty;
                     switch (Type)
                     {
-                        case WHRuleType.Period:
+                        case WHRuleType.NORMAL:
                             ret = string.Format("Pravidlo od {0} do {1}.", StartDate.ToString("d'.'M'.'yyyy"), EndDate.ToString("d'.'M'.'yyyy"));
                             break;
-                        case WHRuleType.WeekException:
+                        case WHRuleType.ONE_WEEK:
                             ret = string.Format("Týdenní výjimka od {0} do {1}.", StartDate.ToString("d'.'M'.'yyyy"), EndDate.ToString("d'.'M'.'yyyy"));
                             break;
-                        case WHRuleType.SingleDayException:
+                        case WHRuleType.ONE_DAY:
                             ret = string.Format("Jednodenní výjimka na {0}.", StartDate.ToString("d'.'M'.'yyyy"));
                             break;
                     }

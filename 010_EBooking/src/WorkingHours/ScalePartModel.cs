@@ -112,7 +112,7 @@ namespace EBooking.WorkingHours
 
                 switch (type)
                 {
-                    case WHRuleType.WRT_WEEK:
+                    case WHRuleType.ONE_WEEK:
                         if (date.DayOfWeek != DayOfWeek.Monday)
                             while (date.DayOfWeek != DayOfWeek.Monday)
                                 date = date.AddDays(-1);
@@ -121,10 +121,10 @@ namespace EBooking.WorkingHours
                             date.ToString("d'.'M'.'yyyy"), 
                             date.AddDays(6).ToString("d'.'M'.'yyyy"));
                         break;
-                    case WHRuleType.WRT_DAY:
+                    case WHRuleType.ONE_DAY:
                         question = string.Format("Skutečně zadat novou jednodenní výjimku na {0}?", date.ToString("d'.'M'.'yyyy"));
                         break;
-                    case WHRuleType.WRT_ANYTIME:
+                    case WHRuleType.NORMAL:
                         question = string.Format("Skutečně zadat nové pravidlo bez časového omezení od {0}?", date.ToString("d'.'M'.'yyyy"));
                         break;
                 }
@@ -144,9 +144,9 @@ namespace EBooking.WorkingHours
                     {
                         if (ErrorMessageService != null)
                         {
-                            if (type == WHRuleType.WRT_DAY)
+                            if (type == WHRuleType.ONE_DAY)
                                 ErrorMessageService(string.Format("Nelze zakládat denní výjimku v týdnu, ve kterém již existuje týdenní výjimka."));
-                            if (type == WHRuleType.WRT_WEEK)
+                            if (type == WHRuleType.ONE_WEEK)
                                 ErrorMessageService(string.Format("Nelze zakládat týdenní výjimku na týden, ve kterém již existuje denní výjimka."));
                         }
                     }

@@ -113,7 +113,7 @@ namespace EBooking.WorkingHours
                         width = ruleWidthInDays * _scaleParent.CurrentScaleWidth + _scaleParent.CurrentScaleWidth;
                     }
                 }
-                else if (Type == WHRuleType.WeekException)
+                else if (Type == WHRuleType.ONE_WEEK)
                 {
                     width = _scaleParent.CurrentScaleWidth * 7 + 10;
                 }
@@ -230,12 +230,12 @@ namespace EBooking.WorkingHours
                         }
                         break;
                     }
-                case WHRuleType.WeekException:
+                case WHRuleType.ONE_WEEK:
                     {
                         retVal = string.Format("Týdenní výjimka od {0} do {1}.", this.startDate.ToString("d'.'M'.'yyyy"), this._endDate.ToString("d'.'M'.'yyyy"));
                         break;
                     }
-                case WHRuleType.DayException:
+                case WHRuleType.ONE_DAY:
                     {
                         retVal = string.Format("Jednodenní výjimka na {0}.", this.startDate.ToString("d'.'M'.'yyyy"));
                         break;

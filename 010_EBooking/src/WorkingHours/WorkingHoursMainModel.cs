@@ -34,10 +34,7 @@ namespace EBooking.WorkingHours
         {
             get
             {
-                
-                    return true;
-                
-
+                return dataManager.IsLoggedUserInRole(EbookingContract.PermissionRole.WorkingHoursCalendarContributor, null, null, Guid.Empty).Successful;
             }
         }
 

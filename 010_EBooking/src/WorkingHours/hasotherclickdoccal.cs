@@ -83,7 +83,7 @@ namespace EBooking.WorkingHours
 
         public void AddDate(DateTime date)
         {
-            if(this.rule.Type == WHRuleType.PermanentWeekly)
+            if(this.rule.Type == WHRuleType.NORMAL)
             {
                 while(date.DayOfWeek != DayOfWeek.Monday)
                     date = date.AddDays(-1);
@@ -122,18 +122,18 @@ namespace EBooking.WorkingHours
                     var rules = calDef.UsersWHRules[userId].ToList();
 
                     if (rules.Any(r => r.StartDate == dateToCreateRule.Date && r.Type == this.rule.Type))
-                        errors.Enqueue(new ValidationError(ValidationErrorType.ValidationFailed, String.Format("Na den {0} již existuje pravidlo/výjimka", dateToCreateRule.Date.ToString("d"))));
+                        errors.Enqueue(new ValidationError(ValidationErrorType.RULE_ALREADY_EXISTS, String.Format("Na den {0} již existuje pravidlo/výjimka", dateToCreateRule.Date.ToString("d"))));
 
-                    if(this.rule.Type == WHRuleType.OneDayException)
+                    if(this.rule.Type == WHRuleType.ONE_DAY)
                     {
-                        if (rules.Any(r => r.StartDate <= dateToCreateRule.Date && r.StartDate.AddDays(6) >= dateToCreateRule.Date && r.Type == WHRuleType.PermanentWeekly))
-                            errors.Enqueue(new ValidationError(ValidationErrorType.ValidationFailed, String.Format("Na den {0} již existuje týdenní výjimka", dateToCreateRule.Date.ToString("d"))));
+                        if (rules.Any(r => r.StartDate <= dateToCreateRule.Date && r.StartDate.AddDays(6) >= dateToCreateRule.Date && r.Type == WHRuleType.NORMAL))
+                            errors.Enqueue(new ValidationError(ValidationErrorType.RULE_ALREADY_EXISTS, String.Format("Na den {0} již existuje týdenní výjimka", dateToCreateRule.Date.ToString("d"))));
                     }
 
-                    if (this.rule.Type == WHRuleType.PermanentWeekly)
+                    if (this.rule.Type == WHRuleType.NORMAL)
                     {
-                        if (rules.Any(r => r.StartDate >= dateToCreateRule.Date && r.StartDate <= dateToCreateRule.Date.AddDays(6) && r.Type == WHRuleType.OneDayException))
-                            errors.Enqueue(new ValidationError(ValidationErrorType.ValidationFailed, String.Format("V týdnu od {0} do {1} již existuje jednodenní výjimka", dateToCreateRule.Date.ToString("d"), dateToCreateRule.Date.AddDays(6).ToString("d"))));
+                        if (rules.Any(r => r.StartDate >= dateToCreateRule.Date && r.StartDate <= dateToCreateRule.Date.AddDays(6) && r.Type == WHRuleType.ONE_DAY))
+                            errors.Enqueue(new ValidationError(ValidationErrorType.RULE_ALREADY_EXISTS, String.Format("V týdnu od {0} do {1} již existuje jednodenní výjimka", dateToCreateRule.Date.ToString("d"), dateToCreateRule.Date.AddDays(6).ToString("d"))));
                     }
 
 
@@ -145,7 +145,7 @@ namespace EBooking.WorkingHours
                     var ruleToValidate = toSave.CloneUsingDataContractSerializer();
                     ruleToValidate.DaysDefinitions = rule.DaysDefinitions;
 
-                    if (this.rule.Type == WHRuleType.OneDayException)
+                    if (this.rule.Type == WHRuleType.ONE_DAY)
                     {
                         if (ruleToValidate.DaysDefinitions.Length == 1)
                         {

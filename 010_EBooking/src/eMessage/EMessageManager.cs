@@ -137,7 +137,7 @@ namespace EBooking.eMessage {
             var eMessage = eMessageObj as IEMessage;
             List<AppointmentCli> richApps = parent.GetAppointmentsWithContact(appsID.ToList());
             if (!smsForAbsencesToo) {
-                richApps = richApps.Where(x => x != null && x.PresenceState != PresenceState.Missing && x.PresenceState != PresenceState.MissingExcused).ToList();
+                richApps = richApps.Where(x => x != null && x.PresenceState != PresenceState.NotPresentedNotExcused && x.PresenceState != PresenceState.NotPresentedButExcused).ToList();
             }
 
             SendSmsLogic(eMessage, richApps, eventType, dlgOwnerHandle, smsTypeAction, smsInAutoMode);
@@ -166,7 +166,7 @@ namespace EBooking.eMessage {
                 richApps = richApps.Where(x => parent.SmsSelectedActivities.Contains(x.Activity)).ToList();
             }
             if (!smsForAbsencesToo) {
-                richApps = richApps.Where(x => x != null && x.PresenceState != PresenceState.Missing && x.PresenceState != PresenceState.MissingExcused).ToList();
+                richApps = richApps.Where(x => x != null && x.PresenceState != PresenceState.NotPresentedNotExcused && x.PresenceState != PresenceState.NotPresentedButExcused).ToList();
             }
             SendSmsLogic(eMessage, richApps, new Guid("837b15a9-f6fa-43da-9157-589418dbb0f9"), dlgOwnerHandle, SmsForActionTypeEnum.None, parent.SmsInAutoMode);
             return null;

@@ -12,7 +12,7 @@ namespace EBooking {
     [Guid("0F153A18-72AC-4257-89CF-9FF78AA9D10A")]
     public class ComObservableXmlElementWrap : IObservable<XmlElement> {
         private static readonly BooleanSwitch ssIntf = new BooleanSwitch(typeof(ComObservableXmlElementWrap).Name.ToLowerInvariant(), "Protokoluje rozhranni " + typeof(ComObservableXmlElementWrap), "1");
-        private readonly System.Collections.Generic.Subject<XmlElement> inner = new System.Collections.Generic.Subject<XmlElement>();
+        private readonly System.Reactive.Subjects.Subject<XmlElement> inner = new System.Reactive.Subjects.Subject<XmlElement>();
         private readonly string name;
 
         public ComObservableXmlElementWrap() {

@@ -84,11 +84,11 @@
                 Contact telContact = null;
                 if (appPatient != null && appPatient.Contacts != null && appPatient.Contacts.Count > 0)
                 {
-                    var telContacts = appPatient.Contacts.Where(x => x.Type == ContactType.TelephoneHome);
+                    var telContacts = appPatient.Contacts.Where(x => x.Type == ContactType.HomePhone);
                     if (telContacts.Count() > 0) telContact = telContacts.First();
                     else
                     {
-                        telContacts = appPatient.Contacts.Where(x => x.Type == ContactType.TelephoneMobile);
+                        telContacts = appPatient.Contacts.Where(x => x.Type == ContactType.PersonalMobile);
                         if (telContacts.Count() > 0) telContact = telContacts.First();
                     }
                 }
@@ -102,7 +102,7 @@
                 Contact emailContact = null;
                 if (appPatient != null && appPatient.Contacts != null && appPatient.Contacts.Count > 0)
                 {
-                    var emailContacts = appPatient.Contacts.Where(x => x.Type == ContactType.EMail);
+                    var emailContacts = appPatient.Contacts.Where(x => x.Type == ContactType.PersonalEmail);
                     if (emailContacts.Count() > 0) emailContact = emailContacts.First();
                 }
 
@@ -127,9 +127,9 @@
                     Appointment.Patients[0] != null && !string.IsNullOrWhiteSpace(Appointment.Patients[0].PatientAisId))
                     patForClickDoc = Appointment.Patients[0];
 
-                var appointmentType = AppointmentDataType.Appointment;
+                var appointmentType = AppointmentDataType.PatientAppointment;
                 if (Appointment.MaxPatientNum == 0)
-                    appointmentType = AppointmentDataType.GroupNote;
+                    appointmentType = AppointmentDataType.GeneralAppointment;
 
                 res.Add(new Tuple<string, string>("appointments[0][type]", ((int) appointmentType).ToString()));
 
@@ -162,7 +162,7 @@
                 else
                     SetPatNamesFromAppLabel(Appointment.Label, ref firstName, ref lastName);
 
-                if (appointmentType == AppointmentDataType.GroupNote && Appointment.Label == Appointment.Activity)
+                if (appointmentType == AppointmentDataType.GeneralAppointment && Appointment.Label == Appointment.Activity)
                 {
                     firstName = "";
                     lastName = "";
@@ -208,7 +208,7 @@
                 res.Add(new Tuple<string, string>("appointments[0][deleted]", deletedStr));
 
                 var cancelDateStr = string.Empty;
-                if (Appointment.PresenceState == PresenceState.DidNotAttend ||
+                if (Appointment.PresenceState == PresenceState.NotPresentedNotExcused ||
                     Appointment.PresenceState == PresenceState.LateCancelation)
                     cancelDateStr = Appointment.PresenceStateDate.ToString("yyyy-MM-ddTHH:mm:ss");
                 res.Add(new Tuple<string, string>("appointments[0][cancelled_at]", cancelDateStr));
@@ -226,14 +226,14 @@
                 var backColorStr = colorConverter.GetClickDocColorByEBAppColor((AppointmentFace) (-1));
                 if (form0 != null) backColorStr = colorConverter.GetClickDocColorByEBAppColor(form0.GlobalActivity.Color);
                 else backColorStr = colorConverter.GetClickDocColorByEBAppColor(Appointment.Color);
-                if (appointmentType == AppointmentDataType.GroupNote)
+                if (appointmentType == AppointmentDataType.GeneralAppointment)
                     backColorStr = "";
                 res.Add(new Tuple<string, string>("appointments[0][label_background_color]", backColorStr));
 
                 var fontColorStr = colorConverter.GetClickDocFakeColorByEBAppTextColor((AppointmentFace) (-1));
                 if (form0 != null) fontColorStr = colorConverter.GetClickDocColorByEBAppTextColor(form0.GlobalActivity.Color);
                 else fontColorStr = colorConverter.GetClickDocFakeColorByEBAppTextColor(Appointment.Color);
-                if (appointmentType == AppointmentDataType.GroupNote)
+                if (appointmentType == AppointmentDataType.GeneralAppointment)
                     fontColorStr = "";
                 res.Add(new Tuple<string, string>("appointments[0][label_text_color]", fontColorStr));
 
@@ -244,7 +244,7 @@
                     labelIdLocalStr = form0.ID.ToString();
                 }
 
-                if (appointmentType == AppointmentDataType.GroupNote)
+                if (appointmentType == AppointmentDataType.GeneralAppointment)
                 {
                     labelIdLocalStr = "";
                     labelIdRemoteStr = "";

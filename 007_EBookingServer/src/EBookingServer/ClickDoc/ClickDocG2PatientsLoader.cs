@@ -212,7 +212,7 @@ namespace EBookingServer.ClickDoc
 
 						if (clickDocInfo.IsImplemented())
 						{
-							if ((clickDocInfo.Pats_sync_mode == EbookingContract.ClickDoc.ClickDocPatsSyncMode.None) && string.IsNullOrEmpty(clickDocInfo.Gpl_lastpatient) && !parent.ClickDocActivePatientsExist(aisdbid))
+							if ((clickDocInfo.Pats_sync_mode == EbookingContract.ClickDoc.ClickDocPatsSyncMode.NONE) && string.IsNullOrEmpty(clickDocInfo.Gpl_lastpatient) && !parent.ClickDocActivePatientsExist(aisdbid))
 							{
 								Trace.WriteLineIf(ssIntf.Enabled, String.Format("[{0}]|G2PatientsLoad - Stop, pats_sync_mode set to 'NONE'|{1}", ssIntf.DisplayName, String.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId)));
 								continue;
@@ -296,12 +296,12 @@ namespace EBookingServer.ClickDoc
 
 								var clickDocExtSystem = clickDocInfo.Pats_sync_extsystem;
 								var clickDocExtBlockingExternalSystem = clickDocExtSystem + "/block";
-								bool active = (clickDocInfo.Pats_sync_mode == ClickDocPatsSyncMode.All) ||
-									((clickDocInfo.Pats_sync_mode == ClickDocPatsSyncMode.Incl) &&
+								bool active = (clickDocInfo.Pats_sync_mode == ClickDocPatsSyncMode.ALL) ||
+									((clickDocInfo.Pats_sync_mode == ClickDocPatsSyncMode.SELECTED) &&
 									 ((newClickDocPatient.AisExtSystem.Split(',').Contains(clickDocExtSystem)) ||
 									  (newClickDocPatient.AisExtSystem.Split(',').Contains(clickDocExtBlockingExternalSystem))
 									));
-								bool blocked = (clickDocInfo.Pats_sync_mode == ClickDocPatsSyncMode.Incl) &&
+								bool blocked = (clickDocInfo.Pats_sync_mode == ClickDocPatsSyncMode.SELECTED) &&
 									 (newClickDocPatient.AisExtSystem.Split(',').Contains(clickDocExtBlockingExternalSystem));
 
 								newClickDocPatient.Active = active && !newClickDocPatient.Excluded;
@@ -452,12 +452,12 @@ namespace EBookingServer.ClickDoc
 
 					var clickDocExtSystem = pats_sync_extsystem;
 					var clickDocExtBlockingExternalSystem = clickDocExtSystem + "/block";
-					bool active = (pats_sync_mode == ClickDocPatsSyncMode.All) ||
-						((pats_sync_mode == ClickDocPatsSyncMode.Incl) &&
+					bool active = (pats_sync_mode == ClickDocPatsSyncMode.ALL) ||
+						((pats_sync_mode == ClickDocPatsSyncMode.SELECTED) &&
 						 ((newClickDocPatient.AisExtSystem.Split(',').Contains(clickDocExtSystem)) ||
 						  (newClickDocPatient.AisExtSystem.Split(',').Contains(clickDocExtBlockingExternalSystem))
 						));
-					bool blocked = (pats_sync_mode == ClickDocPatsSyncMode.Incl) &&
+					bool blocked = (pats_sync_mode == ClickDocPatsSyncMode.SELECTED) &&
 						 (newClickDocPatient.AisExtSystem.Split(',').Contains(clickDocExtBlockingExternalSystem));
 
 					newClickDocPatient.Active = active && !newClickDocPatient.Excluded;

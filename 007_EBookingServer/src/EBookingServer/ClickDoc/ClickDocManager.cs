@@ -430,7 +430,7 @@ namespace EBookingServer.ClickDoc
                     {
                         clDocHoliday.AppointmentIdAis = guidApp.ToString();
                         Appointment clHolidayApp = clDocHoliday.ToAppointment(clickDocActivities, app.Source);
-                        if (clHolidayApp.Source == AppointmentSource.egEBooking)
+                        if (clHolidayApp.Source == AppointmentSource.EBooking)
                             clHolidayApp.Source = AppointmentSource.egContactCenter;
 
                         // It prevents update AIS appointment data after receive ClickDoc confirm
@@ -447,8 +447,8 @@ namespace EBookingServer.ClickDoc
 
                     if (guidApp != Guid.Empty &&
                         (clDocHoliday.Deleted ||
-                        clDocHoliday.ApprovalStatus == ApprovalStatus.REJECTED ||
-                        clDocHoliday.ApprovalStatus == ApprovalStatus.CANCELED))
+                        clDocHoliday.ApprovalStatus == ApprovalStatus.Zamitnuto ||
+                        clDocHoliday.ApprovalStatus == ApprovalStatus.Zruseno))
                     {
                         if (app == null || (app != null && !app.Canceled))
                         {
@@ -480,10 +480,10 @@ namespace EBookingServer.ClickDoc
             if (!string.IsNullOrEmpty(app.AppointmentIdClickDoc))
             {
                 var appStatus = this.GetAppointmentPendingStatus(app.AppointmentIdClickDoc);
-                if (appStatus == ApprovalStatus.EB_APPROVAL ||
-                    appStatus == ApprovalStatus.REJECTED)
+                if (appStatus == ApprovalStatus.Cekajici ||
+                    appStatus == ApprovalStatus.Zamitnuto)
                 {
-                    if (this.SetPendingAppointmentStatus(app.AppointmentIdClickDoc, ApprovalStatus.APPROVED, string.Empty))
+                    if (this.SetPendingAppointmentStatus(app.AppointmentIdClickDoc, ApprovalStatus.Schvaleno, string.Empty))
                     {
                         var appDB = clickDocDataManager.GetAppointmentById(appId);
                         var appEQ = new Appointment(appDB);
@@ -506,9 +506,9 @@ namespace EBookingServer.ClickDoc
             if (!string.IsNullOrEmpty(app.AppointmentIdClickDoc))
             {
                 var appStatus = this.GetAppointmentPendingStatus(app.AppointmentIdClickDoc);
-                if (appStatus == ApprovalStatus.EB_APPROVAL)
+                if (appStatus == ApprovalStatus.Cekajici)
                 {
-                    if (this.SetPendingAppointmentStatus(app.AppointmentIdClickDoc, ApprovalStatus.REJECTED, reason))
+                    if (this.SetPendingAppointmentStatus(app.AppointmentIdClickDoc, ApprovalStatus.Zamitnuto, reason))
                     {
                         clickDocDataManager.CancelAppointment(appId, "Objednávka zamítnuta na straně EB. " + reason);
                         clickDocDataManager.MarkAppointmentAsClickDocSynchronized(appId);
@@ -783,7 +783,7 @@ namespace EBookingServer.ClickDoc
                 var appWOPatientId = clickDocDataManager.GetAppointmentsWithUnknownPatientFilter(clinicIds, dtFrom, dtTo);
                 appWOPatientId = appWOPatientId
                     .Where(app => !app.Canceled &&
-                                   (app.Source == AppointmentSource.egEBooking ||
+                                   (app.Source == AppointmentSource.EBooking ||
                                     app.Source == AppointmentSource.egContactCenter)).ToArray();
                 Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|AppPatientAutoMatch - apps count|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{appWOPatientId.Count().ToString()}");
                 foreach (var app in appWOPatientId)
@@ -893,7 +893,7 @@ namespace EBookingServer.ClickDoc
                     {
                         // It prevents update AIS appointment data after receive ClickDoc confirm
                         // It prevents update appointment from agenda listing by the same appointment from appointment listing
-                        if (clHolidayApp.Source == AppointmentSource.egEBooking)
+                        if (clHolidayApp.Source == AppointmentSource.EBooking)
                             clHolidayApp.Source = AppointmentSource.egContactCenter;
                         clHolidayApp.PresenceState = appEb.PresenceState;
                         clHolidayApp.PresenceStateDate = appEb.PresenceStateDate;
@@ -909,8 +909,8 @@ namespace EBookingServer.ClickDoc
 
                 if (guidApp != Guid.Empty &&
                     (app.Deleted ||
-                    app.ApprovalStatus == ApprovalStatus.REJECTED ||
-                    app.ApprovalStatus == ApprovalStatus.CANCELED))
+                    app.ApprovalStatus == ApprovalStatus.Zamitnuto ||
+                    app.ApprovalStatus == ApprovalStatus.Zruseno))
                 {
                     if (appEb == null || (appEb != null && !appEb.Canceled))
                     {
@@ -1009,7 +1009,7 @@ namespace EBookingServer.ClickDoc
         {
             Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetAppointmentPendingStatus|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{appClickDocId}");
 
-            var pendingStatus = ApprovalStatus.UNDEFINED;
+            var pendingStatus = ApprovalStatus.None;
             var data = new List<Tuple<string, string>>();
             data.Add(new Tuple<string, string>("AppClickDocId", appClickDocId));
 
@@ -1043,7 +1043,7 @@ namespace EBookingServer.ClickDoc
             var data = new List<Tuple<string, string>>();
             data.Add(new Tuple<string, string>("AppClickDocId", appClickDocId));
             data.Add(new Tuple<string, string>("approval", ((int)approvalStatus).ToString()));
-            if (approvalStatus == ApprovalStatus.REJECTED)
+            if (approvalStatus == ApprovalStatus.Zamitnuto)
                 data.Add(new Tuple<string, string>("reason", reason));
 
             try
@@ -1368,7 +1368,7 @@ namespace EBookingServer.ClickDoc
             }
 
             var patsRes = new ClickDocPatient[] { };
-            if (clickDocInfo.Pats_sync_mode != ClickDocPatsSyncMode.No_pat_sync)
+            if (clickDocInfo.Pats_sync_mode != ClickDocPatsSyncMode.NONE)
             {
                 patsRes = clickDocDataManager.GetClickDocPatients(new string[] { dirtyAppointment.Appointment.Patients[0].PatientAisId });
             }
@@ -1394,20 +1394,20 @@ namespace EBookingServer.ClickDoc
                 var patContacts = pat.Contacts == null ? new List<Contact>() : pat.Contacts;
                 if (!string.IsNullOrEmpty(patsRes[0].EmailAddress))
                 {
-                    if (!patContacts.Where(cont => cont.Type == ContactType.Email).Select(x => x.ContactValue).ToArray().Contains(patsRes[0].EmailAddress))
-                        patContacts.Add(new Contact(ContactType.Email, patsRes[0].EmailAddress));
+                    if (!patContacts.Where(cont => cont.Type == ContactType.PersonalEmail).Select(x => x.ContactValue).ToArray().Contains(patsRes[0].EmailAddress))
+                        patContacts.Add(new Contact(ContactType.PersonalEmail, patsRes[0].EmailAddress));
                 }
 
                 if (!string.IsNullOrEmpty(patsRes[0].MobileNumber))
                 {
-                    if (!patContacts.Where(cont => cont.Type == ContactType.MobilePhone).Select(x => x.ContactValue).ToArray().Contains(patsRes[0].MobileNumber))
-                        patContacts.Add(new Contact(ContactType.MobilePhone, patsRes[0].MobileNumber));
+                    if (!patContacts.Where(cont => cont.Type == ContactType.PersonalMobile).Select(x => x.ContactValue).ToArray().Contains(patsRes[0].MobileNumber))
+                        patContacts.Add(new Contact(ContactType.PersonalMobile, patsRes[0].MobileNumber));
                 }
 
                 if (!string.IsNullOrEmpty(patsRes[0].PhoneNumber))
                 {
-                    if (!patContacts.Where(cont => cont.Type == ContactType.Phone).Select(x => x.ContactValue).ToArray().Contains(patsRes[0].PhoneNumber))
-                        patContacts.Add(new Contact(ContactType.Phone, patsRes[0].PhoneNumber));
+                    if (!patContacts.Where(cont => cont.Type == ContactType.HomePhone).Select(x => x.ContactValue).ToArray().Contains(patsRes[0].PhoneNumber))
+                        patContacts.Add(new Contact(ContactType.HomePhone, patsRes[0].PhoneNumber));
                 }
 
                 if (patContacts.Count() > 0)

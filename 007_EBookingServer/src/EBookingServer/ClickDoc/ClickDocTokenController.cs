@@ -120,11 +120,11 @@ namespace EBookingServer.ClickDoc
                 {
                     switch (clickDocInfo.Environment)
                     {
-                        case EbookingContract.ClickDoc.ClickDocEnvironment.AGENDA_TEST:
+                        case EbookingContract.ClickDoc.ClickDocEnvironment.ACCEPTANCE:
                             baseUri = baseUri.Replace(clickDocInfo.Url,
                                 @"https://localhost:12343/ebooking/clickdoc/agenda");
                             break;
-                        case EbookingContract.ClickDoc.ClickDocEnvironment.AGENDA_LIVE:
+                        case EbookingContract.ClickDoc.ClickDocEnvironment.PRODUCTION:
                             baseUri = baseUri.Replace(clickDocInfo.Url,
                                 @"https://localhost:12343/ebooking/clickdoc/staging");
                             break;

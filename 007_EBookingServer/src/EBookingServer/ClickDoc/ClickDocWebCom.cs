@@ -90,8 +90,8 @@ namespace EBookingServer.ClickDoc
             {
                 switch (clickDocInfo.Environment)
                 {
-                    case ClickDocEnvironment.Staging: rqUrl = rqUrl.Replace(clickDocInfo.Url, "https://localhost:12343/ebooking/clickdoc/staging"); break;
-                    case ClickDocEnvironment.Production: rqUrl = rqUrl.Replace(clickDocInfo.Url, "https://localhost:12343/ebooking/clickdoc/agenda"); break;
+                    case ClickDocEnvironment.ACCEPTANCE: rqUrl = rqUrl.Replace(clickDocInfo.Url, "https://localhost:12343/ebooking/clickdoc/staging"); break;
+                    case ClickDocEnvironment.PRODUCTION: rqUrl = rqUrl.Replace(clickDocInfo.Url, "https://localhost:12343/ebooking/clickdoc/agenda"); break;
                 }
             }
         }

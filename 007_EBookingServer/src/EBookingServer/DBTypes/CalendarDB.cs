@@ -39,7 +39,7 @@ namespace EBookingServer.DBTypes
         { 
             get 
             {
-                if (ResourceType == cz.valvivex.com.EBooking.ResourceType.Personal)
+                if (ResourceType == cz.valvivex.com.EBooking.ResourceType.User)
                 {
                     return "Osoba";
                 }

@@ -29,7 +29,7 @@ namespace EBookingServer.EServices
 
             if (appointmentCalendar != null)
             {
-                if (appointmentCalendar.ResourceType == cz.valvivex.com.EBooking.ResourceType.Physician)
+                if (appointmentCalendar.ResourceType == cz.valvivex.com.EBooking.ResourceType.User)
                 {
                     var physiciaE = doc.CreateElement("physician");
                     physiciaE.InnerText = appointmentCalendar.Name;
@@ -76,7 +76,7 @@ namespace EBookingServer.EServices
             endTimeE.InnerText = appointment.Appointment.EndTime.ToString("hhmmss");
             appointmentE.AppendChild(endTimeE);
 
-            if (appointment.Appointment.Source == cz.valvivex.com.EBooking.AppointmentSource.EServices && appointment.Appointment.EsAppointmentRequest != null)
+            if (appointment.Appointment.Source == cz.valvivex.com.EBooking.AppointmentSource.Web && appointment.Appointment.EsAppointmentRequest != null)
             {
                 var esAppointment = new EBooking.EServices.AppointmentRequest(appointment.Appointment.EsAppointmentRequest);
 
@@ -156,7 +156,7 @@ namespace EBookingServer.EServices
 
         private static void CreatePatientAndBroker(System.Xml.XmlDocument doc, AppointmentWitchEsPatient appointment, System.Xml.XmlElement appointmentNew)
         {
-            if (appointment.Appointment.Source == cz.valvivex.com.EBooking.AppointmentSource.EServices &&
+            if (appointment.Appointment.Source == cz.valvivex.com.EBooking.AppointmentSource.Web &&
                 appointment.Appointment.EsAppointmentRequest != null)
             {
                 // Eservices appointment, patient and broker comes from eservices request

@@ -66,10 +66,10 @@ namespace EBookingServer.EServices
             switch (RecomendedAction)
             {
                 case "accept":
-                    newRq.RecommendedDecition = OperationType.Accept;
+                    newRq.RecommendedDecition = OperationType.accept;
                     break;
                 case "reject":
-                    newRq.RecommendedDecition = OperationType.Reject;
+                    newRq.RecommendedDecition = OperationType.reject;
                     newRq.RecommendedInstitutionNote = this.RecomendedActionNote;
                     break;
 
@@ -94,13 +94,13 @@ namespace EBookingServer.EServices
         {
             if (this.PendingAppointment.Date.Add(this.PendingAppointment.BeginTime) < DateTime.Now)
             {
-                UpdateRecomendedAction(OperationType.Reject, RecommendedDecitionSeverity.Warning, "Bohužel jsme nestihli reagovat");
+                UpdateRecomendedAction(OperationType.reject, RecommendedDecitionSeverity.Normal, "Bohužel jsme nestihli reagovat");
                 return;
             }
 
             if (Appointment == null)
             {
-                UpdateRecomendedAction(OperationType.Reject, RecommendedDecitionSeverity.Error, "Objednávka je směrována na neexistující kalendář.");
+                UpdateRecomendedAction(OperationType.reject, RecommendedDecitionSeverity.Force, "Objednávka je směrována na neexistující kalendář.");
                 return;
             }
 
@@ -108,7 +108,7 @@ namespace EBookingServer.EServices
 
             if (intersected)
             {
-                UpdateRecomendedAction(OperationType.Reject, RecommendedDecitionSeverity.Error, "Vámi zvolený termín není bohužel již dostupný.");
+                UpdateRecomendedAction(OperationType.reject, RecommendedDecitionSeverity.Force, "Vámi zvolený termín není bohužel již dostupný.");
                 return;
             }
         }
@@ -117,11 +117,11 @@ namespace EBookingServer.EServices
         {
             switch (operation)
             {
-                case OperationType.Accept:
+                case OperationType.accept:
                     this.recomendedAction = "accept";
                     break;
 
-                case OperationType.Reject:
+                case OperationType.reject:
                     this.recomendedAction = "reject";
                     break;
 

@@ -85,7 +85,7 @@ namespace EBookingServer.EServices
                     {
                         switch (operationType)
                         {
-                            case OperationType.Accept:
+                            case OperationType.accept:
                                 saveAppointment.Appointmentstatus = "accepted";
                                 parent.CommitAcceptAppointment(loginInfo, updatedAppointmentId,  new EBooking.EServices.AppointmentRequest[] { saveAppointment });
                                 break;
@@ -107,7 +107,7 @@ namespace EBookingServer.EServices
                       || "adjusted_cancelled".Equals(saveAppointment.Appointmentstatus)
                       || "withdrawn".Equals(saveAppointment.Appointmentstatus))
                     {
-                        error = g3assist.PerformAppointmentRequestOperation( OperationType.Accept, new EBooking.EServices.AppointmentRequest[] { saveAppointment });
+                        error = g3assist.PerformAppointmentRequestOperation( OperationType.accept, new EBooking.EServices.AppointmentRequest[] { saveAppointment });
                     }
                 }
                 else if ("auto_accepted".Equals(saveAppointment.Appointmentstatus)
@@ -150,7 +150,7 @@ namespace EBookingServer.EServices
                             case "auto_accepted":
                                 if ("accept".Equals(recomendation.RecomendedAction))
                                 {
-                                    error = g3assist.PerformAppointmentRequestOperation(OperationType.Accept, new EBooking.EServices.AppointmentRequest[] { recomendation.PendingAppointment });
+                                    error = g3assist.PerformAppointmentRequestOperation(OperationType.accept, new EBooking.EServices.AppointmentRequest[] { recomendation.PendingAppointment });
                                     if (error != null)
                                         esPendingAppointments.AddEsErrorToResult(error);
                                     break;
@@ -162,7 +162,7 @@ namespace EBookingServer.EServices
                             case "withdrawn":
                                 if (recomendation.Appointment == null)
                                 {
-                                    error = g3assist.PerformAppointmentRequestOperation(OperationType.Accept, new EBooking.EServices.AppointmentRequest[] { recomendation.PendingAppointment });
+                                    error = g3assist.PerformAppointmentRequestOperation(OperationType.accept, new EBooking.EServices.AppointmentRequest[] { recomendation.PendingAppointment });
                                     if (error != null)
                                         esPendingAppointments.AddEsErrorToResult(error);
                                     break;

@@ -183,11 +183,11 @@ namespace EBookingServer.g3assist {
             EsError result;
             var receipts = AppointmentXmls.Select(ar => AppointmentReceiptFromAppointmentReceipt(ar)).ToArray();
             switch (operation) {
-                case OperationType.Accept:
+                case OperationType.accept:
                     result = lifeClient.acceptAppointments(receipts, skipNotification: false);
                     break;
 
-                case OperationType.Reject:
+                case OperationType.reject:
                     result = lifeClient.rejectAppointments(receipts, skipNotification: false);
                     break;
 

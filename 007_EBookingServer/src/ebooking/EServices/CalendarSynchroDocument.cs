@@ -278,7 +278,7 @@ namespace EBooking.EServices
             XmlDocument document = this.element.OwnerDocument;
             foreach (string activityId in useractivitiesID)
             {
-                string esGroupDescription = InsertEsBookableTimeGroups_ByActivity(null, wHRuleType, activityId, calendarID, startdate, enddate, RepeatPeriod.EVERY_WEEK);
+                string esGroupDescription = InsertEsBookableTimeGroups_ByActivity(null, wHRuleType, activityId, calendarID, startdate, enddate, RepeatPeriod.Weekly);
                 XmlNode esBookableTimeGroupRelation = this.element.AppendChild(document.CreateElement("esbookabletimerelation"));
                 esBookableTimeGroupRelation.AppendChild(document.CreateElement("appointmenttypeid")).InnerText = activityId;
                 esBookableTimeGroupRelation.AppendChild(document.CreateElement("calendarid")).InnerText = calendarID.ToString();
@@ -296,7 +296,7 @@ namespace EBooking.EServices
                 Dictionary<string, WHRuleDefWrapper[]> WHRulesInCalendarGroupByUser = WHRuleDefWrapper.GetCalendarWHRuleDefWrappersGroupByUser(calDef);
 
                 // DAILY PART - kazdy den je start datem pravidla ruleType == 3 (30)
-                var normalTypeValidRules = WHRulesInCalendarGroupByUser.SelectMany(kv => kv.Value).Where(r => r.Type == WHRuleType.DAILY && r.EndDate >= dateFrom);
+                var normalTypeValidRules = WHRulesInCalendarGroupByUser.SelectMany(kv => kv.Value).Where(r => r.Type == WHRuleType.NORMAL && r.EndDate >= dateFrom);
                 DateTime[] danyDatum = normalTypeValidRules.SelectMany(r => new[] { r.StartDate, r.EndDate.AddDays(1.0) }).Distinct().OrderBy(date => date).ToArray();
                 danyDatum = danyDatum.Except(new DateTime[] { WHRuleAbstract.END_DATE.AddDays(1.0) }).ToArray();
                 for (int idx = 0; idx < danyDatum.Length; idx++)
@@ -308,11 +308,11 @@ namespace EBooking.EServices
                         enddate = danyDatum[idx + 1];
                     }
                     Guid[] rulesInInterval = normalTypeValidRules.Where(r => !(r.EndDate < startdate) && !(r.StartDate > enddate.AddDays(-1))).Select(r => r.ID).ToArray();
-                    InsertEsBookableTimeGroups_ByRulesType(aggregatedData, calDef.CalendarId, startdate, enddate, rulesInInterval, WHRuleType.DAILY);
+                    InsertEsBookableTimeGroups_ByRulesType(aggregatedData, calDef.CalendarId, startdate, enddate, rulesInInterval, WHRuleType.NORMAL);
                 }
 
                 // WEEKLY PART - datum pondeli, stredy pro sudy tyden, pondeli pro lichy tyden
-                var weeklyRuleWrapper = WHRulesInCalendarGroupByUser.SelectMany(kv => kv.Value).Where(r => r.Type == WHRuleType.WEEKLY && r.StartDate >= dateFrom);
+                var weeklyRuleWrapper = WHRulesInCalendarGroupByUser.SelectMany(kv => kv.Value).Where(r => r.Type == WHRuleType.ONE_WEEK && r.StartDate >= dateFrom);
                 DateTime[] weeklyStartDates = weeklyRuleWrapper.Select(r => r.StartDate).Distinct().ToArray();
                 for (int i = 0; i < weeklyStartDates.Length; i += 1)
                 {
@@ -320,7 +320,7 @@ namespace EBooking.EServices
                     DateTime enddate = startdate.AddDays(7.0);
                     var rulesWrps = weeklyRuleWrapper.Where(r => r.StartDate == startdate).ToArray();
                     var weekRules = rulesWrps.Select(r => r.ID).ToArray();
-                    InsertEsBookableTimeGroups_ByRulesType(aggregatedData, calDef.CalendarId, startdate, enddate, weekRules, WHRuleType.WEEKLY);
+                    InsertEsBookableTimeGroups_ByRulesType(aggregatedData, calDef.CalendarId, startdate, enddate, weekRules, WHRuleType.ONE_WEEK);
 
                     var usersActivityId = rulesWrps.
                            SelectMany(rule =>
@@ -331,7 +331,7 @@ namespace EBooking.EServices
                                return aggregatedData.Where(a => normalRulesUnderWeekRuleIDS.Contains(a.RuleID)).Select(a => a.UserActivityID).ToArray();
 
                            }).Distinct().ToArray();
-                    InsertEmptyEsBookableTimeGroups(calDef.CalendarId, startdate, enddate, WHRuleType.WEEKLY, usersActivityId);
+                    InsertEmptyEsBookableTimeGroups(calDef.CalendarId, startdate, enddate, WHRuleType.ONE_WEEK, usersActivityId);
                 }
 
                 // DAY PART - konkretni datum so - lichy, so - sudy
@@ -378,14 +378,14 @@ namespace EBooking.EServices
             esBookableTimeGroup.AppendChild(document.CreateElement("from")).InnerText = startdate.ToString("yyyyMMdd", CultureInfo.InvariantCulture); // PB rozepsany dle PR pro dané období od
             esBookableTimeGroup.AppendChild(document.CreateElement("until")).InnerText = enddate.AddDays(-1.0).ToString("yyyyMMdd", CultureInfo.InvariantCulture); // PB rozepsany dle PR pro dané období do
 
-            if (type == WHRuleType.DAILY && weekParity != RepeatPeriod.EVERY_WEEK)
+            if (type == WHRuleType.NORMAL && weekParity != RepeatPeriod.Weekly)
             {
-                var array = Enumerable.Range(1, 52).Where(weekNumber => weekParity == RepeatPeriod.WEEK_PARITY_EVEN ? weekNumber % 2 == 0 : weekNumber % 2 == 1).ToArray();
+                var array = Enumerable.Range(1, 52).Where(weekNumber => weekParity == RepeatPeriod.Even ? weekNumber % 2 == 0 : weekNumber % 2 == 1).ToArray();
                 esBookableTimeGroup.AppendChild(document.CreateElement("validon")).InnerText = string.Join<int>(", ", array);
 
             }
 
-            if (type == WHRuleType.WEEKLY)
+            if (type == WHRuleType.ONE_WEEK)
             {
                 // currentLocaleWeekNumber ? tohle patri na hranici systemu DSV32 a jeho rozhrani
                 System.Globalization.Calendar cal = DateTimeFormatInfo.CurrentInfo.Calendar;
@@ -403,13 +403,13 @@ namespace EBooking.EServices
             {
                 foreach (AggregatedWHData fEl in aggregatedDataWithSameActivity)
                 {
-                    if (weekParity != RepeatPeriod.EVERY_WEEK && fEl.DayOfWeek.IsDayOfWeekInIdentifierSplittedDay())
+                    if (weekParity != RepeatPeriod.Weekly && fEl.DayOfWeek.IsDayOfWeekInIdentifierSplittedDay())
                     {
-                        if (weekParity == RepeatPeriod.WEEK_PARITY_EVEN && fEl.DayOfWeek.ToString().EndsWith("_S") == false)
+                        if (weekParity == RepeatPeriod.Even && fEl.DayOfWeek.ToString().EndsWith("_S") == false)
                         {
                             continue;
                         }
-                        if (weekParity == RepeatPeriod.WEEK_PARITY_ODD && fEl.DayOfWeek.ToString().EndsWith("_L") == false)
+                        if (weekParity == RepeatPeriod.Odd && fEl.DayOfWeek.ToString().EndsWith("_L") == false)
                         {
                             continue;
                         }
@@ -447,7 +447,7 @@ namespace EBooking.EServices
 
                 // rozdelni pondeli / utery / streda  , na -L pondeli / utery , -S streda
 
-                if (rulesType == WHRuleType.DAILY && acttivityDataGroup.Any(a => a.DayOfWeek.IsDayOfWeekInIdentifierSplittedDay() == true))
+                if (rulesType == WHRuleType.NORMAL && acttivityDataGroup.Any(a => a.DayOfWeek.IsDayOfWeekInIdentifierSplittedDay() == true))
                 {
                     AggregatedWHData[] dataToSplit = acttivityDataGroup.ToArray();
                     AggregatedWHData[] dataForShorterWeek = dataToSplit.Where(a => a.DayOfWeek.IsDayOfWeekInIdentifierSplittedDay() == false).ToArray();
@@ -463,19 +463,19 @@ namespace EBooking.EServices
                         AggregatedWHData[] oddWeek = dataForCompleteWeekWithConcreteDayOfWeek.Where(a => a.DayOfWeek.ToString().EndsWith("_S") == true).ToArray();
                         if (oddWeek.Length > 0)
                         {
-                            esGroupDescriptions.Enqueue(this.InsertEsBookableTimeGroups_ByActivity(oddWeek, WHRuleType.DAILY, acttivityDataGroup.Key, calendarId, startdate, enddate, RepeatPeriod.WEEK_PARITY_EVEN));
+                            esGroupDescriptions.Enqueue(this.InsertEsBookableTimeGroups_ByActivity(oddWeek, WHRuleType.NORMAL, acttivityDataGroup.Key, calendarId, startdate, enddate, RepeatPeriod.Even));
                         }
 
                         AggregatedWHData[] evenWeek = dataForCompleteWeekWithConcreteDayOfWeek.Where(a => a.DayOfWeek.ToString().EndsWith("_L") == true).ToArray();
                         if (evenWeek.Length > 0)
                         {
-                            esGroupDescriptions.Enqueue(this.InsertEsBookableTimeGroups_ByActivity(evenWeek, WHRuleType.DAILY, acttivityDataGroup.Key, calendarId, startdate, enddate, RepeatPeriod.WEEK_PARITY_ODD));
+                            esGroupDescriptions.Enqueue(this.InsertEsBookableTimeGroups_ByActivity(evenWeek, WHRuleType.NORMAL, acttivityDataGroup.Key, calendarId, startdate, enddate, RepeatPeriod.Odd));
                         }
                     }
                 }
                 else // normalni rules
                 {
-                    esGroupDescriptions.Enqueue(this.InsertEsBookableTimeGroups_ByActivity(acttivityDataGroup.ToArray(), rulesType, acttivityDataGroup.Key, calendarId, startdate, enddate, RepeatPeriod.EVERY_WEEK));
+                    esGroupDescriptions.Enqueue(this.InsertEsBookableTimeGroups_ByActivity(acttivityDataGroup.ToArray(), rulesType, acttivityDataGroup.Key, calendarId, startdate, enddate, RepeatPeriod.Weekly));
                 }
 
                 foreach (string tSEl in esGroupDescriptions)
@@ -493,8 +493,8 @@ namespace EBooking.EServices
             int priorityValue = 1000;
             switch (type)
             {
-                case WHRuleType.DAILY: priorityValue = 100; break;
-                case WHRuleType.WEEKLY: priorityValue = isEmptyBookableTime ? 75 : 50; break;
+                case WHRuleType.NORMAL: priorityValue = 100; break;
+                case WHRuleType.ONE_WEEK: priorityValue = isEmptyBookableTime ? 75 : 50; break;
                 case WHRuleType.ONE_DAY: priorityValue = isEmptyBookableTime ? 25 : 10; break;
                 default: break;
             }

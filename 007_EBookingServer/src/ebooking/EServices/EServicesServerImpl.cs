@@ -127,7 +127,7 @@ namespace EBooking.EServices
                     }
                     else if (rq.Appointmentstatus.Equals("requested") || rq.Appointmentstatus.Equals("auto_accepted") || rq.Appointmentstatus.Equals("adjusted_requested"))
                     {
-                        if (operation == OperationType.Reject)
+                        if (operation == OperationType.reject)
                         {
                             inner.CancelAppointment(Guid.Parse(rq.AppointmentIdAis), "CommitPendingAppointment: requested operation reject");
                         }
@@ -431,8 +431,8 @@ namespace EBooking.EServices
                 }
                 if (!rq.RecommendedDecition.HasValue && rq.Appointmentstatus.Equals("auto_accepted"))
                 {
-                    rq.RecommendedDecition = OperationType.Reject;
-                    rq.RecommendedDecitionSeverity = RecommendedDecitionSeverity.Critical;
+                    rq.RecommendedDecition = OperationType.reject;
+                    rq.RecommendedDecitionSeverity = RecommendedDecitionSeverity.Force;
                     rq.RecommendedInstitutionNote = "Neočekávaný požadavek. Při synchronizaci se neočekávají požadavky označené auto_accepted";
                 }
 
@@ -440,8 +440,8 @@ namespace EBooking.EServices
                 {
                     if (rq.Date.Add(rq.BeginTime) < System.DateTime.Now)
                     {
-                        rq.RecommendedDecition = OperationType.Reject;
-                        rq.RecommendedDecitionSeverity = RecommendedDecitionSeverity.Critical;
+                        rq.RecommendedDecition = OperationType.reject;
+                        rq.RecommendedDecitionSeverity = RecommendedDecitionSeverity.Force;
                         rq.RecommendedInstitutionNote = "Bohužel jsme nestihli reagovat";
                     }
                 }
@@ -449,8 +449,8 @@ namespace EBooking.EServices
                 {
                     if (rq.EbookingCalendarId == null)
                     {
-                        rq.RecommendedDecition = OperationType.Reject;
-                        rq.RecommendedDecitionSeverity = RecommendedDecitionSeverity.Critical;
+                        rq.RecommendedDecition = OperationType.reject;
+                        rq.RecommendedDecitionSeverity = RecommendedDecitionSeverity.Force;
                         rq.RecommendedInstitutionNote = "Snažíte se udělat objednávku do neexistujícího kalendáře.";
                     }
                 }
@@ -462,14 +462,14 @@ namespace EBooking.EServices
                 }
                 if (!rq.RecommendedDecition.HasValue && intersectionExists)
                 {
-                    rq.RecommendedDecition = OperationType.Reject;
+                    rq.RecommendedDecition = OperationType.reject;
                     rq.RecommendedInstitutionNote = "Při synchronizaci došlo ke kolizi.";
                 }
                 if (!rq.RecommendedDecition.HasValue && apointmentExists && apointmentIsOphared)
                 {
                     if (rq.Appointmentstatus.Equals("requested") || rq.Appointmentstatus.Equals("adjusted_requested"))
                     {
-                        rq.RecommendedDecition = OperationType.Reject;
+                        rq.RecommendedDecition = OperationType.reject;
                         rq.RecommendedInstitutionNote = "Objednávka v knize objednávek už zanikla.";
                     }
                 }
@@ -478,13 +478,13 @@ namespace EBooking.EServices
                 {
                     if (rq.Appointmentstatus.Equals("requested") || rq.Appointmentstatus.Equals("adjusted_requested"))
                     {
-                        rq.RecommendedDecition = OperationType.Reject;
+                        rq.RecommendedDecition = OperationType.reject;
                         rq.RecommendedInstitutionNote = "Synchronizovaná objednávka v knize objednávek neexistuje.";
                     }
                 }
                 if (!rq.RecommendedDecition.HasValue)
                 {
-                    rq.RecommendedDecition = OperationType.Commit;
+                    rq.RecommendedDecition = OperationType.accept;
                 }
             }
             else if (rq.Appointmentstatus.Equals("cancelled") || rq.Appointmentstatus.Equals("adjusted_cancelled") || rq.Appointmentstatus.Equals("withdrawn"))
@@ -493,7 +493,7 @@ namespace EBooking.EServices
                 {
                     inner.CancelAppointment(anAppointmentId, "CommitPendingAppointment: appointmentrequeststatus = cancelled");
                 }
-                rq.RecommendedDecition = OperationType.Commit;
+                rq.RecommendedDecition = OperationType.accept;
                 pendingCancelRequests.Add(rq.AppointmentUid);
 
             }
@@ -532,8 +532,8 @@ namespace EBooking.EServices
                     {
                         if (rq.Date.Add(rq.BeginTime) < System.DateTime.Now)
                         {
-                            rq.RecommendedDecition = OperationType.Reject;
-                            rq.RecommendedDecitionSeverity = RecommendedDecitionSeverity.Critical;
+                            rq.RecommendedDecition = OperationType.reject;
+                            rq.RecommendedDecitionSeverity = RecommendedDecitionSeverity.Force;
                             rq.RecommendedInstitutionNote = "Bohužel jsme nestihli reagovat";
                         }
                     }
@@ -541,8 +541,8 @@ namespace EBooking.EServices
                     {
                         if (rq.EbookingCalendarId == null)
                         {
-                            rq.RecommendedDecition = OperationType.Reject;
-                            rq.RecommendedDecitionSeverity = RecommendedDecitionSeverity.Critical;
+                            rq.RecommendedDecition = OperationType.reject;
+                            rq.RecommendedDecitionSeverity = RecommendedDecitionSeverity.Force;
                             rq.RecommendedInstitutionNote = "Snažíte se udělat objednávku do neexistujícího kalendáře.";
                         }
                     }
@@ -554,27 +554,27 @@ namespace EBooking.EServices
                        }
                     if (!rq.RecommendedDecition.HasValue && intersectionExists)
                     {
-                        rq.RecommendedDecition = OperationType.Reject;
+                        rq.RecommendedDecition = OperationType.reject;
                         rq.RecommendedInstitutionNote = "Vámi zvolený termín není bohužel již dostupný.";
                     }
                     if (!rq.RecommendedDecition.HasValue && apointmentExists && apointmentIsOphared)
                     {
                         if (rq.Appointmentstatus.Equals("requested") || rq.Appointmentstatus.Equals("adjusted_requested"))
                         {
-                            rq.RecommendedDecition = OperationType.Reject;
+                            rq.RecommendedDecition = OperationType.reject;
                             rq.RecommendedInstitutionNote = "Objednávka v knize objednávek už zanikla.";
                         }
                     }
                     if (!rq.RecommendedDecition.HasValue && rq.Appointmentstatus.Equals("auto_accepted"))
                     {
-                        rq.RecommendedDecition = OperationType.Commit;
-                        rq.RecommendedDecitionSeverity = RecommendedDecitionSeverity.Critical;
+                        rq.RecommendedDecition = OperationType.accept;
+                        rq.RecommendedDecitionSeverity = RecommendedDecitionSeverity.Force;
 
                     }
 
                     if (!rq.RecommendedDecition.HasValue )
                     {
-                        rq.RecommendedDecition = OperationType.Commit;
+                        rq.RecommendedDecition = OperationType.accept;
                     }
 
                 }

@@ -38,15 +38,15 @@ namespace EBooking.EServices
             }
             switch (repeatPeriod)
             {
-                case RepeatPeriod.ONCE:
+                case RepeatPeriod.None:
                     if (startDate < until && from < startDate)
                         return new[] { startDate };
                     break;
-                case RepeatPeriod.EVERYWEEK:
+                case RepeatPeriod.Weekly:
                     return generateWeekDays(from, startDate, dayType, until, (d) => true);
-                case RepeatPeriod.ODDWEEK:
+                case RepeatPeriod.Odd:
                     return generateWeekDays(from, startDate, dayType, until, (d) => !d.isWeekParit());
-                case RepeatPeriod.EVENWEEK:
+                case RepeatPeriod.Even:
                     return generateWeekDays(from, startDate, dayType, until, (d) => d.isWeekParit());
                 default:
                     throw new ArgumentException($"neznamy RepeatPeriod", nameof(repeatPeriod));

@@ -817,7 +817,7 @@ namespace EBooking.ClickDoc
                     app.Patients.Add(pat);
                 }
 
-                bool isFromEBOOKINGSource = (source == AppointmentSource.EBOOKING);
+                bool isFromEBOOKINGSource = (source == AppointmentSource.EBooking);
                 app.Note = GenerateNote(isFromEBOOKINGSource);
 
                 app.ClickDocAppointmentRequest = (XmlElement)Element;

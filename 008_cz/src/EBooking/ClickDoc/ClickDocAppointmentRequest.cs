@@ -582,7 +582,7 @@ namespace EBooking.ClickDoc
 
                 // lets find what Label exactly it is by the AppointmemntTypeID
                 var activ  = "";
-                var appFace = AppointmentFace.Color_0;
+                var appFace = AppointmentFace.Face0;
                 var activGlob = clickDocActivities
                     .Where(itm => itm.IsEnabled && (itm.ID.ToString() == LabelIdAis))
                     .Select(itm => itm.GlobalActivity)

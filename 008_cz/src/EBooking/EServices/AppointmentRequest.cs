@@ -9,6 +9,7 @@ using System.Xml.Schema;
 using System.Xml.XPath;
 using System.Xml.Xsl;
 using cz.valvivex.com.EBooking;
+using Calendar = cz.valvivex.com.EBooking.Calendar;
 using EBookingServer.sdkassist;
 
 namespace EBooking.EServices
@@ -877,7 +878,7 @@ namespace EBooking.EServices
             Until = appointment.EndTime.ToString("hhmmss");
 
             Calendar c = Array.Find(calendars, e => appointment.CalendarId.Equals(e.Id));
-            if (c != null && c.ResourceType == ResourceType.Physician)
+            if (c != null && c.ResourceType == ResourceType.User)
             {
                 Physician = c.Name;
                 PhysicianIdentifierId = c.OwnerAisId;
@@ -899,7 +900,7 @@ namespace EBooking.EServices
             Appointment apt = null;
             if (EbookingCalendarId.HasValue)
             {
-                AppointmentFace color = AppointmentFace.WHITE;
+                AppointmentFace color = AppointmentFace.White;
                 if (activities != null)
                 {
                     foreach (GlobalActivityDef a in activities)
@@ -951,7 +952,7 @@ namespace EBooking.EServices
                 }
 
                 apt.WebSynchronized = true;
-                apt.Source = AppointmentSource.EBOOKING;
+                apt.Source = AppointmentSource.EBooking;
 
                 // assume better AIS patient id known
                 if (!string.IsNullOrEmpty(PatientAisId))

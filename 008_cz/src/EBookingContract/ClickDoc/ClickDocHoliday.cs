@@ -154,13 +154,13 @@ namespace EbookingContract.ClickDoc
             parParams.Add(new Tuple<string, string>("appointments[0][subject]", title));
             //ClickDoc can have unset background color
             EBooking.ClickDoc.AppointmentTypeFaceConverter converter = new EBooking.ClickDoc.AppointmentTypeFaceConverter();
-            string backColorHex = converter.GetClickDocColorByEBAppColor(cz.valvivex.com.EBooking.AppointmentFace.Unknown);
+            string backColorHex = converter.GetClickDocColorByEBAppColor(cz.valvivex.com.EBooking.AppointmentFace.Default);
             if (WHException != null)
             {
                 backColorHex = converter.GetClickDocColorByEBAppColor(WHException.Color);
             }
             //ClickDoc can have unset font color
-            string fontColorHex = converter.GetClickDocFakeColorByEBAppTextColor(cz.valvivex.com.EBooking.AppointmentFace.Unknown);
+            string fontColorHex = converter.GetClickDocFakeColorByEBAppTextColor(cz.valvivex.com.EBooking.AppointmentFace.Default);
             if (WHException != null)
             {
                 fontColorHex = converter.GetClickDocFakeColorByEBAppTextColor(WHException.Color);

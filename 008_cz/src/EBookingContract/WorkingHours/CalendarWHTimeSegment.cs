@@ -26,7 +26,7 @@ namespace EbookingContract.WorkingHours
             switch (faceStr)
             {
                 case "Default":
-                    retval = TimeSegmentFace.BigFont;
+                    retval = TimeSegmentFace.Default;
                     break;
                 case "Face0":
                     retval = TimeSegmentFace.Face0;
@@ -122,7 +122,7 @@ namespace EbookingContract.WorkingHours
                     retval= TimeSegmentFace.Face30;
                     break;
                 default:
-                    retval = TimeSegmentFace.BigFont;
+                    retval = TimeSegmentFace.Default;
                     break;
             }
             return retval;

@@ -1,4 +1,3 @@
-using cz.valvivex.com;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;

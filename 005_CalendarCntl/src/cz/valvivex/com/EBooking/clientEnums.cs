@@ -68,7 +68,11 @@ namespace cz.valvivex.com.EBooking
         [EnumMember]
         Face29 = 29,
         [EnumMember]
-        Face30 = 30
+        Face30 = 30,
+        [EnumMember]
+        White = 31,
+        [EnumMember]
+        Info = 32
     }
 
     [DataContract(Namespace="http://ebooking.example/")]
@@ -95,7 +99,13 @@ namespace cz.valvivex.com.EBooking
         [EnumMember]
         Undefined = 9,
         [EnumMember]
-        ClickDoc = 10
+        ClickDoc = 10,
+        [EnumMember]
+        EBooking = 11,
+        [EnumMember]
+        Mobile = 12,
+        [EnumMember]
+        Ordination = 13
     }
 
     [DataContract(Namespace="http://ebooking.example/")]

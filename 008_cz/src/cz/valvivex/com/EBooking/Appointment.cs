@@ -345,15 +345,15 @@ namespace cz.valvivex.com.EBooking
                     {
                         if (ed.EventTypeId == Guid.Parse("4af436a5-d3d1-4f2a-983d-25bf9013dfe1"))// ParticipationYes
                         {
-                            vys = ParticipationBySmsReply.Yes;
+                            vys = ParticipationBySmsReply.Confirmed;
                         }
                         else if (ed.EventTypeId == Guid.Parse("4f789e78-e6a6-43d7-a684-574be75a469a")) // ParticipationNo
                         {
-                            vys = ParticipationBySmsReply.No;
+                            vys = ParticipationBySmsReply.Declined;
                         }
                         else if (ed.EventTypeId == Guid.Parse("42347164-5abf-4a24-8050-8e0024c20849")) // ParticipationOther
                         {
-                            vys = ParticipationBySmsReply.Other;
+                            vys = ParticipationBySmsReply.Unrecognized;
                         }
                     }
                 }

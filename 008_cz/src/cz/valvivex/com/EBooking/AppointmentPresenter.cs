@@ -288,6 +288,23 @@ namespace cz.valvivex.com.EBooking
 
         public ParticipationBySmsReply ParticipationBySmsReply { get { return ParticipationBySmsReply.Unknown; } }
 
+        public string Email
+        {
+            get
+            {
+                if (Patients == null || Patients.Count == 0 || Patients[0].Contacts == null)
+                    return string.Empty;
+                return string.Join(", ", Patients[0].Contacts.Where(c => c.Type == ContactType.WorkEmail || c.Type == ContactType.PersonalEmail).Select(c => c.ContactValue));
+            }
+        }
+
+        // the print presenter carries no events of the appointment
+        public bool IsEventEmail { get { return false; } }
+        public bool IsEventSms { get { return false; } }
+        public bool IsEventTodoTask { get { return false; } }
+        public bool IsEventNote { get { return !string.IsNullOrEmpty(Note); } }
+        public bool IsEventFromClickDoc { get { return Source == AppointmentSource.ClickDoc; } }
+
         [DataMember]
         public Guid? PrimaryAppointment
         {

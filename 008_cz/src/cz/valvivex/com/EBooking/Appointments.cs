@@ -77,6 +77,12 @@ namespace cz.valvivex.com.EBooking {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         ZP = 6,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Unknown = 7,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        PhoneAbroad = 8,
     }
     
     public enum DayOfWeekAction {

@@ -71,7 +71,7 @@ namespace cz.valvivex.com.EBooking
         {
             get
             {
-                if (ResourceType == ResourceType.PERSON)
+                if (ResourceType == ResourceType.User)
                     return "Osoba";
                 else
                     return "Pracoviště";

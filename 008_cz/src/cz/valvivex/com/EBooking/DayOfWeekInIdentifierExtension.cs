@@ -11,7 +11,7 @@ namespace cz.valvivex.com.EBooking
     [DataContract(Namespace = "http://cz.valvivex.com/")]
     public static class DayOfWeekInIdentifierExtension
     {
-        public static DayOfWeekInIdentifier ConvertFromDayOfWeek(DayOfWeek day)
+        public static DayOfWeekInIdentifier ConvertFromDayOfWeek(this DayOfWeek day)
         {
             var dayInIdentifier = DayOfWeekInIdentifier.PONDELI;
             switch (day)
@@ -106,7 +106,7 @@ namespace cz.valvivex.com.EBooking
             return result;
         }
 
-        public static DayOfWeekInIdentifier GetNormalDayOfWeekByDay(DayOfWeekInIdentifier day)
+        public static DayOfWeekInIdentifier GetNormalDayOfWeekByDay(this DayOfWeekInIdentifier day)
         {
             var result = DayOfWeekInIdentifier.PONDELI;
             switch (day)
@@ -147,7 +147,7 @@ namespace cz.valvivex.com.EBooking
             return result;
         }
 
-        public static DayOfWeekInIdentifier GetSplittedDayOfWeek(DayOfWeekInIdentifier day, bool evenDay)
+        public static DayOfWeekInIdentifier GetSplittedDayOfWeek(this DayOfWeekInIdentifier day, bool evenDay)
         {
             var result = DayOfWeekInIdentifier.PONDELI;
             switch (day)
@@ -178,7 +178,7 @@ namespace cz.valvivex.com.EBooking
             return result;
         }
 
-        public static bool IsDayOfWeekInIdentifierSplittedDay(DayOfWeekInIdentifier day)
+        public static bool IsDayOfWeekInIdentifierSplittedDay(this DayOfWeekInIdentifier day)
         {
             switch (day)
             {
@@ -195,7 +195,7 @@ namespace cz.valvivex.com.EBooking
             }
         }
 
-        public static DayOfWeekInIdentifier[] SplitDayOfWeekInIdentifier(DayOfWeekInIdentifier dayToSplit)
+        public static DayOfWeekInIdentifier[] SplitDayOfWeekInIdentifier(this DayOfWeekInIdentifier dayToSplit)
         {
             Queue<DayOfWeekInIdentifier> values = new Queue<DayOfWeekInIdentifier>();
 

@@ -9,7 +9,7 @@ public class TimeSegmentDef
 {
     public TimeSegmentDef()
     {
-        Type = TimeSegmentType.regular;
+        Type = TimeSegmentType.Timed;
         Label = "";
         Note = "";
     }

@@ -224,7 +224,7 @@ namespace cz.valvivex.com.EBooking
                 // True only when the patient is absent with an excuse, a config is present and its
                 // MarkNotPresentButExcusedPatients switch is set to true; an unset switch counts
                 // as false.
-                if (this.PresenceState == PresenceState.NotPresentButExcused
+                if (this.PresenceState == PresenceState.NotPresentedButExcused
                      && this.appointmentConfig != null)
                 {
                     if (appointmentConfig.MarkNotPresentButExcusedPatients.HasValue)
@@ -242,7 +242,7 @@ namespace cz.valvivex.com.EBooking
             {
                 // Same rule for patients absent without an excuse, driven by
                 // MarkNotPresentNotExcusedPatients.
-                if (this.PresenceState == PresenceState.NotPresentAndNotExcused
+                if (this.PresenceState == PresenceState.NotPresentedNotExcused
                      && this.appointmentConfig != null)
                 {
                     if (appointmentConfig.MarkNotPresentNotExcusedPatients.HasValue)

@@ -1,4 +1,4 @@
-namespace cz.valvivex.com.EBooking {
+using cz.valvivex.com.EBooking;
     using System;
     using System.Collections.Generic;
 
@@ -328,4 +328,4 @@ namespace cz.valvivex.com.EBooking {
         }
 
     }
-}
+

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace cz.valvivex.com.EBooking {
+using cz.valvivex.com.EBooking;
     
     public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valvivex.com.EBooking.IDataManagerServerAsync>, IDataManagerServer {
 
@@ -315,4 +315,4 @@ namespace cz.valvivex.com.EBooking {
             return result;
         }
     }
-}
+

@@ -1,5 +1,4 @@
-namespace cz.valvivex.com.EBooking
-{
+using cz.valvivex.com.EBooking;
 	using System;
 	using System.Collections.Generic;
 	using System.Data;
@@ -369,4 +368,4 @@ namespace cz.valvivex.com.EBooking
         #endregion
     }
 
-}
+

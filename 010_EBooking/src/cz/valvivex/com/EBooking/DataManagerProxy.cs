@@ -1,6 +1,6 @@
 #pragma warning disable 1591
 
-namespace cz.valvivex.com.EBooking {
+using cz.valvivex.com.EBooking;
     
     public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valvivex.com.EBooking.IDataManagerServerAsync>, cz.valvivex.com.EBooking.IDataManagerServer, cz.valvivex.com.EBooking.IeMessageServer, cz.valvivex.com.EBooking.IDataManagerServerAsync, EBooking.EServices.IEservicesServer, EBooking.EServices.IHolidayServer {
         
@@ -315,5 +315,5 @@ namespace cz.valvivex.com.EBooking {
             return t.Result;
         }
     }
-}
+
 #pragma warning restore 1591

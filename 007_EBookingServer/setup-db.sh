@@ -1,0 +1,58 @@
+#!/bin/sh
+# Sets up PostgreSQL for the EBooking server (run as root or as the postgres user; safe to run again):
+# the cluster on port 12379 (Debian postgresql, created if missing), the role ebooking/ebooking, one practice
+# database ais<dbid:N> whose database comment is its manifest, and the schema from
+# src/EBookingServer/Sql/ebooking-schema.sql.
+#   PGVER (15), PGCLUSTER (ebooking), PGPORT (12379), DBID, AISTYPE (PCDOKTOR), AISURL (cache://127.0.0.1/DOKTOR)
+set -e
+
+PGVER=${PGVER:-15}
+PGCLUSTER=${PGCLUSTER:-ebooking}
+PGPORT=${PGPORT:-12379}
+DBID=${DBID:-6d1f3a2b9c8e4f70a5b4c3d2e1f00a01}
+AISTYPE=${AISTYPE:-PCDOKTOR}
+AISURL=${AISURL:-cache://127.0.0.1/DOKTOR}
+HERE=$(cd "$(dirname "$0")" && pwd)
+SCHEMA=$HERE/src/EBookingServer/Sql/ebooking-schema.sql
+
+DBNAME=ais$(echo "$DBID" | tr -d '{}-' | tr 'A-F' 'a-f')
+
+as_pg() {
+    if [ "$(id -un)" = postgres ]; then "$@"; else runuser -u postgres -- "$@"; fi
+}
+psql_pg() {
+    as_pg psql -X -q -v ON_ERROR_STOP=1 -p "$PGPORT" "$@"
+}
+
+# the cluster: an existing one on this port, else a new one
+if ! pg_lsclusters -h | awk '{print $3}' | grep -qx "$PGPORT"; then
+    pg_createcluster "$PGVER" "$PGCLUSTER" -p "$PGPORT" -- --auth-local=peer --auth-host=scram-sha-256
+fi
+set -- $(pg_lsclusters -h | awk -v p="$PGPORT" '$3 == p {print $1, $2, $4}')
+if [ "$3" != online ]; then
+    pg_ctlcluster "$1" "$2" start
+fi
+
+# the role (its name and password are fixed in SqlDatabaseConnectionLazy.cs)
+psql_pg -d postgres <<SQL
+DO \$\$ BEGIN
+    IF NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = 'ebooking') THEN
+        CREATE ROLE ebooking LOGIN PASSWORD 'ebooking';
+    END IF;
+END \$\$;
+SQL
+
+# the practice database and its manifest
+if [ -z "$(psql_pg -d postgres -tA -c "SELECT 1 FROM pg_database WHERE datname = '$DBNAME'")" ]; then
+    psql_pg -d postgres -c "CREATE DATABASE $DBNAME OWNER ebooking ENCODING 'UTF8' TEMPLATE template0"
+fi
+MANIFEST="<aisDb><aisType>$AISTYPE</aisType><aisUrl>$AISURL</aisUrl><schemas><schema name=\"ebooking\"/></schemas></aisDb>"
+psql_pg -d postgres -v manifest="$MANIFEST" <<SQL
+COMMENT ON DATABASE $DBNAME IS :'manifest';
+ALTER DATABASE $DBNAME SET search_path = ebooking, public;
+SQL
+
+# the schema, created by ebooking (owner of the database)
+as_pg sh -c "PGPASSWORD=ebooking psql -X -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p $PGPORT -U ebooking -d $DBNAME" < "$SCHEMA"
+
+echo "database $DBNAME (dbid $DBID, $AISTYPE $AISURL) ready on port $PGPORT"

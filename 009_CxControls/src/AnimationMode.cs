@@ -1,0 +1,15 @@
+namespace CxControls
+{
+    /// <summary>
+    /// Open/close animation of a CxWindow.
+    /// </summary>
+    public enum AnimationMode
+    {
+        None = 0,
+        SlideFromLeft,
+        SlideFromRight,
+        SlideFromBottom,
+        Fade,
+        Expanding,
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace CxControls
+{
+    /// <summary>
+    /// How a dialog, picker or popup may be left besides its own buttons; the flags combine.
+    /// Modal (0) leaves it only through the content (and disables the host meanwhile).
+    /// </summary>
+    [Flags]
+    public enum QuitMode
+    {
+        Modal = 0,
+        Escape = 1,
+        ClickIn = 2,
+        ClickOut = 4,
+    }
+}

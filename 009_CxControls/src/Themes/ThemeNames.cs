@@ -1,0 +1,14 @@
+namespace CxControls.Themes
+{
+    /// <summary>
+    /// Colour themes of the controls (CxDatePicker.SwitchTheme).
+    /// </summary>
+    public static class ThemeNames
+    {
+        public enum ThemeNameEnum
+        {
+            DarkDefault = 0,
+            Light,
+        }
+    }
+}

@@ -1,0 +1,79 @@
+// Stand-in for the client side of the vendor's valvivex.lib: the login state a client process holds (user, client id, AIS) and the
+// WCF client behaviour that hands it to the server as the X-VALVIVEX-* HTTP headers read in 003_valvivex/src/ebooking_1/WcfLoginInfo.cs.
+using System;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+
+namespace valvivex.lib.service
+{
+    public interface ILoginInfoClientSide : ILoginInfo
+    {
+        /// <summary>Emits the AIS user id on every login of a user in the host system.</summary>
+        IObservable<int> LoginAisUserId { get; }
+    }
+
+    public interface ILoginInfoGlobal : ILoginInfo
+    {
+    }
+
+    public class HeaderAddingClientBehavior : IEndpointBehavior, IClientMessageInspector
+    {
+        private readonly ILoginInfoClientSide loginInfo;
+
+        public HeaderAddingClientBehavior(ILoginInfoClientSide loginInfo)
+        {
+            this.loginInfo = loginInfo;
+        }
+
+        public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters) { }
+
+        public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
+        {
+            clientRuntime.MessageInspectors.Add(this);
+        }
+
+        public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher) { }
+
+        public void Validate(ServiceEndpoint endpoint) { }
+
+        public object BeforeSendRequest(ref Message request, System.ServiceModel.IClientChannel channel)
+        {
+            HttpRequestMessageProperty http;
+            if (request.Properties.TryGetValue(HttpRequestMessageProperty.Name, out object prop))
+            {
+                http = (HttpRequestMessageProperty)prop;
+            }
+            else
+            {
+                http = new HttpRequestMessageProperty();
+                request.Properties.Add(HttpRequestMessageProperty.Name, http);
+            }
+            var core = loginInfo as valvivex.lib.evrovio.IEvrovioInvokerCore2;
+            set(http, "X-VALVIVEX-AISTYPE", core?.AisType);
+            set(http, "X-VALVIVEX-AISURL", core?.AisUrl);
+            set(http, "X-VALVIVEX-CLIENTID", loginInfo.ClientId);
+            set(http, "X-VALVIVEX-CLIENTVER", typeof(HeaderAddingClientBehavior).Assembly.GetName().Version.ToString());
+            set(http, "X-VALVIVEX-USERID", loginInfo.AisUserId.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            set(http, "X-VALVIVEX-AUTHUSERID", loginInfo.AisAuthUserId);
+            set(http, "X-VALVIVEX-COMPNAME", loginInfo.CompName);
+            if (loginInfo.AisDbId != Guid.Empty)
+            {
+                // The server takes the practice database from /a/<dbid>/... of the original URI.
+                string path = channel?.RemoteAddress?.Uri?.AbsolutePath ?? "/";
+                http.Headers["X-VALVIVEX-URI"] = "/a/" + loginInfo.AisDbId.ToString("N") + path;
+            }
+            return null;
+        }
+
+        public void AfterReceiveReply(ref Message reply, object correlationState) { }
+
+        private static void set(HttpRequestMessageProperty http, string name, string value)
+        {
+            if (!string.IsNullOrEmpty(value))
+            {
+                http.Headers[name] = Uri.EscapeDataString(value);
+            }
+        }
+    }
+}
