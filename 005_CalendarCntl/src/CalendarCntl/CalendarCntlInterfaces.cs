@@ -143,7 +143,10 @@ namespace CalendarCntl.Contract
         NextPage = 3,
         PreviousPage = 4,
         JumpNext = 5,
-        JumpPrevious = 6
+        JumpPrevious = 6,
+        Up = 7,
+        DirectNavigation = 8,
+        DirectNavigationAppend = 9
     }
 
     public delegate void NavigationCommandEventHandler(object sender, NavigationCommandEventArgs e);

@@ -13,7 +13,10 @@ namespace CalendarCntlTypes
 
     public enum AppointmentUICommand
     {
-        None, New, Edit, Delete, ModifyStart, ModifyEnd, ModifyCancel, Menu, NewResized, NewCopy, EditNewPatient
+        None, New, Edit, Delete, ModifyStart, ModifyEnd, ModifyCancel, Menu, NewResized, NewCopy, EditNewPatient,
+        EmbeddedCreatePreX,
+        EmbeddedCreateXPostAlso,
+        EmbeddedEditUnknownPatient
     }
 
     public enum AppointmentUIResult { None, Saved, Deleted, Ok, Error, Edit }

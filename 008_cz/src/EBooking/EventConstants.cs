@@ -38,6 +38,8 @@ namespace EBooking
             PatientEmail = 2,
             AppointmentToDoTask = 4,
             AppointmentIntFce = 5,
+            Category_1 = 6,
+            Category_2 = 7
         }
 
         public static string GetEventDescription(Guid eventTypeId)

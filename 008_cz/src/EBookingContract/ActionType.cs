@@ -5,6 +5,8 @@ namespace EbookingContract
         Create,
         Modify,
         Cancel,
-        Remove
+        Remove,
+        Copy,
+        Undelete
     };
 }

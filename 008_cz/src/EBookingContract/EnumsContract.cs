@@ -7,6 +7,8 @@ namespace EbookingContract
         CreateApp,
         ChDateApp,
         CancelApp,
+        None,
+        Thanks
     };
 
     [Flags]
@@ -18,7 +20,13 @@ namespace EbookingContract
         AppEServices = 8,
         Email = 16,
         ToDoTask = 32,
-        AppClickDoc = 64
+        AppClickDoc = 64,
+        Appointment = 128,
+        Category_1 = 256,
+        Category_2 = 512,
+        Default = 1024,
+        Rejected = 2048,
+        Tablet = 4096
     }
     
     //Must be used only in customer programs, never in EBBG0 code.
@@ -30,7 +38,8 @@ namespace EbookingContract
         eBooking_Category,
         eBooking_Calendar,
         eBooking_ToDoTask,
-        eBooking_CalendarsGroup
+        eBooking_CalendarsGroup,
+        al
     }
 
     /// <summary>

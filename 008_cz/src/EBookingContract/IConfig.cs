@@ -9,7 +9,8 @@ namespace EbookingContract
     {
         Normal,
         Large,
-        Small
+        Small,
+        Medium
     }
 
     public enum CalendarsPanelDisplNameTypes
@@ -23,7 +24,8 @@ namespace EbookingContract
     {
         Custom,
         FullName,
-        ShortName
+        ShortName,
+        Top
     }
 
     public interface IConfig : IAppointmentConfig,

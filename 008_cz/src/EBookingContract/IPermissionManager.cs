@@ -19,7 +19,8 @@ namespace EbookingContract
         DefineCalendarContributor = 6, //Definovat kalendare
         ClickDocWebCalContributor = 7, //Kontributor ClickDoc webkalendare
         ClickDocAppApprovalContributor = 8, //Schvalovaani/odmitani ClickDoc aplikace, pouze ClickDoc, nedatobena
-        
+        VALIDATE_CHANGES_PERFORM = 9,
+        VALIDATE_CHANGES_RUN = 10
     }
 
     public interface IPermissionManagerDataManagerServerImpl : IIntersectionExistServerImpl

@@ -10,6 +10,8 @@ namespace EbookingContract
         [EnumMember]
         SOME_SOURCES,
         [EnumMember]
-        ALL_INSTITUTION
+        ALL_INSTITUTION,
+        [EnumMember]
+        RIDING
     }
 }

@@ -72,7 +72,11 @@ namespace cz.valvivex.com.EBooking
         [EnumMember]
         White = 31,
         [EnumMember]
-        Info = 32
+        Info = 32,
+        [EnumMember]
+        Holiday = 33,
+        [EnumMember]
+        PX_UserBreak = 34
     }
 
     [DataContract(Namespace="http://ebooking.example/")]
@@ -105,7 +109,31 @@ namespace cz.valvivex.com.EBooking
         [EnumMember]
         Mobile = 12,
         [EnumMember]
-        Ordination = 13
+        Ordination = 13,
+        [EnumMember]
+        Timetable = 14,
+        [EnumMember]
+        TimetableExternal = 15,
+        [EnumMember]
+        TimetableExternalHolidays = 16,
+        [EnumMember]
+        TimetableExternalPublic = 17,
+        [EnumMember]
+        egContactCenter = 18,
+        [EnumMember]
+        BOOKING = 19,
+        [EnumMember]
+        CloudEb = 20,
+        [EnumMember]
+        AS_USER = 21,
+        [EnumMember]
+        ExternalData = 22,
+        [EnumMember]
+        KIOSK = 23,
+        [EnumMember]
+        MeetingArrived = 24,
+        [EnumMember]
+        WearableTracker = 25
     }
 
     [DataContract(Namespace="http://ebooking.example/")]
@@ -120,7 +148,13 @@ namespace cz.valvivex.com.EBooking
         [EnumMember]
         Rebooked = 3,
         [EnumMember]
-        Unknown = 4
+        Unknown = 4,
+        [EnumMember]
+        LateCancelation = 5,
+        [EnumMember]
+        PS_VALID = 6,
+        [EnumMember]
+        Waiting = 7
     }
 
     [DataContract(Namespace="http://ebooking.example/")]
@@ -133,7 +167,25 @@ namespace cz.valvivex.com.EBooking
         [EnumMember]
         Even = 2,
         [EnumMember]
-        None = 3
+        None = 3,
+        [EnumMember]
+        Forever = 4,
+        [EnumMember]
+        Custom = 5,
+        [EnumMember]
+        Daily = 6,
+        [EnumMember]
+        Day = 7,
+        [EnumMember]
+        Everyday = 8,
+        [EnumMember]
+        Monthly = 9,
+        [EnumMember]
+        Specific = 10,
+        [EnumMember]
+        Summertime = 11,
+        [EnumMember]
+        Wintertime = 12
     }
 
     [DataContract(Namespace="http://ebooking.example/")]
@@ -146,7 +198,9 @@ namespace cz.valvivex.com.EBooking
         [EnumMember]
         Device = 2,
         [EnumMember]
-        Service = 3
+        Service = 3,
+        [EnumMember]
+        Calendar = 4
     }
 
     [DataContract(Namespace="http://ebooking.example/")]
@@ -215,7 +269,29 @@ namespace cz.valvivex.com.EBooking
         [EnumMember]
         Face29 = 29,
         [EnumMember]
-        Face30 = 30
+        Face30 = 30,
+        [EnumMember]
+        actual = 31,
+        [EnumMember]
+        appt1 = 32,
+        [EnumMember]
+        appt2 = 33,
+        [EnumMember]
+        appt3 = 34,
+        [EnumMember]
+        appt4 = 35,
+        [EnumMember]
+        appt5 = 36,
+        [EnumMember]
+        appt6 = 37,
+        [EnumMember]
+        appt7 = 38,
+        [EnumMember]
+        appt8 = 39,
+        [EnumMember]
+        blocked = 40,
+        [EnumMember]
+        OpenNormal = 41
     }
 
     [DataContract(Namespace="http://ebooking.example/")]
@@ -230,6 +306,16 @@ namespace cz.valvivex.com.EBooking
         [EnumMember]
         Web = 3,
         [EnumMember]
-        Blocked = 4
+        Blocked = 4,
+        [EnumMember]
+        UnusualAbsence = 5,
+        [EnumMember]
+        Available = 6,
+        [EnumMember]
+        ESERVICES_PAUSE = 7,
+        [EnumMember]
+        Lunch = 8,
+        [EnumMember]
+        Other = 9
     }
 }

@@ -83,6 +83,8 @@ namespace cz.valvivex.com.EBooking {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         PhoneAbroad = 8,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Memo = 9
     }
     
     public enum DayOfWeekAction {
@@ -696,6 +698,7 @@ namespace cz.valvivex.com.EBooking {
         accept = 0,
         
         reject = 1,
+        Cancel = 2
     }
     
     [System.Runtime.Serialization.DataContractAttribute(Name="PlanningSourceType", Namespace="http://cz.valvivex.com/")]
@@ -712,6 +715,8 @@ namespace cz.valvivex.com.EBooking {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         NONE = 3,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Holidays = 4
     }
     
     [System.Runtime.Serialization.DataContractAttribute()]
@@ -740,6 +745,32 @@ namespace cz.valvivex.com.EBooking {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         ESSummary = 7,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        PatientSummaryExtended = 8,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        PatientFuture = 9,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        PatientHistory = 10,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Basic = 11,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CUSTOM = 12,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CynolinBreakSchedule = 13,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        CynolinMonthlyResolution = 14,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Graf3Dny = 15,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        LIST = 16,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        PatientSelection = 17,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        PrintMails = 18,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        PrintPlanListEmbedded = 19,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        PrintSms = 20
     }
     
     [System.Runtime.Serialization.DataContractAttribute(Name="ValidationErrorType", Namespace="http://cz.valvivex.com/")]
@@ -778,5 +809,13 @@ namespace cz.valvivex.com.EBooking {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         EMPTY = 0,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        MonthlyRule = 4,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        YearGuarantee = 5,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        DateInterval = 6,
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        WeeklyRule = 7
     }
 }
