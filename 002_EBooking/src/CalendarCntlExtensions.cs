@@ -7,7 +7,6 @@
  * frame and a round-trip timestamp.
  */
 using CalendarCntl;
-using EBookingCli;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

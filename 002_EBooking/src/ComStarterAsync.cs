@@ -8,11 +8,8 @@
  * starter only through Init.
  */
 using CalendarCntl;
-using CalendarCntl.Buttons;
-using Commonlib;
 using valvivex.lib;
 using Microsoft.Win32;
-using MSQLclim;
 using System;
 using System.CodeDom;
 using System.Diagnostics;
@@ -24,9 +21,6 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Interop;
-using Ebookingcli;
-using static CalendarCntlTypes.BUTTON_FLAGS;
-using PcDoktor4;
 
 namespace EBooking {
     /// <summary>

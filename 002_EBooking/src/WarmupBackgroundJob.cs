@@ -161,7 +161,7 @@ namespace EBooking
                        var dataManagerServerProxy = new global::DataManagerProxy( binding, endpointAdress, stateProvider );
                        // The manifest reaches the data manager as a one-element observable that
                        // emits it and completes.
-                       var dataDocsRaw = System.Linq.Observable.Return<System.Xml.XmlElement>( manifest );
+                       var dataDocsRaw = System.Reactive.Linq.Observable.Return<System.Xml.XmlElement>( manifest );
                        var dataManager = new DataManager( dataManagerServerProxy, parent.G2SharedCore, dataDocsRaw );
                        // A failure to resolve the messaging URL is only traced, so it never stops
                        // the warmup; the parent's URL is left unchanged when the resolver returns

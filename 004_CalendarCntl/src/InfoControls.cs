@@ -38,7 +38,7 @@ namespace CalendarCntl
         {
             var seg = btn.VisualDateSegment;
             IEnumerable<VisualAppointment> apps;
-            if (btn.Direction == VisualSegmentArrow.DirEnum.Up)
+            if (btn.Direction == VisualSegmentArrow.Type.Up)
                 apps = seg.AppsAboveView.Reverse();
             else
                 apps = seg.AppsUnderView.Reverse();

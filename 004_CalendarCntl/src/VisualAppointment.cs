@@ -8,16 +8,13 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using CalendarCntl.Contract;
 using CalendarCntlTypes;
-using CalendarCntl.Extensions;
 using System.Diagnostics;
 using System.Windows.Media.Effects;
 using CxLibrary;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
 using System.Globalization;
-using static CalendarCntl.Tools.AppSettingsDefaults;
 using cz.valvivex.com.EBooking;
-using static CalendarCntl.UIControls.WorkspaceFunctions;
 
 namespace CalendarCntl
 {
@@ -2427,6 +2424,7 @@ namespace CalendarCntl
                 ret = rbt.Add(TimeSpan.FromSeconds(secs));
 
             BeginTime = rbt;
+            EndTime = ret;
         }
 
         private void SaveState()

@@ -912,7 +912,7 @@ namespace CalendarCntl {
             Draw(dc);
         }
 
-        private IDateSegmentDescription dateSegmentDescription;
+        internal IDateSegmentDescription dateSegmentDescription;
 
         private void DateSegment_PropertyChanged(object sender, PropertyChangedEventArgs e) {
 

@@ -1,3 +1,4 @@
+using ebooking.web.services.aisDat1;
 using System;
 
 [System.Serializable]

@@ -34,6 +34,32 @@ namespace CxControls
             Cursor = Cursors.Arrow;
         }
 
+        #region Content, IsChecked - check-box names of Label and Value
+
+        /// <summary>
+        /// caption of the check box (the field's Label)
+        /// </summary>
+        [Category("Label")]
+        public object Content
+        {
+            get { return Label; }
+            set { Label = value; }
+        }
+
+        public static readonly DependencyProperty IsCheckedProperty = DependencyProperty.Register("IsChecked", typeof(bool?), typeof(CxCheckBox),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, (d, e) => ((CxCheckBox)d).Value = e.NewValue));
+
+        /// <summary>
+        /// state of the check box (the field's Value as bool?)
+        /// </summary>
+        public bool? IsChecked
+        {
+            get { return (bool?)GetValue(IsCheckedProperty); }
+            set { SetValue(IsCheckedProperty, value); }
+        }
+
+        #endregion
+
         #region barva textu štítku v aktivním stavu LabelBrushHilighted
 
         /// <summary>
@@ -86,6 +112,7 @@ namespace CxControls
             if (e.NewValue is bool)
             {
                 isON = (bool)e.NewValue;
+                IsChecked = isON;
                 this.IsHilightedLabel = isON;
                 if (Presenter is IoPresenter_Bool)
                 {

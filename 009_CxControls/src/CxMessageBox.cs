@@ -560,10 +560,10 @@ namespace CxControls
 	public class CxMessageIcons
 	{
 		public static ImageSource 
-			Delete = _Extensions.ImageSourceFromEmbededRes("CxBasic.CxMessageBox.Icons.IconDelete.png", null),
-			Error = _Extensions.ImageSourceFromEmbededRes("CxBasic.CxMessageBox.Icons.IconError.png", null),
-			Help = _Extensions.ImageSourceFromEmbededRes("CxBasic.CxMessageBox.Icons.IconHelp.png", null),
-			Insert = _Extensions.ImageSourceFromEmbededRes("CxBasic.CxMessageBox.Icons.IconInsert.png", null),
-			Question = _Extensions.ImageSourceFromEmbededRes("CxBasic.CxMessageBox.Icons.IconQuestion.png", null);
+			Delete = _Extensions.ImageSourceFromEmbededRes("CxBasic.CxMessageBox.Icons.IconDelete.png"),
+			Error = _Extensions.ImageSourceFromEmbededRes("CxBasic.CxMessageBox.Icons.IconError.png"),
+			Help = _Extensions.ImageSourceFromEmbededRes("CxBasic.CxMessageBox.Icons.IconHelp.png"),
+			Insert = _Extensions.ImageSourceFromEmbededRes("CxBasic.CxMessageBox.Icons.IconInsert.png"),
+			Question = _Extensions.ImageSourceFromEmbededRes("CxBasic.CxMessageBox.Icons.IconQuestion.png");
 	}
 }

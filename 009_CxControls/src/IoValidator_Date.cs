@@ -88,7 +88,7 @@ namespace CxControls
                                : "20" + m.Groups["DATEC"].Value
                            ), out now))
 
-                        now = DateTime.Now;
+                        now = DateTime.Today;
 
                     int s = int.Parse(m.Groups["B"].Value);
                     //neg cislo

@@ -312,9 +312,9 @@ namespace CxControls
       {
       return owner._ShowAsDialogWnd(content,ParkingMode.None,qmod,XY);
       } // _ShowAsDialogWx
-    public static object _ShowAsEmptyWnd (this FrameworkElement owner,FrameworkElement content,Point XY,QuitMode qmod = QuitMode.Modal,AnimationMode anim = CxControls.AnimationMode.None,int anitime = 500)
+    public static object _ShowAsEmptyWnd (this FrameworkElement owner,FrameworkElement content,Point XY,QuitMode quitMode = QuitMode.Modal,AnimationMode animationMode = CxControls.AnimationMode.None,int animationTime = 500)
       {
-      return owner._ShowAsEmptyWnd(content,ParkingMode.None,qmod,anim,anitime,XY);
+      return owner._ShowAsEmptyWnd(content,ParkingMode.None,quitMode,animationMode,animationTime,XY);
       } // _ShowAsDialogWx
     /// <summary>
     /// vyvola message box jako bublinu - standardni
@@ -494,7 +494,7 @@ namespace CxControls
       nimg.WritePixels(new Int32Rect(0,0,img.PixelWidth,img.PixelHeight),pixelData,stride,0);
       return nimg;
       }
-    public static ImageSource ImageSourceFromEmbededRes (string file,Type type = null)
+    public static BitmapSource ImageSourceFromEmbededRes (string file,Type type = null)
       {
       if(type == null) type = typeof(_Extensions);
       Assembly assm = Assembly.GetAssembly(type);
@@ -502,7 +502,7 @@ namespace CxControls
 
       return ImageSourceFromEmbededRes(file,assm);
       } // ImageSourceFromEmbededRes
-    public static ImageSource ImageSourceFromEmbededRes (string file,Assembly asm)
+    public static BitmapSource ImageSourceFromEmbededRes (string file,Assembly asm)
       {
       BitmapFrame img = new PngBitmapDecoder(asm.GetManifestResourceStream(file),BitmapCreateOptions.PreservePixelFormat,BitmapCacheOption.Default).Frames[0];
       img.Freeze();
@@ -558,7 +558,7 @@ namespace CxControls
       xy = new Point(xy.X / s.Width,xy.Y / s.Height);
       return xy;
       } // MyMonitor
-    public static SolidColorBrush ToSolidBrush (string color,double opacity = 1.0)
+    public static SolidColorBrush ToSolidBrush (this string color,double opacity = 1.0)
       {
       if(color == null) color = "";
       Color c;
@@ -569,7 +569,7 @@ namespace CxControls
       b.Freeze();
       return b;
       }
-    public static Color ToSolidColor (string color,double opacity = 1.0)
+    public static Color ToSolidColor (this string color,double opacity = 1.0)
       {
       if(color == null) color = "";
       Color c;

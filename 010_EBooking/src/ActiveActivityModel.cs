@@ -8,7 +8,6 @@
  * commands call the parent's MoveToFreeActivityTime. Dispose must be called to detach from the
  * parent.
  */
-using cz.valvivex.com.CalendarCntlTypes;
 using System;
 using System.ComponentModel;
 using System.Windows.Media;

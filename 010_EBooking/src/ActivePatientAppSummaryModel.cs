@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
+using System.Reactive.Linq;
 using cz.valvivex.com.EBooking;
 using Calendar = cz.valvivex.com.EBooking.Calendar;
 
@@ -119,7 +120,7 @@ namespace EBooking
 
     public void Init(Dispatcher dispatcher)
     {
-      var pchEvent = Observable.FromEvent<PropertyChangedEventArgs>(this._parent, nameof(_parent.PropertyChanged))
+      var pchEvent = Observable.FromEventPattern<PropertyChangedEventArgs>(this._parent, nameof(_parent.PropertyChanged))
                                  .Where(evx => evx.EventArgs.PropertyName == nameof(this.ActivePatient))
                                  .Select(dummy => new object());
 
@@ -156,7 +157,7 @@ namespace EBooking
       }
       );
 
-      propertyChangedSubscription = Observable.FromEvent<PropertyChangedEventArgs>(this._parent, nameof(_parent.PropertyChanged))
+      propertyChangedSubscription = Observable.FromEventPattern<PropertyChangedEventArgs>(this._parent, nameof(_parent.PropertyChanged))
                                                 .ObserveOn(dispatcher)
                                                 .Subscribe(
                                                             evetAndSender =>

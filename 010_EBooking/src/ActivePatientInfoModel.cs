@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
+using System.Reactive.Subjects;
 
 namespace EBooking
 {

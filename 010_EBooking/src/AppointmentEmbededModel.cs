@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using System.Xml;
+using System.Reactive.Subjects;
 using cz.valvivex.com.EBooking;
 using CalendarCntl;
 using CalendarCntl.Contract;

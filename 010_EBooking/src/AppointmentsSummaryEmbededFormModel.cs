@@ -16,6 +16,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows.Threading;
 using System.Xml;
+using System.Reactive.Subjects;
+using System.Reactive.Linq;
 using cz.valvivex.com.EBooking;
 
 namespace EBooking

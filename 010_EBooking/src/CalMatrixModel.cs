@@ -5,10 +5,12 @@ namespace EBooking
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
-    using System.Concurrency;
+    using System.Reactive.Concurrency;
     using System.Diagnostics;
     using System.Linq;
     using System.Windows.Threading;
+    using System.Reactive.Subjects;
+    using System.Reactive.Linq;
     using cz.valvivex.com.EBooking;
     using EbookingContract;
     using valvivex.lib;
@@ -214,7 +216,7 @@ namespace EBooking
             //---------------------
             // Chci pracovni zateze
             var calendarControlSelectedDatesObserver =
-                Observable.FromEvent<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
+                Observable.FromEventPattern<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
                 .Where(x => (x.EventArgs.PropertyName == "CurrentCursorRef" || 
                 x.EventArgs.PropertyName == "PinnedCalendars") && loadedCalendarId != CurrentCalendarID)
                 .Select(dummy => new object());
@@ -286,7 +288,7 @@ namespace EBooking
                     };
                 })
 				.Do(x => Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|this.calMatrix.PropertyChanged.SelectedDates.DateSegmentRefs|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString(@"o"), string.Join("^", x.SelectedDates))))
-				.ObserveOn(Scheduler.ThreadPool)
+				.ObserveOn(ThreadPoolScheduler.Instance)
 				.SelectMany(dsgs =>
                 {
                     /* Získám data, to be used to construct workload of calmatrix */
@@ -368,7 +370,7 @@ namespace EBooking
 
             //--------------------------
             // Odchytím změnu "CurrentCursorRef", "DisplayRangeEx" nebo "FirstDayForDisplayRange" a srovnám datum v calenmatrix
-            this.calendarControlChangedCurrentDateSubsription = Observable.FromEvent<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
+            this.calendarControlChangedCurrentDateSubsription = Observable.FromEventPattern<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
 				.Where(x => x.EventArgs.PropertyName=="CurrentCursorRef" || x.EventArgs.PropertyName == "DisplayRangeEx" || x.EventArgs.PropertyName == "FirstDayForDisplayRange")
 				.Select(ev => new { Date = (this.parent.CurrentCursorRef != null) ? this.parent.CurrentCursorRef.Date : DateTime.Today, 
 					this.parent.DisplayRangeEx, 
@@ -396,7 +398,7 @@ namespace EBooking
 
             #region Kdy se mění rozměr CalenMatrix nebo se při el. studentské knize ukáže
 
-			this.calMatrixCollabsedSubscription = Observable.FromEvent<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
+			this.calMatrixCollabsedSubscription = Observable.FromEventPattern<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
 				.Where(x => x.EventArgs.PropertyName=="IsEsPanelOpen")
 				.ObserveOn(dispatcher)
 				.Subscribe(
@@ -416,7 +418,7 @@ namespace EBooking
 			#region Kdy se změní data z model (EventLog) do calenmatrix
 
 			this.calMatrixCountSubscription = Observable
-                .FromEvent<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
+                .FromEventPattern<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
 				.Where(x => x.EventArgs.PropertyName == "CalMatrixCount")
 				.Select(evx => this.parent.CalMatrixCount)
                 .Merge(

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Controls;
-using CalendarLib.Cache;
-using CalendarLib;
 using EBooking.EmbededFormsModels;
 
 namespace EBooking

@@ -1,4 +1,3 @@
-using Cx.Lib.Extensions;
 using System.Globalization;
 using CalendarCntlTypes;
 
@@ -6,11 +5,9 @@ namespace EBooking
 {
     using valvivex.lib.service;
     using CalendarCntl.Contract;
-    using CalendarCntl.Utils;
     using cz.valvivex.com.EBooking;
     using EbookingContract;
-    using Lib;
-    using MainWindowModel;
+    using static EBooking.MainWindowModel;
     using System;
     using System.Collections.Concurrent;
     using System.ComponentModel;

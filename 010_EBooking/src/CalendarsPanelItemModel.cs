@@ -269,7 +269,7 @@ namespace EBooking
         const int labelMaxLen_Other_SB=24;
 
         int labelMaxLen_ScrollBar=labelMaxLen_Default;
-        if(this.TextSizeType==CalendarsPanelTextSizeTypes.medium) {
+        if(this.TextSizeType==CalendarsPanelTextSizeTypes.Medium) {
           if(this.parent.IsScrollBarVisible) {
             labelMaxLen_ScrollBar=labelMaxLen_Med_SB;
           }

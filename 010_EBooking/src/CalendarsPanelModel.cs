@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
+using System.Reactive.Linq;
 using static EBooking.MainWindowModel;
 
 namespace EBooking
@@ -540,7 +541,7 @@ namespace EBooking
         public void Init(Dispatcher dispatcher)
         {
             this.propertyChangedSubscription =
-                Observable.FromEvent<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
+                Observable.FromEventPattern<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
                 .ObserveOn(dispatcher)
                 .Subscribe(propertyChangedEvent =>
                     {

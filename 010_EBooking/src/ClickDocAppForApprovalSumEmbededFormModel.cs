@@ -15,6 +15,8 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Threading;
+using System.Reactive.Subjects;
+using System.Reactive.Linq;
 
 namespace EBooking
 {

@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Xml;
+using System.Reactive.Subjects;
 
 
 namespace EBooking

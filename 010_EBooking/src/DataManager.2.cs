@@ -2,9 +2,6 @@ namespace EBooking
 {
     using EBooking.eMessage;
     using EBooking.EServices;
-    using EBooking.EServices.Day;
-    using EBooking.EServices.Month;
-    using EBooking.eUsers;
     using EBooking.G2Contract;
     using EBooking.Import;
     using EBooking.WorkingHours;
@@ -18,7 +15,6 @@ namespace EBooking
     using System.ServiceModel;
     using System.Xml;
     using System.Xml.Linq;
-    using Resource = EBooking.Properties.Resource;
 
 
 

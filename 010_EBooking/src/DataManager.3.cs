@@ -15,6 +15,7 @@ using System.Windows.Controls;
 using System.Xml;
 using Newtonsoft.Json;
 using System.Windows.Forms;
+using System.Reactive.Linq;
 
 // ReSharper disable All
 #pragma warning disable 1591
@@ -176,7 +177,7 @@ namespace EBooking
         {
             return this.server.EndGetEsAppointments(asyncResult);
         }
-        public EBooking.cz.valvivex.com.EBooking.EServicesInfo EndGetEServicesInfo(System.IAsyncResult asyncResult)
+        public cz.valvivex.com.EBooking.EServicesInfo EndGetEServicesInfo(System.IAsyncResult asyncResult)
         {
             return this.server.EndGetEServicesInfo(asyncResult);
         }
@@ -215,7 +216,7 @@ namespace EBooking
         {
             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|+EServicesIsOff|" + DateTime.Now.ToString("o"));
 
-            var result = ((EBooking.cz.valvivex.com.EBooking.IDataManagerServer)this.server).EServicesIsOff();
+            var result = ((cz.valvivex.com.EBooking.IDataManagerServer)this.server).EServicesIsOff();
 
             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|-EServicesIsOff|" + DateTime.Now.ToString("o"));
 
@@ -226,7 +227,7 @@ namespace EBooking
         {
             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|+EServicesTurnOff|" + DateTime.Now.ToString("o"));
 
-            ((EBooking.cz.valvivex.com.EBooking.IDataManagerServer)this.server).EServicesTurnOff();
+            ((cz.valvivex.com.EBooking.IDataManagerServer)this.server).EServicesTurnOff();
 
             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|-EServicesTurnOff|" + DateTime.Now.ToString("o"));
         }
@@ -235,20 +236,20 @@ namespace EBooking
         {
             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|+ExecuteServiceScript|" + DateTime.Now.ToString("o") + "|");
 
-            var result = ((EBooking.cz.valvivex.com.EBooking.IDataManagerServer)this.server).ExecuteServiceScript(script);
+            var result = ((cz.valvivex.com.EBooking.IDataManagerServer)this.server).ExecuteServiceScript(script);
 
             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|-ExecuteServiceScript|" + DateTime.Now.ToString("o") + "|");
 
             return result;
         }
 
-        public IObservable<EBooking.cz.valvivex.com.EBooking.AppointmentCli[]> FetchAppointments(cz.valvivex.com.EBooking.DateSegmentRef[] dsrs, EbookingContract.IConfig config)
+        public IObservable<cz.valvivex.com.EBooking.AppointmentCli[]> FetchAppointments(cz.valvivex.com.EBooking.DateSegmentRef[] dsrs, EbookingContract.IConfig config)
         {
             return Observable.Return(dsrs)
                 .Select(rqCalenSegmentss =>
                 {
-                    var fromCache = new Queue<EBooking.cz.valvivex.com.EBooking.AppointmentCli>();
-                    var toLoadFromServer = new Queue<EBooking.cz.valvivex.com.EBooking.DateSegmentRef>();
+                    var fromCache = new Queue<cz.valvivex.com.EBooking.AppointmentCli>();
+                    var toLoadFromServer = new Queue<cz.valvivex.com.EBooking.DateSegmentRef>();
 
                     foreach (var rqCalenSegments in rqCalenSegmentss)
                     {
@@ -317,7 +318,7 @@ namespace EBooking
                                             this.Cache.AddAppointments(rqCalenSegments.NotCachedSegments[i], t.Result[i].Appointments);
                                         }
 
-                                        var fromServer = new Queue<EBooking.cz.valvivex.com.EBooking.AppointmentCli>();
+                                        var fromServer = new Queue<cz.valvivex.com.EBooking.AppointmentCli>();
                                         foreach (var appointment in t.Result.SelectMany(r => r.Appointments))
                                             fromServer.Enqueue(App2AppCli(appointment, (this.Config)));
 
@@ -356,15 +357,15 @@ namespace EBooking
             return GetDayNoteByDatesObservable(days);
         }
 
-        public IObservable<EBooking.cz.valvivex.com.EBooking.TimeSegment[]> FetchTimeSegments(cz.valvivex.com.EBooking.DateSegmentRef[] dsrs)
+        public IObservable<cz.valvivex.com.EBooking.TimeSegment[]> FetchTimeSegments(cz.valvivex.com.EBooking.DateSegmentRef[] dsrs)
         {
             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|+FetchTimeSegments|" + DateTime.Now.ToString("o") + "|" + (dsrs != null ? dsrs.Length : -1));
 
             return Observable.Return(dsrs)
                 .Select(rqCalenSegmentss =>
                 {
-                    var fromCache = new Queue<EBooking.cz.valvivex.com.EBooking.TimeSegment>();
-                    var toLoadFromServer = new Queue<EBooking.cz.valvivex.com.EBooking.DateSegmentRef>();
+                    var fromCache = new Queue<cz.valvivex.com.EBooking.TimeSegment>();
+                    var toLoadFromServer = new Queue<cz.valvivex.com.EBooking.DateSegmentRef>();
 
                     foreach (var rqCalenSegments in rqCalenSegmentss)
                     {
@@ -397,7 +398,7 @@ namespace EBooking
                         var sw = Stopwatch.StartNew();
                         var fs = rqCalenSegments.NotCachedSegments.Select(ds => Tuple.Create(ds.Date, ds.SegmentStart));
                         Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|+GetTimeSegmentsFromServer from Server? Date/Segments:" + string.Join(", ", fs) + "(" + rqCalenSegments.NotCachedSegments.Length + "/" + rqCalenSegments.RqCalenSegments.Length + ") " + DateTime.Now.ToString("o"));
-                        return Task<EBooking.cz.valvivex.com.EBooking.TimeSegment[]>.Factory
+                        return Task<cz.valvivex.com.EBooking.TimeSegment[]>.Factory
                             .StartNew(() =>
                                 this.server.GetTimeSegments(rqCalenSegments.NotCachedSegments)
                             )
@@ -432,7 +433,7 @@ namespace EBooking
         {
             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|+FindFreeTimeBlock|" + DateTime.Now.ToString("o") + "|");
 
-            var result = ((EBooking.cz.valvivex.com.EBooking.IDataManagerServer)this.server).FindFreeTimeBlock(duration, calendarIDs, startDate, direction);
+            var result = ((cz.valvivex.com.EBooking.IDataManagerServer)this.server).FindFreeTimeBlock(duration, calendarIDs, startDate, direction);
 
             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|-FindFreeTimeBlock|" + DateTime.Now.ToString("o") + "|");
 
@@ -443,7 +444,7 @@ namespace EBooking
         {
             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|+FindFreeTimeForActivity|" + DateTime.Now.ToString("o") + "|");
 
-            var result = ((EBooking.cz.valvivex.com.EBooking.IDataManagerServer)this.server).FindFreeTimeForActivity(activityID, calendarIDs, startDate, direction);
+            var result = ((cz.valvivex.com.EBooking.IDataManagerServer)this.server).FindFreeTimeForActivity(activityID, calendarIDs, startDate, direction);
 
             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|-FindFreeTimeForActivity|" + DateTime.Now.ToString("o") + "|");
 

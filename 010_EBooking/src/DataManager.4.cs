@@ -2,23 +2,14 @@ using CalendarCntl;
 using CalendarCntl.Contract;
 using CalendarCntlTypes;
 using valvivex.lib.service;
-using valvivex.lib.utils.collections;
-using valvivex.lib.utils.UnitOfWork;
 using cz.valvivex.com.EBooking;
 using EBooking;
-using EBooking.Containers;
 using EBooking.EServices;
 using EBooking.eMessage;
 using EBooking.Import;
-using EBooking.Permissions;
 using EBooking.WorkingHours;
-using Ebooking.Days.Services;
 using EbookingContract;
 using EbookingContract.ESERVICES;
-using EBookingCli;
-using G2Core.AddressBook;
-using G2Core.Service;
-using G2Core.UI.Unification;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;
@@ -30,6 +21,7 @@ using System.Security.Principal;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Xml;
+using System.Reactive.Linq;
 
 namespace EBooking
 {

@@ -1,6 +1,5 @@
 using CalendarCntl.Contract;
 using CxLibrary;
-using EBooking.Cache;
 using EBooking.EServices;
 using EBooking.eMessage;
 using EBooking.G2Contract;
@@ -9,8 +8,6 @@ using EBooking.WorkingHours;
 using EBooking.WorkingHours.Exceptions;
 using EbookingContract;
 using EbookingContract.ClickDoc;
-using EbookingContract.eMessage;
-using EbookingContract.EServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -23,6 +20,7 @@ using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Windows;
 using System.Xml;
+using System.Reactive.Linq;
 using cz.valvivex.com.EBooking;
 
 namespace EBooking

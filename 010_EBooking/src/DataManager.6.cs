@@ -4,21 +4,13 @@ using System.Linq;
 using System.Threading;
 using System.Xml;
 using valvivex.lib.service;
-using Cgmdx.EAppContract;
 using cz.valvivex.com.EBooking;
 using EbookingContract;
 using System.Diagnostics;
+using System.Reactive.Linq;
 using valvivex.lib;
-using EbookingContract.AppointmentEmbeded;
-using EbookingContract.AppointmentEvents;
-using EbookingContract.HolidayDefinition;
 using EbookingContract.WorkingHours;
-using EBooking.Avatar;
 using EBooking.Import;
-using EBooking.IncompleteAppointment;
-using Near6;
-using Near6.Signaling;
-using IDataManagerClientSync = EbookingContract.IDataManagerClientSync;
 
 namespace EBooking
 {

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
+using System.Reactive.Linq;
 namespace EBooking
 {
     /// <summary>
@@ -89,6 +90,8 @@ namespace EBooking
             if (userWoAvatars.Count > 0)
             {
                 var loadedAvatarDefs = server.GetUsersAvatars(userWoAvatars.ToArray());
+                foreach (var loadedAvatarDef in loadedAvatarDefs)
+                    Cache.SetUserAvatarDef(loadedAvatarDef);
                 newAvatarDefs = newAvatarDefs.Union(loadedAvatarDefs).ToArray();
             }
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-GetUsersAvatars|{DateTime.Now:o}|");

@@ -1,4 +1,3 @@
-using DataManagerProxy = global::DataManagerProxy;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -9,7 +8,6 @@ using System.Reactive.Subjects;
 using EBooking.WorkingHours;
 using System.IO;
 using cz.valvivex.com.EBooking;
-using cz.valvivex.ordinace.clickdoc;
 using EBooking.eMessage;
 using EbookingContract;
 using valvivex.lib;
@@ -32,7 +30,7 @@ namespace EBooking
         {
             return eMessageManager.CheckSmsStatusOnClient();
         }
-        public EMessageInitializationProblems[] OpenSmsConversation(Patient pat, int dlgOwnerHandle)
+        public EMessageInitializationProblems[] OpenSmsConversation(cz.valvivex.com.EBooking.Patient pat, int dlgOwnerHandle)
         {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+OpenSmsConversation|{DateTime.Now.ToString("o")}|PAC:{pat.PatientAisId}|{pat.Name}");
             var res = eMessageManager.OpenSmsConversation(pat, dlgOwnerHandle);

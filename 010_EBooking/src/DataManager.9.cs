@@ -12,15 +12,8 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Disposables;
-using Valvivex.Cx.Lang;
-using Valvivex.Data;
-using Valvivex.Configuration;
 using ebc = cz.valvivex.com.EBooking;
 using EbookingContract;
-using org.noname.ssCalendarCntlTypes;
-using ebService;
-using Valvivex.Messaging;
-using ComMessaging;
 using cz.valvivex.com.EBooking;
 using EBooking.eMessage;
 

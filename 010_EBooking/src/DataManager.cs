@@ -4,7 +4,7 @@ namespace EBooking
   using System.Collections;
   using System.Collections.Generic;
   using System.Configuration;
-  using System.Concurrency;
+  using System.Reactive.Concurrency;
   using System.Diagnostics;
   using System.Drawing.Design;
   using System.Globalization;
@@ -18,19 +18,19 @@ namespace EBooking
   using System.Timers;
   using System.Windows.Forms;
   using System.Xml;
+  using System.Reactive.Subjects;
+  using System.Reactive.Linq;
   using CalendarCntlTypes;
   using valvivex.lib;
   using valvivex.lib.service;
   using cz.valvivex.com;
   using cz.valvivex.com.EBooking;
-  using EBooking.Contracts;
   using EBooking.EServices;
   using EBooking.eMessage;
   using EBooking.G2Contract;
   using EBooking.Import;
   using EBooking.WorkingHours;
   using EbookingContract;
-  using EBooking.Patients;
   using Calendar = cz.valvivex.com.EBooking.Calendar;
 
   /// <summary>
@@ -142,7 +142,7 @@ namespace EBooking
         {
           Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]" + "LoginAisUserId" + "|" + DateTime.Now.ToString("o") + "|" + aisUserid);
         })
-        .ObserveOn(Scheduler.ThreadPool)
+        .ObserveOn(ThreadPoolScheduler.Instance)
         .SelectMany((aisuserid) =>
         {
           return

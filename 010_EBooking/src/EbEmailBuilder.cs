@@ -32,7 +32,7 @@ namespace EBooking
         /// </summary>
         /// <param name="app">Appointment.</param>
         /// <param name="attachments">Attachments.</param>
-        public dorvodor.Email BuildEmailByApp(AppointmentCli app, string[] attachments)
+        public dorvodor.Email BuildEmailByApp(AppointmentCli app, string[] attachments = null)
         {
             dorvodor.Email email = null;
             AppointmentCli richApp = null;

@@ -13,6 +13,8 @@ using System.Xml;
 using EbookingContract;
 using System.IO;
 using System.Windows.Media;
+using System.Reactive.Subjects;
+using System.Reactive.Linq;
 
 namespace EBooking
 {
@@ -639,7 +641,7 @@ namespace EBooking
             private IDisposable isEsBookingConfOldSubscription;
             private IEservicesModelCoreParent parent;
             private IDisposable synchronizeCalendarAppointmentsClickSubscription;
-            private System.Collections.Generic.ISubject<DispatchedMessageBoxInfo> synchronizeCalendarAppointmentsClickSubject = new System.Collections.Generic.Subject<DispatchedMessageBoxInfo>();
+            private System.Reactive.Subjects.ISubject<DispatchedMessageBoxInfo> synchronizeCalendarAppointmentsClickSubject = new System.Reactive.Subjects.Subject<DispatchedMessageBoxInfo>();
             private IDisposable synchronizeCalendarClickSubscription = null;
             private ISubject<DispatchedMessageBoxInfo> synchronizeCalendarClickSubject = new Subject<DispatchedMessageBoxInfo>();
             private Subject<ISynchroParam> synchroOperations = new Subject<ISynchroParam>();

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.ComponentModel;
-using CxLibrary.Calendar.FilterUserControl;
 
 namespace EBooking
 {

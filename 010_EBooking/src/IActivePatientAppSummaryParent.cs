@@ -5,7 +5,6 @@ using System.Linq;
 using CalendarCntl.Contract;
 
 using cz.valvivex.com.EBooking;
-using cz.valvivex.com.Common;
 
 namespace EBooking
 {

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using cz.valvivex.com.EBooking;
-using cz.valvivex.com.EBooking.Plugins;
 using CalendarCntl.Contract;
 using CalendarCntlTypes;
-using CxLibrary.Windows.Observation;
 
-using Ebooking.UI.AssembleTool.Contracts;
 
 namespace EBooking
 {
@@ -15,7 +12,6 @@ namespace EBooking
 
     using EBooking.EmbededFormsModels;
 
-    using Lib;
 
     public interface IAppointmentEmbededDataManager : IPatientSearchDataManager, IClientPermissionManager, IAppointmentEventsDataManager
     {

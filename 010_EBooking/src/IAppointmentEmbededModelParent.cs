@@ -10,7 +10,6 @@ namespace EBooking
     using cz.valvivex.com.EBooking;
     using EbookingContract;
     using EBooking.EmbededFormsModels;
-    using Lib;
 
     /// <summary> AppointmentEmbededModelParent abstraction</summary>
     public interface IAppointmentEmbededModelParent :

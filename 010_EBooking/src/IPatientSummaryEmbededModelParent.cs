@@ -3,7 +3,6 @@ namespace EBooking
     using System;
     using System.Xml;
 
-    using valvivex.com.archiv;
 
     using CalendarCntl.Contract;
 

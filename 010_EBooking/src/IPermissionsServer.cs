@@ -4,7 +4,6 @@ namespace EBooking
     using System.Collections.Generic;
     using System.ServiceModel;
 
-    using ePermissions.DTO;
 
     using EbookingContract;
 

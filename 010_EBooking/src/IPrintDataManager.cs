@@ -2,7 +2,6 @@ namespace EBooking
 {
     using System.ServiceModel;
 
-    using valvivex.com.archiv;
     using EbookingContract;
 
     using cz.valvivex.com.EBooking;

@@ -7,7 +7,6 @@ namespace EBooking
     using System.Xml;
     using System.Xml.Linq;
 
-    using valvivex.com.archiv;
     using valvivex.lib.service;
 
     using cz.valvivex.com.EBooking;

@@ -7,6 +7,7 @@ namespace EBooking
     using CalendarCntl.Contract;
 
     using cz.valvivex.com.EBooking;
+    using EbookingContract;
 
     public interface IUnknownPatientSummaryEmbededFormModelParent : INotifyPropertyChanged
     {

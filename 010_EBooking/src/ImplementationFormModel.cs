@@ -1,5 +1,4 @@
 using EBooking.EServices;
-using EBooking.IConfig;
 using EBooking.UserControlsModels;
 using EbookingContract;
 using System;

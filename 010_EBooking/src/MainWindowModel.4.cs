@@ -17,9 +17,6 @@ using System.Reactive.Disposables;
 
 using System.Windows.Input;
 using CalendarCntl.Contract;
-using valvivex.lib.Cron;
-using valvivex.lib.Model3;
-using valvivex.lib.Toolbox;
 using cz.valvivex.com.EBooking;
 using IAppointment = CalendarCntl.Contract.IAppointment;
 using System.ServiceModel;

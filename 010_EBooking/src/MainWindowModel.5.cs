@@ -8,16 +8,15 @@
  * event handlers first and then disposing subscriptions and models.
  */
 using valvivex.lib;
-using valvivex.wpf.persistable;
 using CxLibrary;
 using cz.valvivex.com.EBooking;
-using EBooking.Calendar;
+using Patient = cz.valvivex.com.EBooking.Patient;
 using EbookingContract;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Concurrency;
+using System.Reactive.Concurrency;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -27,6 +26,8 @@ using System.Windows;
 using System.Windows.Threading;
 using System.Xml;
 using System.Xml.Linq;
+using System.Reactive.Linq;
+using System.Reactive;
 
 namespace EBooking
 {
@@ -93,7 +94,7 @@ namespace EBooking
         // results then return to the given dispatcher, where the final CalendarDataToLoadRequest
         // is built. The request id and requested segments travel with the data so the consumer can
         // match each reply to its request.
-        public IObservable<CalendarDataToLoadRequest> CreateCalendarDataToLoadRequest(IEvent<CalendarCntl.Contract.RequestLoadDateSegmentEntriesEventArgs> request, Dispatcher dispatcher)
+        public IObservable<CalendarDataToLoadRequest> CreateCalendarDataToLoadRequest(EventPattern<CalendarCntl.Contract.RequestLoadDateSegmentEntriesEventArgs> request, Dispatcher dispatcher)
         {
             return Observable.Return(request)
             .Do(x =>
@@ -104,7 +105,7 @@ namespace EBooking
                                     request.EventArgs.RequestID,
                                     string.Join("^", request.EventArgs.RequestedCalenSegments)));
             })
-            .ObserveOn(Scheduler.ThreadPool)
+            .ObserveOn(ThreadPoolScheduler.Instance)
             .SelectMany(ee =>
             {
                 // Each requested segment is wrapped in a DateSegmentRef. SelectMany flattens the

@@ -16,6 +16,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
+using System.Reactive.Linq;
 using EbookingContract;
 
 namespace EBooking {

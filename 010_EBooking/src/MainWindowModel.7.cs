@@ -10,20 +10,20 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Concurrency;
+using System.Reactive.Concurrency;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows.Threading;
+using System.Reactive.Linq;
 using cz.valvivex.com.EBooking;
+using Patient = cz.valvivex.com.EBooking.Patient;
 using EBooking;
 using CxLibrary;
-using CxLibrary.Contract;
 using EbookingContract;
 using CalendarCntl.Contract;
-using CalendarCntl.UIControls;
 
 namespace EBooking
 {
@@ -165,7 +165,7 @@ namespace EBooking
                         DateTime.Now.ToString("o"),
                         string.Join("^", requestedCalSegments)));
                   }),
-                  Scheduler.ThreadPool),
+                  ThreadPoolScheduler.Instance),
               requestedCalSegments => Observable.Select(Observable.Catch(dataManager.GetAppointmentsObservable(requestedCalSegments),
                 (Exception ex) =>
                 {
@@ -788,7 +788,7 @@ namespace EBooking
             DispatcherObservableExtensions.ObserveOn(
             Observable.Switch(
             Observable.Select(
-              Observable.ObserveOn(Observable.Merge(dateSegmentsDescriptionsSubject, iodi), Scheduler.ThreadPool),
+              Observable.ObserveOn(Observable.Merge(dateSegmentsDescriptionsSubject, iodi), ThreadPoolScheduler.Instance),
               (List<DateSegmentDescription> dsd) => // predpokladam, ze list<> nikdy nebdue null
               {
                 // Duplicate dates are removed, so each date is queried once. For example, three

@@ -23,26 +23,23 @@ using System.Windows.Interop;
 using CalendarCntl;
 using CalendarCntl.Contract;
 using dorvodor;
-using dorvodorcli;
 using CxLibrary;
 using EBooking.EmbededFormsModels;
 using EBooking.EServices;
 using EbookingContract;
-using EbookingSmsCli;
 using CalendarCntlTypes;
 using System.Windows.Threading;
-using Encryption;
 using System.Windows.Forms;
-using System.CoreEx;
 using System.Diagnostics.Eventing;
 using EBooking.WorkingHours;
 using System.Resources;
-using EBooking.Shared;
 using System.Xml;
 using System.IO.Compression;
 using System.Drawing;
 using System.Windows.Controls;
+using System.Reactive.Linq;
 using cz.valvivex.com.EBooking;
+using Patient = cz.valvivex.com.EBooking.Patient;
 using Calendar = cz.valvivex.com.EBooking.Calendar;
 using ToDoTask = EbookingContract.ToDoTask;
 
@@ -647,7 +644,7 @@ namespace EBooking
         // Resolves the task against the appointment, then refreshes the patient's tasks if someone
         // is observing, notifies task data and reloads the calendar. Only FaultException is
         // caught, and its message is shown as both title and text when a message service exists.
-        public void ResolveTaskAndSetAppointment(EbookingContract.ToDoTask toDoTask, Appointment app)
+        public void ResolveTaskAndSetAppointment(EbookingContract.ToDoTask toDoTask, cz.valvivex.com.EBooking.Appointment app)
         {
             try
             {
@@ -751,7 +748,7 @@ namespace EBooking
 
         // Builds the message for the given patient and address with EbEmailBuilder, which gets
         // this model as its parent, and hands it to the current email sender.
-        public void SendEmailByEmail(Patient pat, String emailAddress)
+        public void SendEmailByEmail(cz.valvivex.com.EBooking.Patient pat, String emailAddress)
         {
             IEmailSender emailSender = getEmailSender();
             EbEmailBuilder builder = new EbEmailBuilder(this);
@@ -783,7 +780,7 @@ namespace EBooking
         // The window handle is passed as a 32-bit integer to the SMS module; returned
         // initialization problems are shown only when they produce a non-empty message and a
         // message service is set.
-        public void SendSmsByNumber(Patient pat, String phoneNumber)
+        public void SendSmsByNumber(cz.valvivex.com.EBooking.Patient pat, String phoneNumber)
         {
             var problems = dataManager.SendSmsByNumber(pat, phoneNumber, windowHandle.ToInt32());
             if (problems != null && problems.Length > 0)

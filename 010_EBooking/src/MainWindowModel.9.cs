@@ -1,22 +1,16 @@
 namespace EBooking
 {
-    using Caching;
 
     using CalendarCntl;
-    using CalendarCntl.Common;
     using CalendarCntl.Contract;
 
     using CalendarCntlTypes;
 
     using dorvodor;
-    using dorvodor.enums;
 
     using cz.valvivex.com.EBooking;
-    using cz.valvivex.ebooking.Caching;
-    using cz.valvivex.ebooking.CalendarManager.Contract;
 
     using EBooking.EServices;
-    using EBooking.EServices.States.ServerState;
 
     using EbookingContract;
 
@@ -30,35 +24,23 @@ namespace EBooking
     using System.Reactive.Subjects;
     using System.ServiceModel;
 
-    using EbookingContract.MessageClasses;
 
-    using Ressources;
 
-    using Common;
 
-    using Mail;
 
-    using Printing;
 
-    using EmailInvitation.dataModel;
 
     using EBooking.WorkingHours;
 
     using CalendarCntl.Contract;
 
-    using Common;
 
     using EBooking.EServices;
 
-    using CalendarManager.contract;
 
-    using cz.valvivex.ebooking.CalendarManager.Contract;
 
-    using EBooking.EServices.States.ServerState;
 
-    using LoginCntl;
 
-    using WPFControls.Converters;
 
     public partial class MainWindowModel : IDisposable, INotifyPropertyChanged, ICalendarsPanelModelParent,
         EBooking.IActiveActivityModelParent,
@@ -119,7 +101,7 @@ namespace EBooking
 
                 var ds = this.GetNextFreeTimeByCalendarOrder(forward, freeSegments);
                 var cmd = new CalendarControlCommand(this,
-                    null, new DateTimeSegmentRef(ds.CalendarId, this.CurrentCursorRef.Date.Date + ds.Date.TimeOfDay), default(DateTime?), default(List<Guid>),
+                    null, new DateTimeSegmentRef(ds.CalendarId, this.CurrentCursorRef.Date.Date + ds.Date.TimeOfDay), default(DateTime?), default(CalendarCntl.Contract.IAppointment),
                     CalendarControlCommandExtension.None); ;
                 this.calendarControlCommandSubject.OnNext(cmd);
 
@@ -244,7 +226,7 @@ namespace EBooking
                     #region spolecne  pro FindNextFreeBlock
 
                     var cmd = new CalendarControlCommand(this,
-                        null, new DateTimeSegmentRef(ds.CalendarId, ds.Date), default(DateTime?), default(List<Guid>),
+                        null, new DateTimeSegmentRef(ds.CalendarId, ds.Date), default(DateTime?), default(CalendarCntl.Contract.IAppointment),
                         CalendarControlCommandExtension.None);
                     this.calendarControlCommandSubject.OnNext(cmd);
 
@@ -278,7 +260,7 @@ namespace EBooking
 
                     var ds = this.GetNextFreeTimeByCalendarOrder(forward, freeSegments);
                     var cmd = new CalendarControlCommand(this,
-                        null, new DateTimeSegmentRef(ds.CalendarId, this.CurrentCursorRef.Date.Date + ds.Date.TimeOfDay), default(DateTime?), default(List<Guid>),
+                        null, new DateTimeSegmentRef(ds.CalendarId, this.CurrentCursorRef.Date.Date + ds.Date.TimeOfDay), default(DateTime?), default(CalendarCntl.Contract.IAppointment),
                         CalendarControlCommandExtension.None);
                     this.calendarControlCommandSubject.OnNext(cmd);
 

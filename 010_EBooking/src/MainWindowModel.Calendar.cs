@@ -12,9 +12,7 @@
 
 using CalendarCntl.Contract;
 using valvivex.lib;
-using valvivex.wpf.persistable;
 using CxLibrary;
-using EBooking.Calendar;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -12,7 +12,6 @@ using CalendarCntl.Contract;
 using System.ServiceModel;
 using System.Diagnostics;
 using CxLibrary;
-using valvivex.wpf.persistable;
 using System.Collections.Concurrent;
 using System.Windows;
 using valvivex.lib;

@@ -1,19 +1,11 @@
 using CalendarCntl;
 using CalendarCntl.Contract;
 using CalendarCntlTypes;
-using valvivex.com;
 using valvivex.lib;
-using valvivex.lib.AnimationCli;
 using valvivex.lib.service;
-using valvivex.lib.service.Client;
-using valvivex.lib.Services;
-using valvivex.net;
 using dorvodor;
-using dorvodor.Contract;
-using valvivexUtilities;
 using cz.valvivex.com;
 using cz.valvivex.com.EBooking;
-using EBooking.ADM;
 using EBooking.EServices;
 using EBooking.WorkingHours;
 using EbookingContract;
@@ -29,6 +21,8 @@ using System.Security;
 using System.ServiceModel;
 using System.Windows;
 using System.Xml;
+using System.Reactive.Linq;
+using System.Reactive;
 
 namespace EBooking
 {
@@ -448,7 +442,7 @@ namespace EBooking
         {
             get
             {
-                Func<IEvent<PropertyChangedEventArgs>, bool> filter = x =>
+                Func<EventPattern<PropertyChangedEventArgs>, bool> filter = x =>
                 {
                     bool value = false;
 
@@ -479,8 +473,8 @@ namespace EBooking
                     return value;
                 };
 
-                IObservable<IEvent<PropertyChangedEventArgs>> calenImageNeedsRepaint =
-                Observable.FromEvent<PropertyChangedEventArgs>(this, "PropertyChanged")
+                IObservable<EventPattern<PropertyChangedEventArgs>> calenImageNeedsRepaint =
+                Observable.FromEventPattern<PropertyChangedEventArgs>(this, "PropertyChanged")
                 .Where(filter)
                 .Do(x =>
                 {

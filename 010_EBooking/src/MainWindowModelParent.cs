@@ -6,23 +6,14 @@ namespace EBooking
 
     using valvivex.lib.service;
 
-    using CxLibrary.Windows.Input;
 
     using cz.valvivex.com.EBooking;
-    using cz.valvivex.com.Common;
 
-    using Ebooking.UI.AssembleTool.Contracts;
     using EbookingContract;
 
     using EBooking.EmbededFormsModels;
 
-    using Lib;
-    using MainWindowModel;
-
-    public interface IPresenceConfig
-    {
-        Presence[] Presences { get; }
-    }
+    using static EBooking.MainWindowModel;
 
     public interface IPatientConfig
     {

@@ -208,7 +208,7 @@ namespace EBooking
             Dispatcher = dispatcher;
             if ((this.config.MarkNotPresentNotExcusedPatients) || (this.config.MarkNotPresentButExcusedPatients))
             {
-                presenceSubscription = Observable.FromEvent<NotifyCollectionChangedEventArgs>(dataGridData, "CollectionChanged")
+                presenceSubscription = Observable.FromEventPattern<NotifyCollectionChangedEventArgs>(dataGridData, "CollectionChanged")
                     .Throttle(TimeSpan.FromMilliseconds(150))
                     .Select(dummy => dataGridData.Select(pat => pat.PatientAisId).ToArray())
                     .Select(pacIds => dataManager.GetPatientsPresence(pacIds))
@@ -229,7 +229,7 @@ namespace EBooking
             }
             if (!this.config.PatientSearchNoteDissabled.HasValue || !this.config.PatientSearchNoteDissabled.Value)
             {
-                notesSubscription = Observable.FromEvent<NotifyCollectionChangedEventArgs>(dataGridData, "CollectionChanged")
+                notesSubscription = Observable.FromEventPattern<NotifyCollectionChangedEventArgs>(dataGridData, "CollectionChanged")
                     .Throttle(TimeSpan.FromMilliseconds(150))
                     .Select(dummy => dataGridData.Select(pat => pat.PatientAisId).ToArray())
                     .Select(pacIds => dataManager.GetPatientNoteByUsersIdObservable(pacIds))
@@ -248,7 +248,7 @@ namespace EBooking
                     });
             }
             this.filterTbTextChangedSubscription =
-                   Observable.FromEvent<PropertyChangedEventArgs>(this, "PropertyChanged")
+                   Observable.FromEventPattern<PropertyChangedEventArgs>(this, "PropertyChanged")
                    .Where(x => x.EventArgs.PropertyName == "FilterTbText")
                    .Select(dummy => new Object())
                    .Throttle(TimeSpan.FromMilliseconds(PATIENT_SERACH_THROTTLE_TIMEOUT))

@@ -14,6 +14,8 @@ using System.Windows.Media;
 using System.Text;
 using System.Xml.Linq;
 using System.Text.RegularExpressions;
+using System.Reactive.Subjects;
+using System.Reactive.Linq;
 
 namespace EBooking
 {

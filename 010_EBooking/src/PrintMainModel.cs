@@ -202,11 +202,16 @@ namespace EBooking
             return model;
         }
 
-        /// <summary>Loads the rows again (the calendar set may have changed) and rebuilds what is shown.</summary>
+        /// <summary>
+        /// Loads the rows again (the calendar set may have changed), rebuilds what is shown and
+        /// renders the PDF from it at once, so a print that follows prints the current rows.
+        /// </summary>
         public void RefreshDataByTemplate()
         {
             this.LoadData();
             this.RefreshDataStructure();
+            this.lastLoadedPDFStream = this.CreatePdf(this.GetPrintDocument());
+            this.OnPropertyChanged("LastLoadedPDFStream");
         }
 
         /// <summary>Renders the current rows through the server and publishes the PDF as LastLoadedPDFStream.</summary>
@@ -528,11 +533,12 @@ namespace EBooking
 
         private void ApplyTemplate(PrintTemplateWrapper template)
         {
+            this.LoadData();
             if (template.PrintLayout != null)
             {
                 this.PrintLayoutModel.SetPrintLayout(template.PrintLayout);
             }
-            this.RefreshDataByTemplate();
+            this.RefreshDataStructure();
             Action ready = this.SelectedTemplateReady;
             if (ready != null)
             {

@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Concurrency;
-using System.Disposables;
+using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
 using System.Linq;
+using System.Reactive.Linq;
 
 namespace EBooking
 {
@@ -10,16 +11,16 @@ namespace EBooking
 	{
 		public static IObservable<TSource[]> BufferWithTimeout<TSource>(this IObservable<TSource> source, TimeSpan timeout)
 		{
-			return BufferWithTimeout<TSource>(source, timeout, (IScheduler)Scheduler.TaskPool);
+			return BufferWithTimeout<TSource>(source, timeout, (IScheduler)TaskPoolScheduler.Default);
 		}
 
 		public static IObservable<TSource[]> BufferWithTimeout<TSource>(this IObservable<TSource> source, TimeSpan timeout, IScheduler scheduler)
 		{
-			return Observable.CreateWithDisposable<TSource[]>(observer =>
+			return Observable.Create<TSource[]>(observer =>
 			{
 				var lockObject = new object();
 				var buffer = new List<TSource>();
-				var timeoutDisposable = new MutableDisposable();
+				var timeoutDisposable = new SerialDisposable();
 
 				Action flushBuffer = () =>
 				{
@@ -39,7 +40,7 @@ namespace EBooking
 						{
 							buffer.Add(value);
 						}
-						timeoutDisposable.Disposable = scheduler.Schedule(flushBuffer, timeout);
+						timeoutDisposable.Disposable = scheduler.Schedule(timeout, flushBuffer);
 					},
 					observer.OnError,
 					() =>

@@ -8,6 +8,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Reactive.Linq;
+using System.Reactive;
 
 namespace EBooking
 {
@@ -103,9 +105,9 @@ namespace EBooking
                     {
                         Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|refreshToDoTasksSubscription.REFRESH_PERIOD|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
                     })
-                    .Merge(Observable.FromEvent<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
-                        .Where((IEvent<PropertyChangedEventArgs> e) => "SelCalens".Equals(e.EventArgs.PropertyName))
-                        .Select((IEvent<PropertyChangedEventArgs> dummy) => -1L))
+                    .Merge(Observable.FromEventPattern<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
+                        .Where((EventPattern<PropertyChangedEventArgs> e) => "SelCalens".Equals(e.EventArgs.PropertyName))
+                        .Select((EventPattern<PropertyChangedEventArgs> dummy) => -1L))
                     .Merge(this.parent.ChangedDateSegmentRefs.Select((DateSegmentRef[] dummy) => -2L))
                     .Merge(this.parent.ToDoTaskClickedObservable.Select((object dummy) => -2L))
                     .Throttle(TimeSpan.FromSeconds(3.0))
@@ -149,9 +151,9 @@ namespace EBooking
                     {
                         ValvivexContainer.FailException(ex, "refreshToDoTasksSubscription", new StackTrace(true), null, null);
                     });
-                this.loadToDoTasksSubscription = Observable.FromEvent<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
-                    .Where((IEvent<PropertyChangedEventArgs> e) => "CurrentCursorRef".Equals(e.EventArgs.PropertyName))
-                    .Select((IEvent<PropertyChangedEventArgs> dummy) => ((IDateSegmentRef)this.parent.CurrentCursorRef).Date)
+                this.loadToDoTasksSubscription = Observable.FromEventPattern<PropertyChangedEventArgs>(this.parent, "PropertyChanged")
+                    .Where((EventPattern<PropertyChangedEventArgs> e) => "CurrentCursorRef".Equals(e.EventArgs.PropertyName))
+                    .Select((EventPattern<PropertyChangedEventArgs> dummy) => ((IDateSegmentRef)this.parent.CurrentCursorRef).Date)
                     .Throttle(TimeSpan.FromMilliseconds(300.0))
                     .DistinctUntilChanged<DateTime>()
                     .Select((DateTime x) => this.loadToDoTasksData(new ToDoTaskLoadDataCrate

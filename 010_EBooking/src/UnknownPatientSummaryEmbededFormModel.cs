@@ -5,6 +5,8 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Threading;
+using System.Reactive.Subjects;
+using System.Reactive.Linq;
 using cz.valvivex.com.EBooking;
 
 namespace EBooking

@@ -37,7 +37,7 @@ namespace MSQL
         }
 
         /// <summary>Runs a statement; parameters are described as "@name:Type" (Guid, string, Date, DateTime, Boolean...).</summary>
-        public object[,] Query(string sql, string[] parameters, object[] values)
+        public object[,] Query(string sql, string[] parameters, params object[] values)
         {
             using (var cmd = new NpgsqlCommand(sql, connection))
             {

@@ -1,5 +1,6 @@
 // Stand-in for the client side of the vendor's valvivex.lib: the login state a client process holds (user, client id, AIS) and the
-// WCF client behaviour that hands it to the server as the X-VALVIVEX-* HTTP headers read in 003_valvivex/src/ebooking_1/WcfLoginInfo.cs.
+// WCF client behaviour that hands it to the server as the X-VALVIVEX-* HTTP headers read in 003_valvivex/src/ebooking_1/WcfLoginInfo.cs
+// and takes the server's version and instance id from the headers of its replies.
 using System;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -7,10 +8,22 @@ using System.ServiceModel.Dispatcher;
 
 namespace valvivex.lib.service
 {
-    public interface ILoginInfoClientSide : ILoginInfo
+    public interface ILoginInfoClientSide : ILoginInfo, valvivex.lib.evrovio.IEvrovioInvokerCore2
     {
+        string ClientVer { get; }
+        string G2ExtendedInfo { get; }
+
         /// <summary>Emits the AIS user id on every login of a user in the host system.</summary>
         IObservable<int> LoginAisUserId { get; }
+
+        /// <summary>Emits the AIS user id on every logout of a user in the host system.</summary>
+        IObservable<int> LogoutAisUserId { get; }
+
+        /// <summary>Version of the server, from the X-VALVIVEX-SERVERVER header of its replies.</summary>
+        string ServerVersion { set; }
+
+        /// <summary>Instance of the server service, from the X-VALVIVEX-SERVICEID header of its replies.</summary>
+        string ServiceInstanceID { set; }
     }
 
     public interface ILoginInfoGlobal : ILoginInfo
@@ -49,11 +62,11 @@ namespace valvivex.lib.service
                 http = new HttpRequestMessageProperty();
                 request.Properties.Add(HttpRequestMessageProperty.Name, http);
             }
-            var core = loginInfo as valvivex.lib.evrovio.IEvrovioInvokerCore2;
-            set(http, "X-VALVIVEX-AISTYPE", core?.AisType);
-            set(http, "X-VALVIVEX-AISURL", core?.AisUrl);
+            set(http, "X-VALVIVEX-AISTYPE", loginInfo.AisType);
+            set(http, "X-VALVIVEX-AISURL", loginInfo.AisUrl);
             set(http, "X-VALVIVEX-CLIENTID", loginInfo.ClientId);
-            set(http, "X-VALVIVEX-CLIENTVER", typeof(HeaderAddingClientBehavior).Assembly.GetName().Version.ToString());
+            set(http, "X-VALVIVEX-CLIENTVER", loginInfo.ClientVer);
+            set(http, "X-VALVIVEX-G2EXTENDEDINFO", loginInfo.G2ExtendedInfo);
             set(http, "X-VALVIVEX-USERID", loginInfo.AisUserId.ToString(System.Globalization.CultureInfo.InvariantCulture));
             set(http, "X-VALVIVEX-AUTHUSERID", loginInfo.AisAuthUserId);
             set(http, "X-VALVIVEX-COMPNAME", loginInfo.CompName);
@@ -66,7 +79,22 @@ namespace valvivex.lib.service
             return null;
         }
 
-        public void AfterReceiveReply(ref Message reply, object correlationState) { }
+        public void AfterReceiveReply(ref Message reply, object correlationState)
+        {
+            if (reply != null && reply.Properties.TryGetValue(HttpResponseMessageProperty.Name, out object prop) && prop is HttpResponseMessageProperty http)
+            {
+                string serviceId = get(http, "X-VALVIVEX-SERVICEID");
+                if (serviceId != null) loginInfo.ServiceInstanceID = serviceId;
+                string serverVersion = get(http, "X-VALVIVEX-SERVERVER");
+                if (serverVersion != null) loginInfo.ServerVersion = serverVersion;
+            }
+        }
+
+        private static string get(HttpResponseMessageProperty http, string name)
+        {
+            string value = http.Headers[name];
+            return string.IsNullOrEmpty(value) ? null : Uri.UnescapeDataString(value);
+        }
 
         private static void set(HttpRequestMessageProperty http, string name, string value)
         {

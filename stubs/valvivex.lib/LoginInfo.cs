@@ -11,6 +11,7 @@ namespace valvivex.lib.service
         string AisAuthUserId { get; }
         string CompName { get; }
         string ClientId { get; }
+        string G2ExtendedInfo { get; }
     }
 
     public interface ILoginInfoServerSide : ILoginInfo, valvivex.lib.evrovio.IEvrovioInvokerCore2
@@ -18,7 +19,6 @@ namespace valvivex.lib.service
         string ClientVer { get; }
         string ConnectionId { get; }
         string SOAPAction { get; }
-        string G2ExtendedInfo { get; }
     }
 
     public interface ILoginInfoServerSide2 : ILoginInfoServerSide

@@ -16,6 +16,7 @@ namespace Contract.Tests
             public string AisAuthUserId { get; set; }
             public string CompName { get; set; }
             public string ClientId { get; set; }
+            public string G2ExtendedInfo { get; set; }
             public string AisType { get; set; }
             public string AisUrl { get; set; }
         }

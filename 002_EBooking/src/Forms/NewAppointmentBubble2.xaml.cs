@@ -12,10 +12,8 @@
 using CalendarCntl.Contract;
 using CalendarCntlTypes;
 using CxControls;
-using CxControls.Animation;
 using EBooking.EmbededFormsModels;
 using EBooking.UserControls;
-using Helper;
 using System;
 using System.Collections.Generic;
 using System.Linq;

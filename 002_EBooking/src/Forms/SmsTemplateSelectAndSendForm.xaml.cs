@@ -7,7 +7,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using CxControls;
-using CxData;
 
 namespace EBooking.Forms
 {

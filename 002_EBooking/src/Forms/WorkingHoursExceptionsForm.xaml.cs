@@ -8,7 +8,6 @@
  * PlanningSourceFilter.
  */
 using cz.valvivex.com.EBooking;
-using cz.valvivex.EBooking.DataAccess.DTO;
 using CxControls;
 using EBooking.UserControls;
 using EBooking.WorkingHours;

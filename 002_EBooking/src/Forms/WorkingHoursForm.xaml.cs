@@ -10,7 +10,6 @@
  */
 using CalendarCntl;
 using CxControls;
-using EBooking.DataModels;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -11,13 +11,8 @@
 using CalendarCntl.Contract;
 using CalendarCntlTypes;
 using CxControls;
-using CxControls.Events;
 using CxLibrary;
 using cz.valvivex.com.EBooking;
-using cz.valvivex.ebooking.cli;
-using cz.valvivex.ebooking.cli.Events;
-using cz.valvivex.ebooking.cli.G2;
-using EBooking.Buildin;
 using EBooking.UserControls;
 using System;
 using System.Collections;

@@ -22,7 +22,7 @@ using EBooking.UserControls;
 using cz.valvivex.com.EBooking;
 using EbookingContract;
 using System.Diagnostics;
-using EBooking.Common;
+using System.Reactive.Linq;
 
 namespace EBooking.FormsEmbeded
 {
@@ -77,7 +77,7 @@ namespace EBooking.FormsEmbeded
 						mainModel.PropertyChanged += mainModel_PropertyChanged;
 						// Emits only when the item containers have been generated, so the model
 						// can react once rows really exist.
-						var statuschangeObservable = Observable.FromEvent<EventArgs>(
+						var statuschangeObservable = Observable.FromEventPattern<EventArgs>(
 								dataItemsControls.ItemContainerGenerator, "StatusChanged")
 								.Where(dummye => {
                                     Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|statusChangeObservable|{DateTime.Now:o}|status: {dataItemsControls.ItemContainerGenerator.Status.ToString()}");
@@ -359,7 +359,7 @@ namespace EBooking.FormsEmbeded
         {
             // Rows with an empty AppointmentID are not appointments and are left out of the email.
             var printDatas = mainModel.GetDataToShow().Where(pd => pd.AppointmentID != Guid.Empty).ToArray();
-            SendEmailRequest sendEmailRequest = new SendEmailRequest {Type = SendEmailRequestTypeEnum.PaperTypeCustom, PrintDataModels = printDatas};
+            SendEmailRequest sendEmailRequest = new SendEmailRequest {Type = SendEmailRequestTypeEnum.SendEmailByPrintDataModels, PrintDataModels = printDatas};
             EmailTemplateSelectAndSendFormModel emailTemplateSelectAndSendForm = new EmailTemplateSelectAndSendFormModel(mainModel, sendEmailRequest);
             // With always-select on, the form shown at (400,300) handles the sending; otherwise
             // the request goes out directly.
@@ -395,7 +395,7 @@ namespace EBooking.FormsEmbeded
             }
             Guid eventType = Guid.Parse("d41e19f3-6ce6-48eb-9e96-73352a1880a9");
             SendSmsRequest sendSmsRequest = new SendSmsRequest
-                {Type = SendSmsRequestTypeEnum.EventTypeSms, AppIds = guids, EventType = eventType, SmsTypeAction = SmsForActionTypeEnum.Thanks};
+                {Type = SendSmsRequestTypeEnum.SendSmsByAppIds, AppIds = guids, EventType = eventType, SmsTypeAction = SmsForActionTypeEnum.Thanks};
             sendSmsRequest.SmsForAbsencesToo = false;
             SmsTemplateSelectAndSendFormModel smsTemplateSelectAndSendForm = new SmsTemplateSelectAndSendFormModel(mainModel, sendSmsRequest);
             if (mainModel.SmsTemplateAlwaysSelect){

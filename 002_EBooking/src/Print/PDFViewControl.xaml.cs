@@ -39,7 +39,7 @@ namespace EBooking.Print
             InitializeComponent();
             pdfview = new PdfviewAdaptor();
             pdfview.ViewControl = PdfviewAdaptor.ControlView.MULTIPAGECONTINUOS;
-            pdfview.ViewDefault = PdfviewAdaptor.DefaultView.FITTOWIDTH;
+            pdfview.ViewDefault = PdfviewAdaptor.DefaultView.FitWidth;
             pdfview.Zoom = 100;
             pdfview.Control.Name = "pdfview";
             pdfview.Control.Dock = DockStyle.Fill;

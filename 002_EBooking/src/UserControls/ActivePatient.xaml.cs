@@ -15,7 +15,6 @@ using System.Diagnostics;
 
 using CxControls;
 using cz.valvivex.com.EBooking;
-using cz.valvivex.com.EBooking.Common;
 using System.Windows.Media;
 using System.ServiceModel;
 using System.ServiceModel.Description;
@@ -23,7 +22,6 @@ using System.Xaml;
 using System.Windows.Input;
 using System.ComponentModel;
 
-using EBooking.BL;
 using CalendarCntl;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;

@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using CxControls;
-using valvivex.lib.Services;
 using System.Windows.Threading;
 
 

@@ -13,7 +13,6 @@ namespace EBooking.UserControls {
     using CalendarCntl;
     using CxControls;
     using CxLibrary;
-    using CxBase = CxControls.CxBase;
 
     /// <summary>
     /// Interaction logic for PatientNoteControl.xaml

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using EBooking;
 using CxControls;
 using cz.valvivex.com.EBooking;
-using cz.valvivex.com.System;
 
 namespace EBooking.WorkingHours
 {

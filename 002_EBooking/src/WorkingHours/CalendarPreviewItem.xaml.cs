@@ -13,6 +13,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
+using System.Reactive.Linq;
 using cz.valvivex.com.EBooking;
 using EBooking.WorkingHours.Exceptions;
 
@@ -44,7 +45,7 @@ namespace EBooking.WorkingHours
                         };
                         // Both services are set before Init and InitializeScales run, and Init
                         // receives the control's own SizeChanged events as an observable.
-                        model.Init(this.Dispatcher, Observable.FromEvent<SizeChangedEventArgs>(this, "SizeChanged"));
+                        model.Init(this.Dispatcher, Observable.FromEventPattern<SizeChangedEventArgs>(this, "SizeChanged"));
                         model.InitializeScales();
                     }
 

@@ -8,7 +8,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using cz.valvivex.com.EBooking;
-using valvivex.lib.Services;
 using CxControls;
 
 namespace EBooking.WorkingHours

@@ -78,13 +78,15 @@ namespace valvivex.ebooking_1
 
 				myServiceHost = new ServiceHost(typeof(DataManagerServerWcf), wsUri);
 
+				// the REST endpoint goes first: added after the base endpoint, Mono's WCF answers the base address with 404
+				var restEndpoint = createRestEndpoint(new Uri(string.Format("http://{0}:12395/ebooking/ebooking-1/rest", IPAddress.Loopback.ToString())));
+				myServiceHost.Description.Endpoints.Add(restEndpoint);
+
 				ServiceEndpoint wsEndpoint = createWsEndpoint(wsUri);
 				myServiceHost.Description.Endpoints.Add(wsEndpoint);
 
 				ServiceEndpoint msqlEndpoint = createMsqlEndpoint(new Uri(string.Format("http://{0}:12395/ebooking/ebooking-1/msql.svc", IPAddress.Loopback.ToString())));
 				myServiceHost.Description.Endpoints.Add(msqlEndpoint);
-				var restEndpoint = createRestEndpoint(new Uri(string.Format("http://{0}:12395/ebooking/ebooking-1/rest", IPAddress.Loopback.ToString())));
-				myServiceHost.Description.Endpoints.Add(restEndpoint);
 
 				var serviceDebugBehave = myServiceHost.Description.Behaviors.Find<ServiceDebugBehavior>();
 				if (serviceDebugBehave == null)

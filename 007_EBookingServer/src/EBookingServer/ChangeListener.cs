@@ -1,18 +1,10 @@
 using valvivex.lib.service;
-using VALVIVEXIntegration;
 using EBooking;
-using EBooking.AIS;
-using EBooking.AIS.Queries;
 using EbookingContract;
 using EBookingContract;
-using EbookingMethods;
 using System;
 using System.Collections.Generic;
-using EBooking.Queries;
 using System.Reactive.Disposables;
-using EBooking.Integration.Actions;
-using DataChangeListener;
-using EBooking.Monitoring;
 using altetro;
 
 namespace EBookingServer

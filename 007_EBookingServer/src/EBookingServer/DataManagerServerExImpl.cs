@@ -8,7 +8,6 @@ using cz.valvivex.com.EBooking;
 using EBooking;
 using EBooking.eMessage;
 using EbookingContract;
-using EbookingContract.eMessage;
 using Newtonsoft.Json;
 
 // ReSharper disable once CheckNamespace

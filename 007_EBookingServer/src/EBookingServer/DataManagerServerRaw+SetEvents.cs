@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using cz.valvivex.com.EBooking;
-using cz.valvivex.com.ElectronicficialBoard.Data.Filters;
 using EBooking;
 using EbookingContract;
 using MSQL;
@@ -11,12 +10,9 @@ namespace EBookingServer
 {
     using cz.valvivex.com;
     using cz.valvivex.com.EBooking;
-    using cz.valvivex.com.ElectronicficialBoard.Data.Pagging;
 
-    using EBooking.Logs;
 
     using valvivex.lib.service;
-    using MSQLsrvo;
     using System.ServiceModel;
     public partial class DataManagerServerRaw
     {

@@ -4,7 +4,6 @@ using cz.valvivex.com.EBooking;
 using EBooking;
 using EbookingContract;
 using MSQL;
-using MSQLsrvo;
 using Npgsql;
 using System.Runtime.Caching;
 using System.ServiceModel;

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using cz.valvivex.com.EBooking;
-using cz.valvivex.com.ElectronicficialBoard.Data.Filters;
 using EBooking;
 using EbookingContract;
 using MSQL;
@@ -15,7 +14,7 @@ namespace EBookingServer
     {
         public void SetPreappointmentToFalse(Guid appointmentUid)
         {
-            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+SetPreappointmentToFalse|{1}|{2}|{3}", this.ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId), this.dbid, appointmentUid));
+            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+SetPreappointmentToFalse|{1}|{2}|{3}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId), this.dbid, appointmentUid));
             var changeLog = new ChangeLog(
                 EbookingContract.ActionType.Modify,
                 DocType.eBooking_Appointment,
@@ -26,7 +25,7 @@ namespace EBookingServer
 
             if (oldApp != null && oldApp.PreAppointment)
             {
-                Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+SetPreappointmentToFalse.preappointment is true|{1}|{2}|{3}", this.ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId), this.dbid, appointmentUid));
+                Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+SetPreappointmentToFalse.preappointment is true|{1}|{2}|{3}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId), this.dbid, appointmentUid));
 
                 object[] columnValues = { appointmentUid, false, false, false };
 
@@ -40,7 +39,7 @@ namespace EBookingServer
 
                 changeLog.LogChange();
             }
-            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-SetPreappointmentToFalse|{1}", this.ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId)));
+            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-SetPreappointmentToFalse|{1}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId)));
         }
     }
 }

@@ -1,9 +1,6 @@
 using cz.valvivex.com;
 using cz.valvivex.com.EBooking;
 
-using EbookingContract.Filtering;
-using EbookingContract.Paging;
-using cz.valvivex.com.ElectronicficialBoard.Data.Filters;
 using EBooking;
 using EbookingContract;
 using MSQL;
@@ -12,10 +9,7 @@ namespace EBookingServer
 {
     using System.Runtime.CompilerServices;
 
-    using cz.valvivex.com.EBooking.Expressions;
 
-    using EbookingContract.Filtering.Expressions;
-    using EbookingContract.Paging;
 
     using Npgsql;
 

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using cz.valvivex.com.EBooking;
-using cz.valvivex.com.ElectronicficialBoard.Data.Filters;
 using EBooking;
 using EbookingContract;
 using MSQL;

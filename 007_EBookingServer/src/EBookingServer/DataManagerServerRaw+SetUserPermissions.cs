@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Threading;
 using cz.valvivex.com;
 using cz.valvivex.com.EBooking;
-using cz.valvivex.com.ElectronicficialBoard.Data.Filters;
 using EBooking;
 using EbookingContract;
 using MSQL;

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
-using cz.valvivex.com.ElectronicficialBoard.Data.Filters;
 using EBooking;
 using EbookingContract;
 using MSQL;

@@ -11,7 +11,7 @@ namespace EBookingServer
     {
         public void UnCancelAppointment(Guid appointmentUid)
         {
-            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+UnCancelAppointment|{1}|{2}|{3}", this.ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId), this.dbid, appointmentUid));
+            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+UnCancelAppointment|{1}|{2}|{3}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId), this.dbid, appointmentUid));
             ChangeLog changeLog = new ChangeLog(EbookingContract.ActionType.Modify, DocType.eBooking_Appointment, appointmentUid, new DataManagerChangeLogAppointmentAdaptor(loginInfo, this, this.DelayedG2ChangeNotifier));
             cz.valvivex.com.EBooking.Appointment oldApp = changeLog.OriginalObject as cz.valvivex.com.EBooking.Appointment;
 
@@ -24,7 +24,7 @@ namespace EBookingServer
             }
 
             changeLog.LogChange();
-            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-UnCancelAppointment|{1}", this.ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId)));
+            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-UnCancelAppointment|{1}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId)));
         }
     }
 }

@@ -1,4 +1,3 @@
-using VALVIVEX.Tools;
 using EbookingContract;
 using EbookingContract.ClickDoc;
 using MSQL;

@@ -1,8 +1,5 @@
 using cz.valvivex.com.EBooking;
-using cz.valvivex.com.EBooking.Contract;
-using KGUtils;
 using MSQL;
-using MSQL.Sql;
 using NpgsqlTypes;
 using System;
 using System.Collections.Generic;

@@ -14,7 +14,6 @@ using valvivex.lib;
 using valvivex.lib.service;
 using MSQL;
 using cz.valvivex.com.EBooking;
-using EbookingContract.PatientRepetition;
 using EBooking;
 
 namespace EBookingServer

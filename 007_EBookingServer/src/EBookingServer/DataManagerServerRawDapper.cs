@@ -5,8 +5,8 @@ using cz.valvivex.com.EBooking;
 using Dapper;
 using Dapper.Contrib.Extensions;
 using EBooking;
-using EBookingContract;
-using EBookingContract.ClickDoc;
+using EbookingContract;
+using EbookingContract.ClickDoc;
 using EBookingServer.ClickDoc;
 using EBookingServer.DBTypes;
 using EBookingServer.EServices;
@@ -770,6 +770,22 @@ namespace EBookingServer
                     {
                         result = new ClickDocInfo(clickDocInfoItems.ToArray(), dbid.ToString());
                     }
+                }
+            }
+            return result;
+        }
+
+        public EventData[] GetEventsBySource(Guid sourceId, User[] users)
+        {
+            DefaultTypeMap.MatchNamesWithUnderscores = true;
+            var result = conNpgsql.Query<EventDataDB>("select eventtypeid,sourceid,userid,time,id,sourcetype from ebooking.events where sourceid=@sourceId order by time", new { sourceId })
+                .Select(x => x.GetEventData()).ToArray();
+            foreach (var ev in result)
+            {
+                var user = users?.FirstOrDefault(u => ev.UserId.HasValue && u.AisId == ev.UserId.Value);
+                if (user != null)
+                {
+                    ev.Author = user.Name;
                 }
             }
             return result;

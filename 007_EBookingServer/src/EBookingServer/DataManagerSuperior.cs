@@ -12,7 +12,6 @@ namespace EBookingServer
 
     using valvivex.lib.service;
 
-    using VALVIVEX.Tools.DataTypes;
 
     using EbookingContract;
 

@@ -13,10 +13,8 @@ using altetro;
 using Dapper;
 
 using EBooking;
-using valvivex.servertools.g2IsConnector;
 using ixberen;
 using MSQL;
-using MSQLsrvo;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

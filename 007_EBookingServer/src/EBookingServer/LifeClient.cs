@@ -1,5 +1,7 @@
 #pragma warning disable 1591
 
+using ebooking.web.services.aisDat1;
+
 namespace EBookingServer
 {
     /// <remarks/>

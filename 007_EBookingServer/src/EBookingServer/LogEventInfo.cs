@@ -5,7 +5,6 @@ using cz.valvivex.com.EBooking;
 using EbookingContract;
 
 using valvivex.lib.service;
-using valvivex.servertools.g2IsConnector;
 
 // ReSharper disable once CheckNamespace
 

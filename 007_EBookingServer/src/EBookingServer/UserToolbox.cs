@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using cz.valvivex.com.EBooking;
-using cz.valvivex.com.EBooking.EBDataSetTableAdapters;
 
 namespace EBookingServer
 {

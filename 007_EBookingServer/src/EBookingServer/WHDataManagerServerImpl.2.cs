@@ -9,15 +9,9 @@ using EbookingContract;
 using EBooking.EServices;
 using System.Xml;
 using System.Xml.Linq;
-using cz.valvivex.com.EBooking.WHExceptionConvertor;
-using cz.valvivex.com.EBooking.WHRuleConvertor;
 using valvivex.lib.service;
 using System.Diagnostics;
 using EbookingContract.ESERVICES;
-using cz.valvivex.com.EBooking.ValidationMessages;
-using EBooking.WHDataManager;
-using CalendarCntlTypes.DaySegments;
-using EbookingBusinessTypes.WH;
 
 namespace EBookingServer
 {

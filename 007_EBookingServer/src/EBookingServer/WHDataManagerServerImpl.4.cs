@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Security.Cryptography;
-using IxbeRen;
 using cz.valvivex.com.EBooking;
 using EBooking.EServices;
 

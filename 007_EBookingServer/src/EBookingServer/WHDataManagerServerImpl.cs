@@ -1,5 +1,4 @@
 using valvivex.lib;
-using valvivex.lib.contract;
 using valvivex.servermanager;
 using valvivex.tools;
 using cz.valvivex.com.EBooking;
@@ -8,7 +7,6 @@ using EBooking.EServices;
 using EbookingContract;
 using EbookingContract.ClickDoc;
 using EbookingContract.ESERVICES;
-using EbookingContract.ESERVICES.Errors;
 using EBookingServer.EServices;
 using System;
 using System.Collections.Generic;
@@ -268,7 +266,7 @@ namespace EBookingServer
             var cals = parent.GetCalendars(parent.LoginInfo.AisDbId);
 
             return cals
-                    .Where(cal => string.IsNullOrWhiteSpace(cal.OwnerAisId) || cal.OwnerAisId.IsWorkplaceCalendar() || usersDictionary.ContainsKey(cal.OwnerAisId))
+                    .Where(cal => string.IsNullOrWhiteSpace(cal.OwnerAisId) || EBooking.DataToolbox.IsWorkplaceCalendar(cal.OwnerAisId) || usersDictionary.ContainsKey(cal.OwnerAisId))
                     .Select(cal => new PlanningSource(cal.Id, cal.Name, PlanningSourceType.CALENDAR)).ToArray();
         }
 

@@ -14,6 +14,8 @@ using EBooking.EServices ;
 
 namespace EBookingServer {
     public partial class WHDataManagerServerImpl : IEServicesWHDataManager {
+        // Decompiler closure fragments (gk, gt) referring to members and the anonymous type "an" that exist nowhere: kept out of the build.
+#if WHMANAGER_DECOMPILED_CLOSURES
         #region avh
          
         
@@ -43,6 +45,7 @@ namespace EBookingServer {
             }
         }
         #endregion an
+#endif
     }
     class WHExceptionEqualityComparer : IEqualityComparer<WHExceptionDef> {
 

@@ -1,18 +1,14 @@
-using valvivex.com.EBooking;
+using valvivex.lib;
 using valvivex.lib.service;
 using valvivex.servermanager;
 using cz.valvivex.com.EBooking;
-using cz.valvivex.com.EBooking.EServices;
 using EbookingContract.ClickDoc;
-using EbookingContract.EServices;
 using EBooking.EServices;
 using EBookingServer;
 using EBookingServer.ClickDoc;
 using EBookingServer.EServices;
 using EBookingServer.ExternalCalendars;
 using EBookingServer.g3assist;
-using EBookingServer.G3Pharm;
-using EBookingServer.WL;
 using MSQL;
 using System;
 using System.Diagnostics;
@@ -21,7 +17,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using EbookingContract;
-using EBookingServer.Exceptions;
 using System.IO;
 using ixberen;
 
@@ -105,6 +100,7 @@ namespace EBooking
 					this.eservicesSynchronizerBackgroundJob,
 				}
 			);
+			startBackgroundTasks();
 
 			Trace.WriteLineIf
 			(

@@ -12,16 +12,13 @@ using System.Xml;
 using System.Xml.Linq;
 using valvivex.lib.service;
 using cz.valvivex.com.EBooking;
-using VALVIVEX.Tools;
 using EBooking.EServices;
 using EBookingServer;
-using EBookingServer.data;
 using EBookingServer.DBTypes;
 using EBookingServer.EServices;
 using EbookingContract;
 using EBookingServer.client.eMessage;
 using EBookingServer.ClickDoc;
-using EBookingServer.DbAccess.Dependency;
 using ECommunicationServerService.eMessage;
 using ICSharpCode.SharpZipLib.Zip;
 using Patient = cz.valvivex.com.EBooking.Patient;
@@ -57,7 +54,7 @@ namespace EBooking
             {
                 foreach (var dateSegmentAppointment in dateSegmentAppointments)
                 {
-                    var nationalDay = DateTimeEx.NationalDay(dateSegmentAppointment.Key.DateSegment.Date, null);
+                    var nationalDay = CxLibrary.DateTimeEx.NationalDay(dateSegmentAppointment.Key.DateSegment.Date, null);
                     if (!string.IsNullOrEmpty(nationalDay))
                     {
                         var fakeAppGuid = Cache.GetNationalHolidayAppointment(CryptoExtension.GetMD5Hash(string.Format("{0}{1}{2}", dateSegmentAppointment.Key.DateSegment.Date, nationalDay, dateSegmentAppointment.Key.DateSegment.CalendarId)));
@@ -99,7 +96,7 @@ namespace EBooking
 
 
         /// <summary>
-        /// Turns eservices off for the database unless the manifest already marks them as off
+        /// Reads whether the manifest marks eservices as off for the database
         /// </summary>
         /// <returns>true - eservices are turned off</returns>
         public bool EServicesIsOff()
@@ -110,14 +107,16 @@ namespace EBooking
             string value = GetValueFromManifest("eservices_off", true);
             isOn = !String.IsNullOrEmpty(value) && value == "true";
 
-            // if eservices are not marked as off yet, turn them off
-            if (!isOn)
-            {
-                SetValueInManifest("eservices_off", "true");
-                isOn = true;
-            }
-
             return isOn;
+        }
+
+        /// <summary>
+        /// Marks eservices as off for the database in the manifest
+        /// </summary>
+        public void EServicesTurnOff()
+        {
+            SetValueInManifest("eservices_off", "true");
+            cache.RevokeManifestValue(this.dbid, "eservices_off");
         }
 
 

@@ -8,22 +8,16 @@
  * are saved under a login wrapper that reports the reservation's relationId as the acting user.
  */
 using cz.valvivex.com.EBooking;
-using CZ.VALVIVEX.Tools;
-using CZ.VALVIVEX.Tools.DotAsync;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using cz.valvivex.com.types91;
 using System.Xml;
-using valvivex.lib.services;
 using valvivex.lib.service;
-using valvivex.serverlib;
 using EbookingContract;
 using System.Diagnostics;
 using System.IO.Compression;
 using System.Security.Cryptography;
-using valvivex.serverlib.serverDb;
 
 namespace EBooking
 {

@@ -15,7 +15,6 @@ namespace EBooking
     using System.Threading;
     using System.Xml;
     using System.Xml.Linq;
-    using Serialization;
     using EBooking.EServices;
 
     public class G2ConnectorAdaptor
@@ -468,7 +467,7 @@ namespace EBooking
             Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+G2ConnectorAdaptor.LogAppointmentChange|{1}|{2}",
                 ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId), info));
 
-            var jIn = info.ToJson();
+            var jIn = MSerializer.ToJson(info);
             
             if (loginInfo != null)
             {
@@ -713,7 +712,7 @@ namespace EBooking
             Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+G2ConnectorAdaptor.LogEvent|{1}|{2}",
                 ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId), info));
 
-            var jIn = info.ToJson();
+            var jIn = MSerializer.ToJson(info);
             
             if (loginInfo != null)
             {

@@ -1,3 +1,4 @@
+using EBooking.EServices;
 using EBookingServer;
 using EBookingServer.g3assist;
 using System.Collections.Generic;

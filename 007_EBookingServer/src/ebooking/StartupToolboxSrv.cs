@@ -1,4 +1,3 @@
-using valvivex.Logger;
 using System;
 using System.Diagnostics;
 using System.Net;

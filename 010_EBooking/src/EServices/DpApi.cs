@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.InteropServices.ComTypes;
+using System.Reactive.Subjects;
 
 namespace EBooking.EServices
 {

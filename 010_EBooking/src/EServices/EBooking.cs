@@ -17,7 +17,6 @@ using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Configuration;
 using System.Windows;
-using CxLibrary.Windows;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

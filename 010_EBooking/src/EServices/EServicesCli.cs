@@ -5,19 +5,12 @@ using System.Reactive.Linq;
 using Newtonsoft.Json.Linq;
 using EBooking;
 using System.Threading;
-using EBooking.PRENOS;
-using EBooking.IES_SCRIPT;
 using cz.valvivex.com.EBooking;
-using PracovniStanice;
 using System.ServiceModel;
 using System.Diagnostics;
-using cz.valvivex.com.StoreObjects;
 using System.Collections.Concurrent;
-using VitaXValvivex.CalendarCntrlTypes;
 using EbookingContract.ESERVICES;
-using EbookingContract.ESERVICES.Exceptions;
 using valvivex.lib;
-using cz.valvivex.com.EBooking.VitaX;
 
 namespace EBooking.EServices
 {
@@ -48,10 +41,10 @@ namespace EBooking.EServices
         {
             this.DpApi = dpApi;
 
-            DpApi.StateBeginObjectState(
-                object_id: "AppointmentRequestList",
-                selector: "-1",
-                cmd: "open");
+            DpApi.get_StateBeginObjectState(
+                "AppointmentRequestList",
+                "-1",
+                "open", 0);
 
         }
         public event NewDpErrorInfoCallback NewDpErrorInfo;
@@ -153,10 +146,10 @@ namespace EBooking.EServices
 
         public void Dispose()
         {
-            DpApi.StateBeginObjectState(
-                object_id: "AppointmentRequestList",
-                selector: "-1",
-                cmd: "close");
+            DpApi.get_StateBeginObjectState(
+                "AppointmentRequestList",
+                "-1",
+                "close", 0);
         }
 
         public IStateCallCustomfunctionResult EndCallEservices(System.IAsyncResult asyncResult)
@@ -168,7 +161,7 @@ namespace EBooking.EServices
             var result = esm.Result;
             var asyncCookie = esm.AsyncToken;
             esm.Dispose();
-            DpApi.CancelAsync(asyncCookie);
+            DpApi.get_CancelAsync(asyncCookie);
             if (result.CallResult != "0" || result.DpError != null)
             {
                 //zpracovani erroru
@@ -193,11 +186,11 @@ namespace EBooking.EServices
 
         public bool CancelAsync(string asyncCookie)
         {
-            var result = DpApi.CancelAsync(asyncCookie);
+            var result = DpApi.get_CancelAsync(asyncCookie);
             return result;
         }
 
-        public bool IsVitaXConnected => DpApi.IsVitaXConnected;
+        public bool IsVitaXConnected => DpApi.get_IsVitaXConnected();
 
         public IObservable<string> JsonObserver => DpApi.JsonObserver;
         public void SetOnDpJson(string json) { DpApi.SetOnDpJson(json); }

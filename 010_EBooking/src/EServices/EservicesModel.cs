@@ -9,32 +9,11 @@ using System.ComponentModel;
 using System.Windows;
 
 using EBooking;
-using PracovniStanice;
 using cz.valvivex.com.EBooking;
 using EsTester;
 
 namespace EBooking.EServices
 {
-	public interface IEservicesModel : INotifyPropertyChanged, IDisposable, ICreateEsTestWindowModel
-	{
-        Visibility ESButtonVisibility { get; }
-        string ESButtonTooltip { get; set; }
-        IObservable<AppointmentRequest> FocusAppoinment { get; }
-        IObservable<object> PendingAppsButtonClickedObservable { get; }
-        bool IsPendingAppointment { get; }
-        IEnumerable<Guid> AffectedEbookingCalendars { get; }
-		void CloseEsPanelIfOpened();
-        FlowDocument CalendarSynchroButtonTooltip { get; }        
-        Visibility CalendarSynchroButtonVisibility { get; }
-        IObservable<IEnumerable<DateSegmentRef>> RefreshCalenControlDates { get; }
-        Visibility EsPanelVisibility { get; }
-
-        UploadedConfigurationOutOfDateStatus UploadedConfigurationOutOfDateStatus { get; }
-        IEservicesError[] EservicesErrors { get; }
-        bool IsError { get; }
-        void Init(Dispatcher dispatcher);
-    }
-
 	public class EservicesModel : IEservicesModel, IAppointmentRequestOperation
 
 	{

@@ -8,8 +8,10 @@ using System.ServiceModel;
 using System.Windows;
 using System.Windows.Documents;
 using System.Xml;
+using System.Reactive.Subjects;
+using System.Reactive.Linq;
 using valvivex.lib;
-using EBooking.EServices.EsTester;
+using EsTester;
 using Newtonsoft.Json.Linq;
 using cz.valvivex.com.EBooking;
 
@@ -221,7 +223,7 @@ namespace EBooking.EServices
             // refreshCalenControlDates z osbervable odesilaci metody jako INotifyPropertyChanged.
             var refreshDatesFromParent = this.parent.ChangedDateSegmentRefs
                 .Throttle(TimeSpan.FromMilliseconds(ES_SYNCHRO_DELAY))
-                .Do(change => Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|EsTimer.ChangedDateSegmentRefs EVENT|{DateTime.Now:o}|{String.Join(",", change)}"))
+                .Do(change => Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|EsTimer.ChangedDateSegmentRefs EVENT|{DateTime.Now:o}|{String.Join<DateSegmentRef>(",", change)}"))
                 .Select(dummy => -1L)
                 ;
             this.GetPendingAppointmentsClickSubscription = this.esTimerSubscription =
@@ -328,7 +330,7 @@ namespace EBooking.EServices
                 if (!synchroOperationsCache.Exists(synchroCreateParam))
                     core.ProcessSynchroOperations(synchroCreateParam);
                 else
-                    Trace.WriteLine($"duplicita operation create {synchroCreateParam.GenerateInputParameter()}");
+                    Trace.WriteLine($"duplicita operation create {synchroCreateParam.GenerateInputParameter(uid)}");
             }
 
             if (update.Length!=0)
@@ -337,7 +339,7 @@ namespace EBooking.EServices
                     if (!synchroOperationsCache.Exists(synchroUpdateParam))
                         core.ProcessSynchroOperations(synchroUpdateParam);
                     else
-                        Trace.WriteLine($"duplicita operation update {synchroUpdateParam.GenerateInputParameter()}");
+                        Trace.WriteLine($"duplicita operation update {synchroUpdateParam.GenerateInputParameter(uid)}");
                 }
 
             foreach (var synchroDeleteParam in getPendingAppointmentsServerResult.GetSynchroDeleteParamArray)
@@ -345,7 +347,7 @@ namespace EBooking.EServices
                 if (!synchroOperationsCache.Exists(synchroDeleteParam))
                     core.ProcessSynchroOperations(synchroDeleteParam);
                 else
-                    Trace.WriteLine($"duplicita operation delete {synchroDeleteParam.GenerateInputParameter()}");
+                    Trace.WriteLine($"duplicita operation delete {synchroDeleteParam.GenerateInputParameter(uid)}");
             }
         }
 

@@ -14,6 +14,8 @@ using System.Windows.Threading;
 using System.Xml;
 using System.Windows;
 using System.Collections.ObjectModel;
+using System.Reactive.Subjects;
+using System.Reactive.Linq;
 
 namespace EBooking.EServices
 {

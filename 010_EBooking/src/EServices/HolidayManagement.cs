@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using EBooking;
-using PracovniStanice;
-using VitaXValvivex.CalendarCntrlTypes;
 using cz.valvivex.com.EBooking;
 using System.Xml;
-using cz.valvivex.com.EBooking.VitaX;
 using Newtonsoft.Json;
 using System.Windows;
 using EbookingContract.ESERVICES;
@@ -67,7 +64,7 @@ namespace EBooking.EServices
                 var json = JsonConvert.SerializeObject(inputJson, Newtonsoft.Json.Formatting.Indented);
                 
                 string resultJson;
-                int res = dpApi.StateCallCustomfunctionSynchronous("host:vitax", "createEsTimeLockSequences", json, out resultJson);
+                int res = dpApi.get_StateCallCustomfunctionSynchronous("host:vitax", "createEsTimeLockSequences", json, out resultJson);
                
                 System.Diagnostics.Trace.WriteLine("---");
                 System.Diagnostics.Trace.WriteLine("function: createEsTimeLockSequences");

@@ -8,7 +8,7 @@ namespace EBooking.EServices
     using System.Windows.Documents;
     using System.Windows.Threading;
 
-    using EBooking.EsTester;
+    using EsTester;
     using cz.valvivex.com.EBooking;
 
     public interface IEservicesModel : IDisposable, INotifyPropertyChanged, ICreateEsTestWindowModel

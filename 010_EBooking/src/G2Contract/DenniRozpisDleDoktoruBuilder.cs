@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml;
+using System.Reactive.Subjects;
+using System.Reactive.Linq;
 using cz.valvivex.com.EBooking;
 using EbookingContract;
 

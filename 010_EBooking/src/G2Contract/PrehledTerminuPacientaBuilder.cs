@@ -1,6 +1,5 @@
 using cz.valvivex.com.EBooking;
 using CxLibrary;
-using DavClient;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

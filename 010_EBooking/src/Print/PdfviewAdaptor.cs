@@ -95,7 +95,8 @@ namespace EBooking.Print
 			TabControl,
 			ToolStripPrinting,
 			ToolStrip,
-			None
+			None,
+			MULTIPAGECONTINUOS
 		}
 
 		/// <summary>

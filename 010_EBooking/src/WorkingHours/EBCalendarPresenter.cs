@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Input;
 using CalendarCntl.Contract;
 using EBooking.WorkingHours.Exceptions;
-using EBWHEngineWrap;
 
 namespace EBooking.WorkingHours
 {
@@ -85,7 +84,7 @@ namespace EBooking.WorkingHours
             {
                 Guid[] usedCals = parent.GetUserCaledars();
                 return
-                    parent.GetCalendars().Where(c => !usedCals.Contains(c.Id) && c.ResourceType != Resource.RT_ROOM)
+                    parent.GetCalendars().Where(c => !usedCals.Contains(c.Id) && c.ResourceType != ResourceType.Room)
                         .Where(cal => parent.HasUserWHEditPermission(cal.Id))
                         .Select(c => new CalendarPresenter(c)).ToList();
             }

@@ -9,6 +9,7 @@ namespace EBooking.WorkingHours
     using System.Windows.Forms;
     using System.Windows.Threading;
     using System.Threading.Tasks;
+    using System.Reactive.Linq;
 
     public class GlobalActivitiesModel: IGlobalActivityPresenterParent , INotifyPropertyChanged, IDisposable
     {
@@ -348,7 +349,7 @@ namespace EBooking.WorkingHours
 		    this.dispatcher = dispatcher;
 		    DisplayingActivityRules = parent.Calendars.Length < 50;
 
-            var filterstring = Observable.FromEvent<EventArgs>(this, "FilterChanged");
+            var filterstring = Observable.FromEventPattern<EventArgs>(this, "FilterChanged");
             filterSubscription = filterstring.Throttle(TimeSpan.FromMilliseconds(50))
                 .ObserveOn(this.dispatcher)
                 .Subscribe(dummy =>
@@ -362,7 +363,7 @@ namespace EBooking.WorkingHours
                 NotifyView();
             });
 
-            loadRulesSubscription = Observable.FromEvent<PropertyChangedEventArgs>(this, "PropertyChanged")
+            loadRulesSubscription = Observable.FromEventPattern<PropertyChangedEventArgs>(this, "PropertyChanged")
                 .Where(e => e.EventArgs.PropertyName == "SelectedItem" || e.EventArgs.PropertyName == "DisplayingActivityRules")
                 .Throttle(TimeSpan.FromMilliseconds(100))
                 .ObserveOn(this.dispatcher)

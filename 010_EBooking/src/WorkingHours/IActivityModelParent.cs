@@ -1,4 +1,5 @@
 using cz.valvivex.com.EBooking;
+using System.Reactive.Subjects;
 
 namespace EBooking.WorkingHours
 {

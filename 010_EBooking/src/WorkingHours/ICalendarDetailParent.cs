@@ -1,6 +1,7 @@
 using cz.valvivex.com.EBooking;
 using System;
 using System.Collections.Generic;
+using System.Reactive.Subjects;
 
 namespace EBooking.WorkingHours
 {

@@ -1,5 +1,6 @@
 using cz.valvivex.com.EBooking;
 using System;
+using System.Reactive.Subjects;
 
 namespace EBooking.WorkingHours
 {

@@ -6,5 +6,6 @@ namespace EBooking.WorkingHours
     /// </summary>
     public interface IWHMainModelDataManager : IWorkingHoursModelDataManager, IActivityModelDataManager, IEsUsersModelDatamanager, IClickDocCalsModelDatamanager
     {
+        new System.Collections.Generic.List<cz.valvivex.com.EBooking.User> GetUsers();
     }
 }

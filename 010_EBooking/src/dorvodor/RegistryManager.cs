@@ -149,7 +149,7 @@ namespace dorvodor
             try
             {
                 result = getMAPIMailClientTypeFromReg(Registry.CurrentUser);
-                if (result.ClientType == EmailClientType.EMPTY)
+                if (result.ClientType == EmailClientType.NONE)
                 {
                     result = getMAPIMailClientTypeFromReg(Registry.LocalMachine);
                 }

@@ -7,7 +7,6 @@ using System.Xml;
 using valvivex.lib;
 using VALVIVEX.Tools.Alcatraz;
 using cz.valvivex.com.EBooking;
-using EBooking.ClientInterface;
 using EMessage.Sms;
 using EbookingContract;
 using System.ComponentModel;
@@ -161,7 +160,7 @@ namespace EBooking.eMessage {
 
             var eMessage = eMessageObj as IEMessage;
 
-            List<AppointmentCli> richApps = parent.GetAppointmentsWithContact(dateRef);
+            List<AppointmentCli> richApps = parent.GetAppointmentsWithContact(dateRef, null);
             if (parent.SmsSelectedActivities != null && parent.SmsSelectedActivities.Length > 0) {
                 richApps = richApps.Where(x => parent.SmsSelectedActivities.Contains(x.Activity)).ToList();
             }

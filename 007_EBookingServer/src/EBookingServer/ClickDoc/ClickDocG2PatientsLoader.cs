@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using System.Concurrency;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Diagnostics;
 
 using cz.valvivex.com.EBooking;
@@ -16,7 +18,7 @@ namespace EBookingServer.ClickDoc
 		static BooleanSwitch ssIntfDebug = new BooleanSwitch(typeof(ClickDocG2PatientsLoader).Name.ToLowerInvariant() + "Debug", "Protokoluje Debug rozhranni " + typeof(ClickDocG2PatientsLoader).ToString(), "0");
 
 		System.Threading.Timer ClickDocG2PatientsLoaderTimer;
-		System.Collections.Generic.ISubject<long> timerSubject = new System.Collections.Generic.Subject<long>();
+		ISubject<long> timerSubject = new Subject<long>();
 		private IDisposable subscription;
 
 		const int ACQUIRE_PERFORMCHECKLOCK_TIMEOUT = 1000; // default timeout = 1 sec, when not => well we need to give up lock and try again later

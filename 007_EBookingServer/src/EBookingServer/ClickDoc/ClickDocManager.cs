@@ -11,7 +11,6 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using valvivex.lib.service;
-using VALVIVEX.Tools;
 using EbookingContract;
 using EbookingContract.ClickDoc;
 using EBooking;

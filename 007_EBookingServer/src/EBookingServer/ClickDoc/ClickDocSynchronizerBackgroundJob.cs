@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Concurrency;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Data;
 using System.Diagnostics;
 using System.Linq;
@@ -10,7 +12,7 @@ using valvivex.lib.service;
 using altetro;
 using EbookingContract;
 using MSQL;
-using SqlDatabaseConnection = MSQL.SqlDatabaseConnectionLazy;
+using SqlDatabaseConnection = EBookingServer.SqlDatabaseConnectionLazy;
 using valvivex.lib;
 using valvivex.servercore;
 using cz.valvivex.com.EBooking;
@@ -213,9 +215,9 @@ namespace EBookingServer.ClickDoc
             valvivex.lib.service.ILoginInfoServerSide2 loginInfo = null;
             if (aisInfo != null)
                 if (aisInfo.AisType != null && aisInfo.AisType == "DENTIST")
-                    loginInfo = new EBooking.LoginInfo(dbid, -2, string.Empty, Environment.MachineName, string.Empty, string.Empty, string.Empty, aisInfo.AisType, aisInfo.AisUrl.ToString());
+                    loginInfo = new EBookingServer.LoginInfo(dbid, -2, string.Empty, Environment.MachineName, string.Empty, string.Empty, string.Empty, aisInfo.AisType, aisInfo.AisUrl.ToString());
                 else
-                    loginInfo = new EBooking.LoginInfo(dbid, -2, null, Environment.MachineName, string.Empty, string.Empty, string.Empty, aisInfo.AisType, aisInfo.AisUrl.ToString());
+                    loginInfo = new EBookingServer.LoginInfo(dbid, -2, null, Environment.MachineName, string.Empty, string.Empty, string.Empty, aisInfo.AisType, aisInfo.AisUrl.ToString());
             else
                 loginInfo = null;
 

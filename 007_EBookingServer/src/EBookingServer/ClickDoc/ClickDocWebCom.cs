@@ -96,9 +96,10 @@ namespace EBookingServer.ClickDoc
             }
         }
 
-        public JObject SendRequest(ClickDocWebCom.WebReqType webReqType, List<Tuple<string, string>> rqParams, string rqJsonData)
+        public JObject SendRequest(ClickDocWebCom.WebReqType webReqType, List<Tuple<string, string>> rqParams = null, string rqJsonData = null)
         {
             JObject ret = null;
+            rqParams = rqParams ?? new List<Tuple<string, string>>();
 
             try
             {

@@ -20,7 +20,7 @@ namespace EBookingServer.DBTypes
 
         public string[] GetTableDescription()
         {
-            return DBTypes.DbTypesHelper.GetTableDescription<ChangeLogDB>(this);
+            return DbTypesHelper.GetTableDescription<ChangeLogDB>(this);
         }
         public ChangeLogDB()
         {

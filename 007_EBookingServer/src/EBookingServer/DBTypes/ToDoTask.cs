@@ -51,7 +51,7 @@ namespace EBookingServer.DBTypes
         }
         public string[] GetPropertyDescription()
         {
-            return DBTypes.DbTypesHelper.GetPropertyDescription<ToDoTaskDB>(this);
+            return DbTypesHelper.GetPropertyDescription<ToDoTaskDB>(this);
         }
     }
 

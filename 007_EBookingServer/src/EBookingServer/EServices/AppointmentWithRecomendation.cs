@@ -1,8 +1,4 @@
 using cz.valvivex.com.EBooking;
-using cz.valvivex.com.EBooking.EserviceSdkClasses;
-using cz.valvivex.com.EBooking.EserviceSdkClasses.ActionCitizen;
-using cz.valvivex.com.EBooking.EserviceSdkClasses.ActionEmployee;
-using cz.valvivex.com.EBooking.EserviceSdkClasses.ActionNotification;
 using EBooking.EServices;
 using EbookingContract;
 using static EbookingContract.PermissionManager;

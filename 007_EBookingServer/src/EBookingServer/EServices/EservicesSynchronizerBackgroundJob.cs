@@ -1,3 +1,4 @@
+using ebooking.web.services.aisDat1;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -7,16 +8,15 @@ using System.Security.Principal;
 using System.Threading;
 using System.Xml;
 using System.Xml.Xsl;
-using System.Concurrency;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using MSQL;
 using valvivex.lib.service;
-using valvivex.lib.service.json;
 using cz.valvivex.com.EBooking;
 using EBooking;
 using EBooking.EServices;
 using EBookingServer.g3assist;
-using EBookingServer.libutils;
-using EBooking.XmlElements;
 
 namespace EBookingServer.EServices
 {

@@ -1,3 +1,4 @@
+using ebooking.web.services.aisDat1;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -62,7 +63,7 @@ namespace EBookingServer.EServices
                 }
             }
             pendingAppointments = appointments.ToArray();
-            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{1}]|GetPendingAppointments|{0}|{2}|{3}", DateTime.Now.ToString("o") + "|R" + System.Threading.Thread.CurrentThread.ManagedThreadId, ssIntf.DisplayName, error, String.Join(",", pendingAppointments)));
+            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{1}]|GetPendingAppointments|{0}|{2}|{3}", DateTime.Now.ToString("o") + "|R" + System.Threading.Thread.CurrentThread.ManagedThreadId, ssIntf.DisplayName, error, String.Join(",", (object[])pendingAppointments)));
             return error;
         }
 
@@ -74,7 +75,7 @@ namespace EBookingServer.EServices
         /// <returns></returns>
         public EsError PerformAppointmentRequestOperation(OperationType operationType, EBooking.EServices.AppointmentRequest[] appointmentXmls)
         {
-            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{1}]|+PerformAppointmentRequestOperation|{0}|{2}|{3}", DateTime.Now.ToString("o") + "|R" + System.Threading.Thread.CurrentThread.ManagedThreadId, ssIntf.DisplayName, operationType, String.Join(",", appointmentXmls)));
+            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{1}]|+PerformAppointmentRequestOperation|{0}|{2}|{3}", DateTime.Now.ToString("o") + "|R" + System.Threading.Thread.CurrentThread.ManagedThreadId, ssIntf.DisplayName, operationType, String.Join(",", (object[])appointmentXmls)));
 
             EsError error = null;
             foreach (EBooking.EServices.AppointmentRequest saveAppointment in appointmentXmls)
@@ -120,7 +121,7 @@ namespace EBookingServer.EServices
                     }
                 }
             }
-            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{1}]|+PerformAppointmentRequestOperation|{0}|{2}|{3}|{4}", DateTime.Now.ToString("o") + "|R" + System.Threading.Thread.CurrentThread.ManagedThreadId, ssIntf.DisplayName, operationType, String.Join(",", appointmentXmls), error));
+            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{1}]|+PerformAppointmentRequestOperation|{0}|{2}|{3}|{4}", DateTime.Now.ToString("o") + "|R" + System.Threading.Thread.CurrentThread.ManagedThreadId, ssIntf.DisplayName, operationType, String.Join(",", (object[])appointmentXmls), error));
             return error;
         }
 

@@ -1,4 +1,3 @@
-using EBookingServer.service;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

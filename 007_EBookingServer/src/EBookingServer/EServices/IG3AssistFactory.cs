@@ -1,3 +1,4 @@
+using EBooking.EServices;
 using valvivex.lib.service;
 using EBookingServer.g3assist;
 using System;

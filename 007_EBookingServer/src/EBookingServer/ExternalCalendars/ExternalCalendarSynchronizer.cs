@@ -1,6 +1,8 @@
 using EBookingServer;
 using System;
-using System.Concurrency;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Diagnostics;
 
 

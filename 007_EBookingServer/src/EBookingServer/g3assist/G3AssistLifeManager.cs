@@ -1,4 +1,5 @@
-using VALVIVEX.Tools;
+using EBooking.EServices;
+using ebooking.web.services.aisDat1;
 using cz.valvivex.com.EBooking;
 using System;
 using System.Collections.Generic;
@@ -89,7 +90,7 @@ namespace EBookingServer.g3assist {
                     }
                 }
             }
-            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-CreateAppointment|{1}|{2}|{3}|{4}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId), transId, error, appointmentReceipts != null ? string.Join(",", appointmentReceipts) : ""));
+            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-CreateAppointment|{1}|{2}|{3}|{4}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId), transId, error, appointmentReceipts != null ? string.Join(",", (object[])appointmentReceipts) : ""));
 
             return error;
         }
@@ -134,7 +135,7 @@ namespace EBookingServer.g3assist {
         }
 
         public EsError GetPendingAppointmentCount(out int appointmentCount) {
-            return lifeClient.getPendingAppointmentCount(vxInstitutionUid: null, out appointmentCount);
+            return lifeClient.getPendingAppointmentCount(calendarId: null, out appointmentCount);
         }
 
         public EsError GetPendingAppointments(out XmlElement result) {
@@ -158,9 +159,9 @@ namespace EBookingServer.g3assist {
             root.AppendChild(doc.CreateElement("errorMessage")).InnerText = "";
             var returnParamJson = doc.CreateElement("returnParamJson");
 
-            error = lifeClient.getPendingAppointmentCount(vxInstitutionUid: "", appointmentCount: out var count);
+            error = lifeClient.getPendingAppointmentCount(calendarId: "", appointmentCount: out var count);
             if (error == null && (count > 0)) {
-                error = lifeClient.getPendingAppointments(vxInstitutionUid: "", pendingAppointments: out var appointments);
+                error = lifeClient.getPendingAppointments(calendarId: "", appointments: out var appointments);
                 if (error == null && (appointments != null)) {
                     foreach (var item in appointments) {
                         var element = appointment2XmlElement(doc, item);
@@ -383,7 +384,7 @@ namespace EBookingServer.g3assist {
                 }
             }
 
-            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-CreateAppointmentsInternal|{1}|{2}|{3}|{4}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId), transId, error, receipts != null ? string.Join(",", receipts) : ""));
+            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-CreateAppointmentsInternal|{1}|{2}|{3}|{4}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId), transId, error, receipts != null ? string.Join(",", (object[])receipts) : ""));
 
             return error;
         }

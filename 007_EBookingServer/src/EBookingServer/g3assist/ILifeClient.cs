@@ -1,3 +1,6 @@
+using EBooking.EServices;
+using ebooking.web.services.aisDat1;
+
 namespace EBookingServer.g3assist
 {
 	public interface ILifeClient

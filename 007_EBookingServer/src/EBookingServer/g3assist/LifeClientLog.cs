@@ -1,3 +1,4 @@
+using ebooking.web.services.aisDat1;
 using Newtonsoft.Json;
 using System;
 using System.Diagnostics;

@@ -1,8 +1,9 @@
+using EBooking.EServices;
+using ebooking.web.services.aisDat1;
 using Newtonsoft.Json;
 using System;
 using System.Diagnostics;
 using System.ServiceModel;
-using EBooking.g3assist;
 using System.Configuration;
 
 namespace EBookingServer.g3assist

@@ -1,3 +1,5 @@
+using EBooking.EServices;
+using ebooking.web.services.aisDat1;
 using System;
 using System.Diagnostics;
 using System.Configuration;

@@ -1,3 +1,5 @@
+using ebooking.web.services.aisDat1;
+using EBooking.EServices;
 using System;
 using System.Collections.Generic;
 using System.Linq;

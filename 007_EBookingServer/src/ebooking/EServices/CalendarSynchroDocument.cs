@@ -520,11 +520,11 @@ namespace EBooking.EServices
         private IList<TimeSegmentEntry> GenerateTimeSegments(IEServicesDataManager inner, Guid dbid, DateTime from, DateTime until)
         {
             List<TimeSegmentEntry> list = new List<TimeSegmentEntry>();
-            TimeSegmentDefInfo[] generatetedDef = inner.GenerateInfoForColumnDefinition(until);
+            TimeSegmentDefInfo[] generatetedDef = inner.GenerateInfoForColumnDefinition(until).ToArray();
             foreach (TimeSegmentDefInfo timeSegmentDefInfo in generatetedDef)
             {
                 var interval = new Interval(timeSegmentDefInfo, from, until);
-                DataSegmentReference[] ixguidArray = interval.GetDataSegmentRefs();
+                DateSegmentRef[] ixguidArray = interval.GetDataSegmentRefs();
                 TimeSegment[] workingHours = inner.GetWorkingHours(ixguidArray);
                 foreach (TimeSegment timeSegment in workingHours)
                 {

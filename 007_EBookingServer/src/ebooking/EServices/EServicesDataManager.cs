@@ -10,8 +10,6 @@ using System.Xml;
 
 namespace EBooking.EServices
 {
-    public enum ActionType : int { Create, Modify, Cancel, Remove };
-    public enum DocType : int { eBooking_Appointment, eBooking_ActivityType, eBooking_TimeSegmentDef, eBooking_Category, eBooking_Calendar };
 
     public interface IEServicesDataManager : IIntersectionExistServerImpl
     {

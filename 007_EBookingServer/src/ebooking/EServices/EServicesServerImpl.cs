@@ -14,7 +14,6 @@ using System.Net.Http.Headers;
 using EBookingServer.g3assist;
 using Newtonsoft.Json;
 using EbookingContract;
-using EbookingContract.Patients;
 
 namespace EBooking.EServices
 {

@@ -45,9 +45,9 @@ namespace EBooking.EServices
                 case RepeatPeriod.Weekly:
                     return generateWeekDays(from, startDate, dayType, until, (d) => true);
                 case RepeatPeriod.Odd:
-                    return generateWeekDays(from, startDate, dayType, until, (d) => !d.isWeekParit());
+                    return generateWeekDays(from, startDate, dayType, until, (d) => !EBooking.DateToolbox.isWeekParit(d));
                 case RepeatPeriod.Even:
-                    return generateWeekDays(from, startDate, dayType, until, (d) => d.isWeekParit());
+                    return generateWeekDays(from, startDate, dayType, until, (d) => EBooking.DateToolbox.isWeekParit(d));
                 default:
                     throw new ArgumentException($"neznamy RepeatPeriod", nameof(repeatPeriod));
             }

@@ -31,7 +31,7 @@ namespace EBookingServer.client.eMessage
                 result = null;
             }
 
-            Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-GetEventsSmsTrueStatus|{ string.Format("{0:o}", DateTime.Now)}|{ (previewStateItems != null ? string.Join(",", previewStateItems) : null)}|{(result == null ? "" : string.Join(",", result))}");
+            Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-GetEventsSmsTrueStatus|{ string.Format("{0:o}", DateTime.Now)}|{ (previewStateItems != null ? string.Join(",", previewStateItems) : null)}|{(result == null ? "" : string.Join(",", (object[])result))}");
             return result;
         }
 

@@ -132,7 +132,7 @@ using cz.valvivex.com.EBooking;
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetAppointmentToQueue|{DateTime.Now.ToString("o")}");
         }
 
-        public void SetCalendar( Calendar calen, Calendar origCalen, Int32 aisUserId, String compName )
+        public void SetCalendar( cz.valvivex.com.EBooking.Calendar calen, cz.valvivex.com.EBooking.Calendar origCalen, Int32 aisUserId, String compName )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetCalendar|{DateTime.Now.ToString("o")}|");
             ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );

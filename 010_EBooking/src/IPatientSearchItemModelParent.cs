@@ -1,0 +1,9 @@
+namespace EBooking
+{
+    /// <summary>
+    /// Owner of the rows of the patient search (PatientSearchModel).
+    /// </summary>
+    public interface IPatientSearchItemModelParent
+    {
+    }
+}
