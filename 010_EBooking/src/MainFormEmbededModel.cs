@@ -25,7 +25,8 @@ namespace EBooking
         IAppointmentsSummaryEmbededFormModelParent,
         IPatientSummaryEmbededModelParent,
         IUnknownPatientSummaryEmbededFormModelParent,
-        IClickDocAppForApprovalSumEmbededFormModelParent
+        IClickDocAppForApprovalSumEmbededFormModelParent,
+        IToDoTaskSummaryEmbededFormModelParent
     {
         private static BooleanSwitch ssIntf = new BooleanSwitch(typeof(MainFormEmbededModel).Name.ToLowerInvariant(), "Protokoluje rozhranni " + typeof(MainFormEmbededModel).ToString(), "1");
 
@@ -109,6 +110,12 @@ namespace EBooking
                     break;
                 case EmbededFormType.AppointmentsSummary:
                     model = new AppointmentsSummaryEmbededFormModel(this);
+                    break;
+                case EmbededFormType.ToDoTaskSummary:
+                    string focusTaskId = args.Length > 0 ? args[0] as string : null;
+                    var toDoModel = new ToDoTaskSummaryEmbededFormModel(this, parent.PatientSearch, parent, focusTaskId);
+                    toDoModel.Init(dispatcher);
+                    model = toDoModel;
                     break;
                 default:
                     Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-OpenEmbededForm|{1}|no form for {2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), type));
@@ -197,6 +204,10 @@ namespace EBooking
         public IPatientSummaryDataManager PatientSummaryDataManager => parent.PatientSummaryDataManager;
         public IPatientSearchDataManager PatientSearchDataManager => parent.PatientSearch;
         public IObservable<DateSegmentRef[]> InvalidatedDateSegmentRefs => parent.InvalidatedDateSegmentRefs;
+        public DateTime CalendarViewStartDate => parent.CalendarViewStartDate;
+        public DateTime CalendarViewEndDate => parent.CalendarViewEndDate;
+        public IDateTimeSegmentRef CurrentCursorRef => parent.CurrentCursorRef;
+        public SummaryMenuModel SummaryMenuModel => parent.SummaryMenuModel;
 
         public XmlDocument DefaultEmailTemplate
         {
@@ -256,6 +267,11 @@ namespace EBooking
         public void AcceptCurrentClickDocAppForApproval(Guid appId) => parent.AcceptCurrentClickDocAppForApproval(appId);
         public void RejectCurrentClickDocAppForApproval(Guid appId, string reason) => parent.RejectCurrentClickDocAppForApproval(appId, reason);
         public AppointmentCli GetAppointmentById(Guid appointmentId) => parent.GetAppointmentById(appointmentId);
+        public DateSegmentRef[] FindFreeTimeForActivity(Guid activityID, Guid[] calendarIDs, DateTime startDate, int direction) => parent.FindFreeTimeForActivity(activityID, calendarIDs, startDate, direction);
+        public Patient GetPatientInfo(int aisPatId) => parent.GetPatientInfo(aisPatId);
+        public IObservable<ToDoTask[]> GetToDoTasksObservable(DateTime startDate, DateTime endDate) => parent.GetToDoTasksObservable(startDate, endDate);
+        public void MoveCursorToDateSegmentRef(DateSegmentRef dsr) => parent.MoveCursorToDateSegmentRef(dsr);
+        public void ResolveTaskAndSetAppointment(ToDoTask toDoTask, Appointment app) => parent.ResolveTaskAndSetAppointment(toDoTask, app);
 
         #endregion
     }

@@ -21,7 +21,7 @@ using Calendar = cz.valvivex.com.EBooking.Calendar;
 
 namespace EBooking
 {
-    public partial class MainWindowModel
+    public partial class MainWindowModel : IDayNoteFormModelParent
     {
         #region layouts and timer periods
 
@@ -386,6 +386,8 @@ namespace EBooking
         public ActivePatientToDoTasksModel ActivePatientToDoTasksModel => activePatientToDoTasksModel;
 
         public IActivePatientAppSummaryDataManager ActivePatientAppSummaryDataManager => dataManager;
+
+        public IDayNoteFormModelDataManager DayNoteFormModelDataManager => dataManager;
 
         public bool ActivePatientAppSummaryExpanded
         {

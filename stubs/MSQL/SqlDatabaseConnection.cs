@@ -53,7 +53,7 @@ namespace MSQL
         }
 
         /// <summary>Inserts the row, or updates it where a row with the same primary key exists.</summary>
-        public int Set(string table, string[] columns, object[] values)
+        public int Set(string table, string[] columns, params object[] values)
         {
             var key = Database.Schema.GetPrimaryKey(table).Where(k => columns.Contains(k, StringComparer.OrdinalIgnoreCase)).ToArray();
             var sql = new StringBuilder();
@@ -79,13 +79,13 @@ namespace MSQL
         }
 
         /// <summary>Deletes the rows matching all given column values.</summary>
-        public int Delete(string table, string[] columns, object[] values)
+        public int Delete(string table, string[] columns, params object[] values)
         {
             using (var cmd = Command("DELETE FROM " + table + Where(columns, values, columns), values))
                 return cmd.ExecuteNonQuery();
         }
 
-        public bool Exist(string table, string[] columns, object[] values)
+        public bool Exist(string table, string[] columns, params object[] values)
         {
             using (var cmd = Command("SELECT 1 FROM " + table + Where(columns, values, columns) + " LIMIT 1", values))
                 return Read(cmd).GetLength(0) > 0;

@@ -484,7 +484,15 @@ namespace EBooking
 			return invoke("GetUsers", (dm, li) =>
 			{
 				var users = getUsers(dm, li, false);
-				new WHDataManagerServerImpl(dm, new DatabaseUsers(this, li)).SetDefaultActivitiesIfNeeded(users);
+				try
+				{
+					new WHDataManagerServerImpl(dm, new DatabaseUsers(this, li)).SetDefaultActivitiesIfNeeded(users);
+				}
+				catch (Exception ex)
+				{
+					// the default activities document (WorkingHours/default_activities.xml) may be missing: the users are still returned
+					traceOut("GetUsers-default activities not set", ex.Message);
+				}
 				return users;
 			}, aisUserId, compName);
 		}
