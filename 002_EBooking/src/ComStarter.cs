@@ -30,7 +30,11 @@ namespace EBooking
         private readonly EBookingClient client = new EBookingClient();
         private string appType;
 
-        public object ComDpHandle { get; set; }
+        public object ComDpHandle
+        {
+            get { return client.ComDpHandle; }
+            set { client.ComDpHandle = value; }
+        }
 
         public object ComMsmHandle
         {
@@ -135,10 +139,11 @@ namespace EBooking
         /// </summary>
         public IObservable<XmlElement> GetG2FuncObserverSharp(string func, XmlElement funcDef) => client.WaitForDataManager().GetG2FuncObserver(func, funcDef);
 
-        /// <summary>The DocPortal message of the host is only recorded.</summary>
+        /// <summary>The DocPortal message of the host goes to the eServices client.</summary>
         public void DpJson(string json)
         {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|DpJson|{DateTime.Now:o}|{json}");
+            client.DpJson(json);
         }
         #endregion
 

@@ -13,7 +13,7 @@ using System.Xml;
 
 namespace EBooking
 {
-    public class EBookingClient : IEBookingClient, IWarmupBackgroundJob, IDisposable
+    public partial class EBookingClient : IEBookingClient, IWarmupBackgroundJob, IDisposable
     {
         private static BooleanSwitch ssIntf = new BooleanSwitch(typeof(EBookingClient).Name.ToLowerInvariant(), "Protokoluje rozhranni " + typeof(EBookingClient).ToString(), "1");
 
@@ -29,6 +29,12 @@ namespace EBooking
         private DataManager dataManager;
         private MainWindowModel mainWindowModel;
         private bool applicationLoaded;
+
+        static EBookingClient()
+        {
+            // the SMS component the e-message manager resolves
+            valvivex.lib.ValvivexContainer.Register<EMessage.Sms.IEMessage>(() => new EMessage.Sms.EMessage());
+        }
 
         public G2SharedCore Core => core;
 
@@ -108,7 +114,7 @@ namespace EBooking
             }
             if (mainWindowModel == null)
             {
-                mainWindowModel = new MainWindowModel(dm);
+                mainWindowModel = new MainWindowModel(dm, EservicesCoreFor(dm));
             }
             mainWindowModel.WindowHandle = MainWindowFactory.G2Open(mainWindowModel, applicationLoaded);
             applicationLoaded = true;
@@ -157,6 +163,7 @@ namespace EBooking
             cancellation.Cancel();
             (mainWindowModel as IDisposable)?.Dispose();
             mainWindowModel = null;
+            eservicesCore.Value?.Dispose();
             dataManager?.Dispose();
             dataManager = null;
         }

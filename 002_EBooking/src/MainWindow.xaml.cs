@@ -3,10 +3,21 @@
  * (MainWindowFactory). The window passes its size, handle, keys and closing to MainWindowModel,
  * shows the embedded forms of the model and opens the working-hours editor.
  */
+using CalendarCntl.Contract;
+using CalendarCntlTypes;
+using CxControls;
+using cz.valvivex.com.EBooking;
+using EBooking.Forms;
+using EBooking.FormsEmbeded;
 using EBooking.WorkingHours;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
+using System.Reactive;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
@@ -19,12 +30,21 @@ namespace EBooking
 
         private MainWindowModel model;
         private bool hostClosing;
+        private readonly SerialDisposable modelSubscriptions = new SerialDisposable();
+        private CalendarControlSnapshot lastSnapshot;
+        private List<TimeSegmentWrapper> visibleTimeSegments = new List<TimeSegmentWrapper>();
+        private List<AppointmentCli> visibleAppointments = new List<AppointmentCli>();
 
         public MainWindow()
         {
             InitializeComponent();
             Instance = this;
             DataContextChanged += MainWindow_DataContextChanged;
+            calendarControl.NavigationCommandEvent += CalendarControl_NavigationCommandEvent;
+            calendarControl.RequestLoadDateSegmentEntriesEvent += CalendarControl_RequestLoadDateSegmentEntriesEvent;
+            calendarControl.CursorChangedEvent += (s, e) => { if (model != null) model.CurrentCursorRef = e.CursorRef; };
+            calendarControl.SelectedAppointmentChanged += (s, e) => { if (model != null) model.SelectedAppointment = e.SelectedAppointment; };
+            calendarControl.AppointmentUI += CalendarControl_AppointmentUI;
         }
 
         /// <summary>The window last created; it is reused while it is open (see RecycleMainWindow).</summary>
@@ -64,7 +84,147 @@ namespace EBooking
             model.WindowHandle = new WindowInteropHelper(this).Handle;
             model.SavingWindowPositionIsOn = true;
             model.Init(Dispatcher);
+            lastSnapshot = null;
+            modelSubscriptions.Disposable = new CompositeDisposable(
+                model.CalendarControlCommand.ObserveOn(Dispatcher).Subscribe(ApplyCalendarControlCommand),
+                model.FocusCalendarObserver.ObserveOn(Dispatcher).Subscribe(dummy => calendarControl.Focus()));
         }
+
+        #region calendar control
+
+        /// <summary>Applies a command of the model (settings, view, cursor, refresh) to the calendar control.</summary>
+        private void ApplyCalendarControlCommand(CalendarControlCommand cmd)
+        {
+            CalendarCntlExtensions.ApplycalendarControlCommand(calendarControl, cmd);
+            CalendarControlSnapshot snapshot = cmd.CalendarControlSnapshot;
+            calendarControl.Orientation = snapshot.CalendarControlOrientation == OrientationSwitchItemType.Horizontal
+                ? CalendarCntl.CalendarOrientation.Horizontal : CalendarCntl.CalendarOrientation.Vertical;
+            calendarControl.Grouping = snapshot.GroupByCalen ? CalendarCntl.DateSegmentGrouping.ByGroup : CalendarCntl.DateSegmentGrouping.ByDate;
+
+            bool moveCursor = cmd.Cursor != null || cmd.Date != null;
+            if (cmd.Cursor != null)
+            {
+                calendarControl.CursorRef = new DateTimeSegmentRef(cmd.Cursor.CalendarId, cmd.Cursor.DateTime);
+            }
+            else if (cmd.Date != null)
+            {
+                Guid calendarId = calendarControl.CursorRef != null ? calendarControl.CursorRef.CalendarId : Guid.Empty;
+                calendarControl.CursorRef = new DateTimeSegmentRef(calendarId, cmd.Date.Value);
+            }
+            // a changed view (range, calendars, orientation...) or a moved cursor lays the days out again
+            if (moveCursor || lastSnapshot == null || !lastSnapshot.Equals(snapshot))
+            {
+                calendarControl.Navigate(NavigationCommand.Init);
+            }
+            lastSnapshot = snapshot;
+
+            if (cmd.RefreshCalenControlDates != null)
+            {
+                calendarControl.RefreshDateSegments(cmd.RefreshCalenControlDates.Cast<IDateSegmentRef>().ToList());
+            }
+            if (cmd.Appointment != null)
+            {
+                calendarControl.SelectAppointment(cmd.Appointment);
+            }
+        }
+
+        private void CalendarControl_NavigationCommandEvent(object sender, NavigationCommandEventArgs e)
+        {
+            model?.CalendarNavigation(e);
+        }
+
+        /// <summary>The control asks for the appointments and working hours of the shown days.</summary>
+        private void CalendarControl_RequestLoadDateSegmentEntriesEvent(object sender, RequestLoadDateSegmentEntriesEventArgs e)
+        {
+            if (model == null)
+            {
+                return;
+            }
+            model.CreateCalendarDataToLoadRequest(new EventPattern<RequestLoadDateSegmentEntriesEventArgs>(sender, e), Dispatcher)
+                .Subscribe(
+                    request =>
+                    {
+                        var requested = request.RequestedCalenSegments.ToList();
+                        Func<Guid, DateTime, bool> isRequested = (calendarId, date) => requested.Any(r => r.CalendarId == calendarId && r.Date.Date == date.Date);
+                        var timeSegments = (request.TimeSegments ?? new TimeSegment[0]).Select(ts => new TimeSegmentWrapper(model, ts)).ToList();
+                        var appointments = request.Appointments ?? new AppointmentCli[0];
+
+                        visibleTimeSegments = visibleTimeSegments.Where(ts => !isRequested(ts.CalendarId, ts.Date)).Concat(timeSegments).ToList();
+                        visibleAppointments = visibleAppointments.Where(a => !isRequested(a.CalendarId, a.Date)).Concat(appointments).ToList();
+                        model.VisibleTimeSegments = visibleTimeSegments;
+                        model.VisibleAppointments = visibleAppointments.ToArray();
+
+                        calendarControl.LoadDateSegmentEntries(request.RequestID, requested, appointments, timeSegments);
+                        model.ResponseLoadCalenSegmentEntries(request);
+                    },
+                    ex => Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|RequestLoadDateSegmentEntries FAILED|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), ex)));
+        }
+
+        /// <summary>New, edited, moved, resized and deleted appointments of the calendar control.</summary>
+        private void CalendarControl_AppointmentUI(object sender, CalendarCntl.AppointmentUIEventArgs e)
+        {
+            if (model == null || e.Appointment == null)
+            {
+                return;
+            }
+            CalendarCntl.VisualAppointment va = e.Appointment;
+            AppointmentCli original = visibleAppointments.FirstOrDefault(a => a.Id == va.Id);
+            switch (e.Command)
+            {
+                case AppointmentUICommand.New:
+                case AppointmentUICommand.NewResized:
+                case AppointmentUICommand.NewCopy:
+                    if (model.AppBubbleForm == true && e.Command != AppointmentUICommand.NewCopy)
+                    {
+                        ShowNewAppointmentBubble(va, e.Command);
+                    }
+                    else
+                    {
+                        model.OpenEmbededAppointmentForm(va, new CalenCntlStub(calendarControl), e.Command, new VisualAppointmentStub(va));
+                    }
+                    break;
+                case AppointmentUICommand.Edit:
+                case AppointmentUICommand.EditNewPatient:
+                    model.OpenEmbededAppointmentForm(original ?? (IAppointment)va, new CalenCntlStub(calendarControl), e.Command, new VisualAppointmentStub(va));
+                    break;
+                case AppointmentUICommand.ModifyEnd:
+                    // moved or resized by the mouse or keyboard: saved with the new place and time
+                    model.SetAppointment(va, original);
+                    break;
+                case AppointmentUICommand.Delete:
+                    if (original != null)
+                    {
+                        model.CancelAppointment(original);
+                    }
+                    break;
+            }
+        }
+
+        /// <summary>The quick bubble for a new appointment; what the user chose there is saved when it closes.</summary>
+        private void ShowNewAppointmentBubble(CalendarCntl.VisualAppointment va, AppointmentUICommand cmd)
+        {
+            var app = new AppointmentCli(va, model.AppointmentConfig);
+            if (app.Id == Guid.Empty)
+            {
+                app.Id = Guid.NewGuid();
+            }
+            var bubbleModel = new NewAppointmentBubble2Model(model, app);
+            var bubble = new NewAppointmentBubble2(CalendarBrushes.GetCalendarBrushes(), cmd, bubbleModel, model.AnimationTime,
+                va.VisualDateSegment != null ? new IDateSegment[] { va.VisualDateSegment } : new IDateSegment[0], new VisualAppointmentStub(va));
+            bubble._ShowAsDialogBub(calendarControl, ParkingMode.None, QuitMode.Escape | QuitMode.ClickOut);
+            model.SetAppointment(app, null);
+            bubbleModel.Dispose();
+        }
+
+        private void CalendarControl_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (model != null && !e.Handled)
+            {
+                e.Handled = model.CalendarControlPreviewKeyDown(e.Key, e.SystemKey);
+            }
+        }
+
+        #endregion
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
@@ -108,6 +268,7 @@ namespace EBooking
 
         private void Window_Closed(object sender, EventArgs e)
         {
+            modelSubscriptions.Dispose();
             Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|Closed|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             if (model != null)
             {
@@ -159,8 +320,8 @@ namespace EBooking
                 return;
             }
             var whModel = new WorkingHoursMainModel(model.WHDataManager, model.LoginInfo.AisUserId.ToString(), model);
+            // the editor's form initialises the model when it gets it as DataContext
             var window = new WorkingHoursWindow() { Owner = this, DataContext = whModel };
-            whModel.Init(Dispatcher);
             window.ShowDialog();
             whModel.Dispose();
         }

@@ -11,5 +11,8 @@ namespace CxControls
         SlideFromBottom,
         Fade,
         Expanding,
+        TOPFROMBUTTON,
+        mouse_center,
+        Background,
     }
 }

@@ -24,7 +24,8 @@ namespace CxControls
             BottomLeft,
             BottomLeftCorner,
             LeftBottom,
-            LeftTop
+            LeftTop,
+            Left
         }
         static CxBubble()
         {

@@ -10,5 +10,7 @@ namespace CxControls
         None = 0,
         ScreenCenter,
         TargetBottom,
+        BestFit,
+        TopLeftInOverlayed,
     }
 }

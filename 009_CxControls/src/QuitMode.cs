@@ -13,5 +13,7 @@ namespace CxControls
         Escape = 1,
         ClickIn = 2,
         ClickOut = 4,
+        DOUBLEQUIT = 8,
+        SeeMouse = 16,
     }
 }

@@ -22,6 +22,7 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Xml;
 using System.Reactive.Linq;
+using Appointment = cz.valvivex.com.EBooking.Appointment;
 
 namespace EBooking
 {

@@ -413,7 +413,9 @@ namespace EBooking
             PrintGroupColumnModel[] groups = this.GetGroupColumns();
             if (groups.Length > 0)
             {
-                GroupedPrintDataModel root = new GroupedPrintDataModel() { GroupLevel = -1, Value = result };
+                // The root holds all rows one level above the first group column; the groups it
+                // creates take this model as their parent.
+                GroupedPrintDataModel root = new GroupedPrintDataModel(this, null, 0, Guid.Empty, result) { GroupLevel = -1 };
                 for (int level = 0; level < groups.Length; level++)
                 {
                     root.GroupData(level, this.GetKeyColumnID(groups[level].ID), groups[level].Direction);

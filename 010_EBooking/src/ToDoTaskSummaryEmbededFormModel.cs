@@ -14,6 +14,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Windows.Threading;
+using Calendar = cz.valvivex.com.EBooking.Calendar;
 
 namespace EBooking
 {

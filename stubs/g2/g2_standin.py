@@ -3,7 +3,7 @@
 # POST /servercore/G2/G2Invoke ({dbid, aistype, aisurl, func, input} -> JSON of the G2 function) and
 # GET /servercore/G2/GetAisList ({"aisinfos": [...]}) as G2PcdrCacheOverEvrovioImpl calls them, answering the
 # G2 functions the EBooking server uses from a data file of users and patients (practice.json beside this file).
-# Logged changes and events (LogAppCh, LogEvent) are kept in memory and appended to a journal file.
+# Logged changes and events (LogAppCh, LogEvent) are kept in memory (GET /servercore/G2/Journal) and appended to a journal file.
 #   python3 g2_standin.py [--port 12385] [--data practice.json] [--journal g2-journal.jsonl]
 import argparse
 import json
@@ -225,6 +225,9 @@ class Handler(BaseHTTPRequestHandler):
         self.wfile.write(body)
 
     def do_GET(self):
+        if self.path.split("?")[0] == "/servercore/G2/Journal":   # what was logged (LogAppCh, LogEvent), for tests
+            with self.practice.lock:
+                return self.reply(200, self.practice.journal)
         if self.path.split("?")[0] != "/servercore/G2/GetAisList":
             return self.reply(404, {"error": "not found"})
         d = self.practice.data

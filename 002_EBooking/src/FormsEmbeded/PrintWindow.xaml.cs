@@ -26,6 +26,11 @@ namespace EBooking.FormsEmbeded
                     {
                         if (this.DataContext == model)
                         {
+                            if (PrintLayoutModel.HeaderColumnsItemsControlActualWidthService == null)
+                            {
+                                // The same fixed print width as the print panel uses.
+                                PrintLayoutModel.HeaderColumnsItemsControlActualWidthService = () => 720;
+                            }
                             model.Init(this.Dispatcher, Observable.Never<object>());
                             model.Load();
                         }

@@ -7,6 +7,7 @@ namespace EBooking.UserControls {
     using System.Windows;
     using System.Windows.Controls;
     using EBooking.UserControlsModels;
+    using CxControls;
 
     /// <summary>
     /// Interaction logic for MultiselectComboUC.xaml
@@ -24,7 +25,7 @@ namespace EBooking.UserControls {
                 MultiselectComboActivitiesModel model = this.DataContext as MultiselectComboActivitiesModel;
                 using(MultiSelectListModel mulModel = model.GetMultiSelectListModel("Vybranné činnosti")) {
                     MultiSelectList multiSelectList = new MultiSelectList() { DataContext = mulModel };
-                    object res = multiSelectList._ShowAsDialogBub(sender as Button, CxControls.ParkingMode.BestFit, CxControls.QuitMode.ClickOutside, CxControls.CxBubble.BubblePointerEnum.Left);
+                    object res = multiSelectList._ShowAsDialogBub(sender as Button, CxControls.ParkingMode.BestFit, CxControls.QuitMode.ClickOut, CxControls.CxBubble.BubblePointerEnum.Left);
                     if(res != null) {
                         model.SetActiveActivity(mulModel);
                     }
@@ -33,7 +34,7 @@ namespace EBooking.UserControls {
                 MultiselectComboFreeTimeBlocksModel model = this.DataContext as MultiselectComboFreeTimeBlocksModel;
                 using(MultiSelectListModel mulModel = model.GetMultiSelectListModel("Vybranné činnosti")) {
                     MultiSelectList multiSelectList = new MultiSelectList() { DataContext = mulModel };
-                    object res = multiSelectList._ShowAsDialogBub(sender as Button, CxControls.ParkingMode.BestFit, CxControls.QuitMode.ClickOutside, CxControls.CxBubble.BubblePointerEnum.Left);
+                    object res = multiSelectList._ShowAsDialogBub(sender as Button, CxControls.ParkingMode.BestFit, CxControls.QuitMode.ClickOut, CxControls.CxBubble.BubblePointerEnum.Left);
                     if(res != null) {
                         model.SetActiveFreeTimeBlocks(mulModel);
                     }

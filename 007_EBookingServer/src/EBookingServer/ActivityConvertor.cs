@@ -43,13 +43,4 @@ namespace EBookingServer
             return string.IsNullOrWhiteSpace(value) ? default(AppointmentFace) : (AppointmentFace)Enum.Parse(typeof(AppointmentFace), value.Trim(), true);
         }
     }
-
-    /// <summary>Small helpers of the working-hours code.</summary>
-    public static class StandardExtensions
-    {
-        public static TimeSpan Max(TimeSpan a, TimeSpan b)
-        {
-            return a > b ? a : b;
-        }
-    }
 }

@@ -31,6 +31,25 @@ namespace EBookingServer
 			}
 		}
 
+		/// <summary>
+		/// The day segment as the working-hours time segment of the rule's user on the date and calendar of <paramref name="seg"/>.
+		/// </summary>
+		public static IEnumerable<TimeSegment> ConvertToTimeSegments(DaySegmentDefWrapper dsd, Guid ruleId, DateSegmentRef seg, string userId)
+		{
+			var whInfo = new TimeSegmentWHInfo
+			{
+				RuleID = ruleId,
+				UserID = userId,
+				Activities = dsd.DaySegmentActivities.Select(a => new ActivityInfo { ActivityID = a.ID, Duration = a.RecommendedDuration, IsNoPatEvent = a.IsNoPatEvent }).ToArray(),
+			};
+			var ts = new TimeSegment(Guid.NewGuid(), seg.CalendarId, seg.Date.Date, dsd.StartTime, dsd.EndTime, dsd.UserActivitiesLabel, whInfo)
+			{
+				Type = dsd.Type,
+				Color = (TimeSegmentFace)dsd.Color,
+			};
+			return new[] { ts };
+		}
+
 		public string UserActivitiesLabel
 		{
 			get

@@ -41,8 +41,8 @@ namespace EBookingServer
                 var dow = seg.Date.DayOfWeek.ConvertFromDayOfWeek();
                 bool isEvenWeek = System.Globalization.DateTimeFormatInfo.CurrentInfo.Calendar.GetWeekOfYear(seg.Date,System.Globalization.CalendarWeekRule.FirstFourDayWeek,DayOfWeek.Monday) % 2 == 0;
                 var splittedDayOfWeek = dow.GetSplittedDayOfWeek(isEvenWeek);
-                var timeSegments = (from kv in (from kv in (from r in rules select new KeyValuePair<string, Tuple<Guid, cz.valvivex.com.EBooking.DayDefinition>>(r.UserID, r.GetDayDefinitionsByDayOfWeeks(splittedDayOfWeek))).ToArray() where kv.Value != null select kv).ToArray().Select(kv => new KeyValuePair<string, Tuple<Guid, DaySegmentDefWrapper[]>>(kv.Key, new Tuple<Guid, DaySegmentDefWrapper[]>(kv.Value.Item1, kv.Value.Item2.Select(dsd => new DaySegmentDefWrapper(dsd)).ToArray()))).ToArray()
-                                    from ts in kv.Value.Item2.SelectMany(dsd => DaySegmentDefWrapper.ConvertToTimeSegments(dsd, kv.Value.Item1)) 
+                var timeSegments = (from kv in (from kv in (from r in rules select new KeyValuePair<string, Tuple<Guid, cz.valvivex.com.EBooking.DayDefinition>>(r.UserID, r.GetDayDefinitionsByDayOfWeeks(splittedDayOfWeek))).ToArray() where kv.Value != null select kv).ToArray().Select(kv => new KeyValuePair<string, Tuple<Guid, DaySegmentDefWrapper[]>>(kv.Key, new Tuple<Guid, DaySegmentDefWrapper[]>(kv.Value.Item1, kv.Value.Item2.DaySegments.Select(dsd => new DaySegmentDefWrapper(dsd)).ToArray()))).ToArray()
+                                    from ts in kv.Value.Item2.SelectMany(dsd => DaySegmentDefWrapper.ConvertToTimeSegments(dsd, kv.Value.Item1, seg, kv.Key)) 
                                     where (string.IsNullOrEmpty(seg.UserID) || ts.UserID == seg.UserID) 
                                     select ts).ToArray();
                 timeSegments = RemoveTSByWHExceptions(timeSegments, seg);
@@ -170,7 +170,7 @@ namespace EBookingServer
                 {
                     //Získám všechny speciality
 
-                    string[] specialities = result.Select(u => u.Speciality).Where(spec => !string.IsNullOrEmpty(spec)).Distinct().ToArray();
+                    string[] specialities = result.Select(u => u.Specialty).Where(spec => !string.IsNullOrEmpty(spec)).Distinct().ToArray();
                     specialities = specialities.Union(new string[] { "universal" }).ToArray();
 
                     var xdoc = LoadDefaultActivitiesXDoc();

@@ -26,7 +26,7 @@ namespace EBookingServer
             var calendarsTimeSegments = 
                 from ts 
                 in parent.GetAllActiveTimeSegmentsFromAllCalendars()
-                group ts by ts.CalendarID
+                group ts by ts.CalendarId
                 into calGroup
                 select calGroup;
             var calTSGroups = new Queue<TimeSegmentDef>();
@@ -128,7 +128,7 @@ namespace EBookingServer
                 caldef => caldef.UsersWHRules.SelectMany(
                     userrule => userrule.Value.SelectMany(
                         rule => rule.DaysDefinitions.SelectMany(
-                            dd => dd.DaySegments.SelectMany(ds => ds.ActivityGroups.SelectMany(actGroup => actGroup.GetGAcitivtyUids()))
+                            dd => dd.DaySegments.SelectMany(ds => ds.PrimaryActivityGroup?.Activities?.Select(a => a.ID) ?? Enumerable.Empty<Guid>())
                             )
                         )
                     )
@@ -140,17 +140,9 @@ namespace EBookingServer
             GetDaysegmentsFromMigrationGroup(GlobalActivityDef[] oldWHActivities, GlobalActivityDef[] currentCalendarActs, MigrationTSGroup ruleGroup)
         {
             return ruleGroup.TimeSegments.Select(timeseg =>
-                new DaySegmentDef(StandardExtensions.Max(timeseg.TimeStarts.TimeOfDay, new TimeSpan()), new TimeSpan(23, 59, (int)TimeSpan.TicksPerSecond))
-                {
-                    ActivityGroups = new List<ActivityGroup>()
-                        {
-                            new ActivityGroup()
-                            {
-                                ActivityDefs = new List<ActivityDef>() {new ActivityDef(currentCalendarActs.First(cca => cca.ID == 
-                                    GetGlobalActivityByTimeSegmnet(oldWHActivities, timeseg).ID), 0)}
-                            }
-                        }
-                }
+                new DaySegmentDef(Guid.NewGuid(), timeseg.BeginTime, timeseg.EndTime,
+                    new ActivityGroup(Guid.NewGuid(), string.Empty, new[] { currentCalendarActs.First(cca => cca.ID == GetGlobalActivityByTimeSegmnet(oldWHActivities, timeseg).ID) }),
+                    timeseg.Type, (AppointmentFace)timeseg.Color)
             ).ToArray();
         }
 

@@ -49,10 +49,7 @@ namespace EBookingServer
         private GlobalActivityDef[] MigrateActivitiesFromTSs(TimeSegmentDef[] timeSegmentsToMigrate)
         {
             var resultDefs = new Queue<GlobalActivityDef>();
-            foreach (var timeSegment in timeSegmentsToMigrate.Select(ts => new MigrationActivity
-            {
-                UnitTime = ts.UnitTime, Color = ts.Color, IsEs = ts.IsEs, Label = ts.Label
-            }).Distinct(new MigrationActivityComparer()))
+            foreach (var timeSegment in timeSegmentsToMigrate.Select(ts => new MigrationActivity(ts.Label, ts.UnitTime, ts.Note, ts.Type == TimeSegmentType.Web, (AppointmentFace)ts.Color)).Distinct(new MigrationActivityComparer()))
             {
                 var esAct = new EsActivityDef
                 {

@@ -50,7 +50,7 @@ namespace EBookingServer
                     currentCalendarActs = calendarActivities[calendar.Id];
                 }
 
-                if (GetCalendarWHDefinitionsByUser(userid).FirstOrDefault(it => it.WHCalendarId == calendar.Id) == null)
+                if (GetCalendarWHDefinitionsByUser(userid).FirstOrDefault(it => it.CalendarId == calendar.Id) == null)
                 {
                     AddCalendarToUserCalendars(userid, calendar.Id);
                 }
@@ -111,7 +111,7 @@ namespace EBookingServer
                     DateTime changeDate = ts.StartDate;
                     WHRuleDef whRuleDef = CreateWHRule(calendar.Id, userid, changeDate, WHRuleType.ONE_DAY);
                     WHRuleDef originalWHRuleDef = whRuleDef.CloneUsingDataContractSerializer();
-                    whRuleDef.DaysDefinitions = new DayDefinition[] { new DayDefinition(ts.DayType.ConvertFromDayOfWeek()){ID = Guid.NewGuid(), DaySegments = onesDays2Add.Select(x => g2parent.GetCategoriesAsDaySegment(calendar.ConfigDef.TSSeparatorDef, x, currentCalendarActs)).Where(ds => ( ds.Type == TimeSegmentType.Lunch || ds.Type == TimeSegmentType.Timed || ds.Type == TimeSegmentType.Other)).ToArray() }}; 
+                    whRuleDef.DaysDefinitions = new DayDefinition[] { new DayDefinition(ts.DayType.ConvertFromDayOfWeek()){ID = Guid.NewGuid(), DaySegments = onesDays2Add.Select(x => GetDaysegmentsFromMigrationGroup(oldWHActivities, currentCalendarActs, new MigrationTSGroup { TimeSegments = new[] { x } }).First()).Where(ds => ( ds.Type == TimeSegmentType.Lunch || ds.Type == TimeSegmentType.Timed || ds.Type == TimeSegmentType.Other)).ToArray() }}; 
                     CheckProblematicRule(problematicRules, isArtificial, esWasActive, whRuleDef, calendar);
                     parent.SetWHRule(originalWHRuleDef, whRuleDef);
                 }

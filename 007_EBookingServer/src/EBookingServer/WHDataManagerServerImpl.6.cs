@@ -196,13 +196,13 @@ namespace EBookingServer
             }
 
             Dictionary<Guid, cz.valvivex.com.EBooking.Calendar> calDict = parent.GetCalendars(((ILoginInfo)parent.LoginInfo).AisDbId).ToDictionary(c => c.Id);
-            Dictionary<string, User> user = users.ToDictionary(u => u.UserKey);
+            Dictionary<string, User> user = users.ToDictionary(u => u.AisId.ToString());
 
             var intersectionDefinitionsRules = intersectionRules.SelectMany(r => r.DaysDefinitions.Select(dd =>
                                                                 new
                                                                 {
                                                                     r.UserID,
-                                                                    CallendarID = r.CalendarId,
+                                                                    CallendarID = r.CalendarID,
                                                                     StartDate = r.StartDate,
                                                                     EndDate = r.EndDate,
                                                                     RuleType = r.Type,

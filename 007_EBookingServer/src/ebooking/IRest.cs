@@ -15,6 +15,7 @@ namespace EBooking
     [ServiceContract(Namespace = "http://cz.valvivex.com/", SessionMode = SessionMode.NotAllowed)]
     public interface IRest
     {
+        [OperationContract]
         [WebInvoke(UriTemplate = "invokes1", Method = "POST", ResponseFormat = WebMessageFormat.Xml, RequestFormat = WebMessageFormat.Xml, BodyStyle =WebMessageBodyStyle.Bare )]
         Stream StreamedInvoke(Stream input);
     }

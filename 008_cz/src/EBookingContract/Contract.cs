@@ -165,6 +165,7 @@ namespace EbookingContract
             switch (role)
             {
                 case PermissionRole.ActivityAndCategoriesContributor:
+                case PermissionRole.VALIDATE_CHANGES_PERFORM:
                     rr = IsRoleActivityAndCategoriesContributor(authenticatedUser);
                     break;
 
@@ -177,6 +178,7 @@ namespace EbookingContract
                     break;
 
                 case PermissionRole.CalendarContributor:
+                case PermissionRole.VALIDATE_CHANGES_RUN:
                     rr = IsRoleCalendarContributor(serverImpl, server, loginInfo, authenticatedUser, calendarID);
                     break;
 

@@ -1,5 +1,6 @@
 using EBookingServer;
 using System;
+using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -20,6 +21,8 @@ namespace EBookingServer.ExternalCalendars {
         ISubject<cz.valvivex.com.EBooking.Appointment> setAppointmentSubject = new Subject<cz.valvivex.com.EBooking.Appointment>();
         ISubject<cz.valvivex.com.EBooking.Appointment> setPreappointmentToFalseSubject = new Subject<cz.valvivex.com.EBooking.Appointment>();
         ISubject<cz.valvivex.com.EBooking.Appointment> unCancelAppointmentSubject = new Subject<cz.valvivex.com.EBooking.Appointment>();
+        /// <summary>How many days ahead the full push goes.</summary>
+        const int SynchronizedDays = 365;
 
         static BooleanSwitch ssIntf = new BooleanSwitch(typeof(ExternalCalendarSynchronizer).Name.ToLowerInvariant(), $"Protokoluje rozhranni {typeof(ExternalCalendarSynchronizer)}", "1");
         static BooleanSwitch ssIntfDebug = new BooleanSwitch($"{typeof(ExternalCalendarSynchronizer).Name.ToLowerInvariant()}Debug", $"Protokoluje Debug rozhranni {typeof(ExternalCalendarSynchronizer)}", "0");
@@ -246,8 +249,31 @@ namespace EBookingServer.ExternalCalendars {
                 Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-PerformUnCancelAppointment|{$"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}"}|{app}");
             }
         }
+        /// <summary>
+        /// Full push (at start, then daily): every appointment of a mapped calendar from today on is put to its Kerio calendar again.
+        /// </summary>
         private void Synchronize() {
             Trace.WriteLineIf(ssIntfDebug.Enabled, $"[{ssIntf.DisplayName}]|+Synchronize|{$"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}"}");
+            try {
+                var intervals = configs.KerioCalendarConfigs
+                    .Select(c => new EbookingContract.DateIntervalAppointments(c.EbSynchronizedCalendar, DateTime.Today, DateTime.Today.AddDays(SynchronizedDays)))
+                    .ToArray();
+                if (intervals.Length > 0) {
+                    foreach (var app in parent.GetDateIntervalAppointments(intervals).SelectMany(i => i.Appointments ?? new cz.valvivex.com.EBooking.Appointment[0])) {
+                        try {
+                            KerioSynchronizer.PutAppointment(configs, app);
+                        }
+                        catch (Exception ex) {
+                            Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|EXCEPTION Synchronize.PutAppointment|{$"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}"}|{app}");
+                            Trace.WriteLine($"{ex.ToString()}");
+                        }
+                    }
+                }
+            }
+            catch (Exception ex) {
+                Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|EXCEPTION Synchronize|{$"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}"}");
+                Trace.WriteLine($"{ex.ToString()}");
+            }
             Trace.WriteLineIf(ssIntfDebug.Enabled, $"[{ssIntf.DisplayName}]|-Synchronize|{$"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}"}");
         }
     }

@@ -24,7 +24,7 @@ namespace EBookingServer.ExternalCalendars
 		{
 			Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+Create|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 			IExternalCalendarSynchronizerConfigs result = null;
-			string configFile = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "ExternalCalendarConfig.xml");
+			string configFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ExternalCalendarConfig.xml");
 			Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|configFile|{1}", ssIntf.DisplayName, configFile));
 			if (File.Exists(configFile))
 				result = LoadFromFile(configFile);

@@ -31,6 +31,9 @@ namespace cz.valvivex.com.EBooking
         [DataMember()]
         public DateTime Date { get; set; }
 
+        /// <summary>User whose working hours are asked for; <see cref="UserWHInfoDef.NO_USERID"/> = all users.</summary>
+        public string UserID { get; set; }
+
         public override bool Equals(object obj)
         {
             DateSegmentRef objAsDateSegmentRef = obj as DateSegmentRef;

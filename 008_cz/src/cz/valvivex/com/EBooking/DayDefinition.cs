@@ -29,6 +29,12 @@ namespace cz.valvivex.com.EBooking
         [DataMember]
         public DayOfWeekInIdentifier DayOfWeek { get; set; }
 
+        /// <summary>Start of the first day segment (zero without segments).</summary>
+        public TimeSpan DaySegmentStartTime => DaySegments != null && DaySegments.Length > 0 ? DaySegments.Min(ds => ds.StartTime) : TimeSpan.Zero;
+
+        /// <summary>End of the last day segment (zero without segments).</summary>
+        public TimeSpan DaySegmentEndTime => DaySegments != null && DaySegments.Length > 0 ? DaySegments.Max(ds => ds.EndTime) : TimeSpan.Zero;
+
         [DataMember]
         public DaySegmentDef[] DaySegments { get; set; }
 

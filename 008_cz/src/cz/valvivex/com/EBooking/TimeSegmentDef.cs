@@ -84,6 +84,9 @@ public class TimeSegmentDef
     [DataMember]
     public DateTime StartDate { get; set; }
 
+    /// <summary>When the definition starts: its start date at its begin time.</summary>
+    public DateTime TimeStarts => StartDate.Date + BeginTime;
+
     [DataMember]
     public TimeSegmentType Type { get; set; }
 

@@ -9,6 +9,9 @@ namespace cz.valvivex.com.EBooking
     [DataContract(Namespace = "http://cz.valvivex.com/")]
     public class UserWHInfoDef
     {
+        /// <summary>User id of a working-hours request for no particular user (all users of the calendar).</summary>
+        public const string NO_USERID = null;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="UserWHInfoDef"/> class.
         /// </summary>

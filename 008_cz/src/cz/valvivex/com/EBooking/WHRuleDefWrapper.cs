@@ -304,6 +304,31 @@ namespace cz.valvivex.com.EBooking
         }
 
         /// <summary>
+        /// Whether the rule is in force on the date (between its start and end date).
+        /// </summary>
+        public bool FilterDateRange(DateTime date)
+        {
+            return this.StartDate.Date <= date.Date && date.Date <= this.EndDate.Date;
+        }
+
+        /// <summary>
+        /// Marks the rule kept as the user's last shift before leaving the calendar: it applies beyond its date range.
+        /// </summary>
+        public bool IsLastShiftBeforeLeave { get; set; }
+
+        /// <summary>
+        /// The rule id and the day definition for the day (a split odd/even week day falls back to the whole day; a one-day rule has
+        /// one definition); null when the rule defines no such day.
+        /// </summary>
+        public Tuple<Guid, DayDefinition> GetDayDefinitionsByDayOfWeeks(DayOfWeekInIdentifier day)
+        {
+            var dayDefinition = this.Type == WHRuleType.ONE_DAY
+                ? this.DaysDefinitions.FirstOrDefault()
+                : this.DaysDefinitions.FirstOrDefault(dd => dd.DayOfWeek == day) ?? this.DaysDefinitions.FirstOrDefault(dd => dd.DayOfWeek == day.GetNormalDayOfWeekByDay());
+            return dayDefinition == null ? null : Tuple.Create(this.ID, dayDefinition);
+        }
+
+        /// <summary>
         /// Returns a <see cref="System.String" /> that represents this instance.
         /// </summary>
         /// <returns>
