@@ -19,6 +19,7 @@ using System.Reactive;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 
@@ -311,6 +312,86 @@ namespace EBooking
         private void AppointmentsSummary_Click(object sender, RoutedEventArgs e) => model?.OpenEmbededAppointmentsSummary();
 
         private void ClickDocAppForApprovalSum_Click(object sender, RoutedEventArgs e) => model?.OpenEmbededClickDocAppForApprovalSum();
+
+        /// <summary>The range chosen in the switch (days shown: 1, 5, 7, 14, 31).</summary>
+        private void RangeSelector_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var item = (sender as ComboBox)?.SelectedItem as ComboBoxItem;
+            if (model != null && item != null)
+            {
+                model.SelectorSwitchModel.SetSelectedValue((string)item.Tag);
+            }
+        }
+
+        private void ToDoTaskSummary_Click(object sender, RoutedEventArgs e) => model?.OpenEmbededToDoTaskSummary();
+
+        #region forms opened from the main window
+
+        private Point FormPosition => PointToScreen(new Point(120, 60));
+
+        private void GoToDate_Click(object sender, RoutedEventArgs e)
+        {
+            if (model == null)
+            {
+                return;
+            }
+            var form = new GoToDate(model.CurrentCursorRef != null ? model.CurrentCursorRef.Date : DateTime.Today);
+            object date = this._ShowAsDialogWnd(form, FormPosition);
+            if (date is DateTime)
+            {
+                model.CalendarControlMoveCursorDate((DateTime)date);
+            }
+        }
+
+        private void DayNote_Click(object sender, RoutedEventArgs e)
+        {
+            if (model == null)
+            {
+                return;
+            }
+            var form = new DayNoteForm { DataContext = new DayNoteFormModel(model, model.CurrentCursorRef != null ? model.CurrentCursorRef.Date : DateTime.Today) };
+            this._ShowAsDialogWnd(form, FormPosition);
+        }
+
+        private void CalendarsManagement_Click(object sender, RoutedEventArgs e)
+        {
+            if (model != null)
+            {
+                this._ShowAsDialogWnd(new CalendarsManagement(model), FormPosition);
+                model.RefreshCalendar();
+            }
+        }
+
+        private void CalendarsGroups_Click(object sender, RoutedEventArgs e)
+        {
+            if (model != null)
+            {
+                this._ShowAsDialogWnd(new CalendarsGroupsManagement(model), FormPosition);
+            }
+        }
+
+        private void CategoryTypes_Click(object sender, RoutedEventArgs e)
+        {
+            if (model != null)
+            {
+                this._ShowAsDialogWnd(new CategoryTypesForm(model.DataManager, CalendarBrushes.GetCalendarBrushes()), FormPosition);
+            }
+        }
+
+        private void WorkingHoursExceptions_Click(object sender, RoutedEventArgs e)
+        {
+            if (model == null)
+            {
+                return;
+            }
+            var form = new WorkingHoursExceptionsForm { DataContext = new WHExceptionsModel(model.DataManager, model, null) };
+            if ("WorkingHoursExceptions".Equals(this._ShowAsDialogWnd(form, FormPosition)))
+            {
+                model.RefreshCalendar();
+            }
+        }
+
+        #endregion
 
         /// <summary>Opens the rule-based working-hours editor for the logged user.</summary>
         private void WorkingHours_Click(object sender, RoutedEventArgs e)

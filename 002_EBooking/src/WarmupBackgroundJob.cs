@@ -49,7 +49,7 @@ namespace EBooking
             var binding = StartupToolbox.createBindig();
             var normalizedServerName = normalizeServerName( initStruct.ServerName );
             System.ServiceModel.EndpointAddress valvivexEnpointAdress = StartupToolbox.createEvroVioEndopintAddress( normalizedServerName, initStruct.ServerPort );
-            global::AuthClient evrovioClient = new global::AuthClient( binding, valvivexEnpointAdress );
+            global::auth.AuthClient evrovioClient = new global::auth.AuthClient( binding, valvivexEnpointAdress );
             this.warmapTask = Task.Factory.StartNew( () =>
                {
                    string serverName;

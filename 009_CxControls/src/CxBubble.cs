@@ -120,6 +120,9 @@ namespace CxControls
                 case BubblePointerEnum.LeftBottom:
                     bbPtLoc = new Point(ctlRect.Left, rectRect.Bottom - bbw - bbw);
                     break;
+                case BubblePointerEnum.Left:
+                    bbPtLoc = new Point(ctlRect.Left, (rectRect.Top + rectRect.Bottom) / 2);
+                    break;
                 default:
                     bbPtLoc = new Point((ctlRect.Left + ctlRect.Right) / 2, (ctlRect.Top + ctlRect.Bottom) / 2);
                     break;

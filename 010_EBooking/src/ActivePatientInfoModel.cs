@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using System.Reactive.Subjects;
+using System.Reactive.Linq;
 
 namespace EBooking
 {

@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Threading;
 using System.Xml;
 using System.Reactive.Subjects;
+using System.Reactive.Linq;
 using cz.valvivex.com.EBooking;
 using CalendarCntl;
 using CalendarCntl.Contract;

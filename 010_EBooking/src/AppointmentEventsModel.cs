@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Threading;
+using System.Reactive.Linq;
 
 namespace EBooking
 {

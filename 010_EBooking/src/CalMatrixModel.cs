@@ -224,7 +224,7 @@ namespace EBooking
             //-------------------------------
             // chc neplatn syp pracovni zatee s calenmatrixkontroly
             var invalidateCalMatrixRequest = parent.InvalidatedDateSegmentRefs
-                .Do(invalidateddsrf => Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|this.parent.InvalidatedDateSegmentRefs|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString(@"o"), string.Join(",", invalidateddsrf))))
+                .Do(invalidateddsrf => Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|this.parent.InvalidatedDateSegmentRefs|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString(@"o"), string.Join<object>(",", invalidateddsrf))))
                 .SelectMany(dsrs => dsrs.GroupBy(dsr => dsr.CalendarId).ToObservable())
                 .Where(g => g.Key == this.loadedCalendarId)
                 .ObserveOn(dispatcher)

@@ -85,7 +85,7 @@ namespace EBooking
 
 		public override String ToString()
 		{
-			return $"$CalendarControlSnapshot|{this.DisplayRangeEx}|{this.GroupByCalen}|{this.CalendarControlOrientation}|{String.Join(",", this.SelCalens)}";
+			return $"$CalendarControlSnapshot|{this.DisplayRangeEx}|{this.GroupByCalen}|{this.CalendarControlOrientation}|{String.Join<object>(",", this.SelCalens)}";
 		}
 	}
 }

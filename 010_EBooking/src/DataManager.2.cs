@@ -164,7 +164,7 @@ namespace EBooking
 
         public void ClearCachedAppsOnServer(DateSegmentRef[] dateSegments)
         {
-            Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+ClearCachedAppsOnServer|{DateTime.Now:o}|{string.Join("^", dateSegments)}");
+            Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+ClearCachedAppsOnServer|{DateTime.Now:o}|{string.Join<object>("^", dateSegments)}");
             server.ClearCachedAppsOnServer(dateSegments);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-ClearCachedAppsOnServer|{DateTime.Now:o}");
         }

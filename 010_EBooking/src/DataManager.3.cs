@@ -16,6 +16,7 @@ using System.Xml;
 using Newtonsoft.Json;
 using System.Windows.Forms;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 
 // ReSharper disable All
 #pragma warning disable 1591
@@ -281,7 +282,7 @@ namespace EBooking
 
                     return Observable.Defer(() =>
                         {
-                            var fs = rqCalenSegments.NotCachedSegments.Select(ds => Tuple.Create(ds.Date, ds.SegmentStart));
+                            var fs = rqCalenSegments.NotCachedSegments.Select(ds => Tuple.Create(ds.Date, ds.CalendarId));
                             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|+GetAppointmentsFromServer from Server Date/Segments:" + string.Join(", ", fs) +
                                 " (" + rqCalenSegments.NotCachedSegments.Length + "/" + rqCalenSegments.RqCalenSegments.Length + ")|" + DateTime.Now.ToString("o"));
 
@@ -315,11 +316,11 @@ namespace EBooking
                                         for (var i = 0; i < rqCalenSegments.NotCachedSegments.Length; i++)
                                         {
                                             // tohle by se spis melo volat v callbacku, nez se presune variabla a observable vrati
-                                            this.Cache.AddAppointments(rqCalenSegments.NotCachedSegments[i], t.Result[i].Appointments);
+                                            this.Cache.AddAppointments(rqCalenSegments.NotCachedSegments[i], t.Result.Where(a => a.CalendarId == rqCalenSegments.NotCachedSegments[i].CalendarId && a.Date.Date == rqCalenSegments.NotCachedSegments[i].Date.Date).ToArray());
                                         }
 
                                         var fromServer = new Queue<cz.valvivex.com.EBooking.AppointmentCli>();
-                                        foreach (var appointment in t.Result.SelectMany(r => r.Appointments))
+                                        foreach (var appointment in t.Result)
                                             fromServer.Enqueue(App2AppCli(appointment, (this.Config)));
 
                                         var result = rqCalenSegments.CachedAppointments.Concat(fromServer).ToArray();
@@ -396,15 +397,15 @@ namespace EBooking
                     return Observable.Defer(() =>
                     {
                         var sw = Stopwatch.StartNew();
-                        var fs = rqCalenSegments.NotCachedSegments.Select(ds => Tuple.Create(ds.Date, ds.SegmentStart));
+                        var fs = rqCalenSegments.NotCachedSegments.Select(ds => Tuple.Create(ds.Date, ds.CalendarId));
                         Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|+GetTimeSegmentsFromServer from Server? Date/Segments:" + string.Join(", ", fs) + "(" + rqCalenSegments.NotCachedSegments.Length + "/" + rqCalenSegments.RqCalenSegments.Length + ") " + DateTime.Now.ToString("o"));
                         return Task<cz.valvivex.com.EBooking.TimeSegment[]>.Factory
                             .StartNew(() =>
-                                this.server.GetTimeSegments(rqCalenSegments.NotCachedSegments)
+                                this.server.GetWorkingHours(rqCalenSegments.NotCachedSegments)
                             )
                             .ContinueWith(t =>
                                 {
-                                    Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|getTimeSegments resultPage|" + DateTime.Now.ToString("o") + "|" + seconds(sw) + "|" + t.Result.Length + "|" + string.Join(",", t.Result.Select(r => r.Date + "-" + r.SegmentStart)));
+                                    Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|getTimeSegments resultPage|" + DateTime.Now.ToString("o") + "|" + seconds(sw) + "|" + t.Result.Length + "|" + string.Join(",", t.Result.Select(r => r.Date + "-" + r.BeginTime)));
 
                                     for (var i = 0; i < rqCalenSegments.NotCachedSegments.Length; i++)
                                     {
@@ -413,7 +414,7 @@ namespace EBooking
 
                                     var allFromCache = rqCalenSegments.CachedTimeSegments.Concat(t.Result).ToArray();
 
-                                    Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|-GetTimeSegmentsFromServer|" + DateTime.Now.ToString("o") + "|" + seconds(sw) + "|" + t.Result.Length + "|" + string.Join(",", t.Result.Select(r => r.Date + "-" + r.SegmentStart)));
+                                    Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|-GetTimeSegmentsFromServer|" + DateTime.Now.ToString("o") + "|" + seconds(sw) + "|" + t.Result.Length + "|" + string.Join(",", t.Result.Select(r => r.Date + "-" + r.BeginTime)));
 
                                     return allFromCache;
                                 })
@@ -449,6 +450,14 @@ namespace EBooking
             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|-FindFreeTimeForActivity|" + DateTime.Now.ToString("o") + "|");
 
             return result;
+        }
+
+        /// <summary>
+        /// Seconds elapsed on the stopwatch, for the traces of the server calls.
+        /// </summary>
+        private static string seconds(Stopwatch sw)
+        {
+            return sw.Elapsed.TotalSeconds.ToString("0.000", System.Globalization.CultureInfo.InvariantCulture) + "s";
         }
     }
 }

@@ -224,7 +224,7 @@ namespace EBooking
 			{
 				List<object> mergedList = new List<object>();
 				GetEventsBySourceRequest req = new GetEventsBySourceRequest { SourceId = appguid, SourceType = "appointment" };
-				var AnyEventTypes = StreamedInvoke<GetEventsBySourceRequest, GetEventsBySourceResponse>((int)EbookingOperation.GetEventsBySource, StreamedInvokes.GetEventsBySource.ToString(), req);
+				var AnyEventTypes = StreamedInvoke<GetEventsBySourceRequest, GetEventsBySourceResponse>(InitialAisUserId, StreamedInvokes.GetEventsBySource.ToString(), req);
 				if (AnyEventTypes.events.Count() > 0)
 				{
 					List<EventData> events = new List<EventData>();

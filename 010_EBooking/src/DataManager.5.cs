@@ -220,7 +220,7 @@ namespace EBooking
         {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+{nameof(GetCategories)}|{DateTime.Now.ToString("o")}|");
             cz.valvivex.com.EBooking.Category[] categories = server.GetCategories();
-            Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-{nameof(GetCategories)}|{DateTime.Now.ToString("o")}|" + string.Join(",", categories));
+            Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-{nameof(GetCategories)}|{DateTime.Now.ToString("o")}|" + string.Join<object>(",", categories));
             return categories.ToList();
         }
 
@@ -310,7 +310,7 @@ namespace EBooking
                     fromServer = Observable.Return(things);
                 }
             }
-            return fromServer.Do(r => Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-{nameof(GetDayNoteByDatesObservable)}|{DateTime.Now.ToString("o")}|PTC|{string.Join(", ", days.ToList().Select(x => x.Date.Day.ToString()).ToArray())}|{string.Join(", ", r)}"));
+            return fromServer.Do(r => Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-{nameof(GetDayNoteByDatesObservable)}|{DateTime.Now.ToString("o")}|PTC|{string.Join(", ", days.ToList().Select(x => x.Date.Day.ToString()).ToArray())}|{string.Join<object>(", ", r)}"));
         }
 
         public cz.valvivex.com.EBooking.EsActivityDef[] GetEsActivities()

@@ -125,7 +125,7 @@ namespace EBooking
                 rc = Observable.Return(new PatientNote[0]);
             }
             return rc.Do(r => Trace.WriteLineIf(ssIntf.Enabled,
-                $"[{ssIntf.DisplayName}]|-GetPatientNoteByUsersIdObservable|{DateTime.Now:o}|PTC|{string.Join(", ", usersId)}|{string.Join(", ", r)}"));
+                $"[{ssIntf.DisplayName}]|-GetPatientNoteByUsersIdObservable|{DateTime.Now:o}|PTC|{string.Join(", ", usersId)}|{string.Join<object>(", ", r)}"));
         }
         public List<PatientSearchItemData> GetPatients(string searchFragment, string lastItemAnchor, int number = 100, bool direction = true)
         {

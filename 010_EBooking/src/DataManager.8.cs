@@ -334,11 +334,11 @@ namespace EBooking
 
         internal void InvalidateDateSegmentRefs(DateSegmentRef[] dateSegmentRefs)
         {
-            Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+InvalidateDateSegmentRefs|{DateTime.Now.ToString("o") }|{string.Join(",", dateSegmentRefs)}|");
+            Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+InvalidateDateSegmentRefs|{DateTime.Now.ToString("o") }|{string.Join<object>(",", dateSegmentRefs)}|");
 
             this.refreshNeededDateSegmentRefs.OnNext(dateSegmentRefs);
 
-            Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-InvalidateDateSegmentRefs|{DateTime.Now.ToString("o") }|{string.Join(",", dateSegmentRefs)}|");
+            Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-InvalidateDateSegmentRefs|{DateTime.Now.ToString("o") }|{string.Join<object>(",", dateSegmentRefs)}|");
         }
         #endregion
 

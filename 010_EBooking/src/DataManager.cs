@@ -20,6 +20,7 @@ namespace EBooking
   using System.Xml;
   using System.Reactive.Subjects;
   using System.Reactive.Linq;
+  using System.Reactive.Threading.Tasks;
   using CalendarCntlTypes;
   using valvivex.lib;
   using valvivex.lib.service;

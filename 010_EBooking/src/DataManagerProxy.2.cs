@@ -36,7 +36,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	}
 	
 	public System.IAsyncResult BeginGetWorkingHours(cz.valvivex.com.EBooking.DateSegmentRef[] dateSegments, System.AsyncCallback callback, object asyncState) {
-		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}", ssIntf.DisplayName, "BeginGetWorkingHours", System.DateTime.Now.ToString("o"), string.Join("^", dateSegments)));
+		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}", ssIntf.DisplayName, "BeginGetWorkingHours", System.DateTime.Now.ToString("o"), string.Join<object>("^", dateSegments)));
 		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0).Add(TimeSpan.FromMilliseconds(dateSegments.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));
 		System.IAsyncResult ar = base.Channel.BeginGetWorkingHours(dateSegments, callback, asyncState);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}", ssIntf.DisplayName, "BeginGetWorkingHours", System.DateTime.Now.ToString("o"), ar));
@@ -143,7 +143,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// This method is for cleaning up the server cache on all appointments contained in given date segments so that subsequent request for these appointments will return correct returnt values. E.g. cancelled appointment and new one saved to DB
 	/// </summary>
 	public void ClearCachedAppsOnServer(cz.valvivex.com.EBooking.DateSegmentRef[] dateSegments) {
-		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}", ssIntf.DisplayName, "ClearCachedAppsOnServer", System.DateTime.Now.ToString("o"), string.Join("^", dateSegments)));
+		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}", ssIntf.DisplayName, "ClearCachedAppsOnServer", System.DateTime.Now.ToString("o"), string.Join<object>("^", dateSegments)));
 		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(8.0);
 		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).ClearCachedAppsOnServer(dateSegments);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "ClearCachedAppsOnServer", System.DateTime.Now.ToString("o")));

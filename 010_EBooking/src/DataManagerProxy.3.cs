@@ -154,7 +154,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetUsers|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(15D);
         cz.valvivex.com.EBooking.User[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetUsers(aisUserId, compName);
-        System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetUsers|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join("^", result)));
+        System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetUsers|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", result)));
         return result;
     }
 
@@ -196,7 +196,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     
     public cz.valvivex.com.EBooking.TimeSegment[] GetWorkingHours(cz.valvivex.com.EBooking.DateSegmentRef[] dateSegments)
     {
-        System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetWorkingHours|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join("^", dateSegments)));
+        System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetWorkingHours|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", dateSegments)));
         (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D).Add(TimeSpan.FromMilliseconds(dateSegments.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));
         cz.valvivex.com.EBooking.TimeSegment[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetWorkingHours(dateSegments);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetWorkingHours|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));

@@ -175,7 +175,7 @@ public partial class DataManagerProxy : ClientBase<IDataManagerServerAsync>, IDa
 
     public IAsyncResult BeginGetAppointments(DateSegmentRef[] dateSegments, int aisUserId, bool? includeDeletedApps, AsyncCallback callback, object asyncState)
     {
-        Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+BeginGetAppointments|{1}|{2}|{3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join("^", dateSegments), includeDeletedApps ?? false));
+        Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+BeginGetAppointments|{1}|{2}|{3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", dateSegments), includeDeletedApps ?? false));
         var varAsClient = Channel as System.ServiceModel.IClientChannel;
         // data: must index calendar contents first and then search across it; this call could be slow when more contents is included
         varAsClient.OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC).Add(TimeSpan.FromMilliseconds(dateSegments.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));

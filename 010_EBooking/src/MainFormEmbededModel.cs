@@ -97,13 +97,20 @@ namespace EBooking
             switch (type)
             {
                 case EmbededFormType.AppointmentForm:
-                    model = new AppointmentEmbededModel((IAppointment)args[0], (IAppEmbededCalendarCntlWrapper)args[1], (AppointmentUICommand)args[2], (IVisualAppointmentStub)args[3], this);
+                    var appointmentModel = new AppointmentEmbededModel((IAppointment)args[0], (IAppEmbededCalendarCntlWrapper)args[1], (AppointmentUICommand)args[2], (IVisualAppointmentStub)args[3], this);
+                    appointmentModel.Init(dispatcher);
+                    model = appointmentModel;
                     break;
                 case EmbededFormType.PatientSummary:
-                    model = new PatientSummaryEmbededModel(this);
+                    var patientSummaryModel = new PatientSummaryEmbededModel(this);
+                    patientSummaryModel.Initialize();
+                    patientSummaryModel.OpenPatientSummaryEmbededForm();
+                    model = patientSummaryModel;
                     break;
                 case EmbededFormType.UnknownPatientSummary:
-                    model = new UnknownPatientSummaryEmbededFormModel(this);
+                    var unknownPatientModel = new UnknownPatientSummaryEmbededFormModel(this);
+                    unknownPatientModel.Init(dispatcher);
+                    model = unknownPatientModel;
                     break;
                 case EmbededFormType.ClickDocAppForApprovalSum:
                     model = new ClickDocAppForApprovalSumEmbededFormModel(this);

@@ -2,6 +2,7 @@ namespace EBooking {
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
+	using System.Reactive.Linq;
 	using System.ComponentModel;
 	using System.Windows;
 	using System.Windows.Documents;
@@ -725,7 +726,7 @@ namespace EBooking {
 					cgmeb.Calendar[] cals = dataManager.Calendars;
 					cgmeb.Calendar c = cals.FirstOrDefault((cgmeb.Calendar cal) =>
 					{
-						return cal.OwnerAisId.ExtractUIdFromComplexUId() == LoginInfo.AisUserId;
+						return DataToolbox.ExtractUIdFromComplexUId(cal.OwnerAisId) == LoginInfo.AisUserId;
 					}
 					);
 					#region fallback to old app & dev plans

@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Reactive.Linq;
 using System.ComponentModel;
 using System.Windows;
 using CalendarCntl;
@@ -120,7 +121,7 @@ namespace EBooking
                     // emit the same type.
                     observable = refreshCalenControlDates.Merge(
                       eservices.RefreshCalenControlDates.Select(d => {
-                          return new CalendarControlCommand(this, d);
+                          return new CalendarControlCommand(this, d, null, null, null);
                       }));
                 }
                 else
@@ -886,7 +887,7 @@ namespace EBooking
                 // such calendar is taken.
                 if (tmpLoginInfo.AisUserId != -1)
                 {
-                    topSelectedCal = calendars.Where(c => c.OwnerAisId.ExtractUIdFromComplexUId() == tmpLoginInfo.AisUserId).FirstOrDefault();
+                    topSelectedCal = calendars.Where(c => DataToolbox.ExtractUIdFromComplexUId(c.OwnerAisId) == tmpLoginInfo.AisUserId).FirstOrDefault();
                 }
 
                 if (topSelectedCal != null)

@@ -375,7 +375,7 @@ namespace EBooking {
             Calendar calendar;
             User user;
             if (calendarDictionary.TryGetValue(calendarId, out calendar)) {
-                int? userId = calendar.OwnerAisId.ExtractUIdFromComplexUId();
+                int? userId = DataToolbox.ExtractUIdFromComplexUId(calendar.OwnerAisId);
                 if (userId != null && userDic.TryGetValue(userId.Value, out user)) {
                     result = user.IsDisabled;
                 }

@@ -18,6 +18,7 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using cz.valvivex.com.EBooking;
 using Patient = cz.valvivex.com.EBooking.Patient;
 using EBooking;
@@ -90,7 +91,7 @@ namespace EBooking
       // RefreshCalendarDateSegmentRef runs on the dispatcher.
       refreshSubscription =
           ObservableExtensions.Subscribe(
-            DispatcherObservableExtensions.ObserveOn(
+            DispatcherObservable.ObserveOn(
             Observable.Select(
             Observable.Where(
             Observable.Do(
@@ -163,7 +164,7 @@ namespace EBooking
                       string.Format("[{0}]|refreshSubscription.BeforeGetAppointments|{1}|{2}",
                         ssIntf.DisplayName,
                         DateTime.Now.ToString("o"),
-                        string.Join("^", requestedCalSegments)));
+                        string.Join<DateSegmentRef>("^", requestedCalSegments)));
                   }),
                   ThreadPoolScheduler.Instance),
               requestedCalSegments => Observable.Select(Observable.Catch(dataManager.GetAppointmentsObservable(requestedCalSegments),
@@ -418,7 +419,7 @@ namespace EBooking
       // Patient ids of zero or below are ignored. SelectMany merges the lookups, so when several
       // ids arrive close together, the patients are applied in the order the responses arrive.
       selectPatientSubscription = 
-            DispatcherObservableExtensions.ObserveOn(
+            DispatcherObservable.ObserveOn(
             Observable.Do(
             Observable.Where(
             Observable.SelectMany(
@@ -489,7 +490,7 @@ namespace EBooking
       // server calls here are not caught, so a failure reaches the error handler at the end and
       // ends this subscription.
       openRequestObserverSubscription =
-      DispatcherObservableExtensions.ObserveOn(Observable.Do(Observable.Do(Observable.SelectMany(Observable.Do(Observable.SelectMany(Observable.Do(Observable.Select(Observable.Do(Observable.SelectMany(Observable.Do(dataManager.ConfigLoadedObservable,
+      DispatcherObservable.ObserveOn(Observable.Do(Observable.Do(Observable.SelectMany(Observable.Do(Observable.SelectMany(Observable.Do(Observable.Select(Observable.Do(Observable.SelectMany(Observable.Do(dataManager.ConfigLoadedObservable,
        config =>
        {
          Trace.WriteLineIf(ssIntf.Enabled,
@@ -785,7 +786,7 @@ namespace EBooking
       // a newer list arrives, so the dispatcher only applies the latest result.
       getDateSegmentNoteSubscription =
       ObservableExtensions.Subscribe(
-            DispatcherObservableExtensions.ObserveOn(
+            DispatcherObservable.ObserveOn(
             Observable.Switch(
             Observable.Select(
               Observable.ObserveOn(Observable.Merge(dateSegmentsDescriptionsSubject, iodi), ThreadPoolScheduler.Instance),
@@ -882,7 +883,7 @@ namespace EBooking
                       DateTime.Now.ToString("o"),
                       srvDS.Length,
                       invalidatedDateSegmentRefs.Length,
-                      string.Join(",", invalidatedDateSegmentRefs)));
+                      string.Join<DateSegmentRef>(",", invalidatedDateSegmentRefs)));
             if (invalidatedDateSegmentRefs.Length > 0)
               RefreshCalendarDateSegmentRef(invalidatedDateSegmentRefs);
           }

@@ -101,7 +101,7 @@ namespace EBooking
 
                 var ds = this.GetNextFreeTimeByCalendarOrder(forward, freeSegments);
                 var cmd = new CalendarControlCommand(this,
-                    null, new DateTimeSegmentRef(ds.CalendarId, this.CurrentCursorRef.Date.Date + ds.Date.TimeOfDay), default(DateTime?), default(CalendarCntl.Contract.IAppointment),
+                    null, new DateTimeSegmentRef(ds.CalendarId, this.CurrentCursorRef.Date.Date + ds.Date.TimeOfDay), default(DateTime?), default(IAppointment),
                     CalendarControlCommandExtension.None); ;
                 this.calendarControlCommandSubject.OnNext(cmd);
 
@@ -226,7 +226,7 @@ namespace EBooking
                     #region spolecne  pro FindNextFreeBlock
 
                     var cmd = new CalendarControlCommand(this,
-                        null, new DateTimeSegmentRef(ds.CalendarId, ds.Date), default(DateTime?), default(CalendarCntl.Contract.IAppointment),
+                        null, new DateTimeSegmentRef(ds.CalendarId, ds.Date), default(DateTime?), default(IAppointment),
                         CalendarControlCommandExtension.None);
                     this.calendarControlCommandSubject.OnNext(cmd);
 
@@ -260,7 +260,7 @@ namespace EBooking
 
                     var ds = this.GetNextFreeTimeByCalendarOrder(forward, freeSegments);
                     var cmd = new CalendarControlCommand(this,
-                        null, new DateTimeSegmentRef(ds.CalendarId, this.CurrentCursorRef.Date.Date + ds.Date.TimeOfDay), default(DateTime?), default(CalendarCntl.Contract.IAppointment),
+                        null, new DateTimeSegmentRef(ds.CalendarId, this.CurrentCursorRef.Date.Date + ds.Date.TimeOfDay), default(DateTime?), default(IAppointment),
                         CalendarControlCommandExtension.None);
                     this.calendarControlCommandSubject.OnNext(cmd);
 

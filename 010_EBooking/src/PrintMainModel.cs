@@ -579,15 +579,23 @@ namespace EBooking
             return (data != null && data.IsColumnGroup && data.ShowColumnID != Guid.Empty) ? data.ShowColumnID : columnID;
         }
 
+        /// <summary>
+        /// The document the server renders (its ebprint.xsl): headers, options, the shown columns
+        /// with their widths, and the shown rows and groups in display order.
+        /// </summary>
         private XDocument GetPrintDocument()
         {
-            XElement columns = new XElement("columns", this.PrintLayoutModel.SelectedHeaderColumns.Select(c =>
-                new XElement("column", new XElement("id", c.ID), new XElement("label", c.Label), new XElement("name", ColumnsHelper.GetBindingPropertyNameByColumnID(c.ID)), new XElement("width", c.Width.ToString(System.Globalization.CultureInfo.InvariantCulture)))));
-            XElement data = new XElement("data", this.dataToShow.OfType<IPrintSerializable>().Select(item => item.Serialize(this)));
-            return new XDocument(new XElement("printdocument",
-                new XElement("header", this.GetActualPrintHeader()),
-                new XElement("printplanmode", this.workload.PrintPlanMode.ToString()),
-                this.TemplateModel.GetPrintOptions(),
+            XElement columns = new XElement("Columns", this.PrintLayoutModel.SelectedHeaderColumns.Select(c =>
+                new XElement("Column", new XElement("Label", c.Label), new XElement("Width", c.Width.ToString(System.Globalization.CultureInfo.InvariantCulture)))));
+            XElement data = new XElement("Data", this.dataToShow.OfType<IPrintSerializable>().Select(item => item.Serialize(this)));
+            return new XDocument(new XElement("Print",
+                new XElement("Headers",
+                    new XElement("PrintHeader", this.TemplateModel.PrintHeader ?? string.Empty),
+                    new XElement("PrintHeaderActual", this.GetActualPrintHeader())),
+                new XElement("Options",
+                    new XElement("FontSize", this.PrintFontSize),
+                    new XElement("PageBreakAfterGroup", this.TemplateModel.PageBreakAfterGroup),
+                    new XElement("PageNumbersDisabled", this.TemplateModel.PageNumbersDisabled)),
                 columns,
                 data));
         }

@@ -131,7 +131,9 @@ namespace MSQL
             var cmd = new NpgsqlCommand(sql, connection);
             for (int i = 0; i < values.Length; i++)
                 if (sql.Contains("@p" + i))
-                    cmd.Parameters.Add(new NpgsqlParameter("@p" + i, ToDb(values[i])));
+                    cmd.Parameters.Add(values[i] is string
+                        ? new NpgsqlParameter("@p" + i, NpgsqlDbType.Unknown) { Value = values[i] }   // text of a uuid/bool/date column: typed by the column
+                        : new NpgsqlParameter("@p" + i, ToDb(values[i])));
             return cmd;
         }
 

@@ -35,6 +35,8 @@ namespace Server.Tests
                 WaitFor(G2Url, "GET", TimeSpan.FromSeconds(20), g2);
             }
 
+            if (Answers(BaseUrl, "GET"))
+                throw new InvalidOperationException("another server already listens on " + BaseUrl);
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "valvivex.ebooking-1.exe");
             host = Start("mono-service", $"--no-daemon -l:\"{lockFile}\" \"{exe}\"", Path.GetDirectoryName(exe));
             WaitFor(BaseUrl, "GET", TimeSpan.FromSeconds(90), host);

@@ -30,7 +30,7 @@ namespace EBooking.Forms
             model.SmsForChDateTemplateModel = CreateSmsTemplateModel(config.AllSmsForChDateTemplates, config.DefaultSmsForChDateTemplateId);
             model.SmsForStornoTemplateModel = CreateSmsTemplateModel(config.AllSmsForStornoTemplates, config.DefaultSmsForStornoTemplateId);
             model.EmailTemplateModel = CreateEmailTemplateModel(config.AllEmailTemplates, config.DefaultEmailTemplateId);
-            if (config.SmsSelectedCalendarsForReminder != null)
+            if (config.SmsSelectedCalendarsForReminder != null && model.SMSForReminderSelectedCalendarsModel != null)
             {
                 model.SetSmsForReminderSelectedCalendars(config.SmsSelectedCalendarsForReminder);
             }

@@ -342,7 +342,7 @@ namespace EBooking.Forms
         point.Y = activeScreen.Height - 536;
       if (point.X > activeScreen.Width - 320)
         point.X = activeScreen.Width - 346;
-      var o = activityColorLb._ShowAsEmptyWnd(p, point, animationDuration: animationTime);
+      var o = activityColorLb._ShowAsEmptyWnd(p, point, animationTime: animationTime);
       if (o != null)
       {
         var item = (Category)o;
@@ -476,7 +476,7 @@ namespace EBooking.Forms
 
       if (point.Y > activeScreen.Height - 468)
         point.Y = activeScreen.Height - 494;
-      var o = activityTB._ShowAsEmptyWnd(a, point, animationDuration: animationTime);
+      var o = activityTB._ShowAsEmptyWnd(a, point, animationTime: animationTime);
       if (o != null)
       {
         var i = (Activity)o;

@@ -643,7 +643,7 @@ namespace EBooking.FormsEmbeded
         // zajisti zaplneni ctrl activityColorLb prostrednictvim IoEnumList, ze zvalidovaneho seznamu AppoimtmentFaceItem v predanem modelu
         void SetIOEnumCategoriesFromModel(IAppointmentEmbededModel model)
         {
-            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]+SetIOEnumCategoriesFromModel|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join(",", model.Faces)));
+            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]+SetIOEnumCategoriesFromModel|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>(",", model.Faces)));
 
             // One presenter draws the list and one per item draws each face's entry.
             activityColorLb.Presenter = new AppointmentFacePresenter();

@@ -42,8 +42,8 @@ namespace EBooking.UserControls {
             var anchorPoint = PointToScreen(new Point(-20, -17));
             var model = this.DataContext as ActiveActivityModel;
             if (model != null) {
-                var activitySearch = new ActivityTypesSearch(model.ActivityTypesSearch);
-                object rsObj = activitySearch._ShowAsEmptyWnd(fe, anchorPoint, quitMode: QuitMode.BubbleOrClickOutside, animationMode: AnimationMode.FadeIn, animationTime: model.AnimationTime);
+                var activitySearch = new ActivityTypesSearch(model.ActivityTypesSearch, false, false, null, null, false, false, true);
+                object rsObj = activitySearch._ShowAsEmptyWnd(fe, anchorPoint, quitMode: QuitMode.ClickOut, animationMode: AnimationMode.Fade, animationTime: model.AnimationTime);
                 // A null result leaves both selections unchanged, but focus still returns to the
                 // calendar.
                 if (rsObj != null) {

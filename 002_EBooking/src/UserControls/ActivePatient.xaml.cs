@@ -95,12 +95,12 @@ namespace EBooking.UserControls
                 // A new search model is made for each opening. It is initialised with the view's
                 // dispatcher before the window is shown, and disposed once the window returns,
                 // before its result is applied.
-                PatientSearchModel psm = new PatientSearchModel(model.PatientSearch, model.PresenceConfig, editMode: true);
+                PatientSearchModel psm = new PatientSearchModel(model.PatientSearch, model.PresenceConfig, searchVirtualPacs: true);
                 PatientSearch search = new PatientSearch(psm);
                 psm.Init(search.Dispatcher);
                 // Uses QuitMode.None, unlike the calendar pop-up; the return value is the picked
                 // patient, or null when nothing was chosen.
-                var patientSelected = CxControls._Extensions._ShowAsEmptyWnd(source, search, posPoint, QuitMode.None, AnimationMode.SlideRight, model.AnimationTime);
+                var patientSelected = CxControls._Extensions._ShowAsEmptyWnd(source, search, posPoint, QuitMode.None, AnimationMode.SlideFromRight, model.AnimationTime);
                 
                 psm.Dispose();
                 if (patientSelected != null)

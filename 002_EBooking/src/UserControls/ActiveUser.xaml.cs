@@ -34,7 +34,7 @@ namespace EBooking.UserControls {
             var fe = activeUserNameLabel;
             var anchorPoint = fe.PointToScreen(new Point(-20, 0));
             var userSearch = new UserSearch(model.Users);
-            object rsObj = userSearch._ShowAsEmptyWnd(fe, anchorPoint, quitMode: QuitMode.BubbleOrClickOutside, animationMode: AnimationMode.FadeIn, animationTime: model.AnimationTime);
+            object rsObj = userSearch._ShowAsEmptyWnd(fe, anchorPoint, quitMode: QuitMode.ClickOut, animationMode: AnimationMode.Fade, animationTime: model.AnimationTime);
             return rsObj;
         }
 
@@ -63,7 +63,7 @@ namespace EBooking.UserControls {
                     _copyToBtn)) {
                     var bubbleView = new MultiSelectList() { DataContext = bubbleModel };   // První na místě DataContext
                     var extBtn = sender as Button;
-                    object retVal = bubbleView._ShowAsDialogBub(extBtn, CxBubble.BubblePointerEnum.Left);
+                    object retVal = bubbleView._ShowAsDialogBub(extBtn, point: CxBubble.BubblePointerEnum.Left);
                     if (retVal != null) {
                         var selObjects = bubbleModel.GetSelectedObjects();
                         // An empty selection copies nothing and shows no message.

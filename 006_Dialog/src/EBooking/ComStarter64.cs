@@ -19,6 +19,7 @@ using System.Runtime.InteropServices.ComTypes;
 using System.Threading;
 using System.Windows;
 using System.Xml;
+using System.Reactive.Linq;
 
 namespace EBooking
 {

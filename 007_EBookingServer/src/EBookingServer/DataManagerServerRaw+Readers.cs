@@ -318,7 +318,8 @@ namespace EBookingServer
                 }
             }
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-GetPrintTemplates|{DateTime.Now:o}|R{Thread.CurrentThread.ManagedThreadId}|{result.Count}");
-            return result.ToArray();
+            // favourites first: this computer's, then everybody's, then the others by label
+            return result.OrderByDescending(t => t.IsFavouriteOnComputer).ThenByDescending(t => t.IsFavouriteGlobally).ToArray();
         }
 
         public UserPermissions GetUserPermissions(string authUserId)
@@ -374,14 +375,14 @@ namespace EBookingServer
         public XmlElement getConfigRaw(string userId, string computerName)
         {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+getConfigRaw|{DateTime.Now:o}|R{Thread.CurrentThread.ManagedThreadId}|{dbid}|{userId}|{computerName}");
-            var rec = new object[] { dbid, null };
-            string globalConfig = con.Get("config", new[] { "dbid", "config" }, ref rec) ? rec[1] as string : null;
+            var grec = con.Query("SELECT config FROM config WHERE dbid=@dbid", new[] { "@dbid:Guid" }, new object[] { dbid });
+            string globalConfig = grec.GetLength(0) > 0 ? grec[0, 0] as string : null;
             var cfg = new ConfigManipulator(string.IsNullOrEmpty(globalConfig) ? null : globalConfig);
             if (ExistsTableConfiguser())
             {
                 // global part lives in config, the user's part in configuser (see SetConfigNew)
-                var urec = new object[] { dbid, userId, null };
-                if (con.Get("configuser", new[] { "dbid", "userid", "configuser" }, ref urec) && urec[2] is string userConfig && !string.IsNullOrEmpty(userConfig))
+                var urec = con.Query("SELECT configuser FROM configuser WHERE dbid=@dbid AND userid=@userid", new[] { "@dbid:Guid", "@userid:string" }, new object[] { dbid, userId });
+                if (urec.GetLength(0) > 0 && urec[0, 0] is string userConfig && !string.IsNullOrEmpty(userConfig))
                 {
                     var udoc = new XmlDocument() { XmlResolver = null };
                     udoc.LoadXml(userConfig);
@@ -445,7 +446,7 @@ namespace EBookingServer
                     Id = (Guid)res[i, 0],
                     Time = res[i, 1] is DateTime t ? t.ToString("o") : Convert.ToString(res[i, 1]),
                     UserId = res[i, 2] == DBNull.Value ? (int?)null : Convert.ToInt32(res[i, 2]),
-                    SourceId = (Guid)res[i, 3],
+                    SourceId = res[i, 3] is Guid source ? source : Guid.Empty,
                     SourceType = res[i, 4] as string,
                     EventTypeId = (Guid)res[i, 5],
                 };

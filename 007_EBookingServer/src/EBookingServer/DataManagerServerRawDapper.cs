@@ -1044,7 +1044,7 @@ namespace EBookingServer
                 ais_auth_user_id = loginInfo.AisAuthUserId
             };
 
-            using (NpgsqlTransaction trans = conNpgsql.BeginTransaction(IsolationLevel.Chaos))
+            using (NpgsqlTransaction trans = conNpgsql.BeginTransaction(IsolationLevel.ReadCommitted))
             {
                 conNpgsql.Insert(changeLog, trans);
 

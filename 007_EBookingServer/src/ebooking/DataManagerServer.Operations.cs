@@ -562,7 +562,7 @@ namespace EBooking
 			{
 				var withTasks = superior.GetPatientsWithTask(dm.LoginInfo);
 				var searchAnchor = new PatientSearchAnchor(anchor);
-				if (string.IsNullOrEmpty(searchFragment) || searchAnchor.IsToDo)
+				if (string.IsNullOrEmpty(searchFragment) || (!string.IsNullOrEmpty(anchor) && searchAnchor.IsToDo))
 				{
 					return dm.GetFilteredPatientWithTasks(anchor, number, direction, withTasks).ToArray();
 				}

@@ -234,7 +234,7 @@ namespace EBooking
 			string version = string.Empty;
 			try
 			{
-				var myAssemblyInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(AppDomain.CurrentDomain.BaseDirectory + AppDomain.CurrentDomain.FriendlyName);
+				var myAssemblyInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppDomain.CurrentDomain.FriendlyName));
 				name = myAssemblyInfo.FileName;
 				version = myAssemblyInfo.FileVersion;
 			}

@@ -513,12 +513,15 @@ namespace EBooking
                 switch (printPlanType)
                 {
                     case PrintPlanModeEnum.day:
+                    case PrintPlanModeEnum.dayWithAllCalendars:
+                    case PrintPlanModeEnum.LIST:
                         itemTypeName = "daily_print_template.xml";
                         break;
                     case PrintPlanModeEnum.month:
                         itemTypeName = "monthly_print_template.xml";
                         break;
                     case PrintPlanModeEnum.patientSummary:
+                    case PrintPlanModeEnum.CUSTOM:
                         itemTypeName = "patient_print_template.xml";
                         break;
                     case PrintPlanModeEnum.patientSummaryEmbeded:
@@ -533,6 +536,8 @@ namespace EBooking
                     case PrintPlanModeEnum.week:
                         itemTypeName = "weekly_print_template.xml";
                         break;
+                    default:
+                        return res; // no default template for this kind of print
                 }
 
                 string printPlanTypeXMLPath = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "PlanPrint", itemTypeName);

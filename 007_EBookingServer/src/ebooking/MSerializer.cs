@@ -75,7 +75,7 @@ namespace EBooking
         {
             var jobj = new JObject();
             jobj.Add(new JProperty("act", value.ActionType.ToString()));
-            jobj.Add(new JProperty("g2ExtendedInfo", value.G2ExtendedInfo.ToString()));
+            jobj.Add(new JProperty("g2ExtendedInfo", value.G2ExtendedInfo));
             var jobj2 = value.newAppointment != null ? ToJson(value.newAppointment) : new JObject();
             jobj.Add(new JProperty("new", jobj2));
             jobj2.Add(new JProperty("userId", value.currentUserId.ToString()));

@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml;
+using System.Reactive.Linq;
 using Calendar = cz.valvivex.com.EBooking.Calendar;
 
 namespace EBooking.G2Contract

@@ -83,17 +83,6 @@ namespace EBooking.Import
                             a = "Import dat selhal.";
                         }
                         break;
-
-                    case EbookingContract.ImportDataStatus.FAILED:
-                        if (isYearParsed())
-                        {
-                            a = string.Format("Import dat {0} - {1} selhal.\n Status:{2}", startYear, endYear, importResult);
-                        }
-                        else
-                        {
-                            a = "Import dat selhal.";
-                        }
-                        break;
                 }
                 return a;
             }

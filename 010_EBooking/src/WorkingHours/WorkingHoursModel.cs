@@ -20,7 +20,7 @@ namespace EBooking.WorkingHours
     {
         private static BooleanSwitch ssIntf = new BooleanSwitch(typeof(WorkingHoursModel).Name.ToLowerInvariant(), "Protokoluje rozhranni " + typeof(WorkingHoursModel).ToString(), "1");
 
-        private readonly IWHMainModelDataManager dataManager;
+        private readonly IWorkingHoursModelDataManager dataManager;
         private readonly IWorkingHoursMainModelParent parent;
         private readonly IDisposable lastSelectedRuleSubscription;
         private User user;
@@ -31,7 +31,7 @@ namespace EBooking.WorkingHours
         /// <summary>A rule was created, changed, copied or deleted.</summary>
         public event EventHandler RulesChanged;
 
-        public WorkingHoursModel(IWHMainModelDataManager dataManager, string activeUserId, IWorkingHoursMainModelParent parent)
+        public WorkingHoursModel(IWorkingHoursModelDataManager dataManager, string activeUserId, IWorkingHoursMainModelParent parent)
         {
             this.dataManager = dataManager;
             this.parent = parent;

@@ -106,7 +106,7 @@ using cz.valvivex.com.EBooking;
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetAllCalendars|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(12);
             cz.valvivex.com.EBooking.Calendar[] result = base.Channel.GetAllCalendars();
-            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAllCalendars|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result == null ? "null result" : string.Join("^", result)));
+            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAllCalendars|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result == null ? "null result" : string.Join<object>("^", result)));
             return result;
         }
 
@@ -114,7 +114,7 @@ using cz.valvivex.com.EBooking;
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetAllUsers|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(15);
             cz.valvivex.com.EBooking.User[] result = base.Channel.GetAllUsers();
-            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAllUsers|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join("^", result)));
+            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAllUsers|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", result)));
             return result;
         }
 
@@ -130,7 +130,7 @@ using cz.valvivex.com.EBooking;
         ///     Metoda vrací seznam aktivit, které se vyskytují v jednotlivých zadaných intervalech ve vztahu k zadánému kalendáři
         /// </summary>
         public cz.valvivex.com.EBooking.Appointment[] GetAppointments(cz.valvivex.com.EBooking.DateSegmentRef[] dateSegments, int aisUserId, bool? includeDeletedApps) {
-            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetAppointments|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join("^", dateSegments)));
+            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetAppointments|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", dateSegments)));
             ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(8).Add(TimeSpan.FromMilliseconds(dateSegments.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));
             cz.valvivex.com.EBooking.Appointment[] result = base.Channel.GetAppointments(dateSegments, aisUserId, includeDeletedApps);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAppointments|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
@@ -201,7 +201,7 @@ using cz.valvivex.com.EBooking;
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetAuthUsers|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(15);
             cz.valvivex.com.EBooking.AuthorizedUser[] result = base.Channel.GetAuthUsers();
-            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAuthUsers|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join("^", result)));
+            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAuthUsers|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", result)));
             return result;
         }
 
@@ -220,7 +220,7 @@ using cz.valvivex.com.EBooking;
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetCalendars|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(20);
             cz.valvivex.com.EBooking.Calendar[] result = base.Channel.GetCalendars();
-            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCalendars|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join("^", result)));
+            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCalendars|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", result)));
             return result;
         }
 
@@ -232,7 +232,7 @@ using cz.valvivex.com.EBooking;
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetCalendarsGroups|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(12);
             cz.valvivex.com.EBooking.CalendarsGroup[] result = base.Channel.GetCalendarsGroups();
-            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCalendarsGroups|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join("^", result)));
+            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCalendarsGroups|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", result)));
             return result;
         }
 
@@ -291,7 +291,7 @@ using cz.valvivex.com.EBooking;
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetCategories|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(12);
             cz.valvivex.com.EBooking.Category[] result = base.Channel.GetCategories();
-            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCategories|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join("^", result)));
+            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCategories|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", result)));
             return result;
         }
 

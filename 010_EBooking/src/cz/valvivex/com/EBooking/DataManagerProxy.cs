@@ -58,21 +58,21 @@ using cz.valvivex.com.EBooking;
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+EndGetAppointments|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), asyncResult));
             var result = base.Channel.EndGetAppointments(asyncResult);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EndGetAppointments|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), result.Length));
-            System.Diagnostics.Trace.WriteLineIf(ssIntfData.Enabled, string.Format("[{0}]|-EndGetAppointmentsData|{1}", ssIntfData.DisplayName, string.Join("|",result)));
+            System.Diagnostics.Trace.WriteLineIf(ssIntfData.Enabled, string.Format("[{0}]|-EndGetAppointmentsData|{1}", ssIntfData.DisplayName, string.Join<object>("|",result)));
             return result;
         }
 
         public cz.valvivex.com.EBooking.Appointment[] EndGetAppointmentsByLabel(System.IAsyncResult asyncResult) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+EndGetAppointmentsByLabel|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), asyncResult));
             var result = base.Channel.EndGetAppointmentsByLabel(asyncResult);
-            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EndGetAppointmentsByLabel|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), string.Join("|", result)));
+            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EndGetAppointmentsByLabel|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), string.Join<object>("|", result)));
             return result;
         }
 
         public cz.valvivex.com.EBooking.Appointment[] EndGetAppointmentsByXml(System.IAsyncResult asyncResult) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+EndGetAppointmentsByXml|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), asyncResult));
             var result = base.Channel.EndGetAppointmentsByXml(asyncResult);
-            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EndGetAppointmentsByXml|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), string.Join("|",result)));
+            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EndGetAppointmentsByXml|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), string.Join<object>("|",result)));
             return result;
         }
 
@@ -133,7 +133,7 @@ using cz.valvivex.com.EBooking;
 
             if (ssIntfData.Enabled)
             {
-                System.Diagnostics.Trace.WriteLine(string.Format("[{0}]|-GetDateSegmentRefsAppointments|{1}", ssIntfData.DisplayName, (resultValue != null && resultValue.Result != null)? string.Join("|",resultValue.Result): "null"));
+                System.Diagnostics.Trace.WriteLine(string.Format("[{0}]|-GetDateSegmentRefsAppointments|{1}", ssIntfData.DisplayName, (resultValue != null && resultValue.Result != null)? string.Join<object>("|",resultValue.Result): "null"));
             }
 
             return resultValue;
@@ -247,14 +247,14 @@ using cz.valvivex.com.EBooking;
         public EbookingContract.ToDoTask[] EndGetToDoTasks(System.IAsyncResult asyncResult) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+EndGetToDoTasks|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), asyncResult));
             var result = base.Channel.EndGetToDoTasks(asyncResult);
-            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EndGetToDoTasks|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), string.Join("|",result)));
+            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EndGetToDoTasks|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), string.Join<object>("|",result)));
             return result;
         }
 
         public EbookingContract.ToDoTask[] EndGetToDoTasksByPatient(System.IAsyncResult asyncResult) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+EndGetToDoTasksByPatient|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), asyncResult));
             var result = base.Channel.EndGetToDoTasksByPatient(asyncResult);
-            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EndGetToDoTasksByPatient|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), string.Join("|",result)));
+            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EndGetToDoTasksByPatient|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), string.Join<object>("|",result)));
             return result;
         }
 
@@ -277,7 +277,7 @@ using cz.valvivex.com.EBooking;
                 System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EndGetWorkingHours.EX|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), ex));
                 throw;
             }
-            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EndGetWorkingHours|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), string.Join("|", resultValue)));
+            System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EndGetWorkingHours|{1}|{2}", ssIntf.DisplayName, System.DateTime.Now.ToString("o"), string.Join<object>("|", resultValue)));
             return resultValue;
         }
         

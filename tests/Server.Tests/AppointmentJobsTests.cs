@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using cz.valvivex.com.EBooking;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Server.Tests
+{
+    /// <summary>Booking, reading, cancelling appointments (IDataManagerServer, gaps/server.md J1) against the running server.</summary>
+    public class AppointmentJobsTests : IClassFixture<RunningServer>
+    {
+        private readonly RunningServer server;
+        private static readonly Random random = new Random();
+
+        public AppointmentJobsTests(RunningServer server)
+        {
+            this.server = server;
+        }
+
+        /// <summary>Calendar the server made for the G2 user <paramref name="userId"/>.</summary>
+        internal static Guid CalendarOf(JobsClient client, int userId)
+        {
+            client.Call("GetAllUsers");   // the users' first reading creates their calendars
+            return client.Call<Calendar[]>("GetCalendars").Single(c => c.OwnerAisId == $"{client.Dbid}_{userId}").Id;
+        }
+
+        /// <summary>A day of its own for each test run, so runs against the same database do not meet.</summary>
+        internal static DateTime SomeFutureDay() => DateTime.Today.AddDays(30 + random.Next(3000));
+
+        internal static Appointment NewAppointment(Guid calendarId, DateTime date, int beginHour, int minutes, string label, Patient patient = null)
+        {
+            var app = new Appointment
+            {
+                Id = Guid.NewGuid(),
+                CalendarId = calendarId,
+                Date = date,
+                BeginTime = TimeSpan.FromHours(beginHour),
+                EndTime = TimeSpan.FromHours(beginHour) + TimeSpan.FromMinutes(minutes),
+                Duration = minutes,
+                Label = label,
+                Note = "server test",
+                Source = AppointmentSource.EBooking,
+            };
+            if (patient != null)
+                app.Patients.Add(patient);
+            return app;
+        }
+
+        private static JObject[] LogAppCh(Guid appId) =>
+            JobsClient.G2Journal().OfType<JObject>()
+                .Where(e => (string)e["func"] == "LogAppCh" && ((string)e["input"]?["new"]?["Id"] == appId.ToString() || (string)e["input"]?["old"]?["Id"] == appId.ToString()))
+                .ToArray();
+
+        [Fact]
+        public void An_appointment_booked_for_a_patient_is_read_back_by_segment_and_label_cancelled_and_reported_to_G2()
+        {
+            var client = new JobsClient(server.Dbid, 1, "jdvorakova");
+            var calendarId = CalendarOf(client, 1);
+            var day = SomeFutureDay();
+            var label = "Kontrola " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var patient = new Patient { PatientAisId = $"{server.Dbid}_101", Name = "Novák Jan", Rc = "800101/1234", ForeName = "Jan", SureName = "Novák" };
+            var app = NewAppointment(calendarId, day, 9, 20, label, patient);
+
+            client.Call("SetAppointment", ("app", app), ("origApp", null), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
+            Assert.Empty(LogAppCh(app.Id));   // G2 hears of it only after 8 s
+
+            var doc = client.Call<GetAppointmentsDoc>("GetDateSegmentRefsAppointments",
+                ("dateSegments", new[] { new DateSegmentRef(calendarId, day) }), ("locallyCached", null), ("includeDeletedApps", false));
+            var read = doc.NotCached.SelectMany(s => s.Appointments).Single(a => a.Id == app.Id);
+            Assert.Equal(TimeSpan.FromHours(9), read.BeginTime);
+            Assert.Equal(patient.PatientAisId, read.Patients.Single().PatientAisId);
+            var byLabel = client.Call<Appointment[]>("GetAppointmentsByLabel", ("labelFragment", label.Substring(0, 12)), ("calendars", new[] { calendarId }), ("onlyFutureApps", true));
+            Assert.Equal(app.Id, byLabel.Single().Id);
+
+            var until = DateTime.UtcNow.AddSeconds(20);
+            while (LogAppCh(app.Id).Length == 0 && DateTime.UtcNow < until)
+                Thread.Sleep(500);
+            var created = LogAppCh(app.Id).Single();
+            Assert.Equal("Create", (string)created["input"]["act"]);
+            Assert.Contains("101", (string)created["input"]["new"]["Patients"]["1"]);
+
+            client.Call("CancelAppointment", ("AppointmentId", app.Id), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
+            client.Call("FlushChangesByClientId", ("clientId", client.ClientId));   // no waiting for the 8 s
+
+            Assert.True(client.Call<Appointment>("GetAppointmentById", ("appointmentId", app.Id), ("aisUserId", 1)).Canceled);
+            Assert.Equal("Remove", (string)LogAppCh(app.Id).Last()["input"]["act"]);
+            Assert.DoesNotContain(client.Call<Appointment[]>("GetAppointments", ("dateSegments", new[] { new DateSegmentRef(calendarId, day) }), ("aisUserId", 1), ("includeDeletedApps", false)),
+                a => a.Id == app.Id);
+        }
+
+        [Fact]
+        public void A_booking_into_a_taken_time_is_refused_to_a_user_who_may_not_double_book()
+        {
+            var admin = new JobsClient(server.Dbid, 1, "jdvorakova");
+            var permissions = UserPermissions.GetFullPermissions();
+            permissions.ForbidMultipleAppointmentsTimeSlot = true;
+            admin.Call("SetUserPermissions", ("aisUserId", "psvoboda"), ("perm", permissions));
+            var client = new JobsClient(server.Dbid, 2, "psvoboda");
+            var calendarId = CalendarOf(client, 2);
+            var day = SomeFutureDay();
+            client.Call("SetAppointment", ("app", NewAppointment(calendarId, day, 11, 30, "první")), ("origApp", null), ("aisUserId", 2), ("compName", "TESTPC"), ("clientId", client.ClientId));
+
+            var overlapping = NewAppointment(calendarId, day, 11, 30, "druhá");
+            overlapping.BeginTime += TimeSpan.FromMinutes(10);
+            overlapping.EndTime += TimeSpan.FromMinutes(10);
+            var fault = Assert.Throws<ServerFault>(() => client.Call("SetAppointment", ("app", overlapping), ("origApp", null), ("aisUserId", 2), ("compName", "TESTPC"), ("clientId", client.ClientId)));
+
+            Assert.Contains("obsazen", fault.Message);
+            Assert.Null(client.Call<Appointment>("GetAppointmentById", ("appointmentId", overlapping.Id), ("aisUserId", 2)));
+        }
+    }
+}

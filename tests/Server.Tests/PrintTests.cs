@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Runtime.Serialization;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using System.Xml.Linq;
+using cz.valvivex.com.EBooking;
+using Xunit;
+
+namespace Server.Tests
+{
+    /// <summary>Starts the print renderer stand-in (stubs/ebprint, Apache FOP) on 127.0.0.1:12382 where it is not running yet.</summary>
+    public sealed class RunningRenderer : IDisposable
+    {
+        private const string Url = "http://127.0.0.1:12382/ebprint/ebprintdirect/";
+        private readonly Process process;
+
+        public RunningRenderer()
+        {
+            if (Answers()) return;
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "stubs", "ebprint", "ebprint_standin.py"))) dir = dir.Parent;
+            if (dir == null) throw new DirectoryNotFoundException("stubs/ebprint not found");
+            process = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(dir.FullName, "stubs", "ebprint", "ebprint_standin.py")}\" --port 12382") { UseShellExecute = false });
+            for (var until = DateTime.UtcNow.AddSeconds(20); !Answers(); Thread.Sleep(300))
+            {
+                if (process.HasExited || DateTime.UtcNow > until) throw new InvalidOperationException("the ebprint stand-in does not start");
+            }
+        }
+
+        public void Dispose()
+        {
+            if (process == null) return;
+            if (!process.HasExited) process.Kill();
+            process.Dispose();
+        }
+
+        private static bool Answers()
+        {
+            try
+            {
+                var req = (HttpWebRequest)WebRequest.Create(Url);
+                req.Proxy = null;
+                req.Timeout = 2000;
+                using (req.GetResponse()) return true;
+            }
+            catch (WebException ex) { return ex.Response != null; }
+        }
+    }
+
+    public class PrintTests : IClassFixture<RunningServer>, IClassFixture<RunningRenderer>
+    {
+        public PrintTests(RunningServer server, RunningRenderer renderer)
+        {
+            client = new JobsClient(server.Dbid, 1, "jdvorakova");
+        }
+
+        private readonly JobsClient client;
+
+        private Guid[] TwoCalendars() => new[] { AppointmentJobsTests.CalendarOf(client, 1), AppointmentJobsTests.CalendarOf(client, 2) };
+
+        private void Book(Guid calendarId, DateTime date, int hour, string patientId)
+        {
+            var app = AppointmentJobsTests.NewAppointment(calendarId, date, hour, 30, string.Empty, new Patient { PatientAisId = patientId });
+            client.Call("SetAppointment", ("app", app), ("origApp", null), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
+        }
+
+        private PrintDataDef[] PrintData(PrintPlanModeEnum mode, DateSegmentRef[] refs, string patientId = null) =>
+            client.Call<PrintDataDef[]>("GetPrintData", ("printPlanModeEnum", mode), ("dateRefs", refs), ("patientid", patientId), ("appointment", null), ("includeDeletedApps", false));
+
+        /// <summary>The print document as the client's print dialog sends it: columns, then one PrintData row per appointment.</summary>
+        private static XmlElement PrintDocument(string header, IEnumerable<PrintDataDef> rows)
+        {
+            var doc = new XElement("Print",
+                new XElement("Headers", new XElement("PrintHeader", header), new XElement("PrintHeaderActual", header)),
+                new XElement("Options", new XElement("FontSize", 10), new XElement("PageBreakAfterGroup", false)),
+                new XElement("Columns", new[] { "Kalendář", "Od", "Pacient" }.Select(l => new XElement("Column", new XElement("Label", l), new XElement("Width", 100)))),
+                new XElement("Data", rows.Select(r => new XElement("PrintData",
+                    new XElement("CalendarName", r.CalendarName), new XElement("BeginTime", r.BeginTime.ToString(@"hh\:mm")), new XElement("Patient", r.Patient),
+                    new XElement("PrintDataOptions", new XElement("RowHeight", 0))))));
+            var xml = new XmlDocument();
+            xml.LoadXml(doc.ToString());
+            return xml.DocumentElement;
+        }
+
+        private static string PdfText(byte[] pdf)
+        {
+            Assert.True(pdf.Length > 4 && Encoding.ASCII.GetString(pdf, 0, 5) == "%PDF-", "a PDF: " + Encoding.UTF8.GetString(pdf.Take(300).ToArray()));
+            var file = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllBytes(file, pdf);
+                var p = Process.Start(new ProcessStartInfo("pdftotext", $"-enc UTF-8 \"{file}\" -") { UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = Encoding.UTF8 });
+                var text = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                Assert.Equal(0, p.ExitCode);
+                return text;
+            }
+            finally { File.Delete(file); }
+        }
+
+        [Fact]
+        public void A_day_plan_of_two_calendars_prints_to_a_PDF_with_their_times_and_patients()
+        {
+            var cals = TwoCalendars();
+            var date = AppointmentJobsTests.SomeFutureDay();
+            Book(cals[0], date, 8, "101");
+            Book(cals[1], date, 10, "102");
+
+            var rows = PrintData(PrintPlanModeEnum.dayWithAllCalendars, cals.Select(c => new DateSegmentRef { CalendarId = c, Date = date }).ToArray())
+                .Where(r => r.AppointmentID != Guid.Empty).ToArray();
+            var pdf = client.Call<byte[]>("CreatePrintPDF", ("dataDoc", PrintDocument("Denní plán", rows)));
+            var text = PdfText(pdf);
+
+            Assert.Equal(2, rows.Length);
+            Assert.Contains("08:00", text);
+            Assert.Contains("10:00", text);
+            Assert.Contains("Novák Jan", text);
+            Assert.Contains("Nováková Marie", text);
+            Assert.All(rows, r => Assert.Contains(r.CalendarName, text));
+        }
+    }
+}
