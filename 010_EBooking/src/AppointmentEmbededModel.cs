@@ -1064,11 +1064,11 @@ namespace EBooking
             get { return vApp; }
         }
 
-        Appointment IUnknownPatientDetailModelParent.SelectedApp
+        cz.valvivex.com.EBooking.Appointment IUnknownPatientDetailModelParent.SelectedApp
         {
             get
             {
-                return new Appointment(SelectedApp);
+                return new cz.valvivex.com.EBooking.Appointment(SelectedApp);
             }
         }
 
@@ -1270,6 +1270,16 @@ namespace EBooking
         public Dictionary<ActivityContextType, Activity[]> GetCurrentContextActivities()
         {
             return parent.GetCurrentContextActivities();
+        }
+
+        public Activity[] GetUserSelectedFreeTimeBlocksAsActivities()
+        {
+            return dataManager.GetUserSelectedFreeTimeBlocksAsActivities();
+        }
+
+        public void SelectAppointment(IAppointment appointment)
+        {
+            parent.SelectAppointment(appointment);
         }
 
         public List<Calendar> GetSelCalendars()

@@ -31,6 +31,8 @@ namespace EBooking
         /// <returns>A List of <see cref="Category"/></returns>
         List<Category> GetCategories();
 
+        Activity[] GetUserSelectedFreeTimeBlocksAsActivities();
+
         List<User> GetUsers(int aisUserId, string compName);
 
         void SetAppointment(IAppointment app, IAppointment origApp);

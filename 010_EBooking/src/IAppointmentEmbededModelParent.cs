@@ -59,6 +59,8 @@ namespace EBooking
 
         Dictionary<ActivityContextType, Activity[]> GetCurrentContextActivities();
 
+        void SelectAppointment(CalendarCntl.Contract.IAppointment appointment);
+
         void SetToDoTaskData(ToDoTask toDoTaskData);
     }
 }

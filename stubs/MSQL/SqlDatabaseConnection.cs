@@ -1,5 +1,6 @@
 // Stand-in for the vendor's MSQL.SqlDatabaseConnection: one open Npgsql connection to a practice database and the table
 // operations the product calls. Values always travel as parameters; table and column names come from the product's code.
+// NULL comes back as DBNull.Value, as the callers test it; an empty value written to a column that is not text is NULL.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -55,6 +56,7 @@ namespace MSQL
         /// <summary>Inserts the row, or updates it where a row with the same primary key exists.</summary>
         public int Set(string table, string[] columns, params object[] values)
         {
+            values = EmptyAsNull(table, columns, values);
             var key = Database.Schema.GetPrimaryKey(table).Where(k => columns.Contains(k, StringComparer.OrdinalIgnoreCase)).ToArray();
             var sql = new StringBuilder();
             sql.Append("INSERT INTO ").Append(table).Append(" (").Append(string.Join(",", columns)).Append(") VALUES (")
@@ -72,6 +74,7 @@ namespace MSQL
         /// <summary>Updates the row whose first column equals the first value with the other values.</summary>
         public int Update(string table, string[] columns, params object[] values)
         {
+            values = EmptyAsNull(table, columns, values);
             var sql = "UPDATE " + table + " SET " + string.Join(",", columns.Skip(1).Select((c, i) => c + "=@p" + (i + 1))) +
                       " WHERE " + columns[0] + "=@p0";
             using (var cmd = Command(sql, values))
@@ -126,6 +129,12 @@ namespace MSQL
             return parts.Count == 0 ? "" : " WHERE " + string.Join(" AND ", parts);
         }
 
+        private object[] EmptyAsNull(string table, string[] columns, object[] values)
+        {
+            var schema = Database.Schema as PgSchemaReader;
+            return values.Select((v, i) => "".Equals(v) && schema != null && i < columns.Length && !schema.IsTextColumn(table, columns[i]) ? null : v).ToArray();
+        }
+
         private NpgsqlCommand Command(string sql, object[] values)
         {
             var cmd = new NpgsqlCommand(sql, connection);
@@ -170,7 +179,7 @@ namespace MSQL
                 {
                     var row = new object[width];
                     rd.GetValues(row);
-                    for (int i = 0; i < width; i++) if (row[i] is DBNull) row[i] = null;
+                    for (int i = 0; i < width; i++) row[i] = FromArray(row[i]);
                     rows.Add(row);
                 }
             }
@@ -179,5 +188,17 @@ namespace MSQL
                 for (int c = 0; c < width; c++) res[r, c] = rows[r][c];
             return res;
         }
+
+        /// <summary>Arrays as the callers read them: an empty one as "{}", an array of rows as PostgreSQL's text of it, any other as string[].</summary>
+        private static object FromArray(object v)
+        {
+            if (!(v is Array a) || v is byte[]) return v;
+            if (a.Length == 0) return "{}";
+            if (a.GetValue(0) is object[])
+                return "{" + string.Join(",", a.Cast<object[]>().Select(r => Quote("(" + string.Join(",", r.Select(f => f == null || f is DBNull ? "" : Quote(f.ToString()))) + ")"))) + "}";
+            return a.Cast<object>().Select(x => x?.ToString()).ToArray();
+        }
+
+        private static string Quote(string s) => "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
     }
 }

@@ -104,6 +104,7 @@ namespace MSQL
     {
         private readonly Dictionary<string, HashSet<string>> columns = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<string, List<string>> keys = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+        private readonly HashSet<string> textColumns = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         internal static PgSchemaReader Load(string connectionString, string schema)
         {
@@ -111,12 +112,15 @@ namespace MSQL
             using (var con = new NpgsqlConnection(connectionString))
             {
                 con.Open();
-                using (var cmd = new NpgsqlCommand("SELECT table_name, column_name FROM information_schema.columns WHERE table_schema=@schema", con))
+                using (var cmd = new NpgsqlCommand("SELECT table_name, column_name, data_type FROM information_schema.columns WHERE table_schema=@schema", con))
                 {
                     cmd.Parameters.AddWithValue("@schema", schema);
                     using (var rd = cmd.ExecuteReader())
                         while (rd.Read())
+                        {
                             r.Columns(rd.GetString(0)).Add(rd.GetString(1));
+                            if (rd.GetString(2) == "text" || rd.GetString(2).StartsWith("char")) r.textColumns.Add(rd.GetString(0) + "." + rd.GetString(1));
+                        }
                 }
                 using (var cmd = new NpgsqlCommand(
                     "SELECT kcu.table_name, kcu.column_name FROM information_schema.table_constraints tc JOIN information_schema.key_column_usage kcu " +
@@ -147,6 +151,9 @@ namespace MSQL
 
         public bool GetIsColumnName(string tableName, string columnName) =>
             columns.TryGetValue(Bare(tableName), out var set) && set.Contains(columnName);
+
+        /// <summary>False for a column of another type than text (uuid, boolean, date...), where MSQL's empty value is NULL.</summary>
+        internal bool IsTextColumn(string tableName, string columnName) => textColumns.Contains(Bare(tableName) + "." + columnName);
 
         public string[] GetPrimaryKey(string tableName) =>
             keys.TryGetValue(Bare(tableName), out var k) ? k.ToArray() : new string[0];

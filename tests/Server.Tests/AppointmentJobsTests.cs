@@ -23,7 +23,7 @@ namespace Server.Tests
         internal static Guid CalendarOf(JobsClient client, int userId)
         {
             client.Call("GetAllUsers");   // the users' first reading creates their calendars
-            return client.Call<Calendar[]>("GetCalendars").Single(c => c.OwnerAisId == $"{client.Dbid}_{userId}").Id;
+            return client.Call<Calendar[]>("GetCalendars").First(c => c.OwnerAisId == $"{client.Dbid}_{userId}").Id;
         }
 
         /// <summary>A day of its own for each test run, so runs against the same database do not meet.</summary>

@@ -62,7 +62,12 @@ namespace Server.Tests
 
         private readonly JobsClient client;
 
-        private Guid[] TwoCalendars() => new[] { AppointmentJobsTests.CalendarOf(client, 1), AppointmentJobsTests.CalendarOf(client, 2) };
+        private Guid[] TwoCalendars()
+        {
+            client.Call("GetAllUsers");   // the users' first reading creates their calendars
+            var calendars = client.Call<Calendar[]>("GetCalendars");
+            return new[] { 1, 2 }.Select(u => calendars.First(c => c.OwnerAisId == $"{client.Dbid}_{u}").Id).ToArray();
+        }
 
         private void Book(Guid calendarId, DateTime date, int hour, string patientId)
         {
@@ -112,8 +117,10 @@ namespace Server.Tests
             Book(cals[0], date, 8, "101");
             Book(cals[1], date, 10, "102");
 
-            var rows = PrintData(PrintPlanModeEnum.dayWithAllCalendars, cals.Select(c => new DateSegmentRef { CalendarId = c, Date = date }).ToArray())
-                .Where(r => r.AppointmentID != Guid.Empty).ToArray();
+            var all = PrintData(PrintPlanModeEnum.dayWithAllCalendars, cals.Select(c => new DateSegmentRef { CalendarId = c, Date = date }).ToArray());
+            var apps = client.Call<Appointment[]>("GetAppointments", ("dateSegments", cals.Select(c => new DateSegmentRef { CalendarId = c, Date = date }).ToArray()), ("aisUserId", 1), ("includeDeletedApps", false));
+            Assert.True(false, all.Length + " " + apps?.Length + " " + string.Join("|", all.Take(5).Select(r => r.CalendarName + ";" + r.BeginTime + ";" + r.AppointmentID)));
+            var rows = all.Where(r => r.AppointmentID != Guid.Empty).ToArray();
             var pdf = client.Call<byte[]>("CreatePrintPDF", ("dataDoc", PrintDocument("Denní plán", rows)));
             var text = PdfText(pdf);
 
@@ -123,6 +130,57 @@ namespace Server.Tests
             Assert.Contains("Novák Jan", text);
             Assert.Contains("Nováková Marie", text);
             Assert.All(rows, r => Assert.Contains(r.CalendarName, text));
+        }
+
+        private static PrintTemplate Template(string label, PrintPlanModeEnum type, bool favourite) => new PrintTemplate
+        {
+            ID = Guid.NewGuid(), Label = label, Type = type, OwnerID = "jdvorakova", IsFavouriteOnComputer = favourite,
+            Template = "<printtemplate><printlayout><groups /><headers /></printlayout><printoptions><printheader>" + label + "</printheader></printoptions></printtemplate>",
+        };
+
+        [Fact]
+        public void A_template_saved_as_favourite_is_returned_first_and_a_deleted_one_is_gone()
+        {
+            var other = Template("A " + Guid.NewGuid().ToString("N"), PrintPlanModeEnum.week, false);
+            var favourite = Template("Z " + Guid.NewGuid().ToString("N"), PrintPlanModeEnum.week, true);
+            client.Call("SetPrintTemplate", ("template", other), ("setTemplate", true), ("setFavourites", true));
+            client.Call("SetPrintTemplate", ("template", favourite), ("setTemplate", true), ("setFavourites", true));
+
+            var templates = client.Call<PrintTemplate[]>("GetPrintTemplates", ("printPlanModeEnum", PrintPlanModeEnum.week));
+            Assert.Equal(favourite.ID, templates[0].ID);
+            Assert.True(templates[0].IsFavouriteOnComputer);
+            Assert.Contains(templates, t => t.ID == other.ID && !t.IsFavouriteOnComputer);
+            Assert.Contains(templates, t => t.Label == PrintTemplate.DEFAULT_TEMPLATE_LABEL);   // the product's own default, made on first reading
+
+            client.Call("DeletePrintTemplate", ("templateid", other.ID));
+            Assert.DoesNotContain(client.Call<PrintTemplate[]>("GetPrintTemplates", ("printPlanModeEnum", PrintPlanModeEnum.week)), t => t.ID == other.ID);
+        }
+
+        [Fact]
+        public void The_print_columns_offer_groups_of_the_columns_the_client_knows()
+        {
+            var columns = XElement.Parse(client.Call<XmlElement>("GetPrintColumns").OuterXml);
+
+            var groups = columns.Element("columngroups").Elements().ToArray();
+            Assert.NotEmpty(groups);
+            Assert.All(groups, g => Assert.Contains(g.Element("columns").Elements(), c => c.Element("id").Value == g.Element("showcolumnid").Value));
+            Assert.Contains(groups.SelectMany(g => g.Element("columns").Elements()), c => c.Element("label").Value == "Pacient");
+        }
+
+        [Fact]
+        public void A_plan_requested_remotely_lists_the_given_appointments_by_day()
+        {
+            var cal = TwoCalendars()[0];
+            var date = AppointmentJobsTests.SomeFutureDay();
+            var app = AppointmentJobsTests.NewAppointment(cal, date, 14, 15, "Veselý Tomáš");
+
+            var plan = client.Call<XmlElement>("RequestPlanPrintRemote", ("compName", "TESTPC"), ("aisUserId", 1),
+                ("dateRef", new[] { new DateSegmentRef { CalendarId = cal, Date = date } }), ("printPlanMode", PrintPlanModeEnum.day), ("apps", new[] { app }), ("patientName", "Veselý Tomáš"));
+
+            Assert.Equal("html", plan.LocalName);
+            Assert.Contains("14:00", plan.InnerText);
+            Assert.Contains("Veselý Tomáš", plan.InnerText);
+            Assert.Contains(date.ToString("dd.MM.yyyy"), plan.InnerText);
         }
     }
 }

@@ -35,8 +35,11 @@ namespace Server.Tests
                 WaitFor(G2Url, "GET", TimeSpan.FromSeconds(20), g2);
             }
 
-            if (Answers(BaseUrl, "GET"))
-                throw new InvalidOperationException("another server already listens on " + BaseUrl);
+            for (var until = DateTime.UtcNow.AddMinutes(5); Answers(BaseUrl, "GET"); Thread.Sleep(2000))
+            {
+                if (DateTime.UtcNow > until)
+                    throw new InvalidOperationException("another server keeps listening on " + BaseUrl);
+            }
             string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "valvivex.ebooking-1.exe");
             host = Start("mono-service", $"--no-daemon -l:\"{lockFile}\" \"{exe}\"", Path.GetDirectoryName(exe));
             WaitFor(BaseUrl, "GET", TimeSpan.FromSeconds(90), host);

@@ -830,6 +830,14 @@ namespace EBooking
 			return invokeG2<Stream>("StreamedInvoke", (dm, superior, adaptor) =>
 			{
 				var result = new MemoryStream();
+				if (operation == StreamedInvokes.GetUserConfig)
+				{
+					// the user's configuration from G2 (UConf) as an XML document
+					var request = (CallRequest<GetUserConfigRequest>)new System.Runtime.Serialization.DataContractSerializer(typeof(CallRequest<GetUserConfigRequest>)).ReadObject(input);
+					adaptor.GetUserConfig(request.Context?.UserId ?? dm.LoginInfo.AisUserId, dm.LoginInfo.AisAuthUserId)?.Save(result);
+					result.Seek(0, SeekOrigin.Begin);
+					return result;
+				}
 				dm.StreamedInvoke(operation, input, result, out var logEventInfos, getUsers(dm, dm.LoginInfo, true));
 				logEventInfos = logEventInfos?.Where(i => i != null).ToArray();
 				if (logEventInfos != null && logEventInfos.Length > 0)

@@ -462,6 +462,7 @@ namespace EBooking
 
             switch (type)
             {
+                case DocType.eBooking_Appointment:
                 case DocType.al:
                     hDataList = GetAppointmentHistory(sourceId, changes, users);
                     break;
@@ -711,7 +712,7 @@ namespace EBooking
         }
         public void SetAppointmentForImport(Appointment app, Appointment origApp, ILoginInfo loginInfo)
         {
-            SetAppointmentWithLoginInfo(app, origApp, LoginInfo);
+            SetAppointmentWithLoginInfo(app, origApp, (loginInfo as ILoginInfoServerSide2) ?? LoginInfo);
         }
 
         public void SetCalendar(Calendar calen, Calendar origCalen, int aisUserId, string compName)

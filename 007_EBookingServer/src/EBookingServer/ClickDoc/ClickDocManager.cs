@@ -1462,7 +1462,7 @@ namespace EBookingServer.ClickDoc
         {
             using var client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(10);
-            var response = await client.GetAsync("https://api.ipify.org");
+            var response = await client.GetAsync(System.Configuration.ConfigurationManager.AppSettings["publicipurl"] ?? "https://api.ipify.org");
             response.EnsureSuccessStatusCode();
             return (await response.Content.ReadAsStringAsync()).Trim();
         }

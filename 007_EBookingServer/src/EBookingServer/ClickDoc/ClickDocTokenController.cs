@@ -122,11 +122,11 @@ namespace EBookingServer.ClickDoc
                     {
                         case EbookingContract.ClickDoc.ClickDocEnvironment.ACCEPTANCE:
                             baseUri = baseUri.Replace(clickDocInfo.Url,
-                                @"https://localhost:12343/ebooking/clickdoc/agenda");
+                                @"https://localhost:12343/ebooking/clickdoc/staging");
                             break;
                         case EbookingContract.ClickDoc.ClickDocEnvironment.PRODUCTION:
                             baseUri = baseUri.Replace(clickDocInfo.Url,
-                                @"https://localhost:12343/ebooking/clickdoc/staging");
+                                @"https://localhost:12343/ebooking/clickdoc/agenda");
                             break;
                     }
                 }

@@ -244,7 +244,7 @@ CREATE TABLE IF NOT EXISTS wh_exceptions (
 
 CREATE TABLE IF NOT EXISTS wh_exceptions_sources (
     exception_id uuid NOT NULL,
-    source_id text NOT NULL,
+    source_id uuid NOT NULL,
     source_type text,
     PRIMARY KEY (exception_id, source_id)
 );

@@ -1,0 +1,101 @@
+using System;
+using System.Linq;
+using System.Reactive.Linq;
+using System.ServiceModel;
+using System.Xml;
+using cz.valvivex.com.EBooking;
+using EBooking;
+using Server.Tests;
+using Xunit;
+
+namespace Client.Tests
+{
+    /// <summary>
+    /// The client's data layer (DataManager over DataManagerProxy, with the login state of G2SharedCore sent as
+    /// X-VALVIVEX-* headers) against the running server, for the calls the layer makes itself.
+    /// </summary>
+    public class DataManagerTests : IClassFixture<RunningServer>
+    {
+        private static readonly Random random = new Random();
+        private readonly RunningServer server;
+
+        public DataManagerTests(RunningServer server)
+        {
+            this.server = server;
+        }
+
+        private DataManager Connect(out DataManagerProxy proxy)
+        {
+            var core = new G2SharedCore
+            {
+                AisDbId = server.Dbid,
+                AisType = (string)server.Practice.Element("aistype"),
+                AisUrl = (string)server.Practice.Element("aisurl"),
+            };
+            core.Login("1|jdvorakova");
+            var binding = new BasicHttpBinding { MaxReceivedMessageSize = 50000000 };
+            proxy = new DataManagerProxy(binding, new EndpointAddress(RunningServer.BaseUrl), core);
+            var manifest = new XmlDocument();
+            manifest.LoadXml("<aisDb/>");
+            var dataManager = new DataManager(proxy, core, Observable.Return(manifest.DocumentElement));
+            dataManager.ConfigLoadedObservable.Timeout(TimeSpan.FromSeconds(90)).Wait();
+            return dataManager;
+        }
+
+        private static Appointment NewAppointment(Guid calendarId, DateTime date, int hour, string label) => new Appointment
+        {
+            Id = Guid.NewGuid(),
+            CalendarId = calendarId,
+            Date = date,
+            BeginTime = TimeSpan.FromHours(hour),
+            EndTime = TimeSpan.FromHours(hour) + TimeSpan.FromMinutes(20),
+            Duration = 20,
+            Label = label,
+            Source = AppointmentSource.EBooking,
+        };
+
+        [Fact]
+        public void The_configuration_of_the_logged_user_is_loaded_through_the_proxy()
+        {
+            using (var dataManager = Connect(out _))
+            {
+                Assert.NotNull(dataManager.Config);
+                Assert.NotNull(dataManager.Config.Element);
+                Assert.Equal(1, dataManager.InitialAisUserId);
+            }
+        }
+
+        [Fact]
+        public void Appointments_of_a_date_segment_are_read_from_the_cache_until_the_segment_is_revoked()
+        {
+            using (var dataManager = Connect(out var proxy))
+            {
+                dataManager.GetAllUsersDictionary();   // the users' first reading creates their calendars
+                dataManager.RevokeCalendars();
+                var calendar = dataManager.Calendars.First(c => c.OwnerAisId == $"{server.Dbid}_1");
+                var day = DateTime.Today.AddDays(30 + random.Next(3000));
+                var segment = new DateSegmentRef(calendar.Id, day);
+                Func<Guid[]> fetch = () => dataManager.FetchAppointments(new[] { segment }, dataManager.Config)
+                    .Timeout(TimeSpan.FromSeconds(60)).Wait().Select(a => a.Id).ToArray();
+
+                Assert.Empty(fetch());
+
+                // booked past the data manager: its cache does not know
+                var bookedAside = NewAppointment(calendar.Id, day, 9, "client test aside");
+                proxy.SetAppointment(bookedAside, null, 1, Environment.MachineName, "client-tests");
+                Assert.Empty(fetch());
+
+                dataManager.Cache.RevokeAppointmentsForDateSegmentRef(segment);
+                Assert.Equal(new[] { bookedAside.Id }, fetch());
+
+                // booked through the data manager: the segment is revoked at once; another day stays cached
+                var booked = NewAppointment(calendar.Id, day, 10, "client test");
+                var otherDay = new DateSegmentRef(calendar.Id, day.AddDays(1));
+                Assert.Empty(dataManager.FetchAppointments(new[] { otherDay }, dataManager.Config).Wait());
+                dataManager.SetAppointment(booked, null);
+                Assert.Equal(new[] { bookedAside.Id, booked.Id }.OrderBy(id => id), fetch().OrderBy(id => id));
+                Assert.NotNull(dataManager.Cache.GetDateSegmentRefAppointments(otherDay));
+            }
+        }
+    }
+}
