@@ -3,7 +3,8 @@
 # the cluster on port 12379 (Debian postgresql, created if missing), the role ebooking/ebooking, one practice
 # database ais<dbid:N> whose database comment is its manifest, and the schema from
 # src/EBookingServer/Sql/ebooking-schema.sql.
-#   PGVER (15), PGCLUSTER (ebooking), PGPORT (12379), DBID, AISTYPE (PCDOKTOR), AISURL (cache://127.0.0.1/DOKTOR)
+#   PGVER (15), PGCLUSTER (ebooking), PGPORT (12379), DBID, AISTYPE (PCDOKTOR), AISURL (cache://127.0.0.1/DOKTOR),
+#   EVROVIO_ROOT (/var/lib/evrovio: deploy.xml)
 set -e
 
 PGVER=${PGVER:-15}
@@ -12,6 +13,7 @@ PGPORT=${PGPORT:-12379}
 DBID=${DBID:-6d1f3a2b9c8e4f70a5b4c3d2e1f00a01}
 AISTYPE=${AISTYPE:-PCDOKTOR}
 AISURL=${AISURL:-cache://127.0.0.1/DOKTOR}
+EVROVIO_ROOT=${EVROVIO_ROOT:-/var/lib/evrovio}
 HERE=$(cd "$(dirname "$0")" && pwd)
 SCHEMA=$HERE/src/EBookingServer/Sql/ebooking-schema.sql
 
@@ -54,5 +56,11 @@ SQL
 
 # the schema, created by ebooking (owner of the database)
 as_pg sh -c "PGPASSWORD=ebooking psql -X -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p $PGPORT -U ebooking -d $DBNAME" < "$SCHEMA"
+
+# the EvroVio root (AppSetting EvroVioRoot): its deploy.xml lists the eCommunication (SMS) service, whose message statuses the
+# server asks for only from version 1.4.172.0 on (stubs/ecommunication stands in for it)
+mkdir -p "$EVROVIO_ROOT"
+EC='{3850A53F-8A0E-45E1-9F11-D801237D3694}'
+echo "<deploy><product productCode=\"$EC\"><s pc=\"$EC\" pv=\"1.4.172.0\"/></product></deploy>" > "$EVROVIO_ROOT/deploy.xml"
 
 echo "database $DBNAME (dbid $DBID, $AISTYPE $AISURL) ready on port $PGPORT"

@@ -313,6 +313,8 @@ namespace EBooking
 
         private void ClickDocAppForApprovalSum_Click(object sender, RoutedEventArgs e) => model?.OpenEmbededClickDocAppForApprovalSum();
 
+        private void EsSummary_Click(object sender, RoutedEventArgs e) => model?.OpenEmbededEsSummary();
+
         /// <summary>The range chosen in the switch (days shown: 1, 5, 7, 14, 31).</summary>
         private void RangeSelector_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {

@@ -1,7 +1,7 @@
 namespace CxControls
 {
     /// <summary>
-    /// Open/close animation of a CxWindow.
+    /// Open/close animation of a CxWindow. allSlow fades like Fade.
     /// </summary>
     public enum AnimationMode
     {
@@ -14,5 +14,6 @@ namespace CxControls
         TOPFROMBUTTON,
         mouse_center,
         Background,
+        allSlow,
     }
 }

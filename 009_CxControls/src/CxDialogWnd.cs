@@ -91,7 +91,8 @@ namespace CxControls
         protected override void OnPreviewMouseUp(MouseButtonEventArgs e)
         {
             base.OnPreviewMouseUp(e);
-            if ((QuitMode & QuitMode.ClickIn) == QuitMode.ClickIn)
+            if ((QuitMode & QuitMode.ClickIn) == QuitMode.ClickIn
+                || ((QuitMode & QuitMode.ByMouseRightClick) == QuitMode.ByMouseRightClick && e.ChangedButton == MouseButton.Right))
                 Quit();
         }
 
@@ -117,13 +118,19 @@ namespace CxControls
             Rect area = mon.WorkingArea;
             double w = ActualWidth, h = ActualHeight;
             double x, y;
-            if (ParkingMode == ParkingMode.TargetBottom && ParkingTarget != null && PresentationSource.FromVisual(ParkingTarget) != null)
+            if ((ParkingMode == ParkingMode.TargetBottom || ParkingMode == ParkingMode.PointRightBottom || ParkingMode == ParkingMode.LeftTop)
+                && ParkingTarget != null && PresentationSource.FromVisual(ParkingTarget) != null)
             {
                 Point tl = Monitor.PointToScaledPoint(ParkingTarget.PointToScreen(new Point(0, 0)));
                 Point br = Monitor.PointToScaledPoint(ParkingTarget.PointToScreen(new Point(ParkingTarget.ActualWidth, ParkingTarget.ActualHeight)));
-                x = tl.X;
+                x = ParkingMode == ParkingMode.PointRightBottom ? br.X - w : tl.X;
                 y = br.Y;
                 if (y + h > area.Bottom) y = tl.Y - h; // no room below: above the target
+                if (ParkingMode == ParkingMode.LeftTop)
+                {
+                    x = tl.X - w;
+                    y = tl.Y;
+                }
             }
             else
             {

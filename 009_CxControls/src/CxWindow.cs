@@ -299,7 +299,7 @@ namespace CxControls
                 return;
             }
 
-            if (mode == AnimationMode.Fade)
+            if (mode == AnimationMode.Fade || mode == AnimationMode.allSlow)
             {
                 AnimationTimer anim;
 

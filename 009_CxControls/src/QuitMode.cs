@@ -4,7 +4,8 @@ namespace CxControls
 {
     /// <summary>
     /// How a dialog, picker or popup may be left besides its own buttons; the flags combine.
-    /// Modal (0) leaves it only through the content (and disables the host meanwhile).
+    /// Modal (0) leaves it only through the content (and disables the host meanwhile);
+    /// ByMouseRightClick leaves it at a right click in it.
     /// </summary>
     [Flags]
     public enum QuitMode
@@ -15,5 +16,6 @@ namespace CxControls
         ClickOut = 4,
         DOUBLEQUIT = 8,
         SeeMouse = 16,
+        ByMouseRightClick = 32,
     }
 }

@@ -37,6 +37,6 @@ namespace EBooking
 
         void FocusCalendarControl();
 
-        void MoveToFreeActivityTime(bool forward);
+        void MoveToFreeActivityTime(bool isMoveForward);
     }
 }

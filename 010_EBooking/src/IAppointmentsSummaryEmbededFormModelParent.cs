@@ -12,6 +12,8 @@ namespace EBooking
     {
         IMainWindowStateConfig MainWindowStateConfig { get; }
 
+        MainWindowModel.MainWindowLayouts MainWindowLayout { get; }
+
         /// <summary>Used by EMessage to close opened EbookingEmbededForm, when EMessageEmbededForm wants to open.</summary>
         /// <returns>True, when there is such a form, that should not allow open EMessageForm</returns>
         bool CloseOpenedEmebededForm();

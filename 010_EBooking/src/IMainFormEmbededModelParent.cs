@@ -27,6 +27,7 @@ namespace EBooking {
         bool SmsTemplateAlwaysSelect { get; }
         EBooking.SummaryMenuModel SummaryMenuModel { get; }
         bool ForbidClickDocAppApproval { get; }
+        EBooking.MainWindowModel.MainWindowLayouts MainWindowLayout { get; }
         void CalendarNavigation(CalendarCntl.Contract.NavigationCommandEventArgs e);
         void EnqueueG2CreatePatientDataRequest(string appId);
         void EnqueueG2OpenPatientDataRequest(string g2PatientId);

@@ -26,7 +26,8 @@ namespace EBooking
         IPatientSummaryEmbededModelParent,
         IUnknownPatientSummaryEmbededFormModelParent,
         IClickDocAppForApprovalSumEmbededFormModelParent,
-        IToDoTaskSummaryEmbededFormModelParent
+        IToDoTaskSummaryEmbededFormModelParent,
+        IEsSummaryEmbededModelParent
     {
         private static BooleanSwitch ssIntf = new BooleanSwitch(typeof(MainFormEmbededModel).Name.ToLowerInvariant(), "Protokoluje rozhranni " + typeof(MainFormEmbededModel).ToString(), "1");
 
@@ -118,6 +119,11 @@ namespace EBooking
                 case EmbededFormType.AppointmentsSummary:
                     model = new AppointmentsSummaryEmbededFormModel(this);
                     break;
+                case EmbededFormType.EsSummary:
+                    var esSummaryModel = new EsSummaryEmbededModel(this);
+                    esSummaryModel.Init(dispatcher);
+                    model = esSummaryModel;
+                    break;
                 case EmbededFormType.ToDoTaskSummary:
                     string focusTaskId = args.Length > 0 ? args[0] as string : null;
                     var toDoModel = new ToDoTaskSummaryEmbededFormModel(this, parent.PatientSearch, parent, focusTaskId);
@@ -202,6 +208,7 @@ namespace EBooking
         public IConfig Config => parent.Config;
         public valvivex.lib.service.ILoginInfo LoginInfo => parent.LoginInfo;
         public IMainWindowStateConfig MainWindowStateConfig => parent.Config;
+        public MainWindowModel.MainWindowLayouts MainWindowLayout => parent.MainWindowLayout;
         public IPresenceConfig PresenceConfig => parent;
         public Calendar[] SelCalens => parent.SelCalens;
         public Guid[] ClickDocCalendars => parent.ClickDocCalendars;
@@ -209,6 +216,8 @@ namespace EBooking
         public bool ShowPatientActivityCount => parent.ShowPatientActivityCount;
         public bool ForbidClickDocAppApproval => parent.ForbidClickDocAppApproval;
         public IPatientSummaryDataManager PatientSummaryDataManager => parent.PatientSummaryDataManager;
+        public IEsSummaryDataManager EsSummaryDataManager => parent.EsSummaryDataManager;
+        public IObservable<object> PendingAppsButtonClickedObservable => parent.PendingAppsButtonClickedObservable;
         public IPatientSearchDataManager PatientSearchDataManager => parent.PatientSearch;
         public IObservable<DateSegmentRef[]> InvalidatedDateSegmentRefs => parent.InvalidatedDateSegmentRefs;
         public DateTime CalendarViewStartDate => parent.CalendarViewStartDate;

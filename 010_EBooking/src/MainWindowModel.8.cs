@@ -766,7 +766,7 @@ namespace EBooking
                     SendEmailByApp(seRequest.App);
                     break;
                 case SendEmailRequestTypeEnum.SendEmailByApps:
-                    SendEmailByApps(seRequest.Apps);
+                    SendEmailByApps(seRequest.Apps, null);
                     break;
                 case SendEmailRequestTypeEnum.SendEmailByDateRefs:
                     SendEmailByDateRefs(seRequest.DateRef);

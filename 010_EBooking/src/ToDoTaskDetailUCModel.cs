@@ -492,8 +492,8 @@ namespace EBooking
             if (parent.MainWindowStateConfig.IsFullscreen != null && parent.MainWindowStateConfig.IsFullscreen.Value
                 && parent.MainWindowStateConfig.MonitorWorkingAreaY1 != null && parent.MainWindowStateConfig.MonitorWorkingAreaY2 != null)
             {
-                int screenHeigth = parent.MainWindowStateConfig.MonitorWorkingAreaY2.Value
-                    - parent.MainWindowStateConfig.MonitorWorkingAreaY1.Value;
+                int screenHeigth = (int)(parent.MainWindowStateConfig.MonitorWorkingAreaY2.Value
+                    - parent.MainWindowStateConfig.MonitorWorkingAreaY1.Value);
                 noteHeight = screenHeigth - 880;
                 if (screenHeigth - 850 < noteHeightMin)
                 {
@@ -508,7 +508,7 @@ namespace EBooking
             {
                 if (parent.MainWindowStateConfig.WindowY2 != null && parent.MainWindowStateConfig.WindowY1 != null)
                 {
-                    int windowHeight = parent.MainWindowStateConfig.WindowY2.Value - parent.MainWindowStateConfig.WindowY1.Value;
+                    int windowHeight = (int)(parent.MainWindowStateConfig.WindowY2.Value - parent.MainWindowStateConfig.WindowY1.Value);
                     noteHeight = windowHeight - 720;
                     if (windowHeight - 770 < noteHeightMin)
                     {

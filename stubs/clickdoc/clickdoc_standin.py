@@ -5,12 +5,13 @@
 # global/get-correlators, appointments/{get-appointments, get-confirmation, push-appointments, delete-appointments,
 # <id>/pending-status (GET/POST), list-by-agenda}, labels/{push-labels, delete-labels}, persons/{push-persons (multipart),
 # delete-persons}; keeps what it is sent per environment and client_id (in memory, and in --state if given).
-# GET /ebooking/clickdoc/ipify answers the caller's address as text (stand-in of the public-IP look-up).
+# GET /ebooking/clickdoc/ipify answers the caller's address as text (stand-in of the public-IP look-up); it and the rest are
+# also served over plain HTTP on --http-port (HttpClient under Mono does not take the server's certificate callback).
 # What a practice does on the portal itself is done through /standin/<env>/<client_id>/...:
 #   GET state | POST agendas (JSON list of local agenda ids) | POST appointments (JSON, booked on the portal, pending approval)
 #   | POST appointments/<remote id> (JSON changes, e.g. {"deleted": true} or {"approval": 4}).
 # HTTPS with a self-signed certificate made by openssl at start (in a temporary folder) unless --cert/--key are given.
-#   python3 clickdoc_standin.py [--port 12343] [--cert c.pem --key k.pem] [--state clickdoc-state.json]
+#   python3 clickdoc_standin.py [--port 12343] [--http-port 12344] [--cert c.pem --key k.pem] [--state clickdoc-state.json]
 import argparse
 import datetime
 import json
@@ -388,6 +389,7 @@ def main():
     ap = argparse.ArgumentParser(description="ClickDoc stand-in")
     ap.add_argument("--host", default="127.0.0.1")
     ap.add_argument("--port", type=int, default=12343)
+    ap.add_argument("--http-port", type=int, default=12344)
     ap.add_argument("--cert")
     ap.add_argument("--key")
     ap.add_argument("--state")
@@ -395,10 +397,13 @@ def main():
     cert, key = (args.cert, args.key) if args.cert else self_signed()
     server = ThreadingHTTPServer((args.host, args.port), Handler)
     server.clickdoc = ClickDoc(args.state)
+    plain = ThreadingHTTPServer((args.host, args.http_port), Handler)
+    plain.clickdoc = server.clickdoc
+    threading.Thread(target=plain.serve_forever, daemon=True).start()
     ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     ctx.load_cert_chain(cert, key)
     server.socket = ctx.wrap_socket(server.socket, server_side=True)
-    print(f"ClickDoc stand-in on https://{args.host}:{args.port}/ebooking/clickdoc/", flush=True)
+    print(f"ClickDoc stand-in on https://{args.host}:{args.port}/ebooking/clickdoc/ and http://{args.host}:{args.http_port}/", flush=True)
     server.serve_forever()
 
 

@@ -9,6 +9,7 @@
 import argparse
 import os
 import subprocess
+import sys
 import tempfile
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
@@ -34,6 +35,11 @@ def render_pdf(body):
 ROUTES = {
     ("POST", "/ebprint/ebprintdirect"): render_pdf,
 }
+
+# the eCommunication (SMS) service of the practices (stubs/ecommunication)
+sys.path.insert(0, os.path.join(HERE, "..", "ecommunication"))
+import ecommunication_standin  # noqa: E402
+ROUTES[("POST", "/a/")] = ecommunication_standin.handle
 
 
 class Handler(BaseHTTPRequestHandler):

@@ -120,9 +120,8 @@ class Practice:
             a = anchor.split("|")
             akey = (fold(a[0]), norm_rc(a[1]) if len(a) > 1 else "", a[2] if len(a) > 2 else "")
             rows = [r for r, k in zip(rows, keys) if (k > akey if forward else k < akey)]
-        if not forward:
-            rows.reverse()
-        return numbered([f'{text}|{"1" if p.get("excluded") else "0"}' for text, p in rows[:num]])
+        rows = rows[:num] if forward else rows[-num:]   # the num patients next to the anchor, in ascending order
+        return numbered([f'{text}|{"1" if p.get("excluded") else "0"}' for text, p in rows])
 
     def GetPacI(self, inp):
         p = self.patient(inp.get("PAC"))

@@ -71,13 +71,17 @@ namespace Server.Tests
             var read = doc.NotCached.SelectMany(s => s.Appointments).Single(a => a.Id == app.Id);
             Assert.Equal(TimeSpan.FromHours(9), read.BeginTime);
             Assert.Equal(patient.PatientAisId, read.Patients.Single().PatientAisId);
-            var byLabel = client.Call<Appointment[]>("GetAppointmentsByLabel", ("labelFragment", label.Substring(0, 12)), ("calendars", new[] { calendarId }), ("onlyFutureApps", true));
-            Assert.Equal(app.Id, byLabel.Single().Id);
+            // the label search finds the bookings whose patient is only written in the label (none from G2)
+            var unknown = NewAppointment(calendarId, day, 10, 20, label);
+            client.Call("SetAppointment", ("app", unknown), ("origApp", null), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
+            var byLabel = client.Call<Appointment[]>("GetAppointmentsByLabel", ("labelFragment", label.Substring(0, 12).ToLowerInvariant()), ("calendars", new[] { calendarId }), ("onlyFutureApps", true));
+            Assert.Equal(unknown.Id, byLabel.Single().Id);
+            Assert.Contains(client.Call<Appointment[]>("GetAppointmentsWithUnknownPatientFilter", ("calendars", new[] { calendarId }), ("fromDate", day), ("toDate", day)), a => a.Id == unknown.Id);
 
             var until = DateTime.UtcNow.AddSeconds(20);
             while (LogAppCh(app.Id).Length == 0 && DateTime.UtcNow < until)
                 Thread.Sleep(500);
-            var created = LogAppCh(app.Id).Single();
+            var created = LogAppCh(app.Id).Single();   // one for the two changes
             Assert.Equal("Create", (string)created["input"]["act"]);
             Assert.Contains("101", (string)created["input"]["new"]["Patients"]["1"]);
 
@@ -85,7 +89,7 @@ namespace Server.Tests
             client.Call("FlushChangesByClientId", ("clientId", client.ClientId));   // no waiting for the 8 s
 
             Assert.True(client.Call<Appointment>("GetAppointmentById", ("appointmentId", app.Id), ("aisUserId", 1)).Canceled);
-            Assert.Equal("Remove", (string)LogAppCh(app.Id).Last()["input"]["act"]);
+            Assert.Equal("Cancel", (string)LogAppCh(app.Id).Last()["input"]["act"]);
             Assert.DoesNotContain(client.Call<Appointment[]>("GetAppointments", ("dateSegments", new[] { new DateSegmentRef(calendarId, day) }), ("aisUserId", 1), ("includeDeletedApps", false)),
                 a => a.Id == app.Id);
         }

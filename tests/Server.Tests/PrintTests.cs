@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
 using System.Xml;
@@ -69,10 +68,13 @@ namespace Server.Tests
             return new[] { 1, 2 }.Select(u => calendars.First(c => c.OwnerAisId == $"{client.Dbid}_{u}").Id).ToArray();
         }
 
-        private void Book(Guid calendarId, DateTime date, int hour, string patientId)
+        /// <summary>Books a patient of the G2 stand-in as the client does, with the name it shows.</summary>
+        private Appointment Book(Guid calendarId, DateTime date, int hour, string patientId)
         {
-            var app = AppointmentJobsTests.NewAppointment(calendarId, date, hour, 30, string.Empty, new Patient { PatientAisId = patientId });
+            var name = new Dictionary<string, string> { { "101", "Novák Jan" }, { "102", "Nováková Marie" }, { "103", "Černý Tomáš" }, { "105", "Procházka David" } }[patientId];
+            var app = AppointmentJobsTests.NewAppointment(calendarId, date, hour, 30, name, new Patient { PatientAisId = patientId, Name = name });
             client.Call("SetAppointment", ("app", app), ("origApp", null), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
+            return app;
         }
 
         private PrintDataDef[] PrintData(PrintPlanModeEnum mode, DateSegmentRef[] refs, string patientId = null) =>
@@ -114,13 +116,10 @@ namespace Server.Tests
         {
             var cals = TwoCalendars();
             var date = AppointmentJobsTests.SomeFutureDay();
-            Book(cals[0], date, 8, "101");
-            Book(cals[1], date, 10, "102");
+            var booked = new[] { Book(cals[0], date, 8, "101"), Book(cals[1], date, 10, "102") };
 
-            var all = PrintData(PrintPlanModeEnum.dayWithAllCalendars, cals.Select(c => new DateSegmentRef { CalendarId = c, Date = date }).ToArray());
-            var apps = client.Call<Appointment[]>("GetAppointments", ("dateSegments", cals.Select(c => new DateSegmentRef { CalendarId = c, Date = date }).ToArray()), ("aisUserId", 1), ("includeDeletedApps", false));
-            Assert.True(false, all.Length + " " + apps?.Length + " " + string.Join("|", all.Take(5).Select(r => r.CalendarName + ";" + r.BeginTime + ";" + r.AppointmentID)));
-            var rows = all.Where(r => r.AppointmentID != Guid.Empty).ToArray();
+            var rows = PrintData(PrintPlanModeEnum.dayWithAllCalendars, cals.Select(c => new DateSegmentRef { CalendarId = c, Date = date }).ToArray())
+                .Where(r => booked.Any(b => b.Id == r.AppointmentID)).ToArray();
             var pdf = client.Call<byte[]>("CreatePrintPDF", ("dataDoc", PrintDocument("Denní plán", rows)));
             var text = PdfText(pdf);
 
@@ -181,6 +180,75 @@ namespace Server.Tests
             Assert.Contains("14:00", plan.InnerText);
             Assert.Contains("Veselý Tomáš", plan.InnerText);
             Assert.Contains(date.ToString("dd.MM.yyyy"), plan.InnerText);
+        }
+
+        [Fact]
+        public void The_default_day_template_takes_the_print_header_of_the_old_configuration()
+        {
+            var header = "Ordinace " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            client.Call("SetConfigPart", ("confPart", new[] { new EbookingContract.ConfigPart { ElementLocation = "user_Machine", SubElement = "printForm", ParameterName = "printHeaderDailyPlan", Value = header } }));
+            foreach (var old in client.Call<PrintTemplate[]>("GetPrintTemplates", ("printPlanModeEnum", PrintPlanModeEnum.day)).Where(t => t.Label == PrintTemplate.DEFAULT_TEMPLATE_LABEL))
+                client.Call("DeletePrintTemplate", ("templateid", old.ID));
+
+            var made = client.Call<PrintTemplate[]>("GetPrintTemplates", ("printPlanModeEnum", PrintPlanModeEnum.day)).Single(t => t.Label == PrintTemplate.DEFAULT_TEMPLATE_LABEL);
+
+            Assert.Equal(header, XElement.Parse(made.Template).Element("printoptions").Element("printheader").Value);
+            Assert.NotEmpty(XElement.Parse(made.Template).Element("printlayout").Element("headers").Elements());
+        }
+
+        [Fact]
+        public void A_patient_summary_prints_the_given_appointments_with_the_patient_from_the_practice_system()
+        {
+            var cal = TwoCalendars()[0];
+            var app = AppointmentJobsTests.NewAppointment(cal, AppointmentJobsTests.SomeFutureDay(), 9, 20, string.Empty, new Patient { PatientAisId = "101" });
+
+            var rows = client.Call<PrintDataDef[]>("GetPrintData", ("printPlanModeEnum", PrintPlanModeEnum.patientSummary), ("dateRefs", null), ("patientid", null), ("appointment", new[] { app }), ("includeDeletedApps", false));
+
+            var row = Assert.Single(rows);
+            Assert.Equal(app.Id, row.AppointmentID);
+            Assert.Contains("Novák", row.Patient);
+            Assert.Equal("800101/1234", row.RC);
+            Assert.Equal(TimeSpan.FromHours(9), row.BeginTime);
+        }
+
+        [Theory]
+        [InlineData(PrintPlanModeEnum.LIST)]
+        [InlineData(PrintPlanModeEnum.day)]
+        [InlineData(PrintPlanModeEnum.dayWithAllCalendars)]
+        [InlineData(PrintPlanModeEnum.week)]
+        [InlineData(PrintPlanModeEnum.month)]
+        [InlineData(PrintPlanModeEnum.CUSTOM)]
+        [InlineData(PrintPlanModeEnum.presenceSummary)]
+        [InlineData(PrintPlanModeEnum.Basic)]
+        public void Print_data_of_each_plan_the_client_prints_holds_the_booked_appointment(PrintPlanModeEnum mode)
+        {
+            var cal = TwoCalendars()[1];
+            var date = AppointmentJobsTests.SomeFutureDay();
+            var app = Book(cal, date, 7 + (int)mode % 10, "103");
+
+            var rows = PrintData(mode, new[] { new DateSegmentRef { CalendarId = cal, Date = date } });
+
+            var row = Assert.Single(rows, r => r.AppointmentID == app.Id);
+            Assert.Contains("Černý", row.Patient);
+            Assert.Equal(date, row.StartDate);
+        }
+
+        [Fact]
+        public void A_patients_history_holds_the_patients_appointments_of_the_period_only()
+        {
+            var cal = TwoCalendars()[0];
+            var date = AppointmentJobsTests.SomeFutureDay();
+            var inside = Book(cal, date, 12, "105");
+            var outside = Book(cal, date.AddDays(3), 12, "105");
+
+            var summary = client.Call<PrintDataDef[]>("GetPrintDataForPatientSummary", ("startDate", date), ("endDate", date.AddDays(1)), ("patientid", "105"), ("includeDeletedApps", true));
+            var history = PrintData(PrintPlanModeEnum.PatientHistory, new[] { new DateSegmentRef { Date = date }, new DateSegmentRef { Date = date.AddDays(1) } }, "105");
+
+            foreach (var rows in new[] { summary, history })
+            {
+                Assert.Contains(rows, r => r.AppointmentID == inside.Id && r.Patient.Contains("Procházka"));
+                Assert.DoesNotContain(rows, r => r.AppointmentID == outside.Id);
+            }
         }
     }
 }

@@ -58,11 +58,10 @@ namespace EBooking.Forms
         #region "Controls events"
         private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
-            // Closes only when the hosting window is ready, using the PointWithoutApear animation
-            // mode.
+            // Closes only when the hosting window is ready, without an animation.
             if (this._IsMyWndReady())
             {
-                this._QuitMyWnd(null, AnimationMode.PointWithoutApear);
+                this._QuitMyWnd(null, AnimationMode.None);
             }
         }
 
@@ -122,7 +121,7 @@ namespace EBooking.Forms
 
                 if (control.IsError)
                 {
-                    CxButton result = this._MyWindow()._ShowAsMessageBox(@"Špatné vstupní údaje.", String.Empty, new[] { CxButton.OK }, CxMessageIcons.Error);
+                    CxButton result = (CxButton)this._MyWindow()._ShowAsMessageBox(@"Špatné vstupní údaje.", String.Empty, new[] { CxButton.OK }, CxMessageIcons.Error);
 
                     control.Focus();
                     return false;
@@ -134,7 +133,7 @@ namespace EBooking.Forms
 
         private void wrongDatePopup()
         {
-            CxButton result = this._MyWindow()._ShowAsMessageBox(@"Koncové datum musí být vyšší než počáteční.", @"Upravte prosím datum Od nebo Do.", new[] { CxButton.OK }, CxMessageIcons.Error);
+            CxButton result = (CxButton)this._MyWindow()._ShowAsMessageBox(@"Koncové datum musí být vyšší než počáteční.", @"Upravte prosím datum Od nebo Do.", new[] { CxButton.OK }, CxMessageIcons.Error);
             this.dateTb.Focus();
         }
         #endregion

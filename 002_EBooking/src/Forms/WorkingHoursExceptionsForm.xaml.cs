@@ -261,7 +261,7 @@ namespace EBooking.Forms
         doubleMultiSelect.DataContext = doubleMultiSelectModel;
 
         FrameworkElement pParent = sender as Button;
-        var result = doubleMultiSelect._ShowAsDialogBub(pParent, ParkingMode.ScreenCenter, QuitMode.Default, CxBubble.BubblePointerEnum.TopLeft);
+        var result = doubleMultiSelect._ShowAsDialogBub(pParent, ParkingMode.ScreenCenter, QuitMode.Modal, CxBubble.BubblePointerEnum.TopLeft);
         if (result == null)
           return;
 

@@ -704,7 +704,7 @@ namespace EBooking.Forms
 				"Při smazání aktuálně platné pracovní doby, začne platit doba se starším datem definice!" +
 				"\nPokud potřebujete pro tento den zrušit ordinační dobu, vytvořte novou pracovní dobu a zvolte \ntyp segmentu Blokovaný.";
 				// Show the dialog and move it to the bottom of the center of this form:
-				CxButton action = this._ShowAsMessageBox("Přejete si smazat vybranou definici?", body, btns);
+				CxButton action = (CxButton)this._ShowAsMessageBox("Přejete si smazat vybranou definici?", body, btns);
 
 				// Deal with the user's choice:
 				if ((action != null) && (action.SysName == CxButton.Yes.SysName))
@@ -1069,7 +1069,7 @@ namespace EBooking.Forms
 				{
 				CxButton[] btns = new CxButton[] { CxButton.Yes, CxButton.No };
 				// Show the dialog and move it to the bottom of the center of this form:
-				CxButton action = this._ShowAsMessageBox("Přejete si předplnit aktuálně vybranou definici?", "", btns);
+				CxButton action = (CxButton)this._ShowAsMessageBox("Přejete si předplnit aktuálně vybranou definici?", "", btns);
 
 				// Deal with the user's choice:
 				if ((action != null) && (action.SysName == CxButton.Yes.SysName))
@@ -1917,7 +1917,7 @@ namespace EBooking.Forms
 			string body = "Pozor, pokoušíte se editovat starší definici pracovní doby,\ndoporučujeme založit novou.\n\n" +
 			"(Při úpravě není možné měnit datum, opakování, ani typ segmentu.)";
 			// Show the dialog and move it to the bottom of the center of this form:
-			CxButton action = this._ShowAsMessageBox("Přejete si upravit vybranou definici?", body, btns);
+			CxButton action = (CxButton)this._ShowAsMessageBox("Přejete si upravit vybranou definici?", body, btns);
 
 			// Deal with the user's choice:
 			if ((action != null) && (action.SysName == CxButton.Yes.SysName))
@@ -1952,7 +1952,7 @@ namespace EBooking.Forms
 			messageLabel.FontSize = 14;
 
 			// Show the dialog and move it to the bottom of the center of this form:
-			CxButton action = this._ShowAsMessageBox("Opravdu chcete tuto definici uložit?", messageLabel, btns);
+			CxButton action = (CxButton)this._ShowAsMessageBox("Opravdu chcete tuto definici uložit?", messageLabel, btns);
 
 			// Deal with the user's choice:
 			if (action != null && action.Name == save.Name)

@@ -758,7 +758,7 @@ namespace EBooking.FormsEmbeded
                 var pnt = patientTb.PointToScreen(new Point(0, 0));
                 // The window closes on a click outside it and slides in over 200 ms; its return
                 // value is the picked item, or null.
-                var value = patientTb._ShowAsEmptyWnd(cps, pnt, QuitMode.QuitAtExcludedAreaClick, AnimationMode.allSlow, 200);
+                var value = patientTb._ShowAsEmptyWnd(cps, pnt, QuitMode.ClickOut, AnimationMode.allSlow, 200);
                 psm.Dispose();
                 if (value != null && value is AbstractPatient)
                 {

@@ -67,7 +67,7 @@ namespace EBooking.FormsEmbeded
 		public bool _ShowAsYesNoQuestionBox(string caption, string message)
 		{
 			var res = this.calenCntl._ShowAsMessageBox(caption, message
-				, new CxButton[] { CxButton.Yes, CxButton.No }, CxMessageIcons.Question);
+				, new CxButton[] { CxButton.Yes, CxButton.No }, CxMessageIcons.Question) as CxButton;
 			// Any result other than Yes, including a null result, gives false.
 			return res != null && res.SysName == CxButton.Yes.SysName;
 		}

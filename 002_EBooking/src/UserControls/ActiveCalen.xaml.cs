@@ -61,7 +61,7 @@ namespace EBooking.UserControls
             if (model != null)
             {
                 CalendarSearch search = new CalendarSearch(model.CalendarSearch);
-                object eventSelected = CxControls._Extensions._ShowAsEmptyWnd(source, search, posPoint, QuitMode.OkClick, AnimationMode.SlideFromRight, model.AnimationTime);
+                object eventSelected = CxControls._Extensions._ShowAsEmptyWnd(source, search, posPoint, QuitMode.Modal, AnimationMode.SlideFromRight, model.AnimationTime);
                 // A null result means nothing was picked; focus goes back to the calendar control
                 // either way.
                 if (eventSelected != null)

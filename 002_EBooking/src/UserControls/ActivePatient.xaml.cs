@@ -98,9 +98,9 @@ namespace EBooking.UserControls
                 PatientSearchModel psm = new PatientSearchModel(model.PatientSearch, model.PresenceConfig, searchVirtualPacs: true);
                 PatientSearch search = new PatientSearch(psm);
                 psm.Init(search.Dispatcher);
-                // Uses QuitMode.None, unlike the calendar pop-up; the return value is the picked
+                // The search closes itself (QuitMode.Modal); the return value is the picked
                 // patient, or null when nothing was chosen.
-                var patientSelected = CxControls._Extensions._ShowAsEmptyWnd(source, search, posPoint, QuitMode.None, AnimationMode.SlideFromRight, model.AnimationTime);
+                var patientSelected = CxControls._Extensions._ShowAsEmptyWnd(source, search, posPoint, QuitMode.Modal, AnimationMode.SlideFromRight, model.AnimationTime);
                 
                 psm.Dispose();
                 if (patientSelected != null)

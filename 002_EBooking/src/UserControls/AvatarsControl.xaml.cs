@@ -63,7 +63,7 @@ namespace EBooking.UserControls
                             "(doporučená minimální velikost je alespoň 86x86 px)",
                             new CxButton[] { CxButton.OK },
                             CxMessageIcons.Error,
-                            ParkingMode.BottomLeft);
+                            ParkingMode.TargetBottom);
                             return;
                         }
                     }

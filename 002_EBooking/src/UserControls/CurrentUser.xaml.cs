@@ -30,7 +30,7 @@ namespace EBooking.UserControls
 
                 FrameworkElement placeHolder = sender as Button;
 
-                object dialogResult = adrs._ShowAsDialogBub(placeHolder, ParkingMode.BottomLeft);
+                object dialogResult = adrs._ShowAsDialogBub(placeHolder, ParkingMode.TargetBottom);
 
 
                 // Any non-null dialog result saves the selected avatar, and null cancels the edit.

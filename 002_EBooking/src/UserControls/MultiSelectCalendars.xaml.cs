@@ -85,7 +85,7 @@ namespace EBooking.UserControls
                     mc.DataContext = mmodel;
                     var btn = sender as Button;
 
-                    if (mc._ShowAsDialogBub(btn,ParkingMode.SetInvisible, QuitMode.CollapseAll) != null)
+                    if (mc._ShowAsDialogBub(btn,ParkingMode.SetInvisible, QuitMode.ClickOut) != null)
                     {
                         model.SetSelectedCalendars(mmodel.GetSelectedObjects());
                     }

@@ -32,7 +32,7 @@ namespace EBooking.WorkingHours
 			if (DataContext is ActiveUserModel model)
 			{
 				UserSearch ed = new UserSearch(model);
-				var res = fe._ShowAsEmptyWnd(ed, loc, QuitMode.esc_enter_or_LostFocus, AnimationMode.comingFromTopLeft, 500);
+				var res = fe._ShowAsEmptyWnd(ed, loc, QuitMode.Escape | QuitMode.ClickOut, AnimationMode.SlideFromLeft, 500);
 				if (res != null)
 				{
 					var usr = (User)res;

@@ -44,14 +44,14 @@ public partial class EsUsersControl : UserControl
                 {
                     model.QuestionMessageService = (caption, msg) =>
                     {
-                        var result = this._ShowAsMessageBox(caption, msg, new List<CxButton>() { CxButton.Yes, CxButton.No }, CxMessageIcons.Question, ParkingMode.Dislocation);
+                        var result = this._ShowAsMessageBox(caption, msg, new List<CxButton>() { CxButton.Yes, CxButton.No }, CxMessageIcons.Question, ParkingMode.Dislocation) as CxButton;
 
                         // A null result, as when the dialog closes without a button, counts as No.
                         return result != null && result.SysName == CxButton.Yes.SysName;
                     };
                     model.ErrorMessageService = (msg) =>
                     {
-                        this._ShowAsMessageBub("Chyba", msg, new List<CxButton>() { CxButton.OK }, CxMessageIcons.Error, ParkingMode.Dislocation, QuitMode.TotalFormOnly);
+                        this._ShowAsMessageBub("Chyba", msg, new List<CxButton>() { CxButton.OK }, CxMessageIcons.Error, ParkingMode.Dislocation, QuitMode.Modal);
                         return;
                     };
                     model.Init(this.Dispatcher);

@@ -45,7 +45,7 @@ public partial class NewDaysegmentUserControl : UserControl
                         // back; a null button counts as No.
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            var ansButt = this._ShowAsMessageBox(caption, msg, new List<CxButton>() { CxButton.Yes, CxButton.No }, CxMessageIcons.Question, ParkingMode.Dislocation);
+                            var ansButt = this._ShowAsMessageBox(caption, msg, new List<CxButton>() { CxButton.Yes, CxButton.No }, CxMessageIcons.Question, ParkingMode.Dislocation) as CxButton;
 
                             result = ansButt != null && ansButt.SysName == CxButton.Yes.SysName;
                         }));

@@ -49,7 +49,7 @@ namespace EBooking.WorkingHours
 					{
 						CxButton butt = (CxButton)uc._ShowAsMessageBub("Zrušit pravidlo?", rule.ToString(), new List<CxButton>() 
 						{ CxButton.Yes, CxButton.No }, CxMessageIcons.Delete,
-						 ParkingMode.PointDown, QuitMode.Never);
+						 ParkingMode.TargetBottom, QuitMode.Modal);
 						if (butt != null && butt.SysName == CxButton.Yes.SysName) //smazat
 						{
 							var validationResponse = rule.DeleteRule();
@@ -87,7 +87,7 @@ namespace EBooking.WorkingHours
 							captionStr = "Kopírovat denní výjimku";
 
 						uc._ShowAsMessageBub(captionStr, copyRuleControl,
-							new List<CxButton>(), CxMessageIcons.Insert, ParkingMode.PointRightBottom, QuitMode.Never);
+							new List<CxButton>(), CxMessageIcons.Insert, ParkingMode.PointRightBottom, QuitMode.Modal);
 					}
 				}
 

@@ -47,12 +47,12 @@ namespace EBooking.WorkingHours
 			_model.ErrorMessageService = (msg) =>
 				{
 					this._ShowAsMessageBub("Chyba", msg,
-						new[] { CxButton.OK }, CxMessageIcons.Error, measurePart: ParkingMode.PointDown);
+						new[] { CxButton.OK }, CxMessageIcons.Error, pmod: ParkingMode.TargetBottom);
 				};
 			_model.QuestionMessageService = (caption, msg) =>
 			{
 				var question = (CxButton)this._ShowAsMessageBub(caption, msg,
-					new[] { CxButton.Yes, CxButton.No }, CxMessageIcons.Question, measurePart: ParkingMode.PointDown);
+					new[] { CxButton.Yes, CxButton.No }, CxMessageIcons.Question, pmod: ParkingMode.TargetBottom);
 				// Only an explicit Yes returns true; a bubble that returns null counts as No.
 				return question != null && question.SysName == CxButton.Yes.SysName;
 			};

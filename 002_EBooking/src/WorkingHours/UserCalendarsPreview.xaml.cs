@@ -68,7 +68,7 @@ namespace EBooking.WorkingHours
 			if (models != null)
 			{
 				var search = new UserSearch(models);
-				var user = frmWorkingHours._ShowAsEmptyWnd(search, locationMessageBubbles, QuitMode.Never, AnimationMode.None, animH: 500);
+				var user = frmWorkingHours._ShowAsEmptyWnd(search, locationMessageBubbles, QuitMode.Modal, AnimationMode.None, animationTime: 500);
 
 				if (user != null)
 				{

@@ -74,7 +74,7 @@ namespace EBooking.WorkingHours
                     {
                         _Extensions._ShowAsMessageBox(esButton, messageInfo.Title,
                                     new System.Windows.Controls.Label() { Content = messageInfo.Message },
-                                    new CxButton[] { CxButton.OK }, messageInfo.IsSuccessful ? null : CxMessageIcons.Error, ParkingMode.BottomLeft);
+                                    new CxButton[] { CxButton.OK }, messageInfo.IsSuccessful ? null : CxMessageIcons.Error, ParkingMode.TargetBottom);
                     };
 
                 // The action is paired with this control's Dispatcher so it runs on the thread

@@ -31,7 +31,7 @@ namespace EBookingServer
 			this.actionType = actionType;
 			this.atom = atom;
 
-			if ((actionType == ActionType.Modify) || (actionType == ActionType.Remove) || (actionType == ActionType.Copy))
+			if ((actionType == ActionType.Modify) || (actionType == ActionType.Cancel) || (actionType == ActionType.Remove) || (actionType == ActionType.Copy))
 			{
 				originalObject = atom.GetDocument(this.docType, this.docId);
 			}

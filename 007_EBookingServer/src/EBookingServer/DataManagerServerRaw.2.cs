@@ -433,7 +433,7 @@ namespace EBookingServer
             }
             else
             {
-                string calendarStr = string.Join(",", calendarsId);
+                string calendarStr = string.Join(",", calendarsId.Select(id => "'" + id.ToString("D") + "'"));
                 commandText = string.Format(@"SELECT calendar_id, color
                                             FROM wh_day_segments JOIN wh_day_definitions ON wh_day_definitions.id = wh_day_segments.day_def_id 
                                             JOIN wh_rules ON wh_rules.id = wh_day_definitions.rule_id 

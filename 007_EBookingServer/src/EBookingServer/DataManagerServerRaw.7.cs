@@ -67,7 +67,7 @@ namespace EBookingServer
                                     new object[] { csj.Id });
                         for (int j = 0; j < PsourcesresultID.GetLength(0); j++)
                         {
-                            string sid = (string)PsourcesresultID[j, 0];
+                            string sid = Convert.ToString(PsourcesresultID[j, 0]);
                             PlanningSource addP;
                             if (sources.TryGetValue(sid, out addP))
                                 newPSources.Enqueue(addP);
@@ -222,7 +222,7 @@ namespace EBookingServer
             var lastWeekUsedDate = new DateTime(1, 1, 1, 0, 0, 0);
             foreach (var tsegdef in allWorkingHoursForDate)
             {
-                if (isDateParity)
+                if (!isDateParity)
                     break; // nebudeme hledat nic když jsme v lichem tydnu
 
                 if (tsegdef.StartDate > lowestDateForTimeSegemnt && tsegdef.StartDate <= currentDS
@@ -253,7 +253,7 @@ namespace EBookingServer
             // Weeks
             foreach (var tsegdef in allWorkingHoursForDate)
             {
-                if (!isDateParity)
+                if (isDateParity)
                     break; // nebudeme hledat nic když jsme v sudym tydnu
 
                 if (tsegdef.StartDate > lowestDateForTimeSegemnt && tsegdef.StartDate <= currentDS
@@ -291,7 +291,7 @@ namespace EBookingServer
                   && ((tsegdef.Repetition != RepeatPeriod.None) ||
                       (tsegdef.StartDate == currentDS)))
                 {
-                    if (tsegdef.Repetition == RepeatPeriod.Day)
+                    if (tsegdef.Repetition == RepeatPeriod.Weekly)
                         // pokud jsme se nikdy nepokusili dostat neco co muze byt lichy predtim ( objeveni nove rady)
                         if ((lastWeekUsedDate == new DateTime(1, 1, 1, 0, 0, 0)) || (lastWeekUsedDate == tsegdef.StartDate))
                         {

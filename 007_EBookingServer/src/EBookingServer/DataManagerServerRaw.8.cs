@@ -25,6 +25,7 @@ namespace EBookingServer
         {
             Trace.WriteLineIf(ssIntf.Enabled, String.Format("[{0}]|+DeleteUserActivity|{1}", ssIntf.DisplayName, String.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId)));
             con.Delete("wh_user_activities", new[] { "id" }, new object[] { activity.ID });
+            cache.RevokeUserActivities(dbid, activity.OwnerUserID);
             Trace.WriteLineIf(ssIntf.Enabled, String.Format("[{0}]|-DeleteUserActivity|{1}", ssIntf.DisplayName, String.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId)));
         }
 

@@ -564,6 +564,7 @@ namespace EBookingServer
             var result = new Appointment[0];
 
             {
+                DefaultTypeMap.MatchNamesWithUnderscores = true;
                 string command = @"SELECT appointment_id, patient_ais_id, name, rc FROM ebooking.appointed_patients WHERE patient_ais_id=@patId";
                 IEnumerable<PatientDB> patients = conNpgsql.Query<PatientDB>(command, new { patId });
                 if (patients != null && patients.Count() > 0)
@@ -607,6 +608,7 @@ namespace EBookingServer
         {
             var result = new Appointment[0];
 
+            DefaultTypeMap.MatchNamesWithUnderscores = true;
             string aggregeatedPatIds = string.Join(",", patIds.Select(x => string.Format(@"'{0}'", (x ?? string.Empty).Replace("'", "''"))));
             string command = string.Format(@"SELECT appointment_id, patient_ais_id, name, rc FROM ebooking.appointed_patients WHERE patient_ais_id IN ({0})", aggregeatedPatIds);
             PatientDB[] appointedPatients = conNpgsql.Query<PatientDB>(command).ToArray();

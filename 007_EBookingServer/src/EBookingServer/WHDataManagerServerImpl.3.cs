@@ -73,7 +73,7 @@ namespace EBookingServer
                             migTSTempList.Remove(other);
                             calTSGroups.Enqueue(other);
                         }
-                        if (current.Repetition == RepeatPeriod.Everyday)
+                        if (current.Repetition == RepeatPeriod.Weekly)
                         {
                             break;
                         }
@@ -140,10 +140,14 @@ namespace EBookingServer
             GetDaysegmentsFromMigrationGroup(GlobalActivityDef[] oldWHActivities, GlobalActivityDef[] currentCalendarActs, MigrationTSGroup ruleGroup)
         {
             return ruleGroup.TimeSegments.Select(timeseg =>
-                new DaySegmentDef(Guid.NewGuid(), timeseg.BeginTime, timeseg.EndTime,
-                    new ActivityGroup(Guid.NewGuid(), string.Empty, new[] { currentCalendarActs.First(cca => cca.ID == GetGlobalActivityByTimeSegmnet(oldWHActivities, timeseg).ID) }),
-                    timeseg.Type, (AppointmentFace)timeseg.Color)
-            ).ToArray();
+            {
+                // the activity migrated from the time segment, then those of the calendar's old activity types
+                var globalActivityByTimeSegmnet = GetGlobalActivityByTimeSegmnet(oldWHActivities, timeseg);
+                var activities = (globalActivityByTimeSegmnet == null ? new GlobalActivityDef[0] : new[] { globalActivityByTimeSegmnet }).Union(currentCalendarActs);
+                return new DaySegmentDef(Guid.NewGuid(), timeseg.BeginTime, timeseg.EndTime,
+                    new ActivityGroup(Guid.NewGuid(), string.Empty, activities.ToArray()),
+                    timeseg.Type, (AppointmentFace)timeseg.Color);
+            }).ToArray();
         }
 
         GlobalActivityDef

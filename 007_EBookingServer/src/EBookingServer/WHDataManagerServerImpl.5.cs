@@ -74,9 +74,9 @@ namespace EBookingServer
                             groupedData1.EndDate = whDefaultEnd;
                             break;
                         }
-                        if (groupedData1.RepType == RepeatPeriod.Forever)
+                        if (groupedData1.RepType == RepeatPeriod.Weekly)
                         {
-                            MigrationTSGroup forever = groups.Skip(i + 1).FirstOrDefault(mg => mg.RepType == RepeatPeriod.Forever);
+                            MigrationTSGroup forever = groups.Skip(i + 1).FirstOrDefault(mg => mg.RepType == RepeatPeriod.Weekly);
                             if (forever == null)
                             {
                                 groupedData1.EndDate = whDefaultEnd;
@@ -88,7 +88,7 @@ namespace EBookingServer
                         }
                         else
                         {
-                            MigrationTSGroup foreverMg = groups.Skip(i + 1).FirstOrDefault(mg => mg.StartDate != groupedData1.StartDate && mg.RepType == RepeatPeriod.Forever);
+                            MigrationTSGroup foreverMg = groups.Skip(i + 1).FirstOrDefault(mg => mg.StartDate != groupedData1.StartDate && mg.RepType == RepeatPeriod.Weekly);
                             MigrationTSGroup nextOneTime = groups.Skip(i + 1).FirstOrDefault(mg => mg.RepType == groupedData1.RepType);
                             if (foreverMg == null && nextOneTime == null) // v časové ose není konec pravidla
                             {
@@ -118,7 +118,7 @@ namespace EBookingServer
 
                 foreach (DateTime changeDate in result.Select(mg => mg.StartDate).Distinct().OrderBy(dt => dt)) //Date of creating/changing rule
                 {
-                    WHRuleDef whRuleDef = CreateWHRule(calendar.Id, userid, changeDate, WHRuleType.DateInterval);
+                    WHRuleDef whRuleDef = CreateWHRule(calendar.Id, userid, changeDate, WHRuleType.NORMAL);
                     WHRuleDef originalWHRuleDef = whRuleDef.CloneUsingDataContractSerializer();
                     MigrationTSGroup[] forDate = result.Where(mg => mg.StartDate <= changeDate && mg.EndDate > changeDate).ToArray();
 
@@ -136,7 +136,7 @@ namespace EBookingServer
                         DaySegmentDef[] daySegments = GetDaysegmentsFromMigrationGroup(oldWHActivities, currentCalendarActs, daySegmentsByDate);
                         var day = daySegmentsByDate.DayOfWeek.ConvertFromDayOfWeek();
 
-                        if (daySegmentsByDate.RepType == RepeatPeriod.Forever)
+                        if (daySegmentsByDate.RepType == RepeatPeriod.Weekly)
                         {
                             if (dayDictionary.ContainsKey(day))
                             {
@@ -272,7 +272,7 @@ namespace EBookingServer
             string result = string.Empty;
             switch (type)
             {
-                case WHRuleType.DateInterval:
+                case WHRuleType.NORMAL:
                     result = string.Format("pravidlo od {0} do {1}", startDate.ToString(@"d'.'M'.'yyyy"), endDate.ToString(@"d'.'M'.'yyyy"));
                     break;
                 case WHRuleType.ONE_WEEK:

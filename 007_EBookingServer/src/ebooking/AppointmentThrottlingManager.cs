@@ -200,6 +200,7 @@ namespace EBooking
 						localChange = true;
 					}
 					break;
+				case EbookingContract.ActionType.Cancel:
 				case EbookingContract.ActionType.Remove:
 				case EbookingContract.ActionType.Undelete:
 					if (pendingInfo.infoLast.oldAppointment != null && !pendingInfo.infoLast.oldAppointment.PreAppointment)

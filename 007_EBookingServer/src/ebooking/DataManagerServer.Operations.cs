@@ -553,8 +553,9 @@ namespace EBooking
 		}
 
 		/// <summary>
-		/// Patient search: without a search text the patients with open to-do tasks (anchors "…|pac_todo"), with it the patients of G2
-		/// (anchor = previous page's last patient), each with its open tasks.
+		/// Patient search. With a search text: the patients of G2 (anchor = the edge patient of the previous page), each with its open
+		/// to-do tasks. Without it: the patients with open to-do tasks first (anchors "…|pac_todo"; an empty anchor is the start of this
+		/// list), then the other patients of G2. Pages are in ascending order in both directions.
 		/// </summary>
 		public PatientSearchItemData[] GetPatients2(string searchFragment, string anchor, int number = 100, bool direction = true)
 		{
@@ -562,14 +563,34 @@ namespace EBooking
 			{
 				var withTasks = superior.GetPatientsWithTask(dm.LoginInfo);
 				var searchAnchor = new PatientSearchAnchor(anchor);
-				if (string.IsNullOrEmpty(searchFragment) || (!string.IsNullOrEmpty(anchor) && searchAnchor.IsToDo))
+				Func<Patient, PatientSearchItemData> item = p => new PatientSearchItemData(p, PatientSearchItemData.GetDepricatedAnchor(p), withTasks.FirstOrDefault(w => w.PatientAisId == p.PatientAisId)?.Tasks);
+				if (!string.IsNullOrEmpty(searchFragment))
 				{
-					return dm.GetFilteredPatientWithTasks(anchor, number, direction, withTasks).ToArray();
+					return superior.GetPatients(searchFragment, searchAnchor.AnchorG2.Pac, number, direction).Where(p => p != null).Select(item).ToArray();
 				}
-				return superior.GetPatients(searchFragment, searchAnchor.AnchorG2.Pac, number, direction)
-					.Where(p => p != null)
-					.Select(p => new PatientSearchItemData(p, PatientSearchItemData.GetDepricatedAnchor(p), withTasks.FirstOrDefault(w => w.PatientAisId == p.PatientAisId)?.Tasks))
-					.ToArray();
+				Func<string, int, bool, IEnumerable<PatientSearchItemData>> g2WithoutTasks = (g2Anchor, count, forward) =>
+					superior.GetPatients(string.Empty, g2Anchor, count + withTasks.Length, forward)
+						.Where(p => p != null && withTasks.All(w => w.PatientAisId != p.PatientAisId)).Select(item);
+				var result = new List<PatientSearchItemData>();
+				if (direction)
+				{
+					if (searchAnchor.IsToDo)
+					{
+						result.AddRange(dm.GetFilteredPatientWithTasks(anchor, number, true, withTasks));
+					}
+					result.AddRange(g2WithoutTasks(searchAnchor.IsToDo ? string.Empty : searchAnchor.AnchorG2.Pac, number, true).Take(number - result.Count));
+				}
+				else if (searchAnchor.IsToDo && !string.IsNullOrEmpty(anchor))
+				{
+					result.AddRange(dm.GetFilteredPatientWithTasks(anchor, number, false, withTasks));
+				}
+				else
+				{
+					var g2 = g2WithoutTasks(searchAnchor.AnchorG2.Pac, number, false).ToList();
+					result.AddRange(g2.Skip(Math.Max(0, g2.Count - number)));
+					result.InsertRange(0, withTasks.Skip(Math.Max(0, withTasks.Length - (number - result.Count))));
+				}
+				return result.ToArray();
 			});
 		}
 
@@ -834,7 +855,14 @@ namespace EBooking
 				{
 					// the user's configuration from G2 (UConf) as an XML document
 					var request = (CallRequest<GetUserConfigRequest>)new System.Runtime.Serialization.DataContractSerializer(typeof(CallRequest<GetUserConfigRequest>)).ReadObject(input);
-					adaptor.GetUserConfig(request.Context?.UserId ?? dm.LoginInfo.AisUserId, dm.LoginInfo.AisAuthUserId)?.Save(result);
+					var config = adaptor.GetUserConfig(request.Context?.UserId ?? dm.LoginInfo.AisUserId, dm.LoginInfo.AisAuthUserId);
+					if (config != null)
+					{
+						using (var writer = XmlWriter.Create(result))
+						{
+							config.Save(writer);
+						}
+					}
 					result.Seek(0, SeekOrigin.Begin);
 					return result;
 				}

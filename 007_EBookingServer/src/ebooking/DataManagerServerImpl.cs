@@ -399,7 +399,7 @@ namespace EBooking
                     counter++;
                 }
                 if (direction)
-                    list.AddRange(pacsWithTaskItemsData.Skip(counter).Take(number));
+                    list.AddRange(pacsWithTaskItemsData.Skip(counter + 1).Take(number));
                 else
                 {
                     if (counter != 0)
