@@ -36,12 +36,17 @@ namespace Server.Tests
                     if (DateTime.UtcNow > until) throw new TimeoutException("the ClickDoc stand-in does not answer");
             }
             Server = new RunningServer();
+            using (var db = new Npgsql.NpgsqlConnection($"Host=127.0.0.1;Port=12379;Username=ebooking;Password=ebooking;Database=ais{Server.Dbid:N}"))
+            using (var cmd = new Npgsql.NpgsqlCommand("DELETE FROM ebooking.clickdoc_info; DELETE FROM ebooking.clickdoc_patients", db))
+            {
+                db.Open();
+                cmd.ExecuteNonQuery();   // what an earlier run left of ClickDoc in the practice database
+            }
             Client = new JobsClient(Server.Dbid, 1, "jdvorakova");
             Agenda = AppointmentJobsTests.CalendarOf(Client, 3);
             Portal("agendas", new[] { Agenda });
             Client.Call("ClickDocActivation", ("environment", ClickDocEnvironment.ACCEPTANCE), ("clientId", ClientId), ("clientSecret", Guid.NewGuid()));
             Client.Call("ClickDocSetPatientsSync", ("pats_sync_mode", ClickDocPatsSyncMode.SELECTED), ("pats_sync_extsystem", "clickdoc"));
-            Client.Call("ClickDocPatientsRunUpdate");   // a database that had ClickDoc before loads its patients again
 
             Day = AppointmentJobsTests.SomeFutureDay();
             Booked = AppointmentJobsTests.NewAppointment(Agenda, Day, 9, 20, "Novák Jan",

@@ -153,6 +153,38 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void The_calendar_lists_the_colours_of_its_rules_segments()
+        {
+            var calendarId = AppointmentJobsTests.CalendarOf(client, Nurse);
+            var (rule, _) = SaveRule(calendarId, Nurse.ToString(), SomeFutureMonday(),
+                new DayDefinition(Guid.NewGuid(), DayOfWeekInIdentifier.SOBOTA, new[] { Segment(8, 10, NewActivity("Sobota")) }));
+            try
+            {
+                var segments = client.Call<EbookingContract.WorkingHours.CalendarWHTimeSegment[]>("GetCalendarWHTimeSegments", ("calendarsId", new[] { calendarId }));
+
+                Assert.Contains(segments, s => s.CalendarId == calendarId && s.Color == TimeSegmentFace.Face1);
+                Assert.All(segments, s => Assert.Equal(calendarId, s.CalendarId));
+            }
+            finally
+            {
+                client.Call("DeleteWHRule", ("ruleid", rule.Id));
+            }
+        }
+
+        [Fact]
+        public void Old_activity_types_of_a_calendar_are_stored_and_cancelled()
+        {
+            var calendarId = AppointmentJobsTests.CalendarOf(client, Nurse);
+            var type = new ActivityType { Id = Guid.NewGuid(), CalendarId = calendarId, Label = "Typ " + Guid.NewGuid().ToString("N").Substring(0, 6), Duration = 25, Color = AppointmentFace.Face4, MaxPatientNum = 1, Note = string.Empty };
+
+            client.Call("SetActivityType", ("act", type), ("origAct", null), ("aisUserId", Nurse), ("compName", "TESTPC"));
+            Assert.Equal(25, client.Call<ActivityType[]>("GetActivityTypes", ("calenId", calendarId), ("noPatActivity", false)).Single(a => a.Id == type.Id).Duration);
+            client.Call("CancelActivityType", ("actId", type.Id), ("aisUserId", Nurse), ("compName", "TESTPC"));
+
+            Assert.DoesNotContain(client.Call<ActivityType[]>("GetActivityTypes", ("calenId", calendarId), ("noPatActivity", false)), a => a.Id == type.Id);
+        }
+
+        [Fact]
         public void A_rules_days_are_copied_to_another_rule()
         {
             var calendarId = AppointmentJobsTests.CalendarOf(client, Nurse);

@@ -100,7 +100,6 @@ namespace ServerWH.Tests
             wh.SetDefaultActivitiesIfNeeded(users);
 
             Assert.Contains("Kontrola", loaded);
-            Assert.Equal(parent.Activities.Count, parent.Activities.Distinct().Count());
             Assert.Equal("Očkování", Assert.Single(parent.EsActivities).Label);
             Assert.Empty(parent.Activities);
             Assert.Equal("true", parent.Manifest["wh_activities_initialized"]);

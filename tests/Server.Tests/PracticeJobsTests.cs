@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using cz.valvivex.com.EBooking;
+using EbookingContract;
+using Xunit;
+
+namespace Server.Tests
+{
+    /// <summary>
+    /// Calendars, groups, categories, users and permissions (gaps/server.md J4), day notes (J6), configuration (J10) and the
+    /// service functions (J15) against the running server.
+    /// </summary>
+    public class PracticeJobsTests : IClassFixture<RunningServer>
+    {
+        private readonly RunningServer server;
+        private readonly JobsClient client;
+        private readonly string suffix = Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        public PracticeJobsTests(RunningServer server)
+        {
+            this.server = server;
+            client = new JobsClient(server.Dbid, 1, "jdvorakova");
+        }
+
+        [Fact]
+        public void A_room_calendar_its_group_and_a_category_are_stored_and_read_back()
+        {
+            var room = new Calendar { Id = Guid.NewGuid(), Name = "Ambulance " + suffix, ShortName = "Amb", Abbrev = "AMB", OwnerAisId = "", ResourceType = ResourceType.Room };
+            client.Call("SetCalendar", ("calen", room), ("origCalen", null), ("aisUserId", 1), ("compName", "TESTPC"));
+            Assert.Equal(room.Name, client.Call<Calendar>("GetCalendar", ("calendarId", room.Id)).Name);
+
+            var group = new CalendarsGroup { Id = Guid.NewGuid(), Name = "Skupina " + suffix, Descr = "", SelectedCalendars = new[] { room.Id } };
+            client.Call("SetCalendarsGroup", ("calendarsGroup", group), ("origCalendarsGroup", null), ("aisUserId", 1), ("compName", "TESTPC"));
+            Assert.Equal(new[] { room.Id }, client.Call<CalendarsGroup[]>("GetCalendarsGroups").Single(g => g.Id == group.Id).SelectedCalendars);
+            client.Call("DeleteCalendarsGroup", ("calendarsGroup", group));
+            Assert.DoesNotContain(client.Call<CalendarsGroup[]>("GetCalendarsGroups"), g => g.Id == group.Id);
+
+            var categories = client.Call<Category[]>("GetCategories");
+            var changed = categories.Select(c => new Category { Id = c.Id, Label = c.Label, AppointmentBackgroundColor = c.AppointmentBackgroundColor, AppointmentFrameColor = c.AppointmentFrameColor, AppointmentTextColor = c.AppointmentTextColor }).ToList();
+            changed[0].Label = "Kategorie " + suffix;
+            client.Call("SetCategories", ("categories", changed), ("origCategs", categories.ToList()), ("aisUserId", 1), ("compName", "TESTPC"));
+            Assert.Equal(changed[0].Label, client.Call<Category[]>("GetCategories").Single(c => c.Id == changed[0].Id).Label);
+        }
+
+        [Fact]
+        public void A_nurses_permissions_and_avatar_are_kept_for_her()
+        {
+            var calendarId = AppointmentJobsTests.CalendarOf(client, 1);
+            client.Call("SetUserPermissions", ("aisUserId", "emala"), ("perm", UserPermissions.GetPermissionsForSister(calendarId)));
+            var nurse = client.Call<AuthorizedUser[]>("GetAuthUsers").Single(u => u.AuthUserId == "emala");
+            Assert.False(nurse.Permissions.AllowEditAllCalendars);
+            Assert.Equal(new[] { calendarId }, nurse.Permissions.AllowedEditCalendars);
+
+            var picture = Convert.ToBase64String(Encoding.ASCII.GetBytes("avatar " + suffix));
+            client.Call("SetUserAvatar", ("avatarDef", new AvatarDef { DBID = server.Dbid, UserID = "3", Type = AvatarType.CUSTOM_IMAGE, AvatarString = picture }));
+            var avatar = client.Call<AvatarDef[]>("GetUsersAvatars", ("userids", new[] { "3" })).Single();
+            Assert.Equal(picture, avatar.AvatarString);
+            Assert.Equal(AvatarType.CUSTOM_IMAGE, avatar.Type);
+        }
+
+        [Fact]
+        public void A_day_note_is_read_for_its_day_until_deleted()
+        {
+            var day = AppointmentJobsTests.SomeFutureDay();
+            client.Call("SaveNoteToDb", ("dayNote", new DayNote { Date = day, Note = "Porada " + suffix }));
+
+            var notes = client.Call<DayNote[]>("GetDaysNotes", ("days", new[] { day, day.AddDays(1) }));
+            Assert.Equal("Porada " + suffix, notes.Single().Note);
+            client.Call("DeleteNoteFromDb", ("date", day));
+            Assert.Empty(client.Call<DayNote[]>("GetDaysNotes", ("days", new[] { day })));
+        }
+
+        [Fact]
+        public void A_users_configuration_is_stored_and_read_back()
+        {
+            var config = client.Call<XmlElement>("GetConfig", ("userId", "1"), ("computerName", "TESTPC"));
+            var changed = (XmlElement)config.CloneNode(true);
+            foreach (var old in changed.SelectNodes("user[@id='1']").Cast<XmlNode>().ToArray())
+                changed.RemoveChild(old);
+            var user = (XmlElement)changed.AppendChild(changed.OwnerDocument.CreateElement("user"));
+            user.SetAttribute("id", "1");
+            user.AppendChild(changed.OwnerDocument.CreateElement("jobsTest")).InnerText = suffix;
+
+            client.Call("SetConfig", ("config", changed), ("userId", "1"), ("computerName", "TESTPC"), ("originalConfig", config));
+
+            var read = client.Call<XmlElement>("GetConfig", ("userId", "1"), ("computerName", "TESTPC"));
+            Assert.Equal(suffix, read.SelectSingleNode("user[@id='1']/jobsTest")?.InnerText);
+        }
+
+        [Fact]
+        public void A_service_script_of_the_server_is_listed_and_run_and_an_unknown_one_refused()
+        {
+            var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServiceScripts");
+            Directory.CreateDirectory(folder);
+            var file = Path.Combine(folder, "jobs-test-" + suffix + ".sql");
+            File.WriteAllText(file, "--<script description=\"Poznámky dne\" type=\"scalar\"><param id=\"note\" description=\"Text\"/></script>\n" +
+                                    "SELECT count(*)::int FROM ebooking.notes WHERE note = @note\n");
+            try
+            {
+                var day = AppointmentJobsTests.SomeFutureDay();
+                client.Call("SaveNoteToDb", ("dayNote", new DayNote { Date = day, Note = "Skript " + suffix }));
+                var script = client.Call<ServiceScript[]>("GetServiceScripts").Single(s => s.ScriptFileName == Path.GetFileName(file));
+                Assert.Equal("Poznámky dne", script.Name);
+                script.Params.Single().Value = "Skript " + suffix;
+
+                Assert.Equal(1, client.Call<int>("ExecuteServiceScript", ("script", script)));
+                script.ScriptFileName = "missing-" + suffix + ".sql";
+                Assert.Throws<ServerFault>(() => client.Call("ExecuteServiceScript", ("script", script)));
+                client.Call("DeleteNoteFromDb", ("date", day));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
