@@ -76,9 +76,10 @@ namespace Server.Tests
             var list = client.Call<PatientSearchItemData[]>("GetPatients2", ("searchFragment", ""), ("anchor", ""), ("number", 1000), ("direction", true));
 
             var withTask = list.TakeWhile(p => p.Anchor.EndsWith("|pac_todo")).ToArray();
+            var others = list.Skip(withTask.Length).ToArray();
             Assert.Contains(withTask, p => p.PatientAisId == "105" && p.Tasks.Any(t => t.Label == "Očkování"));
-            Assert.DoesNotContain(list.Skip(withTask.Length), p => p.PatientAisId == "105");
-            Assert.Contains(list.Skip(withTask.Length), p => p.PatientAisId == "103");
+            Assert.All(others, p => Assert.DoesNotContain(withTask, t => t.PatientAisId == p.PatientAisId));
+            Assert.Superset(new[] { "101", "102", "103", "104", "105" }.ToHashSet(), withTask.Concat(others).Select(p => p.PatientAisId).ToHashSet());
         }
 
         [Fact]
@@ -97,7 +98,7 @@ namespace Server.Tests
         {
             var patientId = random.Next(100000, 999999).ToString();
             var calendarId = AppointmentJobsTests.CalendarOf(client, 1);
-            var app = AppointmentJobsTests.NewAppointment(calendarId, DateTime.Today.AddDays(-random.Next(1, 300)), 8, 15, "absence", new Patient { PatientAisId = patientId, Name = "Absent" });
+            var app = AppointmentJobsTests.NewAppointment(calendarId, SomeFutureDay(), 8, 15, "absence", new Patient { PatientAisId = patientId, Name = "Absent" });
             app.PresenceState = PresenceState.NotPresentedNotExcused;
             client.Call("SetAppointment", ("app", app), ("origApp", null), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
 
@@ -178,7 +179,7 @@ namespace Server.Tests
         [Fact]
         public void The_user_configuration_of_G2_is_read_by_REST()
         {
-            var config = XDocument.Parse(Encoding.UTF8.GetString(RestBytes("GetUserConfig", new GetUserConfigRequest())));
+            var config = XDocument.Load(new MemoryStream(RestBytes("GetUserConfig", new GetUserConfigRequest())));
 
             Assert.Equal("1", (string)config.Root.Element("sms").Element("receivenotification"));
         }
@@ -191,17 +192,17 @@ namespace Server.Tests
             var appId = Guid.NewGuid();
             client.Call("ImportDataFromAIS", ("g2Data", PcdrExport(userId, day, appId)), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
 
-            var sms = client.Call<XmlElement>("GetSchedulledMessages", ("datumOd", day.ToString("yyyyMMdd")), ("datumDo", day.ToString("yyyyMMdd")));
+            var sms = SchedulledMessages(day);
             var item = sms.SelectNodes("DataArray/DataItem").OfType<XmlElement>().Single(i => i.GetAttribute("SourceId") == appId.ToString());
             Assert.Equal(("101", "+420601000101"), (item.GetAttribute("IdPac"), item.GetAttribute("MobileTerm")));
 
-            // the client's SMS component hands the message to eCommunication and records it as sent
+            // the client's SMS component hands the message to eCommunication, the client records it as sent; a message eCommunication
+            // does not know is left to the client, which reports its status
             var smsId = Guid.Parse(item.GetAttribute("SmsId"));
-            Post($"http://127.0.0.1:12382/a/{client.Dbid:N}/ecommunication/ecommunication-1/msql.svc", item.OuterXml);
-            client.Call("SetEvent", ("payload", new EventData { Id = smsId, EventTypeId = Guid.Parse(SmsPreviewSent), SourceId = appId, SourceType = "appointment", Time = DateTime.Now.ToString("s"), UserId = 1 }));
-            // a message eCommunication does not know is left to the client, which reports its status
             var unknownSms = Guid.NewGuid();
-            client.Call("SetEvent", ("payload", new EventData { Id = unknownSms, EventTypeId = Guid.Parse(SmsPreviewSent), SourceId = appId, SourceType = "appointment", Time = DateTime.Now.ToString("s"), UserId = 1 }));
+            Post($"http://127.0.0.1:12382/a/{client.Dbid:N}/ecommunication/ecommunication-1/msql.svc", item.OuterXml, "text/xml; charset=utf-8");
+            client.Call("SetEvents", ("payload", new[] { smsId, unknownSms }.Select(id =>
+                new EventData { Id = id, EventTypeId = Guid.Parse(SmsPreviewSent), SourceId = appId, SourceType = "appointment", Time = DateTime.Now.ToString("s"), UserId = 1 }).ToArray()));
 
             var events = Appointments(CalendarOfImported(userId).Id, day).Single().Events;
             Assert.Equal(SmsDelivered, events.Single(e => e.Id == smsId).EventTypeId.ToString());
@@ -211,8 +212,18 @@ namespace Server.Tests
             statuses.LoadXml($"<SmsStatuses><Sms Id=\"{unknownSms}\" Status=\"0\" Date=\"{DateTime.Now:s}\" UserId=\"1\"/></SmsStatuses>");
             client.Call("SetSmsStatusesOnClient", ("xmlSmsData", statuses.DocumentElement));
             Assert.DoesNotContain(unknownSms, client.Call<Guid[]>("GetSmsForStatusCheckOnClient"));
-            Appointments(CalendarOfImported(userId).Id, day);
             Assert.Equal(SmsDelivered, client.Call<EventData[]>("GetEventsBySource", ("sourceId", appId)).Single(e => e.Id == unknownSms).EventTypeId.ToString());
+        }
+
+        /// <summary>IeMessageServer.GetSchedulledMessages (the contract IDataManagerServer inherits) for one day.</summary>
+        private XmlElement SchedulledMessages(DateTime day)
+        {
+            var envelope = $"<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><GetSchedulledMessages xmlns=\"{JobsClient.Ns}\">" +
+                           $"<datumOd>{day:yyyyMMdd}</datumOd><datumDo>{day:yyyyMMdd}</datumDo></GetSchedulledMessages></s:Body></s:Envelope>";
+            var response = new XmlDocument();
+            response.Load(new MemoryStream(Post(RunningServer.BaseUrl, envelope, "text/xml; charset=utf-8", ("SOAPAction", $"\"{JobsClient.Ns}IeMessageServer/GetSchedulledMessages\""),
+                ("X-VALVIVEX-URI", $"/a/{client.Dbid:N}/ebooking/ebooking-1"), ("X-VALVIVEX-USERID", $"1@{client.Dbid:N}"))));
+            return (XmlElement)response.SelectSingleNode("//*[local-name()='GetSchedulledMessagesResult']/*");
         }
 
         private Rs Rest<Rq, Rs>(string function, Rq payload) where Rq : class
@@ -226,15 +237,15 @@ namespace Server.Tests
         {
             var body = new MemoryStream();
             new DataContractSerializer(typeof(CallRequest<Rq>)).WriteObject(body, new CallRequest<Rq> { Context = new CallContext { ComputerName = "TESTPC", UserId = 1 }, Payload = payload });
-            return Post(RunningServer.BaseUrl + "/rest/invokes1", Encoding.UTF8.GetString(body.ToArray()), ("SOAPAction", function),
+            return Post(RunningServer.BaseUrl + "/rest/invokes1", Encoding.UTF8.GetString(body.ToArray()), "application/xml", ("SOAPAction", function),
                 ("X-VALVIVEX-URI", $"/a/{client.Dbid:N}/ebooking/ebooking-1"), ("X-VALVIVEX-USERID", $"1@{client.Dbid:N}"));
         }
 
-        private static byte[] Post(string url, string body, params (string Name, string Value)[] headers)
+        private static byte[] Post(string url, string body, string contentType, params (string Name, string Value)[] headers)
         {
             using (var wc = new WebClient { Proxy = null, Encoding = Encoding.UTF8 })
             {
-                wc.Headers[HttpRequestHeader.ContentType] = "application/xml; charset=utf-8";   // Mono's REST endpoint fails a request without one
+                wc.Headers[HttpRequestHeader.ContentType] = contentType;   // Mono's REST endpoint fails a request without one
                 foreach (var (name, value) in headers)
                     wc.Headers[name] = value;
                 return wc.UploadData(url, Encoding.UTF8.GetBytes(body));

@@ -198,7 +198,10 @@ namespace Server.Tests
                 var response = client.Call<ValidationResponse>("CopyRuleDefinitionToAnotherRule", ("originalCalendarDef", original), ("whRuleFromId", from.Id), ("whRuleToId", to.Id));
 
                 Assert.True(response.IsValid, string.Join("; ", response.Errors.Select(e => e.Message)));
-                Assert.Equal(TimeSpan.FromHours(9), Assert.Single(WorkingHours(calendarId, monday.AddDays(18))).BeginTime);
+                client.Call("DeleteWHRule", ("ruleid", from.Id));   // the copy keeps its own segments and activities
+                var copied = Assert.Single(WorkingHours(calendarId, monday.AddDays(18)));
+                Assert.Equal(TimeSpan.FromHours(9), copied.BeginTime);
+                Assert.Single(copied.Activities);
             }
             finally
             {

@@ -144,12 +144,8 @@ namespace EBookingServer
             }
 
             var newRule = ruleTo.CloneUsingDataContractSerializer();
-            newRule.DaysDefinitions = ruleFrom.DaysDefinitions.Select(dd =>
-            {
-                var copy = dd.CloneUsingDataContractSerializer();
-                copy.ID = Guid.Empty; // stored as a new day definition of the target rule
-                return copy;
-            }).ToArray();
+            // stored as new day definitions, segments and activity groups of the target rule (the source keeps its own)
+            newRule.DaysDefinitions = ruleFrom.DaysDefinitions.Select(dd => dd.Copy(true)).ToArray();
 
             return SetWHRule(originalCalendarDef, newRule, users);
         }

@@ -18,9 +18,8 @@ namespace EBookingServer.g3assist
 
         public VxInstitutionKeyFileResolver()
         {
-            var processModule = Process.GetCurrentProcess().MainModule;
-            var filepath = processModule.FileName;
-            this.serverDir = Path.GetDirectoryName(filepath);
+            // the service's own folder (under Mono the process's main module is the runtime, not the service)
+            this.serverDir = AppDomain.CurrentDomain.BaseDirectory;
         }
 
         public bool TryResolve(string vxInstitutionId, out string vxInstitutionKey)

@@ -99,6 +99,7 @@ namespace EBookingServer.sdkassist
                     return core.AcceptAppointment(AppointmentXmls);
 
                 case OperationType.reject:
+                case OperationType.Cancel:   // the SDK has no other call that withdraws an appointment from the portal
                     return core.RejectAppointment(AppointmentXmls);
 
                 default:

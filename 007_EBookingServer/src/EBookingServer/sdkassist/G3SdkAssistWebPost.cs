@@ -9,7 +9,7 @@ namespace EBookingServer.sdkassist
 {
     /// <summary>
     /// Volání funkce G3 SDK assistu: POST JSON na &lt;url&gt;&lt;function&gt;, vrací HTTP status a tělo odpovědi.
-    /// Adresa z AppSetting "g3SdkAssistUrl" (výchozí lokální služba http://127.0.0.1:12382/g3sdkassist/).
+    /// Adresa z AppSetting "g3SdkAssistUrl" (výchozí lokální služba http://127.0.0.1:12389/g3sdkassist/).
     /// </summary>
     public class G3SdkAssistWebPost : IInvokeWebPost
     {
@@ -22,7 +22,7 @@ namespace EBookingServer.sdkassist
         public G3SdkAssistWebPost()
         {
             var url = ConfigurationManager.AppSettings["g3SdkAssistUrl"];
-            baseUrl = string.IsNullOrWhiteSpace(url) ? "http://127.0.0.1:12382/g3sdkassist/" : url.TrimEnd('/') + "/";
+            baseUrl = string.IsNullOrWhiteSpace(url) ? "http://127.0.0.1:12389/g3sdkassist/" : url.TrimEnd('/') + "/";
         }
 
         public int InvokeWebPost(string function, string data, out string output)
