@@ -264,6 +264,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
         }
 
         request.Method = "POST";
+        request.ContentType = "application/xml";   // under Mono the server's REST endpoint fails on a request without one
         
         request.Headers.Add("SOAPAction", function);
 

@@ -36,6 +36,7 @@ namespace MSQL
                 Password = schema,
                 SearchPath = schema + ",public",
                 Pooling = true,
+                Enlist = false,   // Npgsql 4 enlists by default; under Mono connections opened at start-up stayed in a transaction never committed
             };
             return b.ConnectionString;
         }

@@ -165,7 +165,7 @@ class Portal:
                 app = lower_keys(body or {})
                 app["appointmentuid"] = app.get("appointmentuid") or str(uuid.uuid4())
                 app["appointmentstatus"] = app.get("appointmentstatus") or "requested"
-                app["pending"] = True
+                app["pending"] = app["appointmentstatus"] in PENDING
                 inst["appointments"][app["appointmentuid"]] = app
                 return 201, app
             if method == "POST" and len(parts) == 2 and parts[0] == "appointments":

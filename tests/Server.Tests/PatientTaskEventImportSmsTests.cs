@@ -127,6 +127,21 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void An_open_task_is_suggested_with_the_activity_of_its_label()
+        {
+            var calendarId = AppointmentJobsTests.CalendarOf(client, 1);
+            var activity = new GlobalActivityDef { ID = Guid.NewGuid(), Label = "Převaz " + Guid.NewGuid().ToString("N").Substring(0, 6), RecommendedDuration = 20, State = ActivityState.ENABLED };
+            client.Call("SetGlobalActivity", ("activity", activity));
+            var task = new ToDoTask { Id = Guid.NewGuid().ToString(), Label = activity.Label, PatientId = random.Next(100000, 999999).ToString(), PatientName = "Pacient", Priority = 1, Repetition = 1, StartDate = DateTime.Today, EndDate = DateTime.Today.AddDays(30), Calendars = new[] { calendarId } };
+            client.Call("SetToDoTask", ("toDoTask", task));
+
+            Assert.Contains(client.Call<ToDoTask[]>("GetToDoTasks", ("startDate", DateTime.Today), ("endDate", DateTime.Today.AddDays(30))), t => t.Id == task.Id);
+            var suggestion = client.Call<ToDoTaskSatisfactionSugest[]>("GetSatisfactoryToDoTasks", ("calendars", new[] { calendarId }), ("startDate", (DateTime?)DateTime.Today), ("endDate", (DateTime?)DateTime.Today.AddDays(30)))
+                .Single(s => s.TodoTask.Id == task.Id);
+            Assert.Equal(activity.ID, suggestion.ActivityId);
+        }
+
+        [Fact]
         public void An_imported_PCDR_export_yields_its_calendar_day_note_and_reservation_with_history()
         {
             var userId = random.Next(1000, 9999);
@@ -138,7 +153,7 @@ namespace Server.Tests
             var calendar = CalendarOfImported(userId);
             Assert.Equal("MUDr. Import " + userId, calendar.Name);
             Assert.Equal("Porada " + userId, client.Call<DayNote[]>("GetDaysNotes", ("days", new[] { day })).Single(n => n.Date.Date == day).Note);
-            var app = Appointments(calendar.Id, day).Single();
+            var app = Appointments(calendar.Id, day).Single(a => a.Source == AppointmentSource.AISG2);   // beside a public holiday, if any
             Assert.Equal(reservationId, app.Id);
             Assert.Equal((TimeSpan.FromHours(9.5), TimeSpan.FromHours(10), "Kontrola", "101"), (app.BeginTime, app.EndTime, app.Activity, app.Patients.Single().PatientAisId));
             Assert.StartsWith("Nalačno", app.Note);
@@ -158,7 +173,7 @@ namespace Server.Tests
                 status = client.Call<ImportDataStatus>("GetImportDataFromAISStatus");
 
             Assert.Equal(ImportDataStatus.DONE, status);
-            var app = Appointments(CalendarOfImported(userId).Id, day).Single();
+            var app = Appointments(CalendarOfImported(userId).Id, day).Single(a => a.Source == AppointmentSource.AISG2);
             Assert.Equal((TimeSpan.FromHours(9.5), TimeSpan.FromHours(9.75), false), (app.BeginTime, app.EndTime, app.FreeAppointment));
         }
 
@@ -204,7 +219,7 @@ namespace Server.Tests
             client.Call("SetEvents", ("payload", new[] { smsId, unknownSms }.Select(id =>
                 new EventData { Id = id, EventTypeId = Guid.Parse(SmsPreviewSent), SourceId = appId, SourceType = "appointment", Time = DateTime.Now.ToString("s"), UserId = 1 }).ToArray()));
 
-            var events = Appointments(CalendarOfImported(userId).Id, day).Single().Events;
+            var events = Appointments(CalendarOfImported(userId).Id, day).Single(a => a.Id == appId).Events;
             Assert.Equal(SmsDelivered, events.Single(e => e.Id == smsId).EventTypeId.ToString());
             Assert.Contains(unknownSms, client.Call<Guid[]>("GetSmsForStatusCheckOnClient"));
 

@@ -1403,7 +1403,8 @@ namespace EBookingServer
                         pId.DbType = DbType.String;
                         pId.Value = req.AppointmentUid;
                         pPatientId.ParameterName = "@vxpatientuid";
-                        pPatientId.Value = req.Vxpatientuid;
+                        pPatientId.DbType = DbType.String;
+                        pPatientId.Value = (object)req.Vxpatientuid ?? DBNull.Value;   // a request or appointment without a portal patient
 
                         comm.Parameters.Add(pId);
                         comm.Parameters.Add(pAppId);

@@ -234,6 +234,12 @@ namespace EBooking
             if (categories == null)
             {
                 categories = base.GetCategories(dbid);
+                if (categories.Length == 0)
+                {
+                    // a new database starts with the default categories
+                    SetCategories(Category.GetDefaultCateries(false), null, LoginInfo.AisUserId, LoginInfo.CompName);
+                    categories = base.GetCategories(dbid);
+                }
                 cache.SetCategories(categories, dbid);
             }
 

@@ -55,6 +55,7 @@ using cz.valvivex.com.EBooking;
             }
 
             webRequest.Method = "POST";
+            webRequest.ContentType = "application/xml";   // under Mono the server's REST endpoint fails on a request without one
             webRequest.Headers.Add("SOAPAction", function);
             if (input != null) {
                 using (var requestStream = webRequest.GetRequestStream()) {

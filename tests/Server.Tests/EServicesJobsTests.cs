@@ -1,0 +1,390 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Xml;
+using System.Xml.Linq;
+using cz.valvivex.com.EBooking;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Server.Tests
+{
+    /// <summary>
+    /// The eServices portal stand-in (stubs/eservices, started here where it is not running yet) for the practice's institution
+    /// (G2 EServInf; its key also as &lt;vxInstitutionId&gt;.key beside the service).
+    /// </summary>
+    public sealed class EServicesPortal : IDisposable
+    {
+        public const string Url = "http://127.0.0.1:12389/";
+        private readonly Process standIn;
+
+        public EServicesPortal()
+        {
+            var practice = JObject.Parse(File.ReadAllText(Path.Combine(Root, "stubs", "g2", "practice.json")));
+            Institution = (string)practice["institution"]["vxinstitutionid"];
+            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Institution + ".key"), (string)practice["institution"]["key"]);
+            if (!Answers())
+            {
+                standIn = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(Root, "stubs", "eservices", "eservices_standin.py")}\"") { UseShellExecute = false });
+                for (var until = DateTime.UtcNow.AddSeconds(20); !Answers(); Thread.Sleep(300))
+                    if (DateTime.UtcNow > until) throw new TimeoutException("the eServices stand-in does not answer");
+            }
+            Call("reactivate", new { });
+        }
+
+        public string Institution { get; }
+
+        private static string Root
+        {
+            get
+            {
+                var root = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(root, "stubs", "eservices", "eservices_standin.py")))
+                    root = Path.GetDirectoryName(root.TrimEnd('/', '\\'));
+                return root;
+            }
+        }
+
+        /// <summary>What the portal keeps for the institution (GET), or what a patient / the operator does there (POST).</summary>
+        public JToken Call(string path, object body = null)
+        {
+            using (var wc = new WebClient { Proxy = null, Encoding = Encoding.UTF8 })
+            {
+                var url = Url + "portal/" + Institution + "/" + path;
+                if (body == null)
+                    return JToken.Parse(wc.DownloadString(url));
+                wc.Headers[HttpRequestHeader.ContentType] = "application/json";
+                return JToken.Parse(wc.UploadString(url, JObject.FromObject(body).ToString()));
+            }
+        }
+
+        public JObject Appointment(string uid) => Call("appointments").OfType<JObject>().Single(a => (string)a["appointmentuid"] == uid);
+
+        /// <summary>A patient's booking request for <paramref name="calendarId"/>, pending on the portal.</summary>
+        public string Request(Guid calendarId, DateTime day, int hour, object patient) => (string)Call("requests", new
+        {
+            calendarid = calendarId.ToString(), date = day.ToString("yyyyMMdd"), time = $"{hour:00}0000", until = $"{hour:00}2000",
+            appointmentstatus = "requested", appointmenttype = "Preventivní prohlídka", appointmenttypeid = "", physician = "MUDr. Jana Dvořáková",
+            physicianidentifierid = "1", patientnote = "z portálu", objversion = "0", patient,
+        })["appointmentuid"];
+
+        private bool Answers()
+        {
+            try { Call("appointments"); return true; }
+            catch (WebException) { return false; }
+        }
+
+        public void Dispose()
+        {
+            if (standIn == null) return;
+            try { if (!standIn.HasExited) standIn.Kill(); standIn.WaitForExit(5000); } catch (InvalidOperationException) { }
+            standIn.Dispose();
+        }
+
+        /// <summary>The pending requests the background synchronization last read for the practice (GetPendingAppointmentsServerResult).</summary>
+        public static XElement ServerResult(JobsClient client) =>
+            client.Call("GetPendingAppointmentsServerResult").Elements().FirstOrDefault()?.Elements().FirstOrDefault();
+
+        /// <summary>Waits (the synchronization runs every 60 s) until <paramref name="ready"/> holds for the server's result.</summary>
+        public static XElement WaitForServerResult(JobsClient client, Func<XElement, bool> ready)
+        {
+            for (var until = DateTime.UtcNow.AddSeconds(150); ; Thread.Sleep(2000))
+            {
+                var result = ServerResult(client);
+                if (result != null && ready(result))
+                    return result;
+                if (DateTime.UtcNow > until)
+                    throw new TimeoutException("the server's eServices result: " + result);
+            }
+        }
+
+        public static XElement Pending(XElement result, string uid) =>
+            result?.Element("returnParamJson")?.Elements("appointmentrequest").FirstOrDefault(a => (string)a.Element("appointmentuid") == uid);
+
+        public static XmlElement ToXmlElement(XElement e)
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml(e.ToString());
+            return doc.DocumentElement;
+        }
+    }
+
+    /// <summary>
+    /// The running server and the portal: two patients' requests in the first physician's calendar, placed after the server has
+    /// started and read by its eServices synchronization (gaps/server.md J11).
+    /// </summary>
+    public sealed class EServicesFixture : IDisposable
+    {
+        public EServicesFixture()
+        {
+            Portal = new EServicesPortal();
+            try { Server = new RunningServer(); }
+            catch { Portal.Dispose(); throw; }
+            Client = new JobsClient(Server.Dbid, 1, "jdvorakova");
+            Calendar = AppointmentJobsTests.CalendarOf(Client, 1);
+            Day = AppointmentJobsTests.SomeFutureDay();
+            ToAccept = Portal.Request(Calendar, Day, 9, new { firstname = "Tomáš", lastname = "Černý", dayofbirth = "19700312", vxpatientuid = "c0ffee00-0000-4000-8000-000000000103" });
+            ToReject = Portal.Request(Calendar, Day, 10, new { firstname = "Jan", lastname = "Novák", dayofbirth = "19800101", emailaddress = "jan.novak@example.com" });
+        }
+
+        public EServicesPortal Portal { get; }
+        public RunningServer Server { get; }
+        public JobsClient Client { get; }
+        public Guid Calendar { get; }
+        public DateTime Day { get; }
+        public string ToAccept { get; }
+        public string ToReject { get; }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            Portal.Dispose();
+        }
+    }
+
+    public class EServicesJobsTests : IClassFixture<EServicesFixture>
+    {
+        private readonly EServicesFixture f;
+
+        public EServicesJobsTests(EServicesFixture fixture)
+        {
+            f = fixture;
+        }
+
+        private Appointment Read(Guid id) => f.Client.Call<Appointment>("GetAppointmentById", ("appointmentId", id), ("aisUserId", 1));
+
+        private XElement PendingWithAppointment(string uid) =>
+            EServicesPortal.Pending(EServicesPortal.WaitForServerResult(f.Client, r => (string)EServicesPortal.Pending(r, uid)?.Element("appointmentidais") != null), uid);
+
+        [Fact]
+        public void A_request_on_the_portal_is_pending_as_a_preappointment_and_accepting_it_books_it_and_tells_the_portal()
+        {
+            var pending = PendingWithAppointment(f.ToAccept);
+            var id = Guid.Parse((string)pending.Element("appointmentidais"));
+            Assert.Equal($"{f.Server.Dbid}_103", (string)pending.Element("patient").Element("patientaisid"));   // G2 knew the patient
+            Assert.Equal("accept", (string)pending.Element("recommendedoperation"));
+            var pre = Read(id);
+            Assert.True(pre.PreAppointment);
+            Assert.Equal(f.Calendar, pre.CalendarId);
+            Assert.Equal(TimeSpan.FromHours(9), pre.BeginTime);
+
+            var result = f.Client.Call("PerformAppointmentRequestOperation", ("Operation", "accept"), ("AppointmentXmls", new[] { EServicesPortal.ToXmlElement(pending) }));
+
+            Assert.Empty(result.Descendants("esError"));
+            Assert.False(Read(id).PreAppointment);
+            var onPortal = f.Portal.Appointment(f.ToAccept);
+            Assert.Equal("accepted", (string)onPortal["appointmentstatus"]);
+            Assert.Equal(id.ToString(), (string)onPortal["appointmentidais"]);
+        }
+
+        [Fact]
+        public void Rejecting_a_request_tells_the_portal_and_the_next_synchronization_removes_its_preappointment()
+        {
+            var pending = PendingWithAppointment(f.ToReject);
+            var id = Guid.Parse((string)pending.Element("appointmentidais"));
+
+            f.Client.Call("PerformAppointmentRequestOperation", ("Operation", "reject"), ("AppointmentXmls", new[] { EServicesPortal.ToXmlElement(pending) }));
+
+            Assert.Equal("rejected", (string)f.Portal.Appointment(f.ToReject)["appointmentstatus"]);
+            for (var until = DateTime.UtcNow.AddSeconds(150); !Read(id).Canceled; Thread.Sleep(2000))
+                Assert.True(DateTime.UtcNow < until, "the rejected request's preappointment is still there");
+            Assert.Null(EServicesPortal.Pending(EServicesPortal.ServerResult(f.Client), f.ToReject));
+        }
+
+        /// <summary>An appointment booked in the calendar for patient 105 that a broker's eServices appointment (for patient 103) belongs to.</summary>
+        private (Appointment App, string Uid, XmlElement Parameters) BrokersEsAppointment(int hour)
+        {
+            var app = AppointmentJobsTests.NewAppointment(f.Calendar, f.Day.AddDays(1), hour, 20, "Procházka David", new Patient { PatientAisId = $"{f.Server.Dbid}_105", Name = "Procházka David" });
+            f.Client.Call("SetAppointment", ("app", app), ("origApp", null), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", f.Client.ClientId));
+            var uid = Guid.NewGuid().ToString();
+            var es = new XElement("appointment",
+                new XElement("appointmentuid", uid), new XElement("appointmentidais", app.Id), new XElement("calendarid", f.Calendar),
+                new XElement("date", app.Date.ToString("yyyyMMdd")), new XElement("time", $"{hour:00}0000"), new XElement("until", $"{hour:00}2000"),
+                new XElement("appointmentstatus", "accepted"), new XElement("appointmenttype", "Kontrola"),
+                new XElement("patient", new XElement("firstname", "Tomáš"), new XElement("lastname", "Černý"), new XElement("dayofbirth", "19700312"),
+                    new XElement("vxpatientuid", "c0ffee00-0000-4000-8000-000000000103")),
+                new XElement("broker", new XElement("vxpatientuid", Guid.NewGuid())));
+            f.Portal.Call("requests", JObject.Parse(Newtonsoft.Json.JsonConvert.SerializeXNode(es, Newtonsoft.Json.Formatting.None, true)));   // the client made it on the portal
+            return (app, uid, EServicesPortal.ToXmlElement(new XElement("parameters", es)));
+        }
+
+        private XElement[] EsAppointmentsOfCalendar() =>
+            f.Client.Call("GetEsAppointments", ("pendingAppointments", EServicesPortal.ToXmlElement(new XElement("x"))), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", f.Client.ClientId))
+                .Descendants("synchronizeEsCalendar").Single(c => (string)c.Element("calendarId") == f.Calendar.ToString()).Elements("appointment").ToArray();
+
+        [Fact]
+        public void An_eServices_appointment_a_client_committed_is_listed_for_its_calendar()
+        {
+            var (app, uid, parameters) = BrokersEsAppointment(12);
+
+            f.Client.Call("CommitCreateEsAppointments", ("parameters", parameters));
+
+            var listed = EsAppointmentsOfCalendar().Single(a => (string)a.Element("appointmentuid") == uid);
+            Assert.Equal(app.Id.ToString(), (string)listed.Element("appointmentidais"));
+            Assert.Equal(uid, (string)Read(app.Id).EsAppointments.Select(e => e["appointmentuid"]?.InnerText).Single());
+        }
+
+        [Fact]
+        public void While_the_server_synchronizes_eServices_a_client_may_neither_update_nor_delete_eServices_appointments()
+        {
+            var (app, uid, parameters) = BrokersEsAppointment(13);
+            f.Client.Call("CommitCreateEsAppointments", ("parameters", parameters));
+            var update = new XElement("parameters", XElement.Parse(parameters.FirstChild.OuterXml));
+            update.Element("appointment").SetAttributeValue("updaterole", "new");
+            update.Element("appointment").Element("time").Value = "133000";
+
+            Assert.Throws<ServerFault>(() => f.Client.Call("CommitUpdateEsAppointment", ("parameters", EServicesPortal.ToXmlElement(update))));
+            Assert.Throws<ServerFault>(() => f.Client.Call("CommitDeleteEsAppointments", ("parameters", parameters)));
+
+            var kept = EsAppointmentsOfCalendar().Single(a => (string)a.Element("appointmentuid") == uid);
+            Assert.Equal("130000", (string)kept.Element("time"));
+        }
+
+        [Fact]
+        public void Remapping_gives_an_eServices_appointment_the_patient_G2_finds_for_its_request()
+        {
+            var (app, uid, parameters) = BrokersEsAppointment(14);
+            f.Client.Call("CommitCreateEsAppointments", ("parameters", parameters));
+
+            f.Client.Call("RemapAllEservicesPatientIds");
+
+            Assert.EndsWith("_103", Read(app.Id).Patients.Single().PatientAisId);
+        }
+
+        [Fact]
+        public void The_calendar_definition_for_the_portal_names_the_institution_its_calendars_and_physicians()
+        {
+            var definition = f.Client.Call("GenerateEservicesCalendarDefinition", ("parameters", EServicesPortal.ToXmlElement(new XElement("parameters"))))
+                .Descendants("calendarDefinition").Single();
+
+            Assert.Equal(f.Portal.Institution, (string)definition.Element("vxinstitutionuid"));
+            Assert.Contains(definition.Elements("escalendar"), c => (string)c.Element("calendarid") == f.Calendar.ToString());
+            Assert.Contains(definition.Elements("physicianidentifier"), p => (string)p.Element("id") == $"{f.Server.Dbid}_1");
+        }
+
+        [Fact]
+        public void The_eServices_information_is_the_institution_G2_names_without_its_key()
+        {
+            var info = f.Client.Call<EServicesInfo>("GetEServicesInfo");
+
+            Assert.Equal(f.Portal.Institution, info.VxInstitutionId);
+            Assert.Null(info.VxInstitutionKey);
+        }
+
+        [Fact]
+        public void An_eServices_appointment_that_overlaps_another_booking_is_reported()
+        {
+            var day = AppointmentJobsTests.SomeFutureDay();
+            var es = AppointmentJobsTests.NewAppointment(f.Calendar, day, 15, 30, "z portálu");
+            var other = AppointmentJobsTests.NewAppointment(f.Calendar, day, 15, 20, "jiná");
+            other.BeginTime += TimeSpan.FromMinutes(20);
+            other.EndTime += TimeSpan.FromMinutes(20);
+            var apart = AppointmentJobsTests.NewAppointment(f.Calendar, day, 17, 20, "samostatná");
+            foreach (var a in new[] { es, other, apart })
+                f.Client.Call("SetAppointment", ("app", a), ("origApp", null), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", f.Client.ClientId));
+
+            var overlapped = f.Client.Call<Appointment[]>("GetOverlappedEsAppointments", ("dateTimeFrom", day)).Select(a => a.Id).ToArray();
+
+            Assert.Contains(es.Id, overlapped);
+            Assert.Contains(other.Id, overlapped);
+            Assert.DoesNotContain(apart.Id, overlapped);
+        }
+
+        [Fact]
+        public void Remote_holidays_are_the_coming_public_holidays_of_the_institution_and_a_holiday_is_saved_for_it()
+        {
+            var holidays = f.Client.Call<List<EbookingContract.ESERVICES.Holiday>>("GenerateRemoteHolidays", ("vxInstitutionId", null), ("defPeriodYears", 2));
+
+            var newYear = holidays.Single(h => h.StartDate == $"{DateTime.Today.Year + 1}0101");
+            Assert.Equal(f.Portal.Institution, newYear.VxInstitutionId);
+            Assert.All(holidays, h => Assert.True(string.CompareOrdinal(h.StartDate, DateTime.Today.ToString("yyyyMMdd")) >= 0));
+
+            var own = new EbookingContract.ESERVICES.Holiday { VxInstitutionId = "TEST-" + Guid.NewGuid().ToString("N"), StartDate = "20300315", EndDate = "20300315", Name = "Den ordinace" };
+            f.Client.Call("SaveHolidayToDb", ("svatek", own));
+
+            using (var db = new Npgsql.NpgsqlConnection($"Host=127.0.0.1;Port=12379;Username=ebooking;Password=ebooking;Database=ais{f.Server.Dbid:N}"))
+            using (var cmd = new Npgsql.NpgsqlCommand("SELECT date, name FROM ebooking.holidays WHERE vxinstitutionid = @id", db))
+            {
+                cmd.Parameters.AddWithValue("id", own.VxInstitutionId);
+                db.Open();
+                using (var r = cmd.ExecuteReader())
+                {
+                    Assert.True(r.Read());
+                    Assert.Equal(new DateTime(2030, 3, 15), r.GetDateTime(0));
+                    Assert.Equal("Den ordinace", r.GetString(1));
+                }
+            }
+        }
+
+        [Fact]
+        public void Turning_eServices_off_is_remembered_for_the_practice()
+        {
+            try
+            {
+                f.Client.Call("EServicesTurnOff");
+                Assert.True(f.Client.Call<bool>("EServicesIsOff"));
+            }
+            finally
+            {
+                f.Client.Call("SetPropertyValueInManifest", ("propertyName", "eservices_off"), ("value", "false"));
+            }
+            Assert.False(f.Client.Call<bool>("EServicesIsOff"));
+        }
+    }
+
+    /// <summary>The running server meets an institution the portal has terminated (HTTP 410).</summary>
+    public sealed class TerminatedInstitutionFixture : IDisposable
+    {
+        public TerminatedInstitutionFixture()
+        {
+            Portal = new EServicesPortal();
+            try { Server = new RunningServer(); }
+            catch { Portal.Dispose(); throw; }
+            Client = new JobsClient(Server.Dbid, 1, "jdvorakova");
+        }
+
+        public EServicesPortal Portal { get; }
+        public RunningServer Server { get; }
+        public JobsClient Client { get; }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            Portal.Call("reactivate", new { });
+            Portal.Dispose();
+        }
+    }
+
+    public class TerminatedInstitutionTests : IClassFixture<TerminatedInstitutionFixture>
+    {
+        private readonly TerminatedInstitutionFixture f;
+
+        public TerminatedInstitutionTests(TerminatedInstitutionFixture fixture)
+        {
+            f = fixture;
+        }
+
+        private static bool HasError(XElement result, string code, string description = null) =>
+            result.Elements("esError").Any(e => (string)e.Element("ErrorCode") == code && (description == null || (string)e.Element("Description") == description));
+
+        [Fact]
+        public void An_institution_the_portal_has_terminated_is_blacklisted_and_left_alone_after_it_returns()
+        {
+            f.Portal.Call("terminate", new { });
+            EServicesPortal.WaitForServerResult(f.Client, r => HasError(r, "410"));
+
+            f.Portal.Call("reactivate", new { });
+            var calendar = AppointmentJobsTests.CalendarOf(f.Client, 1);
+            var uid = f.Portal.Request(calendar, AppointmentJobsTests.SomeFutureDay(), 8, new { firstname = "Tomáš", lastname = "Černý", dayofbirth = "19700312" });
+
+            var result = EServicesPortal.WaitForServerResult(f.Client, r => HasError(r, "410", "terminated"));
+            Assert.Null(EServicesPortal.Pending(result, uid));
+            Assert.True((bool)f.Portal.Appointment(uid)["pending"]);
+        }
+    }
+}
