@@ -11,6 +11,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices.ComTypes;
 using System.Xml;
@@ -124,11 +125,12 @@ namespace EBooking
         #endregion
 
         #region host callbacks
-        public IObservable<string> GetG2CreatePatientObsSharp() => client.WaitForDataManager().G2CreatePatientDataRequestObserver;
+        // The host subscribes right after Initialize: the requests flow once the warm-up has made the DataManager.
+        public IObservable<string> GetG2CreatePatientObsSharp() => client.DataManagerReady.SelectMany(dm => dm.G2CreatePatientDataRequestObserver);
 
-        public IObservable<string> GetG2OpenPatientObsSharp() => client.WaitForDataManager().G2OpenPatientDataRequestObserver;
+        public IObservable<string> GetG2OpenPatientObsSharp() => client.DataManagerReady.SelectMany(dm => dm.G2OpenPatientDataRequestObserver);
 
-        public IObservable<string> GetG2OpenPatientPersonalDataObsSharp() => client.WaitForDataManager().G2OpenPatientPersonalDataRequestObserver;
+        public IObservable<string> GetG2OpenPatientPersonalDataObsSharp() => client.DataManagerReady.SelectMany(dm => dm.G2OpenPatientPersonalDataRequestObserver);
 
         public object GetG2CreatePatientObs() => new ComObservableStringWrap(GetG2CreatePatientObsSharp(), nameof(GetG2CreatePatientObs));
 
@@ -137,7 +139,7 @@ namespace EBooking
         /// <summary>
         /// A function of the client the host calls: PrehledTerminuPacienta or DenniRozpisDleDoktoru.
         /// </summary>
-        public IObservable<XmlElement> GetG2FuncObserverSharp(string func, XmlElement funcDef) => client.WaitForDataManager().GetG2FuncObserver(func, funcDef);
+        public IObservable<XmlElement> GetG2FuncObserverSharp(string func, XmlElement funcDef) => client.DataManagerReady.SelectMany(dm => dm.GetG2FuncObserver(func, funcDef));
 
         /// <summary>The DocPortal message of the host goes to the eServices client.</summary>
         public void DpJson(string json)

@@ -7,6 +7,7 @@
  */
 using System;
 using System.Diagnostics;
+using System.Reactive.Subjects;
 using System.Threading;
 using System.Windows.Threading;
 using System.Xml;
@@ -24,6 +25,7 @@ namespace EBooking
         private readonly CancellationTokenSource cancellation = new CancellationTokenSource();
         private readonly ManualResetEvent evrovioInitialized = new ManualResetEvent(false);
         private readonly ManualResetEvent windowShown = new ManualResetEvent(false);
+        private readonly AsyncSubject<DataManager> dataManagerReady = new AsyncSubject<DataManager>();
         private WarmupBackgroundJob warmupJob;
         private Exception warmupException;
         private DataManager dataManager;
@@ -53,9 +55,16 @@ namespace EBooking
 
         public IntPtr WindowHandle => mainWindowModel != null ? mainWindowModel.WindowHandle : IntPtr.Zero;
 
+        /// <summary>
+        /// The DataManager once the warm-up has made it, or the warm-up's failure.
+        /// </summary>
+        public IObservable<DataManager> DataManagerReady => dataManagerReady;
+
         public void SetDataManagerDelayed(DataManager dataManager)
         {
             this.dataManager = dataManager;
+            dataManagerReady.OnNext(dataManager);
+            dataManagerReady.OnCompleted();
         }
 
         public void Init2(IInitStruct initStruct)
@@ -74,6 +83,7 @@ namespace EBooking
         {
             warmupException = ex;
             valvivex.lib.ValvivexContainer.FailException(ex, message, stackTrace);
+            dataManagerReady.OnError(ex);
             evrovioInitialized.Set();
         }
 

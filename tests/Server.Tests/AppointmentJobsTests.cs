@@ -54,7 +54,7 @@ namespace Server.Tests
                 .ToArray();
 
         [Fact]
-        public void An_appointment_booked_for_a_patient_is_read_back_by_segment_and_label_cancelled_and_reported_to_G2()
+        public void An_appointment_booked_for_a_patient_is_read_back_moved_cancelled_and_reported_to_G2()
         {
             var client = new JobsClient(server.Dbid, 1, "jdvorakova");
             var calendarId = CalendarOf(client, 1);
@@ -71,6 +71,10 @@ namespace Server.Tests
             var read = doc.NotCached.SelectMany(s => s.Appointments).Single(a => a.Id == app.Id);
             Assert.Equal(TimeSpan.FromHours(9), read.BeginTime);
             Assert.Equal(patient.PatientAisId, read.Patients.Single().PatientAisId);
+            var history = new System.Xml.XmlDocument();
+            history.LoadXml($"<x><requestType>patientHistoryAppointments</requestType><startDate>{day:yyyy-MM-dd}</startDate><endDate>{day:yyyy-MM-dd}</endDate>" +
+                            $"<calendar>{Guid.Empty}</calendar><patient>{patient.PatientAisId}</patient></x>");
+            Assert.Contains(client.Call<Appointment[]>("GetAppointmentsByXml", ("xmlParam", history.DocumentElement), ("aisUserId", 1)), a => a.Id == app.Id);
             // the label search finds the bookings whose patient is only written in the label (none from G2)
             var unknown = NewAppointment(calendarId, day, 10, 20, label);
             client.Call("SetAppointment", ("app", unknown), ("origApp", null), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
@@ -85,11 +89,20 @@ namespace Server.Tests
             Assert.Equal("Create", (string)created["input"]["act"]);
             Assert.Contains("101", (string)created["input"]["new"]["Patients"]["1"]);
 
+            var moved = client.Call<Appointment>("GetAppointmentById", ("appointmentId", app.Id), ("aisUserId", 1));
+            moved.BeginTime = TimeSpan.FromHours(13);
+            moved.EndTime = TimeSpan.FromHours(13) + TimeSpan.FromMinutes(20);
+            client.Call("SetAppointment", ("app", moved), ("origApp", read), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
+            Assert.Equal(TimeSpan.FromHours(13), client.Call<Appointment[]>("GetAppointments", ("dateSegments", new[] { new DateSegmentRef(calendarId, day) }), ("aisUserId", 1), ("includeDeletedApps", false))
+                .Single(a => a.Id == app.Id).BeginTime);
+
             client.Call("CancelAppointment", ("AppointmentId", app.Id), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
-            client.Call("FlushChangesByClientId", ("clientId", client.ClientId));   // no waiting for the 8 s
+            client.Call("FlushChangesByClientId", ("clientId", client.ClientId));   // no waiting for the 8 s: move and cancel as one change
 
             Assert.True(client.Call<Appointment>("GetAppointmentById", ("appointmentId", app.Id), ("aisUserId", 1)).Canceled);
-            Assert.Equal("Cancel", (string)LogAppCh(app.Id).Last()["input"]["act"]);
+            var cancelled = LogAppCh(app.Id).Last()["input"];
+            Assert.Equal("Cancel", (string)cancelled["act"]);
+            Assert.Equal("09:00:00", (string)cancelled["old"]["BeginTime"]);   // G2 knew it at 9:00
             Assert.DoesNotContain(client.Call<Appointment[]>("GetAppointments", ("dateSegments", new[] { new DateSegmentRef(calendarId, day) }), ("aisUserId", 1), ("includeDeletedApps", false)),
                 a => a.Id == app.Id);
         }
@@ -104,7 +117,8 @@ namespace Server.Tests
             var client = new JobsClient(server.Dbid, 2, "psvoboda");
             var calendarId = CalendarOf(client, 2);
             var day = SomeFutureDay();
-            client.Call("SetAppointment", ("app", NewAppointment(calendarId, day, 11, 30, "první")), ("origApp", null), ("aisUserId", 2), ("compName", "TESTPC"), ("clientId", client.ClientId));
+            var first = NewAppointment(calendarId, day, 11, 30, "první");
+            client.Call("SetAppointment", ("app", first), ("origApp", null), ("aisUserId", 2), ("compName", "TESTPC"), ("clientId", client.ClientId));
 
             var overlapping = NewAppointment(calendarId, day, 11, 30, "druhá");
             overlapping.BeginTime += TimeSpan.FromMinutes(10);
@@ -113,6 +127,7 @@ namespace Server.Tests
 
             Assert.Contains("obsazen", fault.Message);
             Assert.Null(client.Call<Appointment>("GetAppointmentById", ("appointmentId", overlapping.Id), ("aisUserId", 2)));
+            client.Call("CancelAppointment", ("AppointmentId", first.Id), ("aisUserId", 2), ("compName", "TESTPC"), ("clientId", client.ClientId));
         }
     }
 }

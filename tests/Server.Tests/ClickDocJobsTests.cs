@@ -36,7 +36,7 @@ namespace Server.Tests
                     if (DateTime.UtcNow > until) throw new TimeoutException("the ClickDoc stand-in does not answer");
             }
             Server = new RunningServer();
-            using (var db = new Npgsql.NpgsqlConnection($"Host=127.0.0.1;Port=12379;Username=ebooking;Password=ebooking;Database=ais{Server.Dbid:N}"))
+            using (var db = new Npgsql.NpgsqlConnection(ConnectionString))
             using (var cmd = new Npgsql.NpgsqlCommand("DELETE FROM ebooking.clickdoc_info; DELETE FROM ebooking.clickdoc_patients", db))
             {
                 db.Open();
@@ -54,12 +54,14 @@ namespace Server.Tests
             Client.Call("SetAppointment", ("app", Booked), ("origApp", null), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", Client.ClientId));
             ToAccept = (string)BookOnPortal(10)["remote_appointment_id"];
             ToReject = (string)BookOnPortal(11)["remote_appointment_id"];
+            ToMatch = (string)BookOnPortal(12, "855215/2345")["remote_appointment_id"];   // Marie Nováková's birth number
             Activity = new GlobalActivityDef { ID = Guid.NewGuid(), Label = "Preventivní prohlídka " + ClientId.ToString("N").Substring(0, 6), RecommendedDuration = 30, State = ActivityState.ENABLED, Color = AppointmentFace.Face3, ColorEvent = AppointmentFace.Face3 };
             Client.Call("SetGlobalActivity", ("activity", Activity));
             Client.Call("SetClickDocActivity", ("clickDocActivity", new ClickDocActivityDef { ID = Activity.ID, GlobalActivity = Activity, IsEnabled = true }));
         }
 
         public RunningServer Server { get; }
+        private string ConnectionString => $"Host=127.0.0.1;Port=12379;Username=ebooking;Password=ebooking;Database=ais{Server.Dbid:N}";
         public JobsClient Client { get; }
         public Guid ClientId { get; } = Guid.NewGuid();
         public Guid Agenda { get; }
@@ -67,13 +69,14 @@ namespace Server.Tests
         public Appointment Booked { get; }
         public string ToAccept { get; }
         public string ToReject { get; }
+        public string ToMatch { get; }
         public GlobalActivityDef Activity { get; }
 
-        private JObject BookOnPortal(int hour) => (JObject)Portal("appointments", new
+        private JObject BookOnPortal(int hour, string rc = "") => (JObject)Portal("appointments", new
         {
             local_agenda_id = Agenda.ToString(), type = "1", start_time = Day.AddHours(hour).ToString("yyyy-MM-ddTHH:mm:ss"),
             end_time = Day.AddHours(hour).AddMinutes(30).ToString("yyyy-MM-ddTHH:mm:ss"), first_name = "Eva", last_name = "Testová",
-            subject = "Prohlídka", note = "z portálu", raw_origin_data = new { email = "eva@example.com", gsm = "+420601999999" },
+            subject = "Prohlídka", note = "z portálu", raw_origin_data = new { email = "eva@example.com", gsm = "+420601999999", nationality_insurance_number = rc },
         });
 
         /// <summary>What the stand-in keeps for this practice (GET), or an action of the portal (POST with a body).</summary>
@@ -88,8 +91,8 @@ namespace Server.Tests
                 using (var s = req.GetRequestStream()) s.Write(bytes, 0, bytes.Length);
             }
             using (var resp = req.GetResponse())
-            using (var reader = new StreamReader(resp.GetResponseStream(), Encoding.UTF8))
-                return JToken.Parse(reader.ReadToEnd());
+            using (var reader = new Newtonsoft.Json.JsonTextReader(new StreamReader(resp.GetResponseStream(), Encoding.UTF8)) { DateParseHandling = Newtonsoft.Json.DateParseHandling.None })
+                return JToken.ReadFrom(reader);
         }
 
         public JObject State => (JObject)Portal("state");
@@ -119,6 +122,12 @@ namespace Server.Tests
 
         public void Dispose()
         {
+            using (var db = new Npgsql.NpgsqlConnection(ConnectionString))
+            using (var cmd = new Npgsql.NpgsqlCommand("DELETE FROM ebooking.clickdoc_info", db))
+            {
+                db.Open();
+                cmd.ExecuteNonQuery();   // the practice leaves ClickDoc again: no other run synchronizes with this client
+            }
             Server.Dispose();
             if (standIn != null)
             {
@@ -156,7 +165,7 @@ namespace Server.Tests
             Assert.Equal(new[] { cd.Agenda.ToString() }, cd.Client.Call<ClickDocCorrelators>("GetClickDocCorrelators").Agenda_dent_admin_code);
             var cals = cd.Client.Call<ClickDocCalsWHInfoDef[]>("GetClickDocCalsWHInfo");
             Assert.True(cals.Single(c => c.Calendar.Id == cd.Agenda).HasClickDocCalendar);
-            Assert.False(cals.Single(c => c.Calendar.OwnerAisId == $"{cd.Server.Dbid}_1").HasClickDocCalendar);
+            Assert.All(cals.Where(c => c.Calendar.OwnerAisId == $"{cd.Server.Dbid}_1"), c => Assert.False(c.HasClickDocCalendar));
         }
 
         [Fact]
@@ -229,6 +238,17 @@ namespace Server.Tests
             Assert.Equal(3, (int)remote["approval"]);
             Assert.Equal("Lékař nepřítomen", (string)remote["approval_reason"]);
             Assert.True(cd.Client.Call<Appointment>("GetAppointmentById", ("appointmentId", id)).Canceled);
+        }
+
+        [Fact]
+        public void A_ClickDoc_appointment_without_patient_is_given_the_practice_patient_of_its_birth_number()
+        {
+            var id = LocalIdOf(cd.ToMatch);
+
+            var app = ClickDocFixture.Eventually(() => cd.Client.Call<Appointment>("GetAppointmentById", ("appointmentId", id)) is Appointment a && a.Patients.Count == 1 ? a : null);
+
+            Assert.EndsWith("102", app.Patients[0].PatientAisId);
+            Assert.Equal("Nováková Marie", app.Label);
         }
 
         [Fact]

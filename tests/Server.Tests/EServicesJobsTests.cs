@@ -253,7 +253,7 @@ namespace Server.Tests
 
             f.Client.Call("RemapAllEservicesPatientIds");
 
-            Assert.EndsWith("_103", Read(app.Id).Patients.Single().PatientAisId);
+            Assert.Equal("103", Read(app.Id).Patients.Single().PatientAisId.Split('_').Last());   // written as G2's own id
         }
 
         [Fact]

@@ -89,7 +89,8 @@ namespace Server.Tests
             {
                 var body = XDocument.Load(s).Root.Element(Soap + "Body").Elements().First();
                 if (body.Name.LocalName == "Fault")
-                    throw new ServerFault((string)body.Element("faultstring") ?? body.ToString());
+                    throw new ServerFault(((string)body.Element("faultstring") ?? body.ToString()) + "\n" +
+                                          body.Descendants().FirstOrDefault(e => e.Name.LocalName == "StackTrace")?.Value);
                 return body;
             }
         }

@@ -32,7 +32,7 @@ namespace Server.Tests
 
         public RunningServer Server { get; private set; }
 
-        /// <summary>Stops the server and starts it again (its external-calendar push runs a second after the start).</summary>
+        /// <summary>Stops the server and starts it again (its external-calendar push runs a second after its first call).</summary>
         public void Restart()
         {
             Server.Dispose();
@@ -92,23 +92,24 @@ namespace Server.Tests
             var client = new JobsClient(kerio.Server.Dbid, 1, "jdvorakova");
             var calendar = new Calendar { Id = KerioServer.CalendarId, Name = "Kerio", ShortName = "Kerio", Abbrev = "KER", OwnerAisId = $"{client.Dbid}_1", ResourceType = ResourceType.User };
             client.Call("SetCalendar", ("calen", calendar), ("origCalen", null), ("aisUserId", 1), ("compName", "TESTPC"));
-            var day = AppointmentJobsTests.SomeFutureDay();
+            var day = DateTime.Today.AddDays(1 + new Random().Next(300));   // the push covers the coming year
             var kept = AppointmentJobsTests.NewAppointment(calendar.Id, day, 8, 15, "Kerio " + Guid.NewGuid().ToString("N").Substring(0, 6));
             var cancelled = AppointmentJobsTests.NewAppointment(calendar.Id, day, 9, 15, "Kerio zrušeno");
 
             foreach (var app in new[] { kept, cancelled })
                 client.Call("SetAppointment", ("app", app), ("origApp", null), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
-            Assert.True(KerioServer.Eventually(() => KerioServer.KerioEvent(kept.Id) != null));
+            Assert.True(KerioServer.Eventually(() => KerioServer.KerioEvent(kept.Id) != null), "booked");
             Assert.Contains("SUMMARY:" + kept.Label, KerioServer.KerioEvent(kept.Id));
             Assert.Contains($"DTSTART:{day:yyyyMMdd}T080000", KerioServer.KerioEvent(kept.Id));
-            Assert.True(KerioServer.Eventually(() => KerioServer.KerioEvent(cancelled.Id) != null));
+            Assert.True(KerioServer.Eventually(() => KerioServer.KerioEvent(cancelled.Id) != null), "booked, to be cancelled");
 
             client.Call("CancelAppointment", ("AppointmentId", cancelled.Id), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
-            Assert.True(KerioServer.Eventually(() => KerioServer.KerioEvent(cancelled.Id) == null));
+            Assert.True(KerioServer.Eventually(() => KerioServer.KerioEvent(cancelled.Id) == null), "cancelled");
 
             KerioServer.KerioEvent(kept.Id, "DELETE");   // lost at Kerio: the push after the start puts it back
             kerio.Restart();
-            Assert.True(KerioServer.Eventually(() => KerioServer.KerioEvent(kept.Id) != null));
+            client.Call("EvroVioConnectionTest");   // the service object (and its timers) comes with the first call
+            Assert.True(KerioServer.Eventually(() => KerioServer.KerioEvent(kept.Id) != null), "pushed after the start");
             Assert.Null(KerioServer.KerioEvent(cancelled.Id));
         }
     }

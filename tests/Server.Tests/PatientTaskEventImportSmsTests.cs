@@ -178,11 +178,12 @@ namespace Server.Tests
         }
 
         [Fact]
-        public void Events_of_a_document_are_read_by_SOAP_REST_and_in_its_protocol()
+        public void Events_of_a_document_are_logged_to_G2_and_read_by_SOAP_REST_and_in_its_protocol()
         {
             var sourceId = Guid.NewGuid();
-            var ev = new EventData { Id = Guid.NewGuid(), EventTypeId = Guid.Parse(SmsPreviewSent), SourceId = sourceId, SourceType = "appointment", Time = DateTime.Now.ToString("s"), UserId = 1 };
+            var ev = new EventData { Id = Guid.NewGuid(), EventTypeId = Guid.Parse(SmsDelivered), SourceId = sourceId, SourceType = "appointment", Time = DateTime.Now.ToString("s"), UserId = 1 };
             client.Call("SetEvent", ("payload", ev));
+            Assert.Contains(JobsClient.G2Journal().OfType<Newtonsoft.Json.Linq.JObject>(), e => (string)e["func"] == "LogEvent" && (string)e["input"]?["1"]?["id"] == ev.Id.ToString());
 
             Assert.Equal(ev.EventTypeId, client.Call<EventData[]>("GetEventsBySource", ("sourceId", sourceId)).Single().EventTypeId);
             var rest = Rest<GetEventsBySourceRequest, GetEventsBySourceResponse>("GetEventsBySource", new GetEventsBySourceRequest { SourceId = sourceId, SourceType = "appointment" });

@@ -8,15 +8,14 @@ using Xunit;
 namespace Server.Tests
 {
     /// <summary>Working-hours rules, activities and exceptions (gaps/server.md J2, J3) against the running server.</summary>
-    public class WorkingHoursJobsTests : IClassFixture<RunningServer>
+    public class WorkingHoursJobsTests : IClassFixture<RunningServer>, IDisposable
     {
         private const int Nurse = 3, Physician = 2;
-        private readonly RunningServer server;
         private readonly JobsClient client;
+        private readonly List<Guid> activities = new List<Guid>();
 
         public WorkingHoursJobsTests(RunningServer server)
         {
-            this.server = server;
             client = new JobsClient(server.Dbid, Nurse, "emala");
             client.Call("MigrateWorkingHours", ("onlyMarkAsMigrated", true));   // the calendar shows the rules (v2), not the old definitions
         }
@@ -35,7 +34,14 @@ namespace Server.Tests
         {
             var activity = new GlobalActivityDef { ID = Guid.NewGuid(), Label = label + " " + Guid.NewGuid().ToString("N").Substring(0, 6), RecommendedDuration = 20, State = ActivityState.ENABLED, Color = AppointmentFace.Face2, ColorEvent = AppointmentFace.Face2 };
             client.Call("SetGlobalActivity", ("activity", activity));
+            activities.Add(activity.ID);
             return activity;
+        }
+
+        public void Dispose()
+        {
+            foreach (var id in activities)
+                client.Call("DeleteGlobalActivity", ("globalActivityID", id));
         }
 
         private static DaySegmentDef Segment(int from, int to, params GlobalActivityDef[] activities) =>
@@ -257,8 +263,6 @@ namespace Server.Tests
 
             Assert.Equal(inSegment.ID, Assert.Single(groups.First(g => g.ContextType == ActivityContextType.CURRENT_TIME_SEGMENT).Activities).ID);
             Assert.Contains(groups.Last().Activities, a => a.ID == other.ID);
-            client.Call("DeleteGlobalActivity", ("globalActivityID", inSegment.ID));
-            client.Call("DeleteGlobalActivity", ("globalActivityID", other.ID));
         }
 
         [Fact]

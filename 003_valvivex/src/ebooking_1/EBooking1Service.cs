@@ -327,6 +327,11 @@ namespace valvivex.ebooking_1
 
 			EndpointAddress httpEndpAddr = new EndpointAddress(httpUri);
 			ContractDescription iCollectionContract = ContractDescription.GetContract(typeof(IDataManagerServer));
+			foreach (var operation in iCollectionContract.Operations)
+			{
+				if (operation.Behaviors.Find<DataContractSerializerOperationBehavior>() == null)   // Mono: see KnownTypesSerializerBehavior
+					operation.Behaviors.Add(new KnownTypesSerializerBehavior(operation));
+			}
 
 			return new ServiceEndpoint(iCollectionContract, baseHttpBind, httpEndpAddr);
 		}

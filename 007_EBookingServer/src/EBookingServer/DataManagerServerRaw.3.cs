@@ -203,7 +203,7 @@ namespace EBookingServer
             }
 
             // Write appointment and request
-            if (app.Source == AppointmentSource.Web && app.EsAppointmentRequest != null)
+            if (app.Source == AppointmentSource.EBooking && app.EsAppointmentRequest != null)
             {
                 var rq = new AppointmentRequest(app.EsAppointmentRequest);
                 var rec2 = new object[] { app.Id, rq.AppointmentUid, app.EsAppointmentRequest.OuterXml };

@@ -418,7 +418,7 @@ namespace EBookingServer.ClickDoc
                         Guid guidAgendaAdminCode;
                         if (Guid.TryParse(clDocHoliday.CalendarIdAisFromClickDoc, out guidAgendaAdminCode))
                         {
-                            Appointment newApp = clDocHoliday.ToAppointment(clickDocActivities, AppointmentSource.egContactCenter);
+                            Appointment newApp = clDocHoliday.ToAppointment(clickDocActivities, AppointmentSource.ClickDoc);
                             guidApp = newApp.Id;
                             clickDocDataManager.SetAppointment(newApp, null);
                             clickDocDataManager.MarkAppointmentAsClickDocSynchronized(newApp.Id);
@@ -430,7 +430,7 @@ namespace EBookingServer.ClickDoc
                         clDocHoliday.AppointmentIdAis = guidApp.ToString();
                         Appointment clHolidayApp = clDocHoliday.ToAppointment(clickDocActivities, app.Source);
                         if (clHolidayApp.Source == AppointmentSource.EBooking)
-                            clHolidayApp.Source = AppointmentSource.egContactCenter;
+                            clHolidayApp.Source = AppointmentSource.ClickDoc;
 
                         // It prevents update AIS appointment data after receive ClickDoc confirm
                         clHolidayApp.PresenceState = app.PresenceState;
@@ -783,7 +783,7 @@ namespace EBookingServer.ClickDoc
                 appWOPatientId = appWOPatientId
                     .Where(app => !app.Canceled &&
                                    (app.Source == AppointmentSource.EBooking ||
-                                    app.Source == AppointmentSource.egContactCenter)).ToArray();
+                                    app.Source == AppointmentSource.ClickDoc)).ToArray();
                 Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|AppPatientAutoMatch - apps count|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{appWOPatientId.Count().ToString()}");
                 foreach (var app in appWOPatientId)
                 {
@@ -875,7 +875,7 @@ namespace EBookingServer.ClickDoc
                 {
                     if (app.CalendarIdAis != null)
                     {
-                        Appointment newApp = app.ToAppointment(clickDocActivities, AppointmentSource.egContactCenter);
+                        Appointment newApp = app.ToAppointment(clickDocActivities, AppointmentSource.ClickDoc);
                         guidApp = newApp.Id;
                         clickDocDataManager.SetAppointment(newApp, null);
                         clickDocDataManager.MarkAppointmentAsClickDocSynchronized(newApp.Id);
@@ -893,7 +893,7 @@ namespace EBookingServer.ClickDoc
                         // It prevents update AIS appointment data after receive ClickDoc confirm
                         // It prevents update appointment from agenda listing by the same appointment from appointment listing
                         if (clHolidayApp.Source == AppointmentSource.EBooking)
-                            clHolidayApp.Source = AppointmentSource.egContactCenter;
+                            clHolidayApp.Source = AppointmentSource.ClickDoc;
                         clHolidayApp.PresenceState = appEb.PresenceState;
                         clHolidayApp.PresenceStateDate = appEb.PresenceStateDate;
                         clHolidayApp.ParticipationConfirmed = appEb.ParticipationConfirmed;

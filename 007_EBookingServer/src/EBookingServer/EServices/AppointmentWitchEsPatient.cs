@@ -76,7 +76,7 @@ namespace EBookingServer.EServices
             endTimeE.InnerText = appointment.Appointment.EndTime.ToString("hhmmss");
             appointmentE.AppendChild(endTimeE);
 
-            if (appointment.Appointment.Source == cz.valvivex.com.EBooking.AppointmentSource.Web && appointment.Appointment.EsAppointmentRequest != null)
+            if (appointment.Appointment.Source == cz.valvivex.com.EBooking.AppointmentSource.EBooking && appointment.Appointment.EsAppointmentRequest != null)
             {
                 var esAppointment = new EBooking.EServices.AppointmentRequest(appointment.Appointment.EsAppointmentRequest);
 
@@ -156,7 +156,7 @@ namespace EBookingServer.EServices
 
         private static void CreatePatientAndBroker(System.Xml.XmlDocument doc, AppointmentWitchEsPatient appointment, System.Xml.XmlElement appointmentNew)
         {
-            if (appointment.Appointment.Source == cz.valvivex.com.EBooking.AppointmentSource.Web &&
+            if (appointment.Appointment.Source == cz.valvivex.com.EBooking.AppointmentSource.EBooking &&
                 appointment.Appointment.EsAppointmentRequest != null)
             {
                 // Eservices appointment, patient and broker comes from eservices request
