@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.ServiceModel;
 using System.Xml;
+using System.Xml.Linq;
 using cz.valvivex.com.EBooking;
 using EBooking;
 using Server.Tests;
@@ -78,23 +80,72 @@ namespace Client.Tests
                 Func<Guid[]> fetch = () => dataManager.FetchAppointments(new[] { segment }, dataManager.Config)
                     .Timeout(TimeSpan.FromSeconds(60)).Wait().Select(a => a.Id).ToArray();
 
-                Assert.Empty(fetch());
+                var before = fetch();   // other tests may book on the same day
 
                 // booked past the data manager: its cache does not know
                 var bookedAside = NewAppointment(calendar.Id, day, 9, "client test aside");
                 proxy.SetAppointment(bookedAside, null, 1, Environment.MachineName, "client-tests");
-                Assert.Empty(fetch());
+                Assert.Equal(before, fetch());
 
                 dataManager.Cache.RevokeAppointmentsForDateSegmentRef(segment);
-                Assert.Equal(new[] { bookedAside.Id }, fetch());
+                Assert.Equal(before.Concat(new[] { bookedAside.Id }).OrderBy(id => id), fetch().OrderBy(id => id));
 
                 // booked through the data manager: the segment is revoked at once; another day stays cached
                 var booked = NewAppointment(calendar.Id, day, 10, "client test");
                 var otherDay = new DateSegmentRef(calendar.Id, day.AddDays(1));
-                Assert.Empty(dataManager.FetchAppointments(new[] { otherDay }, dataManager.Config).Wait());
+                dataManager.FetchAppointments(new[] { otherDay }, dataManager.Config).Wait();
                 dataManager.SetAppointment(booked, null);
-                Assert.Equal(new[] { bookedAside.Id, booked.Id }.OrderBy(id => id), fetch().OrderBy(id => id));
+                Assert.Equal(before.Concat(new[] { bookedAside.Id, booked.Id }).OrderBy(id => id), fetch().OrderBy(id => id));
                 Assert.NotNull(dataManager.Cache.GetDateSegmentRefAppointments(otherDay));
+            }
+        }
+
+        private Calendar CalendarOfUser1(DataManager dataManager)
+        {
+            dataManager.GetAllUsersDictionary();   // the users' first reading creates their calendars
+            dataManager.RevokeCalendars();
+            return dataManager.Calendars.First(c => c.OwnerAisId == $"{server.Dbid}_1");
+        }
+
+        [Fact]
+        public void The_waiting_list_of_a_doctor_for_a_day_is_written_to_the_host_stream()
+        {
+            using (var dataManager = Connect(out _))
+            {
+                var calendar = CalendarOfUser1(dataManager);
+                var day = DateTime.Today.AddDays(30 + random.Next(3000));
+                var booked = NewAppointment(calendar.Id, day, 11, "client test queue " + Guid.NewGuid().ToString("N").Substring(0, 8));
+                dataManager.SetAppointment(booked, null);
+
+                var fronta = new MemoryStream();
+                dataManager.GetWaitListForDay(1, fronta, day);
+                var queue = XElement.Load(new MemoryStream(fronta.ToArray()));
+                Assert.Equal("DenniRozpis", queue.Name.LocalName);
+                Assert.Contains(queue.Descendants(), e => e.Value == booked.Label);
+
+                fronta = new MemoryStream();
+                dataManager.GetWaitListForDay(999999, fronta, day);   // no calendar: an empty list, not an error
+                Assert.DoesNotContain(XElement.Load(new MemoryStream(fronta.ToArray())).Descendants(), e => e.Value == booked.Label);
+            }
+        }
+
+        [Fact]
+        public void The_daily_schedule_per_doctor_for_the_host_holds_todays_appointment_under_its_doctor()
+        {
+            using (var dataManager = Connect(out _))
+            {
+                var calendar = CalendarOfUser1(dataManager);
+                var booked = NewAppointment(calendar.Id, DateTime.Today, 7, "client test schedule");
+                dataManager.SetAppointment(booked, null);
+
+                var schedule = dataManager.GetG2FuncObserver("DenniRozpisDleDoktoru", null)
+                    .Select(x => XElement.Parse(x.OuterXml))
+                    .Where(x => x.Descendants().Any(e => e.Name.LocalName == "AppointmentId" && e.Value == booked.Id.ToString()))
+                    .Timeout(TimeSpan.FromSeconds(60)).FirstAsync().Wait();
+                var doctor = schedule.Descendants().First(e => e.Name.LocalName == "Doctor"
+                    && e.Descendants().Any(a => a.Name.LocalName == "AppointmentId" && a.Value == booked.Id.ToString()));
+                Assert.Equal("1", doctor.Elements().First(e => e.Name.LocalName == "G2DoktorId").Value);
+                Assert.Throws<ArgumentException>(() => dataManager.GetG2FuncObserver("NeznamaFunkce", null));
             }
         }
     }

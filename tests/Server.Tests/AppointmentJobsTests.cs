@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using cz.valvivex.com.EBooking;
+using EbookingContract;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -54,7 +55,7 @@ namespace Server.Tests
                 .ToArray();
 
         [Fact]
-        public void An_appointment_booked_for_a_patient_is_read_back_moved_cancelled_and_reported_to_G2()
+        public void An_appointment_booked_for_a_patient_is_read_back_moved_cancelled_restored_and_reported_to_G2()
         {
             var client = new JobsClient(server.Dbid, 1, "jdvorakova");
             var calendarId = CalendarOf(client, 1);
@@ -105,6 +106,49 @@ namespace Server.Tests
             Assert.Equal("09:00:00", (string)cancelled["old"]["BeginTime"]);   // G2 knew it at 9:00
             Assert.DoesNotContain(client.Call<Appointment[]>("GetAppointments", ("dateSegments", new[] { new DateSegmentRef(calendarId, day) }), ("aisUserId", 1), ("includeDeletedApps", false)),
                 a => a.Id == app.Id);
+
+            // saved again as not cancelled, it is back
+            var cancelledApp = client.Call<Appointment>("GetAppointmentById", ("appointmentId", app.Id), ("aisUserId", 1));
+            var restored = client.Call<Appointment>("GetAppointmentById", ("appointmentId", app.Id), ("aisUserId", 1));
+            restored.Canceled = false;
+            client.Call("SetAppointment", ("app", restored), ("origApp", cancelledApp), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
+            Assert.Contains(client.Call<Appointment[]>("GetAppointments", ("dateSegments", new[] { new DateSegmentRef(calendarId, day) }), ("aisUserId", 1), ("includeDeletedApps", false)),
+                a => a.Id == app.Id);
+        }
+
+        [Fact]
+        public void Free_time_is_found_after_the_booked_appointment_within_the_working_hours()
+        {
+            var client = new JobsClient(server.Dbid, 1, "jdvorakova");
+            client.Call("MigrateWorkingHours", ("onlyMarkAsMigrated", true));   // working hours come from the rules (v2)
+            var room = new Calendar { Id = new Guid("5e0c7f0a-1d2b-4c3d-8e4f-5a6b7c8d9e0f"), Name = "Volné časy", ShortName = "Volno", Abbrev = "VOL", OwnerAisId = "", ResourceType = ResourceType.Room };
+            client.Call("SetCalendar", ("calen", room), ("origCalen", null), ("aisUserId", 1), ("compName", "TESTPC"));
+            var activity = new GlobalActivityDef { ID = Guid.NewGuid(), Label = "Odběr " + Guid.NewGuid().ToString("N").Substring(0, 6), RecommendedDuration = 20, State = ActivityState.ENABLED };
+            client.Call("SetGlobalActivity", ("activity", activity));
+            var day = SomeFutureDay();
+            var wednesday = day.AddDays(((int)DayOfWeek.Wednesday - (int)day.DayOfWeek + 7) % 7);
+            var rule = client.Call<WHRuleDef>("CreateWHRule", ("calenidarID", room.Id), ("userID", "1"), ("startDate", wednesday), ("type", WHRuleType.NORMAL));
+            var original = client.Call<CalendarWHDef>("GetCalendarWHDefinition", ("calendarId", room.Id));
+            rule.DaysDefinitions = new[] { new DayDefinition(Guid.NewGuid(), DayOfWeekInIdentifier.STREDA, new[] {
+                new DaySegmentDef(Guid.NewGuid(), TimeSpan.FromHours(8), TimeSpan.FromHours(10), new ActivityGroup(Guid.NewGuid(), string.Empty, new[] { activity }), TimeSegmentType.Timed, AppointmentFace.Face1) }) };
+            var booked = NewAppointment(room.Id, wednesday, 8, 30, "ráno");
+            try
+            {
+                Assert.True(client.Call<ValidationResponse>("SetWHRule", ("originalCalendarDef", original), ("whRuleToUpdate", rule)).IsValid);
+                client.Call("SetAppointment", ("app", booked), ("origApp", null), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
+
+                var block = client.Call<DateSegmentRef[]>("FindFreeTimeBlock", ("duration", 30), ("calendarIDs", new[] { room.Id }), ("startDate", wednesday.AddDays(-1)), ("direction", 1));
+                Assert.Equal(wednesday.AddHours(8.5), block.Min(r => r.Date));
+                Assert.DoesNotContain(block, r => r.Date < wednesday.AddHours(8.5) || r.Date.AddMinutes(30) > wednesday.AddHours(10));
+                var forActivity = client.Call<DateSegmentRef[]>("FindFreeTimeForActivity", ("activityID", activity.ID), ("calendarIDs", new[] { room.Id }), ("startDate", wednesday), ("direction", 1));
+                Assert.Equal(wednesday.AddHours(8.5), forActivity.Min(r => r.Date));
+            }
+            finally
+            {
+                client.Call("CancelAppointment", ("AppointmentId", booked.Id), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
+                client.Call<ValidationResponse>("DeleteWHRule", ("ruleid", rule.Id));
+                client.Call("DeleteGlobalActivity", ("globalActivityID", activity.ID));
+            }
         }
 
         [Fact]
@@ -128,6 +172,7 @@ namespace Server.Tests
             Assert.Contains("obsazen", fault.Message);
             Assert.Null(client.Call<Appointment>("GetAppointmentById", ("appointmentId", overlapping.Id), ("aisUserId", 2)));
             client.Call("CancelAppointment", ("AppointmentId", first.Id), ("aisUserId", 2), ("compName", "TESTPC"), ("clientId", client.ClientId));
+            admin.Call("SetUserPermissions", ("aisUserId", "psvoboda"), ("perm", UserPermissions.GetFullPermissions()));
         }
     }
 }

@@ -39,7 +39,7 @@ namespace Server.Tests
 
         public string Institution { get; }
 
-        private static string Root
+        internal static string Root
         {
             get
             {
@@ -193,7 +193,40 @@ namespace Server.Tests
             Assert.Equal("rejected", (string)f.Portal.Appointment(f.ToReject)["appointmentstatus"]);
             for (var until = DateTime.UtcNow.AddSeconds(150); !Read(id).Canceled; Thread.Sleep(2000))
                 Assert.True(DateTime.UtcNow < until, "the rejected request's preappointment is still there");
-            Assert.Null(EServicesPortal.Pending(EServicesPortal.ServerResult(f.Client), f.ToReject));
+            EServicesPortal.WaitForServerResult(f.Client, r => EServicesPortal.Pending(r, f.ToReject) == null);   // that round's result, once it is done
+        }
+
+        private XElement ClientsRequest(int hour) => new XElement("appointmentrequest",
+            new XElement("appointmentuid", Guid.NewGuid()), new XElement("appointmentidais", Guid.NewGuid()), new XElement("calendarid", f.Calendar),
+            new XElement("date", f.Day.AddDays(2).ToString("yyyyMMdd")), new XElement("time", $"{hour:00}0000"), new XElement("until", $"{hour:00}2000"),
+            new XElement("appointmentstatus", "requested"), new XElement("appointmenttype", "Kontrola"), new XElement("appointmenttypeid", ""),
+            new XElement("patient", new XElement("firstname", "Tomáš"), new XElement("lastname", "Černý"), new XElement("dayofbirth", "19700312")));
+
+        [Fact]
+        public void Requests_a_client_read_from_the_portal_become_preappointments_that_committing_books_or_cancels()
+        {
+            var toAccept = ClientsRequest(11);
+            var toReject = ClientsRequest(12);
+            var read = new XElement("getPendingAppointmentRequests", new XElement("paramNameJson", new XElement("vxInstitutionUid", f.Portal.Institution)),
+                new XElement("returnParamJson", toAccept, toReject));
+
+            var response = f.Client.Call("GetPendingAppointments", ("pendingAppointments", EServicesPortal.ToXmlElement(read)), ("userId", 1), ("compName", "TESTPC"), ("clientId", f.Client.ClientId));
+
+            var returned = response.Descendants("appointmentrequest").ToDictionary(a => (string)a.Element("appointmentuid"));
+            foreach (var rq in new[] { toAccept, toReject })
+            {
+                var id = Guid.Parse((string)rq.Element("appointmentidais"));
+                Assert.Equal($"{f.Server.Dbid}_103", (string)returned[(string)rq.Element("appointmentuid")].Element("patient").Element("patientaisid"));
+                Assert.True(Read(id).PreAppointment);
+            }
+            foreach (var (rq, operation) in new[] { (toAccept, OperationType.accept), (toReject, OperationType.reject) })
+                f.Client.Call("CommitPendingAppointment", ("appointmentUid", (string)rq.Element("appointmentuid")), ("operation", operation),
+                    ("appointmentXml", EServicesPortal.ToXmlElement(returned[(string)rq.Element("appointmentuid")])), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", f.Client.ClientId));
+
+            var accepted = Read(Guid.Parse((string)toAccept.Element("appointmentidais")));
+            Assert.False(accepted.PreAppointment);
+            Assert.False(accepted.Canceled);
+            Assert.True(Read(Guid.Parse((string)toReject.Element("appointmentidais"))).Canceled);
         }
 
         /// <summary>An appointment booked in the calendar for patient 105 that a broker's eServices appointment (for patient 103) belongs to.</summary>
@@ -385,6 +418,96 @@ namespace Server.Tests
             var result = EServicesPortal.WaitForServerResult(f.Client, r => HasError(r, "410", "terminated"));
             Assert.Null(EServicesPortal.Pending(result, uid));
             Assert.True((bool)f.Portal.Appointment(uid)["pending"]);
+        }
+    }
+
+    /// <summary>
+    /// The service started from a copy of its folder whose settings choose the other eServices back end (serverLifeClientType
+    /// "integrated": the Life SOAP service, here the stand-in's https://127.0.0.1:12390/g3assist/life).
+    /// </summary>
+    public sealed class LifeBackEndFixture : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "eb-life-" + Guid.NewGuid().ToString("N"));
+        private readonly Process host;
+        private readonly Process g2;
+
+        public LifeBackEndFixture()
+        {
+            Portal = new EServicesPortal();
+            if (!Answers("http://127.0.0.1:12385/servercore/G2/GetAisList"))
+            {
+                g2 = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(EServicesPortal.Root, "stubs", "g2", "g2_standin.py")}\" --port 12385") { UseShellExecute = false });
+                for (var until = DateTime.UtcNow.AddSeconds(20); !Answers("http://127.0.0.1:12385/servercore/G2/GetAisList"); Thread.Sleep(300))
+                    if (DateTime.UtcNow > until) throw new TimeoutException("the G2 stand-in does not answer");
+            }
+            Directory.CreateDirectory(dir);
+            foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            var config = XDocument.Load(Path.Combine(dir, "valvivex.ebooking-1.exe.config"));
+            var settings = config.Root.Element("appSettings");
+            settings.Elements("add").Where(a => ((string)a.Attribute("key")).StartsWith("serverLifeClient")).Remove();
+            settings.Add(new XElement("add", new XAttribute("key", "serverLifeClientType"), new XAttribute("value", "integrated")),
+                new XElement("add", new XAttribute("key", "serverLifeClient"), new XAttribute("value", "127.0.0.1:12390")));
+            config.Save(Path.Combine(dir, "valvivex.ebooking-1.exe.config"));
+
+            for (var until = DateTime.UtcNow.AddMinutes(5); Answers(RunningServer.BaseUrl); Thread.Sleep(2000))
+                if (DateTime.UtcNow > until) throw new InvalidOperationException("another server keeps listening on " + RunningServer.BaseUrl);
+            host = Process.Start(new ProcessStartInfo("mono-service", $"--no-daemon -l:\"{Path.Combine(dir, "srv.lock")}\" valvivex.ebooking-1.exe") { WorkingDirectory = dir, UseShellExecute = false });
+            for (var until = DateTime.UtcNow.AddSeconds(90); !Answers(RunningServer.BaseUrl); Thread.Sleep(500))
+                if (host.HasExited || DateTime.UtcNow > until) throw new TimeoutException(RunningServer.BaseUrl + " does not answer");
+            var practice = JObject.Parse(File.ReadAllText(Path.Combine(EServicesPortal.Root, "stubs", "g2", "practice.json")));
+            Client = new JobsClient(Guid.Parse((string)practice["dbid"]), 1, "jdvorakova");
+        }
+
+        public EServicesPortal Portal { get; }
+        public JobsClient Client { get; }
+
+        private static bool Answers(string url)
+        {
+            try { using (var wc = new WebClient { Proxy = null }) wc.DownloadString(url); return true; }
+            catch (WebException ex) { return ex.Response != null; }
+        }
+
+        public void Dispose()
+        {
+            try { if (!host.HasExited) host.Kill(); host.WaitForExit(10000); } catch (InvalidOperationException) { }
+            host.Dispose();
+            if (g2 != null && !g2.HasExited) g2.Kill();
+            g2?.Dispose();
+            Portal.Dispose();
+            Directory.Delete(dir, true);
+        }
+    }
+
+    public class LifeBackEndTests : IClassFixture<LifeBackEndFixture>
+    {
+        private readonly LifeBackEndFixture f;
+
+        public LifeBackEndTests(LifeBackEndFixture fixture)
+        {
+            f = fixture;
+        }
+
+        [Fact]
+        public void Accepting_a_request_through_the_Life_SOAP_back_end_books_it_and_tells_the_portal()
+        {
+            var calendar = AppointmentJobsTests.CalendarOf(f.Client, 1);
+            var day = AppointmentJobsTests.SomeFutureDay();
+            var uid = f.Portal.Request(calendar, day, 9, new { firstname = "Tomáš", lastname = "Černý", dayofbirth = "19700312" });
+            var id = Guid.NewGuid();
+            var read = new XElement("getPendingAppointmentRequests", new XElement("returnParamJson", new XElement("appointmentrequest",
+                new XElement("appointmentuid", uid), new XElement("appointmentidais", id), new XElement("calendarid", calendar), new XElement("date", day.ToString("yyyyMMdd")),
+                new XElement("time", "090000"), new XElement("until", "092000"), new XElement("appointmentstatus", "requested"),
+                new XElement("patient", new XElement("firstname", "Tomáš"), new XElement("lastname", "Černý"), new XElement("dayofbirth", "19700312")))));
+            var pending = f.Client.Call("GetPendingAppointments", ("pendingAppointments", EServicesPortal.ToXmlElement(read)), ("userId", 1), ("compName", "TESTPC"), ("clientId", f.Client.ClientId))
+                .Descendants("appointmentrequest").Single();
+
+            f.Client.Call("PerformAppointmentRequestOperation", ("Operation", "accept"), ("AppointmentXmls", new[] { EServicesPortal.ToXmlElement(pending) }));
+
+            Assert.False(f.Client.Call<Appointment>("GetAppointmentById", ("appointmentId", id), ("aisUserId", 1)).PreAppointment);
+            var onPortal = f.Portal.Appointment(uid);
+            Assert.Equal("accepted", (string)onPortal["appointmentstatus"]);
+            Assert.Equal(id.ToString(), (string)onPortal["appointmentidais"]);
         }
     }
 }

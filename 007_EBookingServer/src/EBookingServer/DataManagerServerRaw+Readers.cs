@@ -584,7 +584,7 @@ namespace EBookingServer
             var result = new Queue<Guid>();
             var res = con.Query("SELECT appointments.id FROM ebooking.appointments LEFT OUTER JOIN ebooking.esappointments ON esappointments.appointment_id=appointments.id "
                 + "WHERE appointments.pre_appointment=true AND appointments.canceled=false AND appointments.source=@src AND esappointments.id IS NULL",
-                new[] { "@src:string" }, new object[] { AppointmentSource.EBooking.ToString() });
+                new[] { "@src:string" }, new object[] { AppointmentSource.Web.ToString() });
             for (int i = 0; i < res.GetLength(0); i++)
             {
                 result.Enqueue((Guid)res[i, 0]);

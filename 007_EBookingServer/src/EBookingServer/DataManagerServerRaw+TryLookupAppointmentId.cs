@@ -36,7 +36,8 @@ namespace EBookingServer
             if (ok)
             {
                 object[] columns = { appointmentId, null, null };
-                if (this.con.Get("appointments", new string[] { "id", "canceled", "pre_appointment" }, ref columns))
+                ok = this.con.Get("appointments", new string[] { "id", "canceled", "pre_appointment" }, ref columns);   // found only when the appointment is there
+                if (ok)
                 {
                     canceled = (bool)columns[1];
                     preAppointment = (bool)columns[2];
