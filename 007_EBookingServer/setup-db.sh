@@ -4,7 +4,7 @@
 # database ais<dbid:N> whose database comment is its manifest, and the schema from
 # src/EBookingServer/Sql/ebooking-schema.sql.
 #   PGVER (15), PGCLUSTER (ebooking), PGPORT (12379), DBID, AISTYPE (PCDOKTOR), AISURL (cache://127.0.0.1/DOKTOR),
-#   EVROVIO_ROOT (/var/lib/evrovio: deploy.xml)
+#   EVROVIO_ROOT (/var/lib/evrovio: deploy.xml), FRESH (non-empty: drop the practice database first, as CI does)
 set -e
 
 PGVER=${PGVER:-15}
@@ -45,6 +45,9 @@ END \$\$;
 SQL
 
 # the practice database and its manifest
+if [ -n "${FRESH:-}" ]; then
+    psql_pg -d postgres -c "DROP DATABASE IF EXISTS $DBNAME WITH (FORCE)"
+fi
 if [ -z "$(psql_pg -d postgres -tA -c "SELECT 1 FROM pg_database WHERE datname = '$DBNAME'")" ]; then
     psql_pg -d postgres -c "CREATE DATABASE $DBNAME OWNER ebooking ENCODING 'UTF8' TEMPLATE template0"
 fi
