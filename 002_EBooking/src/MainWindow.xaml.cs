@@ -380,6 +380,16 @@ namespace EBooking
             }
         }
 
+        private void Print_Click(object sender, RoutedEventArgs e) => model?.OpenEmbededPrint();
+
+        private void Implementation_Click(object sender, RoutedEventArgs e)
+        {
+            if (model != null)
+            {
+                this._ShowAsDialogWnd(new ImplementationForm(new ImplementationFormModel(model)), FormPosition);
+            }
+        }
+
         private void WorkingHoursExceptions_Click(object sender, RoutedEventArgs e)
         {
             if (model == null)

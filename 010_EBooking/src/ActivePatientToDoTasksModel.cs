@@ -91,12 +91,6 @@ namespace EBooking
                 ex => Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|Refresh FAILED|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), ex)));
         }
 
-        /// <summary>Opens the to-do summary on the given task.</summary>
-        public void OpenTask(ToDoTask task)
-        {
-            parent.OpenToDoTasksSummaryAndFocusTask(task);
-        }
-
         public void Dispose()
         {
             parent.PropertyChanged -= Parent_PropertyChanged;

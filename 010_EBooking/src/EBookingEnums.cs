@@ -53,6 +53,7 @@ namespace EBooking
         ClickDocAppForApprovalSum = 6,
         AppointmentsSummary = 7,
         none = 8,
+        Print = 9,
     }
 
     public enum EsFilterTypeEnum

@@ -130,6 +130,10 @@ namespace EBooking
                     toDoModel.Init(dispatcher);
                     model = toDoModel;
                     break;
+                case EmbededFormType.Print:
+                    // the print panel's view initialises and loads the model when it gets it
+                    model = (PrintMainModel)args[0];
+                    break;
                 default:
                     Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-OpenEmbededForm|{1}|no form for {2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), type));
                     return false;

@@ -1,5 +1,5 @@
 /*
- * Members of the main model that the print panel (IPrintMainModelParent), the settings form
+ * Opening the print panel, and members of the main model that the print panel (IPrintMainModelParent), the settings form
  * (IImplementationFormModelParent) and the appointment events (IAppointmentEventModelParent) call:
  * storing a print template, storing the users' permissions and showing a sent SMS. Each one
  * forwards to the data manager.
@@ -12,6 +12,14 @@ namespace EBooking
 {
     public partial class MainWindowModel
     {
+        /// <summary>Opens the print panel for the day and calendar under the cursor; its print button opens the print window.</summary>
+        public void OpenEmbededPrint()
+        {
+            var workload = GetPrintWorkload(PrintPlanModeEnum.PrintPlanListEmbedded, CurrentCursorRef != null ? CurrentCursorRef.Date : DateTime.Today,
+                CurrentCursorRef != null ? CurrentCursorRef.CalendarId : Guid.Empty);
+            EmbededFormsModel.OpenEmbededForm(EmbededFormType.Print, new PrintMainModel(this, workload));
+        }
+
         public void SetPrintTemplate(PrintTemplate template, bool setTemplate, bool setFavourites)
         {
             dataManager.SetPrintTemplate(template, setTemplate, setFavourites);

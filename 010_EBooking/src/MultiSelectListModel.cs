@@ -83,10 +83,6 @@ namespace EBooking
             return selectStrategy.GetSelectedObjects(itemsOriginal ?? itemsSource.ToList());
         }
 
-        public void SelectAll() => setSelectionToAll(true);
-
-        public void DeselectAll() => setSelectionToAll(false);
-
         public void DeselectAllExcept(ISelectable keep)
         {
             foreach (var item in itemsOriginal ?? itemsSource.ToList())
@@ -103,12 +99,6 @@ namespace EBooking
                 foreach (var item in itemsOriginal.OfType<SelectableObject>()) item.PropertyChanged -= item_PropertyChanged;
                 itemsOriginal = null;
             }
-        }
-
-        private void setSelectionToAll(bool value)
-        {
-            foreach (var item in itemsOriginal ?? itemsSource.ToList())
-                item.IsSelected = value;
         }
 
         private void filterItems()

@@ -10,7 +10,7 @@
 # What a practice does on the portal itself is done through /standin/<env>/<client_id>/...:
 #   GET state | POST agendas (JSON list of local agenda ids) | POST appointments (JSON, booked on the portal, pending approval)
 #   | POST appointments/<remote id> (JSON changes, e.g. {"deleted": true} or {"approval": 4}).
-# HTTPS with a self-signed certificate made by openssl at start (in a temporary folder) unless --cert/--key are given.
+# HTTPS with a self-signed certificate made by openssl at each start (not kept on disk) unless --cert/--key are given.
 #   python3 clickdoc_standin.py [--port 12343] [--http-port 12344] [--cert c.pem --key k.pem] [--state clickdoc-state.json]
 import argparse
 import datetime
@@ -18,6 +18,7 @@ import json
 import os
 import re
 import secrets
+import shutil
 import ssl
 import subprocess
 import tempfile
@@ -402,6 +403,8 @@ def main():
     threading.Thread(target=plain.serve_forever, daemon=True).start()
     ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
     ctx.load_cert_chain(cert, key)
+    if not args.cert:
+        shutil.rmtree(os.path.dirname(cert))   # the context keeps them; nothing is left on disk
     server.socket = ctx.wrap_socket(server.socket, server_side=True)
     print(f"ClickDoc stand-in on https://{args.host}:{args.port}/ebooking/clickdoc/ and http://{args.host}:{args.http_port}/", flush=True)
     server.serve_forever()

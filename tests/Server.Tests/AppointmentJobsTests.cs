@@ -121,7 +121,7 @@ namespace Server.Tests
         {
             var client = new JobsClient(server.Dbid, 1, "jdvorakova");
             client.Call("MigrateWorkingHours", ("onlyMarkAsMigrated", true));   // working hours come from the rules (v2)
-            var room = new Calendar { Id = new Guid("5e0c7f0a-1d2b-4c3d-8e4f-5a6b7c8d9e0f"), Name = "Volné časy", ShortName = "Volno", Abbrev = "VOL", OwnerAisId = "", ResourceType = ResourceType.Room };
+            var room = new Calendar { Id = new Guid("5e0c7f0a-1d2b-4c3d-8e4f-5a6b7c8d9e0f"), Name = "Volné časy", ShortName = "Volno", Abbrev = "VOL", OwnerAisId = $"{client.Dbid}_4242", ResourceType = ResourceType.Room };   // owned by no user of G2
             client.Call("SetCalendar", ("calen", room), ("origCalen", null), ("aisUserId", 1), ("compName", "TESTPC"));
             var activity = new GlobalActivityDef { ID = Guid.NewGuid(), Label = "Odběr " + Guid.NewGuid().ToString("N").Substring(0, 6), RecommendedDuration = 20, State = ActivityState.ENABLED };
             client.Call("SetGlobalActivity", ("activity", activity));

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -16,7 +15,8 @@ namespace Server.Tests
     /// <summary>
     /// The running server joined to the ClickDoc stand-in (stubs/clickdoc, started here where it is not running yet): the practice
     /// is activated for a client of its own whose only agenda is the nurse's calendar; before the synchronization's first round
-    /// (60 s after the first call) an appointment is booked in EBooking, two on the portal, and an activity is offered as a label.
+    /// (60 s after the first call) an appointment is booked in EBooking, three on the portal, and an activity is offered as a label.
+    /// The practice database is shared by every running server: run one at a time (each server synchronizes the activated client).
     /// </summary>
     public sealed class ClickDocFixture : IDisposable
     {

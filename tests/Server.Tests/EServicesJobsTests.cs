@@ -423,7 +423,7 @@ namespace Server.Tests
 
     /// <summary>
     /// The service started from a copy of its folder whose settings choose the other eServices back end (serverLifeClientType
-    /// "integrated": the Life SOAP service, here the stand-in's https://127.0.0.1:12390/g3assist/life).
+    /// "integrated": the Life SOAP service at AppSetting serverLifeClient, the stand-in's https://127.0.0.1:12390/g3assist/life).
     /// </summary>
     public sealed class LifeBackEndFixture : IDisposable
     {
@@ -445,9 +445,8 @@ namespace Server.Tests
                 File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
             var config = XDocument.Load(Path.Combine(dir, "valvivex.ebooking-1.exe.config"));
             var settings = config.Root.Element("appSettings");
-            settings.Elements("add").Where(a => ((string)a.Attribute("key")).StartsWith("serverLifeClient")).Remove();
-            settings.Add(new XElement("add", new XAttribute("key", "serverLifeClientType"), new XAttribute("value", "integrated")),
-                new XElement("add", new XAttribute("key", "serverLifeClient"), new XAttribute("value", "127.0.0.1:12390")));
+            settings.Elements("add").Where(a => (string)a.Attribute("key") == "serverLifeClientType").Remove();
+            settings.Add(new XElement("add", new XAttribute("key", "serverLifeClientType"), new XAttribute("value", "integrated")));
             config.Save(Path.Combine(dir, "valvivex.ebooking-1.exe.config"));
 
             for (var until = DateTime.UtcNow.AddMinutes(5); Answers(RunningServer.BaseUrl); Thread.Sleep(2000))

@@ -90,7 +90,7 @@ namespace Server.Tests
         public void Appointments_of_a_mapped_calendar_reach_Kerio_when_booked_leave_when_cancelled_and_come_back_with_the_daily_push()
         {
             var client = new JobsClient(kerio.Server.Dbid, 1, "jdvorakova");
-            var calendar = new Calendar { Id = KerioServer.CalendarId, Name = "Kerio", ShortName = "Kerio", Abbrev = "KER", OwnerAisId = $"{client.Dbid}_1", ResourceType = ResourceType.User };
+            var calendar = new Calendar { Id = KerioServer.CalendarId, Name = "Kerio", ShortName = "Kerio", Abbrev = "KER", OwnerAisId = $"{client.Dbid}_4242", ResourceType = ResourceType.Room };
             client.Call("SetCalendar", ("calen", calendar), ("origCalen", null), ("aisUserId", 1), ("compName", "TESTPC"));
             var day = DateTime.Today.AddDays(1 + new Random().Next(300));   // the push covers the coming year
             var kept = AppointmentJobsTests.NewAppointment(calendar.Id, day, 8, 15, "Kerio " + Guid.NewGuid().ToString("N").Substring(0, 6));

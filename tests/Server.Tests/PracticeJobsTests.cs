@@ -28,7 +28,7 @@ namespace Server.Tests
         [Fact]
         public void A_room_calendar_its_group_and_a_category_are_stored_and_read_back()
         {
-            var room = new Calendar { Id = Guid.NewGuid(), Name = "Ambulance " + suffix, ShortName = "Amb", Abbrev = "AMB", OwnerAisId = "", ResourceType = ResourceType.Room };
+            var room = new Calendar { Id = new Guid("9b1e2d3c-4a5f-4e6d-8c7b-0a1f2e3d4c5b"), Name = "Ambulance " + suffix, ShortName = "Amb", Abbrev = "AMB", OwnerAisId = $"{client.Dbid}_4242", ResourceType = ResourceType.Room };   // owned by no user of G2
             client.Call("SetCalendar", ("calen", room), ("origCalen", null), ("aisUserId", 1), ("compName", "TESTPC"));
             Assert.Equal(room.Name, client.Call<Calendar>("GetCalendar", ("calendarId", room.Id)).Name);
 

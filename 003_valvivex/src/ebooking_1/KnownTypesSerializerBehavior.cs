@@ -18,6 +18,7 @@ namespace valvivex.ebooking_1
 			: base(operation)
 		{
 			this.operation = operation;
+			MaxItemsInObjectGraph = int.MaxValue;   // as the serializers Mono makes without this behavior
 		}
 
 		public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)

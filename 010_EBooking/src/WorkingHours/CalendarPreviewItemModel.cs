@@ -132,15 +132,6 @@ namespace EBooking.WorkingHours
             return parent.GetUsers();
         }
 
-        /// <summary>Removes the calendar from the edited user's calendars, when the user agrees.</summary>
-        public void RemoveCalendar()
-        {
-            if (QuestionMessageService == null || QuestionMessageService("Odebrat kalendář", string.Format("Odebrat kalendář {0} z kalendářů uživatele?", CalendarName)))
-            {
-                parent.RemoveCalendarFromUserCalendars(CalendarDef.CalendarId);
-            }
-        }
-
         public void Dispose()
         {
             sizeSubscription?.Dispose();
