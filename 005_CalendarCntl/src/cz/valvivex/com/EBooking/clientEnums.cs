@@ -119,8 +119,6 @@ namespace cz.valvivex.com.EBooking
         [EnumMember]
         TimetableExternalPublic = 17,
         [EnumMember]
-        egContactCenter = 18,
-        [EnumMember]
         BOOKING = 19,
         [EnumMember]
         CloudEb = 20,
@@ -169,15 +167,9 @@ namespace cz.valvivex.com.EBooking
         [EnumMember]
         None = 3,
         [EnumMember]
-        Forever = 4,
-        [EnumMember]
         Custom = 5,
         [EnumMember]
         Daily = 6,
-        [EnumMember]
-        Day = 7,
-        [EnumMember]
-        Everyday = 8,
         [EnumMember]
         Monthly = 9,
         [EnumMember]

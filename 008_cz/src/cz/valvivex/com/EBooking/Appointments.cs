@@ -814,8 +814,6 @@ namespace cz.valvivex.com.EBooking {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         YearGuarantee = 5,
         [System.Runtime.Serialization.EnumMemberAttribute()]
-        DateInterval = 6,
-        [System.Runtime.Serialization.EnumMemberAttribute()]
         WeeklyRule = 7
     }
 }
