@@ -41,8 +41,6 @@ namespace EBooking.WorkingHours
 
         public NewDaysegmentModel NewDaysegmentModel { get; }
 
-        public WHRuleDefPresenter CurrentRule => currentRule;
-
         public string RuleTitle => currentRule != null ? string.Format("{0} – {1}", currentRule.UserName, currentRule) : "Vyberte pravidlo";
 
         public bool IsEditMode
@@ -267,7 +265,6 @@ namespace EBooking.WorkingHours
                 return;
             }
             currentRule = info.Rule;
-            OnPropertyChanged(nameof(CurrentRule));
             OnPropertyChanged(nameof(RuleTitle));
             OnPropertyChanged(nameof(CanEdit));
             DaysChanged?.Invoke();
