@@ -201,7 +201,10 @@ namespace EBooking
             }
         }
 
-        /// <summary>The quick bubble for a new appointment; what the user chose there is saved when it closes.</summary>
+        /// <summary>
+        /// The quick bubble for a new appointment with its buttons: save stores what the user chose there,
+        /// edit and new patient carry it on to the new-appointment form; closing it stores nothing.
+        /// </summary>
         private void ShowNewAppointmentBubble(CalendarCntl.VisualAppointment va, AppointmentUICommand cmd)
         {
             var app = new AppointmentCli(va, model.AppointmentConfig);
@@ -212,9 +215,22 @@ namespace EBooking
             var bubbleModel = new NewAppointmentBubble2Model(model, app);
             var bubble = new NewAppointmentBubble2(CalendarBrushes.GetCalendarBrushes(), cmd, bubbleModel, model.AnimationTime,
                 va.VisualDateSegment != null ? new IDateSegment[] { va.VisualDateSegment } : new IDateSegment[0], new VisualAppointmentStub(va));
-            bubble._ShowAsDialogBub(calendarControl, ParkingMode.None, QuitMode.Escape | QuitMode.ClickOut);
-            model.SetAppointment(app, null);
+            var clicked = new CxMessageBox { Body = bubble, Buttons = bubble.Buttons }
+                ._ShowAsDialogBub(calendarControl, ParkingMode.None, QuitMode.Escape | QuitMode.ClickOut) as CxButton;
             bubbleModel.Dispose();
+            if (clicked == null)
+            {
+                return;
+            }
+            if ("editBt".Equals(clicked.Tag) || "newPacEditBt".Equals(clicked.Tag))
+            {
+                // still a new appointment: the form saves it without an original
+                model.OpenEmbededAppointmentForm(app, new CalenCntlStub(calendarControl), AppointmentUICommand.New, new VisualAppointmentStub(va));
+            }
+            else
+            {
+                model.SetAppointment(app, null);
+            }
         }
 
         private void CalendarControl_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -314,6 +330,9 @@ namespace EBooking
         private void ClickDocAppForApprovalSum_Click(object sender, RoutedEventArgs e) => model?.OpenEmbededClickDocAppForApprovalSum();
 
         private void EsSummary_Click(object sender, RoutedEventArgs e) => model?.OpenEmbededEsSummary();
+
+        /// <summary>Opens or closes the e-services panel.</summary>
+        private void EsButton_Click(object sender, RoutedEventArgs e) => model?.EsButtonClick();
 
         /// <summary>The range chosen in the switch (days shown: 1, 5, 7, 14, 31).</summary>
         private void RangeSelector_SelectionChanged(object sender, SelectionChangedEventArgs e)
