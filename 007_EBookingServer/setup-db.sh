@@ -46,15 +46,15 @@ SQL
 
 # the practice database and its manifest
 if [ -n "${FRESH:-}" ]; then
-    psql_pg -d postgres -c "DROP DATABASE IF EXISTS $DBNAME WITH (FORCE)"
+    echo 'DROP DATABASE IF EXISTS :"dbname" WITH (FORCE)' | psql_pg -d postgres -v dbname="$DBNAME"
 fi
-if [ -z "$(psql_pg -d postgres -tA -c "SELECT 1 FROM pg_database WHERE datname = '$DBNAME'")" ]; then
-    psql_pg -d postgres -c "CREATE DATABASE $DBNAME OWNER ebooking ENCODING 'UTF8' TEMPLATE template0"
+if [ -z "$(echo "SELECT 1 FROM pg_database WHERE datname = :'dbname'" | psql_pg -d postgres -tA -v dbname="$DBNAME")" ]; then
+    echo "CREATE DATABASE :\"dbname\" OWNER ebooking ENCODING 'UTF8' TEMPLATE template0" | psql_pg -d postgres -v dbname="$DBNAME"
 fi
 MANIFEST="<aisDb><aisType>$AISTYPE</aisType><aisUrl>$AISURL</aisUrl><schemas><schema name=\"ebooking\"/></schemas></aisDb>"
-psql_pg -d postgres -v manifest="$MANIFEST" <<SQL
-COMMENT ON DATABASE $DBNAME IS :'manifest';
-ALTER DATABASE $DBNAME SET search_path = ebooking, public;
+psql_pg -d postgres -v manifest="$MANIFEST" -v dbname="$DBNAME" <<SQL
+COMMENT ON DATABASE :"dbname" IS :'manifest';
+ALTER DATABASE :"dbname" SET search_path = ebooking, public;
 SQL
 
 # the schema, created by ebooking (owner of the database)

@@ -1,8 +1,8 @@
 /*
  * The booking client of one host session. Init2 starts the warm-up (WarmupBackgroundJob): the server core
  * is asked for the practice database, the database is started with the licence data (AisStart) and the
- * DataManager is created. Open2 waits for the warm-up, creates the main window's model over the
- * DataManager once, shows the window (MainWindowFactory.G2Open) and hands the host's open request to the
+ * DataManager is created. Open2 waits for the warm-up, creates a new main window's model over the
+ * DataManager for each Open, shows the window (MainWindowFactory.G2Open) and hands the host's open request to the
  * model. A failed warm-up (e.g. the licence refused) makes every later call fail with its reason.
  */
 using System;
@@ -122,11 +122,11 @@ namespace EBooking
                 // the host opens for its working user without having logged him in
                 Login(openStruct.UserId.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
-            if (mainWindowModel == null)
-            {
-                mainWindowModel = new MainWindowModel(dm, EservicesCoreFor(dm));
-            }
+            // a new model for each Open: G2Open disposes the model of a reused window, the model of a closed one is disposed here
+            var previousModel = mainWindowModel;
+            mainWindowModel = new MainWindowModel(dm, EservicesCoreFor(dm));
             mainWindowModel.WindowHandle = MainWindowFactory.G2Open(mainWindowModel, applicationLoaded);
+            (previousModel as IDisposable)?.Dispose();
             applicationLoaded = true;
             windowShown.Set();
             mainWindowModel.Open(openStruct.G2CalenId, openStruct.PacId, openStruct.Datetime, openStruct.AppointmentId, openStruct.CalendarId);

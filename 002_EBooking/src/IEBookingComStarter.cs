@@ -10,12 +10,14 @@ namespace EBooking
 {
     public interface IEBookingComStarter
     {
+        object ComDpHandle { get; set; }
         object ComMsmHandle { get; set; }
         string G2ExtendedInfo { get; set; }
 
         void Activate();
         void CancelAppointment(string appointmentIdString, object user);
         void Close();
+        void DpJson(string json);
         IObservable<string> GetG2CreatePatientObsSharp();
         IObservable<XmlElement> GetG2FuncObserverSharp(string func, XmlElement funcDef);
         IObservable<string> GetG2OpenPatientObsSharp();

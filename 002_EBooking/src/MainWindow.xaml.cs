@@ -181,12 +181,12 @@ namespace EBooking
                     }
                     else
                     {
-                        model.OpenEmbededAppointmentForm(va, new CalenCntlStub(calendarControl), e.Command, new VisualAppointmentStub(va));
+                        model.OpenEmbededAppointmentForm(new AppointmentCli(va, model.AppointmentConfig), new CalenCntlStub(calendarControl), e.Command, new VisualAppointmentStub(va));
                     }
                     break;
                 case AppointmentUICommand.Edit:
                 case AppointmentUICommand.EditNewPatient:
-                    model.OpenEmbededAppointmentForm(original ?? (IAppointment)va, new CalenCntlStub(calendarControl), e.Command, new VisualAppointmentStub(va));
+                    model.OpenEmbededAppointmentForm(original ?? new AppointmentCli(va, model.AppointmentConfig), new CalenCntlStub(calendarControl), e.Command, new VisualAppointmentStub(va));
                     break;
                 case AppointmentUICommand.ModifyEnd:
                     // moved or resized by the mouse or keyboard: saved with the new place and time
@@ -345,6 +345,40 @@ namespace EBooking
         }
 
         private void ToDoTaskSummary_Click(object sender, RoutedEventArgs e) => model?.OpenEmbededToDoTaskSummary();
+
+        #region patient picker
+
+        /// <summary>The picker's plus button: a new appointment of the active patient and activity at the cursor, or dragged from the button.</summary>
+        private void ActivePatient_PlusButtonClick(object sender, MouseEventArgs e) => NewActivePatientAppointment(null);
+
+        private void ActivePatient_PlusButtonDrag(object sender, MouseEventArgs e) => NewActivePatientAppointment(sender as FrameworkElement);
+
+        private void NewActivePatientAppointment(FrameworkElement dragSource)
+        {
+            // the model takes the calendar from the cursor
+            if (model == null || model.CurrentCursorRef == null)
+            {
+                return;
+            }
+            AppointmentCli app = model.ActivePatientPlusButtonAction();
+            if (app != null)
+            {
+                calendarControl.NewAppointment(app, dragSource);
+            }
+        }
+
+        private void ActivePatient_PatientSummary(object sender, MouseEventArgs e) => model?.OpenEmbededPatientSummary();
+
+        private void ActivePatient_PatientNoteButtonClick(object sender, MouseEventArgs e)
+        {
+            // as Alt+W: the note belongs to the active patient
+            if (model != null && model.ActivePatient != null)
+            {
+                model.EditPatientNote();
+            }
+        }
+
+        #endregion
 
         #region forms opened from the main window
 

@@ -1204,6 +1204,30 @@ namespace CalendarCntl
             copy.MoveToCursor();
         }
 
+        /// <summary>
+        /// nova schuzka podle iapp (pacienti, aktivita, barva; delka EndTime - BeginTime) v kalendari a case kurzoru,
+        /// napr. od tlacitka plus vybraneho pacienta: s exsrc ji uzivatel tahne mysi od tohoto prvku (NewDrag),
+        /// bez nej se hned hlasi hostiteli jako New
+        /// </summary>
+        public void NewAppointment(IAppointment iapp, FrameworkElement exsrc)
+        {
+            var vds = CursorRef == null ? null : VisualDateSegments.FirstOrDefault(x => x.IsEqual(CursorRef));
+            if (vds == null || IsUIActive)
+                return;
+            var va = new VisualAppointment(vds, iapp.FreeAppointment, CursorRef.Time, iapp.EndTime - iapp.BeginTime,
+                iapp.Label, iapp.Activity, iapp.Note, iapp.Duration, iapp.Color, patients: iapp.Patients?.ToList());
+            va.AppLabels = AppLabels;
+            va.Attach();
+            if (exsrc != null)
+                va.NewDrag(new Point(), exsrc);
+            else
+            {
+                va.UICommand = AppointmentUICommand.New;
+                if (UIFinishNewAppointment(va, AppointmentUICommand.New) == null)
+                    va.Detach();
+            }
+        }
+
         internal void OnAppointmentInfo(InfoToolTipEventArgs e) => AppointmentInfo?.Invoke(this, e);
 
         internal void OnDateSegmentInfo(InfoToolTipEventArgs e) => DateSegmentInfo?.Invoke(this, e);

@@ -267,6 +267,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
         request.ContentType = "application/xml";   // under Mono the server's REST endpoint fails on a request without one
         
         request.Headers.Add("SOAPAction", function);
+        Endpoint.Behaviors.Find<valvivex.lib.service.HeaderAddingClientBehavior>()?.AddHeaders(request.Headers, Endpoint.Address.Uri.AbsolutePath);
 
         if (input != null)
         {

@@ -740,7 +740,7 @@ namespace EBooking
             calendarControlCommandSubject.OnNext(ccc);
 
         }
-        // Pushes the patient id to the selection observer; with no observer the call does nothing.
+        // Pushes the patient id to the selection observer; the last id waits for a late subscriber.
         public void SelectPacient(int pacId)
         {
             selectPatientObserver?.OnNext(pacId);

@@ -86,7 +86,8 @@ namespace EBooking
         private readonly Subject<object> focusCalendar = new Subject<object>();
         private readonly Subject<object> refreshActivePatientTasks = new Subject<object>();
         private readonly Subject<object> toDoTaskClickedObservable = new Subject<object>();
-        private readonly Subject<int> selectPatientObserver = new Subject<int>();
+        // the patient the host names on the first Open arrives before Init subscribes: the last one waits
+        private readonly ReplaySubject<int> selectPatientObserver = new ReplaySubject<int>(1);
         private IObservable<FlowDocument> eSERVICESUpgradeCalendarDefinitionUpgradeMessageBoxObserver;
 
         private IDisposable configLoadSubscription;

@@ -253,8 +253,8 @@ namespace EBooking
                         }
                     }
                 }
-                // The e-mail follows the same pattern, falling back from EMAIL to EMAILHOME and
-                // then to an empty field.
+                // The e-mail follows the same pattern, falling back from PersonalEmail to WorkEmail
+                // and then to an empty field.
                 cz.valvivex.com.EBooking.Contact mail = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.PersonalEmail);
                 if (mail != null && !string.IsNullOrEmpty(mail.ContactValue))
                 {
@@ -262,7 +262,7 @@ namespace EBooking
                 }
                 else
                 {
-                    mail = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.PersonalEmail);
+                    mail = pt.Contacts.FirstOrDefault(con => con.Type == ContactType.WorkEmail);
                     if(mail != null && !string.IsNullOrEmpty(mail.ContactValue))
                     {
                         sb.Append(mail.ContactValue + ";");

@@ -1,6 +1,8 @@
 #!/usr/bin/env python3
 # Stand-in for the vendor's eCommunication (SMS) service of a practice, http://127.0.0.1:12382/a/<dbid>/ecommunication/ecommunication-1/:
 # - msql.svc: takes the messages the client's SMS component sends (POST of a DataItem with SmsId, MobileTerm, Text, IdUser) and holds them;
+#   a POST of <Refresh DaysOffset="30" SmsId=""/> finds again the delivery status of the messages taken in the last DaysOffset days (or of
+#   the one SmsId) and answers their ids;
 # - EmessageService.svc: SOAP IeMessageForEbookingServer.GetEventsSmsTrueStatus(Guid[]) as the EBooking server calls it: for every held
 #   message asked for, its delivery status ("0" delivered to a mobile number, "1" not deliverable), the time it was taken and its sender.
 # Port 12382 is shared with the print renderer: ebprint_standin.py serves handle() under /a/; alone: python3 ecommunication_standin.py [--port 12382]
@@ -8,7 +10,7 @@ import argparse
 import re
 import threading
 import xml.etree.ElementTree as ET
-from datetime import datetime
+from datetime import datetime, timedelta
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 SOAP = "http://schemas.xmlsoap.org/soap/envelope/"
@@ -16,8 +18,12 @@ NS = "http://cz.valvivex.com/"
 ARRAYS = "http://schemas.microsoft.com/2003/10/Serialization/Arrays"
 EMPTY_GUID = "00000000-0000-0000-0000-000000000000"
 
-messages = {}   # SmsId (lower case) -> {"status", "date", "user"}
+messages = {}   # SmsId (lower case) -> {"number", "status", "date", "user"}
 lock = threading.Lock()
+
+
+def delivery(number):
+    return "0" if re.fullmatch(r"\+?\d{9,15}", number) else "1"
 
 
 def hold(item):
@@ -26,10 +32,20 @@ def hold(item):
         raise ValueError("DataItem without SmsId")
     number = re.sub(r"[\s/-]", "", item.get("MobileTerm") or "")
     with lock:
-        messages[sms_id] = {"status": "0" if re.fullmatch(r"\+?\d{9,15}", number) else "1",
+        messages[sms_id] = {"number": number, "status": delivery(number),
                             "date": datetime.now().isoformat(timespec="seconds"),
                             "user": item.get("IdUser") or "0"}
     return sms_id
+
+
+def refresh(item):
+    since = datetime.now() - timedelta(days=int(item.get("DaysOffset") or "0"))
+    only = (item.get("SmsId") or "").strip().lower()
+    with lock:
+        found = [i for i, m in messages.items() if (i == only if only else datetime.fromisoformat(m["date"]) >= since)]
+        for i in found:
+            messages[i]["status"] = delivery(messages[i]["number"])
+    return found
 
 
 def true_status(envelope):
@@ -56,6 +72,8 @@ def handle(body):
     root = ET.fromstring(body)
     if root.tag == "{%s}Envelope" % SOAP:
         return 200, "text/xml; charset=utf-8", true_status(root)
+    if root.tag == "Refresh":
+        return 200, "text/plain; charset=utf-8", "\n".join(refresh(root)).encode("utf-8")
     items = [root] if root.tag == "DataItem" else list(root.iter("DataItem"))
     held = [hold(item) for item in items]
     return 200, "text/plain; charset=utf-8", "\n".join(held).encode("utf-8")

@@ -3,11 +3,15 @@
 # warm-up calls (WarmupBackgroundJob): GetCert, AisGetInfoByUrl, AisSubscribe, AisStart, AisInitModule.
 # Practice databases are kept in a registry file (JSON: dbid, AIS type and URL, manifest); on first start it is seeded with the
 # practice of the G2 stand-in (../g2/practice.json). The licence call AisStart ALWAYS REFUSES (SOAP fault): this stand-in has
-# no licences to grant, so a client warm-up never gets past it.
+# no licences to grant, so a client warm-up never gets past it. Served over HTTPS (as the client calls it) with a self-signed
+# certificate made by openssl at each start.
 #   python3 auth_standin.py [--port 12386] [--registry auth-databases.json] [--server-port 12395] [--server-version 1.1.1430.0]
 import argparse
 import json
 import os
+import ssl
+import subprocess
+import tempfile
 import threading
 import uuid
 import xml.etree.ElementTree as ET
@@ -197,7 +201,14 @@ def main():
     Handler.server_name = args.server_name
     Handler.server_port = args.server_port
     server = ThreadingHTTPServer((args.host, args.port), Handler)
-    print(f"Auth stand-in on http://{args.host}:{args.port}/servercore/Auth ({len(Handler.registry.databases)} databases)", flush=True)
+    ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+    with tempfile.TemporaryDirectory() as tmp:
+        tls_cert, tls_key = os.path.join(tmp, "cert.pem"), os.path.join(tmp, "key.pem")
+        subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-keyout", tls_key, "-out", tls_cert, "-days", "30",
+                        "-subj", f"/CN={args.host}"], check=True, capture_output=True)
+        ctx.load_cert_chain(tls_cert, tls_key)
+    server.socket = ctx.wrap_socket(server.socket, server_side=True)
+    print(f"Auth stand-in on https://{args.host}:{args.port}/servercore/Auth ({len(Handler.registry.databases)} databases)", flush=True)
     server.serve_forever()
 
 

@@ -62,6 +62,13 @@ namespace valvivex.lib.service
                 http = new HttpRequestMessageProperty();
                 request.Properties.Add(HttpRequestMessageProperty.Name, http);
             }
+            AddHeaders(http.Headers, channel?.RemoteAddress?.Uri?.AbsolutePath ?? "/");
+            return null;
+        }
+
+        /// <summary>Writes the login state as the X-VALVIVEX-* headers; also used for the client's plain HTTP requests.</summary>
+        public void AddHeaders(System.Net.WebHeaderCollection http, string path)
+        {
             set(http, "X-VALVIVEX-AISTYPE", loginInfo.AisType);
             set(http, "X-VALVIVEX-AISURL", loginInfo.AisUrl);
             set(http, "X-VALVIVEX-CLIENTID", loginInfo.ClientId);
@@ -73,10 +80,8 @@ namespace valvivex.lib.service
             if (loginInfo.AisDbId != Guid.Empty)
             {
                 // The server takes the practice database from /a/<dbid>/... of the original URI.
-                string path = channel?.RemoteAddress?.Uri?.AbsolutePath ?? "/";
-                http.Headers["X-VALVIVEX-URI"] = "/a/" + loginInfo.AisDbId.ToString("N") + path;
+                http["X-VALVIVEX-URI"] = "/a/" + loginInfo.AisDbId.ToString("N") + path;
             }
-            return null;
         }
 
         public void AfterReceiveReply(ref Message reply, object correlationState)
@@ -96,11 +101,11 @@ namespace valvivex.lib.service
             return string.IsNullOrEmpty(value) ? null : Uri.UnescapeDataString(value);
         }
 
-        private static void set(HttpRequestMessageProperty http, string name, string value)
+        private static void set(System.Net.WebHeaderCollection http, string name, string value)
         {
             if (!string.IsNullOrEmpty(value))
             {
-                http.Headers[name] = Uri.EscapeDataString(value);
+                http[name] = Uri.EscapeDataString(value);
             }
         }
     }

@@ -44,6 +44,20 @@ namespace Client.Tests
             return dataManager;
         }
 
+        [Fact]
+        public void An_event_set_through_the_proxy_is_read_back_by_the_REST_call_of_the_data_layer()
+        {
+            using (var dataManager = Connect(out var proxy))
+            {
+                var ev = new EbookingContract.EventData { Id = Guid.NewGuid(), EventTypeId = Guid.Parse(EventConstants.EVENT_TYPE_SEND_SMS_AFTER_APP_SAVE),
+                    SourceId = Guid.NewGuid(), SourceType = "appointment", Time = DateTime.Now.ToString("s"), UserId = 1 };
+                proxy.SetEvent(ev);
+                var read = dataManager.StreamedInvoke<EbookingContract.GetEventsBySourceRequest, EbookingContract.GetEventsBySourceResponse>(dataManager.InitialAisUserId,
+                    EbookingContract.StreamedInvokes.GetEventsBySource.ToString(), new EbookingContract.GetEventsBySourceRequest { SourceId = ev.SourceId, SourceType = "appointment" });
+                Assert.Equal(ev.Id, read.events.Single().Id);
+            }
+        }
+
         private static Appointment NewAppointment(Guid calendarId, DateTime date, int hour, string label) => new Appointment
         {
             Id = Guid.NewGuid(),
@@ -146,6 +160,22 @@ namespace Client.Tests
                     && e.Descendants().Any(a => a.Name.LocalName == "AppointmentId" && a.Value == booked.Id.ToString()));
                 Assert.Equal("1", doctor.Elements().First(e => e.Name.LocalName == "G2DoktorId").Value);
                 Assert.Throws<ArgumentException>(() => dataManager.GetG2FuncObserver("NeznamaFunkce", null));
+            }
+        }
+
+        [Fact]
+        public void The_export_of_overlapped_eServices_appointments_takes_the_work_email_when_the_patient_has_no_personal_one()
+        {
+            using (var dataManager = Connect(out _))
+            {
+                var calendar = CalendarOfUser1(dataManager);
+                var app = NewAppointment(calendar.Id, DateTime.Today, 8, "client test export");
+                app.Patients.Add(new Patient { PatientAisId = "1", Name = "Novák Jan", Rc = "8001010001",
+                    Contacts = new System.Collections.Generic.List<Contact> { new Contact(ContactType.WorkEmail, "jan.novak@firma.cz") } });
+                var file = Path.GetTempFileName();
+                new ServiceFunctionsModel(null, dataManager, null, null).SaveEsAppointmentsToFile(new[] { new AppointmentCli(app, null) }, file);
+                Assert.EndsWith(";jan.novak@firma.cz;", File.ReadAllText(file).TrimEnd('\r', '\n'));
+                File.Delete(file);
             }
         }
     }

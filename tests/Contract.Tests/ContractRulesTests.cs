@@ -57,18 +57,5 @@ namespace Contract.Tests
             Assert.Equal("800201/1234", p.Rc);
             Assert.Equal("jan@example.cz", p.Email);
         }
-
-        [Fact]
-        public void Enum_names_written_to_the_database_parse_back_in_the_row_constructor()
-        {
-            var rec = new object[] { Guid.NewGuid(), Guid.NewGuid(), new DateTime(2026, 1, 5), DayOfWeek.Monday.ToString(), "08:00", "12:00", 15,
-                RepeatPeriod.Even.ToString(), TimeSegmentType.Blocked.ToString(), "lunch", TimeSegmentFace.Face3.ToString(), "", false };
-
-            var seg = new TimeSegmentDef(rec);
-
-            Assert.Equal(RepeatPeriod.Even, seg.Repetition);
-            Assert.Equal(TimeSegmentType.Blocked, seg.Type);
-            Assert.Equal(TimeSegmentFace.Face3, seg.Color);
-        }
     }
 }

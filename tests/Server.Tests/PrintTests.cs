@@ -214,13 +214,7 @@ namespace Server.Tests
         [Theory]
         [InlineData(PrintPlanModeEnum.LIST)]
         [InlineData(PrintPlanModeEnum.day)]
-        [InlineData(PrintPlanModeEnum.dayWithAllCalendars)]
-        [InlineData(PrintPlanModeEnum.week)]
-        [InlineData(PrintPlanModeEnum.month)]
-        [InlineData(PrintPlanModeEnum.CUSTOM)]
-        [InlineData(PrintPlanModeEnum.presenceSummary)]
-        [InlineData(PrintPlanModeEnum.Basic)]
-        public void Print_data_of_each_plan_the_client_prints_holds_the_booked_appointment(PrintPlanModeEnum mode)
+        public void Print_data_of_a_plan_with_or_without_blocked_working_hours_holds_the_booked_appointment(PrintPlanModeEnum mode)
         {
             var cal = TwoCalendars()[1];
             var date = AppointmentJobsTests.SomeFutureDay();

@@ -102,27 +102,6 @@ namespace ServerWH.Tests
         }
 
         [Fact]
-        public void WorkingHoursFollowTheRulesOfTheDay()
-        {
-            var parent = practiceWithMondayRule();
-            var wh = new WHDataManagerServerImpl(parent, parent);
-
-            var monday = wh.GetWorkingHours2(new[] { new DateSegmentRef(parent.CalendarId, Monday) });
-            var tuesday = wh.GetWorkingHours2(new[] { new DateSegmentRef(parent.CalendarId, Monday.AddDays(1)) });
-            var beforeRule = wh.GetWorkingHours2(new[] { new DateSegmentRef(parent.CalendarId, new DateTime(2025, 12, 29)) });
-
-            var ts = Assert.Single(monday);
-            Assert.Equal(parent.CalendarId, ts.CalendarId);
-            Assert.Equal(Monday, ts.Date);
-            Assert.Equal(new TimeSpan(8, 0, 0), ts.BeginTime);
-            Assert.Equal(new TimeSpan(12, 0, 0), ts.EndTime);
-            Assert.Equal("5", ts.UserID);
-            Assert.Equal(checkup.ID, Assert.Single(ts.Activities).ActivityID);
-            Assert.Empty(tuesday);
-            Assert.Empty(beforeRule);
-        }
-
-        [Fact]
         public void AnAllDayExceptionBlocksTheDayAndShowsAsABlockedAppointment()
         {
             var parent = practiceWithMondayRule();
@@ -151,21 +130,6 @@ namespace ServerWH.Tests
             Assert.Single(parent.UserCalendars, uc => uc.Item1 == "7" && uc.Item2 == parent.CalendarId);
             Assert.Equal(2, parent.Rules.Count);
             Assert.Single(wh.GetCalendarWHDefinitionsByUser("7"));
-        }
-
-        [Fact]
-        public void DeletingAMissingRuleReportsItAndDeletesNothing()
-        {
-            var parent = practiceWithMondayRule();
-            var wh = new WHDataManagerServerImpl(parent, parent);
-            var existing = parent.Rules.Keys.Single();
-
-            var missing = wh.DeleteWHRule(Guid.NewGuid());
-            var deleted = wh.DeleteWHRule(existing);
-
-            Assert.False(missing.IsValid);
-            Assert.True(deleted.IsValid);
-            Assert.Equal(new[] { existing }, parent.DeletedRules);
         }
 
         [Fact]

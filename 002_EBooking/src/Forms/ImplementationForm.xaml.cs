@@ -42,6 +42,7 @@ namespace EBooking.Forms
             if (model.PermissionsSettingsEnabled())
             {
                 this.permissionsModel = new PermissionsUserModel(model);
+                this.permissionsModel.SelectLoggedUser();
                 this.permissionsControl.DataContext = this.permissionsModel;
             }
             else
@@ -140,7 +141,9 @@ namespace EBooking.Forms
 
         private void serviceFunctionsBtn_Click(object sender, RoutedEventArgs e)
         {
-            var form = new ServiceFunctionsForm() { DataContext = this.model.CreateServiceFunctionsModel() };
+            var serviceFunctionsModel = this.model.CreateServiceFunctionsModel();
+            serviceFunctionsModel.LoadData();
+            var form = new ServiceFunctionsForm() { DataContext = serviceFunctionsModel };
             this._ShowAsEmptyWnd(form, this.PointToScreen(new Point(40, 40)));
         }
 

@@ -1,6 +1,6 @@
 /*
- * An empty patient info view that only builds its XAML and holds a long lastClickTime starting at
- * 0.
+ * The patient info panel over the ActivePatientInfoModel in DataContext; it holds a long
+ * lastClickTime starting at 0.
  */
 using System.Windows;
 using System.Windows.Controls;

@@ -18,6 +18,8 @@ namespace EBooking.UserControls
             InitializeComponent();
             this.model = model;
             DataContext = model;
+            // the opener calls the model's Init before the pop-up is shown
+            Loaded += (s, e) => model.InitData();
             Loaded += (s, e) => filterTb.Focus();
         }
 

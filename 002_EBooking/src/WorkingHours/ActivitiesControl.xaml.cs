@@ -1,5 +1,6 @@
 /*
- * Hosts the activities view, whose code only loads its XAML, an empty grid.
+ * Hosts the activities view over the GlobalActivitiesModel of the ActivityModel in the DataContext and
+ * gives that model its callbacks for yes/no questions and errors.
  */
 using System.Windows;
 using System.Windows.Controls;
@@ -16,6 +17,20 @@ namespace EBooking.WorkingHours
 		public ActivitiesControl()
 		{
 			InitializeComponent();
+
+			DataContextChanged += (sender, e) =>
+			{
+				var model = (DataContext as ActivityModel)?.GlobalActivitiesModel;
+				if (model != null)
+				{
+					model.QuestionMessageService = (caption, msg) =>
+					{
+						var answer = this._ShowAsMessageBox(caption, msg, new[] { CxButton.Yes, CxButton.No }, CxMessageIcons.Question) as CxButton;
+						return answer != null && answer.SysName == CxButton.Yes.SysName;
+					};
+					model.ErrorMessageService = msg => this._ShowAsMessageBox("Chyba", msg, new[] { CxButton.OK }, CxMessageIcons.Error);
+				}
+			};
 		}
 	}
 }

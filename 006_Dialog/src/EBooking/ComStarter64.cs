@@ -84,7 +84,7 @@ namespace EBooking
                     Trace.WriteLineIf(ssIntf.Enabled, ex.ToString());
                 }
 
-                starterAssembly = Assembly.LoadWithPartialName("EBooking, Culture=neutral, PublicKeyToken=78e00a37dbb6a03f");
+                starterAssembly = Assembly.LoadWithPartialName("EBooking");
                 Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|loaded assembly: {starterAssembly}");
                 if (starterAssembly != null)
                 {
@@ -235,6 +235,8 @@ namespace EBooking
         /// </summary>
         InitWrapper initWrapper;
 
+        public object ComDpHandle { get => inner.ComDpHandle; set => inner.ComDpHandle = value; }
+
         public object ComMsmHandle { get => inner.ComMsmHandle; set => inner.ComMsmHandle = value; }
 
         public string CompName => Environment.MachineName;
@@ -321,6 +323,11 @@ namespace EBooking
                 ValvivexContainer.LogException(ex, "EBooking.ComStarter.Close", new StackTrace(true), null);
             }
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+{nameof(EBooking)}.{nameof(ComStarter64)}.-{nameof(Close)}|{DateTime.Now.ToString("o")}");
+        }
+
+        public void DpJson(string json)
+        {
+            application.Dispatcher.Invoke(() => inner.DpJson(json));
         }
 
         public void GetG2CreatePatientObsCom(object observer)

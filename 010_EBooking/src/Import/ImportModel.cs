@@ -132,7 +132,7 @@ namespace EBooking.Import
                     System.Threading.Thread.Sleep(1500);
                     response = dataManager.GetImportDataFromAISStatus();
                 }
-                while (response == EbookingContract.ImportDataStatus.NONE);
+                while (response == EbookingContract.ImportDataStatus.NONE || response == EbookingContract.ImportDataStatus.RUNNING);
                 dispatcher.BeginInvoke(new System.Action(() =>
                 {
                     importResult = response;

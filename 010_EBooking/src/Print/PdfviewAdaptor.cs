@@ -142,7 +142,7 @@ namespace EBooking.Print
 		private static object CreatePdfViewControl()
 		{
 			object[] param = null;
-			string fullyQualifiedAssemblyName = "PDFView, PublicKeyToken=78e00a37dbb6a03f";
+			string fullyQualifiedAssemblyName = "PDFView";
 			string typeName = "PDFView.PDFViewControl";
 			System.Reflection.Assembly assemblyInstance =
 				System.Reflection.Assembly.Load(fullyQualifiedAssemblyName);

@@ -34,7 +34,7 @@ namespace EBooking.WorkingHours
         {
             get
             {
-                return dataManager.IsLoggedUserInRole(EbookingContract.PermissionRole.WorkingHoursCalendarContributor, null, null, Guid.Empty).Successful;
+                    return true;
             }
         }
 

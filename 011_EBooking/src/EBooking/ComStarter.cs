@@ -91,6 +91,8 @@ namespace EBooking {
             }
             set {
                 Trace.WriteLineIf(ssIntf.Enabled, string.Format(CultureInfo.InvariantCulture, "[{0}]|ComStarter.setComDpHandle|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o", CultureInfo.InvariantCulture), value));
+                this.comDpHandle = value;
+                InvokeRemoteEbooking("ComDpHandle", BindingFlags.SetProperty, null, new object[] {value});
             }
         }
 
@@ -108,6 +110,7 @@ namespace EBooking {
             }
             set {
                 Trace.WriteLineIf(ssIntf.Enabled, string.Format(CultureInfo.InvariantCulture, "[{0}]|ComStarter.setComMsmHandle|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o", CultureInfo.InvariantCulture), value));
+                InvokeRemoteEbooking("ComMsmHandle", BindingFlags.SetProperty, null, new object[] {value});
             }
         }
 
@@ -182,6 +185,7 @@ namespace EBooking {
         public void DpJson(string json) {
             Trace.WriteLineIf(ssIntf.Enabled, string.Format(CultureInfo.InvariantCulture, "[{0}]|+EBooking.ComStarter.DpJson|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o", CultureInfo.InvariantCulture)));
             Trace.WriteLineIf(ssIntfData.Enabled, string.Format(CultureInfo.InvariantCulture, "[{0}]|+EBooking.ComStarter.DpJson.Json|{1}|{2}", ssIntfData.DisplayName, DateTime.Now.ToString("o", CultureInfo.InvariantCulture), json));
+            this.InvokeRemoteEbooking("DpJson", BindingFlags.InvokeMethod, null, new object[] { json });
             Trace.WriteLineIf(ssIntf.Enabled, string.Format(CultureInfo.InvariantCulture, "[{0}]|-EBooking.ComStarter.DpJson|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o", CultureInfo.InvariantCulture)));
         }
 

@@ -57,6 +57,7 @@ using cz.valvivex.com.EBooking;
             webRequest.Method = "POST";
             webRequest.ContentType = "application/xml";   // under Mono the server's REST endpoint fails on a request without one
             webRequest.Headers.Add("SOAPAction", function);
+            Endpoint.Behaviors.Find<valvivex.lib.service.HeaderAddingClientBehavior>()?.AddHeaders(webRequest.Headers, Endpoint.Address.Uri.AbsolutePath);
             if (input != null) {
                 using (var requestStream = webRequest.GetRequestStream()) {
                     var ser = new DataContractSerializer(typeof(CallRequest<Rq>));
