@@ -36,6 +36,8 @@ namespace EBooking.WorkingHours
             this.calendar = calendar;
             CalendarDef = calendarDef;
             ScaleModel = new ScaleModel(this);
+            // the rule bars stand where the scale draws their dates: they move with each render, resize and zoom
+            ScaleModel.PropertyChanged += (s, e) => Array.ForEach(whRuleModels, u => Array.ForEach(u.Rules, r => r.UpdateVisual()));
             LoadRules();
         }
 

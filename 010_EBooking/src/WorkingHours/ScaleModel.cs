@@ -142,6 +142,7 @@ namespace EBooking.WorkingHours
             {
                 RenderService(this.Scales);
             }
+            OnPropertyChanged("Scales");
         }
 
         public void ResizeScales(double scaleControlWidth)
@@ -153,6 +154,7 @@ namespace EBooking.WorkingHours
             {
                 item.Width = this.CurrentScaleWidth;
             }
+            OnPropertyChanged("CurrentScaleWidth");
         }
 
 
