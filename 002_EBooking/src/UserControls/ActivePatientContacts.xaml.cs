@@ -17,49 +17,16 @@ namespace EBooking.UserControls
             InitializeComponent();
         }
 
-        private void Item_MouseEnter(object sender, MouseEventArgs e)
-        {
-            var item = ((FrameworkElement)sender).DataContext as ActivePatientContactsItemModel;
-            if (item != null)
-            {
-                item.SetMouseHoverItemModel();
-            }
-        }
+        private static ActivePatientContactsItemModel Item(object sender) => ((FrameworkElement)sender).DataContext as ActivePatientContactsItemModel;
 
-        private void Item_MouseLeave(object sender, MouseEventArgs e)
-        {
-            var item = ((FrameworkElement)sender).DataContext as ActivePatientContactsItemModel;
-            if (item != null)
-            {
-                item.ClearMouseHoverItemModel();
-            }
-        }
+        private void Item_MouseEnter(object sender, MouseEventArgs e) => Item(sender)?.SetMouseHoverItemModel();
 
-        private void SmsButton_Click(object sender, RoutedEventArgs e)
-        {
-            var item = ((FrameworkElement)sender).DataContext as ActivePatientContactsItemModel;
-            if (item != null)
-            {
-                item.SentSms();
-            }
-        }
+        private void Item_MouseLeave(object sender, MouseEventArgs e) => Item(sender)?.ClearMouseHoverItemModel();
 
-        private void EmailButton_Click(object sender, RoutedEventArgs e)
-        {
-            var item = ((FrameworkElement)sender).DataContext as ActivePatientContactsItemModel;
-            if (item != null)
-            {
-                item.SentEmail();
-            }
-        }
+        private void SmsButton_Click(object sender, RoutedEventArgs e) => Item(sender)?.SentSms();
 
-        private void CopyButton_Click(object sender, RoutedEventArgs e)
-        {
-            var item = ((FrameworkElement)sender).DataContext as ActivePatientContactsItemModel;
-            if (item != null)
-            {
-                item.Copy();
-            }
-        }
+        private void EmailButton_Click(object sender, RoutedEventArgs e) => Item(sender)?.SentEmail();
+
+        private void CopyButton_Click(object sender, RoutedEventArgs e) => Item(sender)?.Copy();
     }
 }
