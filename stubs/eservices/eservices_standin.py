@@ -413,6 +413,17 @@ class Handler(BaseHTTPRequestHandler):
         self.route("POST")
 
 
+def serve_tls(server, host):
+    """Serves the server over HTTPS with a self-signed certificate for host, made by openssl now and not kept on disk."""
+    ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+    with tempfile.TemporaryDirectory() as tmp:
+        cert, key = os.path.join(tmp, "cert.pem"), os.path.join(tmp, "key.pem")
+        subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-keyout", key, "-out", cert, "-days", "30",
+                        "-subj", f"/CN={host}"], check=True, capture_output=True)
+        ctx.load_cert_chain(cert, key)
+    server.socket = ctx.wrap_socket(server.socket, server_side=True)
+
+
 def main():
     here = os.path.dirname(os.path.abspath(__file__))
     ap = argparse.ArgumentParser(description=__doc__)
@@ -435,13 +446,7 @@ def main():
     Handler.portal = Portal(keys, args.key_dir)
     LifeHandler.life = Life(Handler.portal)
     life = ThreadingHTTPServer((args.host, args.life_port), LifeHandler)
-    ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
-    with tempfile.TemporaryDirectory() as tmp:
-        cert, key = os.path.join(tmp, "cert.pem"), os.path.join(tmp, "key.pem")
-        subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-keyout", key, "-out", cert, "-days", "30",
-                        "-subj", f"/CN={args.host}"], check=True, capture_output=True)
-        ctx.load_cert_chain(cert, key)
-    life.socket = ctx.wrap_socket(life.socket, server_side=True)
+    serve_tls(life, args.host)
     threading.Thread(target=life.serve_forever, daemon=True).start()
     server = ThreadingHTTPServer((args.host, args.port), Handler)
     print(f"eServices stand-in on http://{args.host}:{args.port}{SDK} and https://{args.host}:{args.life_port}/g3assist/life"

@@ -9,13 +9,14 @@
 import argparse
 import json
 import os
-import ssl
-import subprocess
-import tempfile
+import sys
 import threading
 import uuid
 import xml.etree.ElementTree as ET
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+
+sys.path.insert(0, os.path.join(os.path.dirname(os.path.abspath(__file__)), "..", "eservices"))
+import eservices_standin  # noqa: E402  (its serve_tls: HTTPS with a certificate made at start)
 
 NS = "http://cz.valvivex.com/"
 SOAP = "http://schemas.xmlsoap.org/soap/envelope/"
@@ -201,13 +202,7 @@ def main():
     Handler.server_name = args.server_name
     Handler.server_port = args.server_port
     server = ThreadingHTTPServer((args.host, args.port), Handler)
-    ctx = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
-    with tempfile.TemporaryDirectory() as tmp:
-        tls_cert, tls_key = os.path.join(tmp, "cert.pem"), os.path.join(tmp, "key.pem")
-        subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-keyout", tls_key, "-out", tls_cert, "-days", "30",
-                        "-subj", f"/CN={args.host}"], check=True, capture_output=True)
-        ctx.load_cert_chain(tls_cert, tls_key)
-    server.socket = ctx.wrap_socket(server.socket, server_side=True)
+    eservices_standin.serve_tls(server, args.host)
     print(f"Auth stand-in on https://{args.host}:{args.port}/servercore/Auth ({len(Handler.registry.databases)} databases)", flush=True)
     server.serve_forever()
 
