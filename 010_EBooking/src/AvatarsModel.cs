@@ -164,6 +164,7 @@ namespace EBooking
             if (userInfo != null)
             {
                 UserName = userInfo.Name;
+                OnPropertyChanged("UserName");
             }
         }
 
