@@ -441,12 +441,14 @@ namespace EBooking.FormsEmbeded
                 this.durationTb.Value = duration;
             };
             durationTb.Value = model.Duration;
-            var cals = model.GetSelCalendars().Select(item => new IoEnumItem(item.Id, item.Name)).ToList();
+            // The items carry the calendar names: calendarFilter.Value is bound two-way to the
+            // model's CalendarFilterName, whose setter finds the calendar by name.
+            var cals = model.GetSelCalendars().Select(item => new IoEnumItem(item.Name, item.Name)).ToList();
             
             calendarFilter.Enum = new IoEnumList(cals);
-            // Validating straight after filling the calendar list makes it show the selected
-            // calendar.
-            calendarFilter.Validate(); // ten aby vysel zvoleny calendar
+            // The selected calendar is shown by that binding; validating after filling the list
+            // only re-checks the shown name.
+            calendarFilter.Validate();
 
             
 
