@@ -71,7 +71,17 @@ namespace EBooking
         public DateTime StartDate
         {
             get { return this.workload.Date; }
-            set { this.workload.Date = value; this.OnPropertyChanged("StartDate"); }
+            set
+            {
+                this.workload.Date = value;
+                this.OnPropertyChanged("StartDate");
+                // The rows, the preview, the file and the SMS/e-mail of the plan follow the new day
+                // at once (before Load there is no layout to refresh yet).
+                if (this.PrintLayoutModel != null)
+                {
+                    this.RefreshDataByTemplate();
+                }
+            }
         }
 
         [Bindable(true)]
