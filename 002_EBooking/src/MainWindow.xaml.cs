@@ -439,7 +439,10 @@ namespace EBooking
         {
             if (model != null)
             {
-                this._ShowAsDialogWnd(new ImplementationForm(new ImplementationFormModel(model)), FormPosition);
+                if (true.Equals(this._ShowAsDialogWnd(new ImplementationForm(new ImplementationFormModel(model)), FormPosition)))
+                {
+                    model.RefreshCalendar();
+                }
             }
         }
 

@@ -122,11 +122,11 @@ namespace EBooking
             get
             {
                 bool result = false;
-                if (highLightingEnabled.Equals(parent.HighLightingEnabled))
+                if (!highLightingEnabled.Equals(parent.HighLightingEnabled))
                 {
                     result = true;
                 }
-                if (permanentDisplayNumberOfOrders.Equals(parent.PermanentDisplayNumberOfOrders))
+                if (!permanentDisplayNumberOfOrders.Equals(parent.PermanentDisplayNumberOfOrders))
                 {
                     result = true;
                 }
