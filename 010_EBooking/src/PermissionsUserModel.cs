@@ -308,6 +308,8 @@ namespace EBooking
             readCalendarsselectedCalendarGuidsSubscribtion = _readCalendarsModel.SelectedCalendarGuids.Subscribe(
                 allowed =>
                 {
+                    // The picker replays its empty start value on subscribing, before any user is chosen.
+                    if (ActiveUser == null) return;
                     AllowedReadCalendars = allowed;
                     OnPropertyChanged("ReadCalendarsModel");
                 });
@@ -315,6 +317,7 @@ namespace EBooking
             editCalendarsSelectedCalendarGuidsSubscribtion = _editCalendarsModel.SelectedCalendarGuids.Subscribe(
                 allowedEdit =>
                 {
+                    if (ActiveUser == null) return;
                     AllowedEditCalendars = allowedEdit;
                     OnPropertyChanged("EditCalendarsModel");
                 });
@@ -322,6 +325,7 @@ namespace EBooking
             workingHoursCalendarsSelectedCalendarGuidsSubscribtion = _workingHoursCalendarsModel.SelectedCalendarGuids.Subscribe(
                 allowedWH =>
                 {
+                    if (ActiveUser == null) return;
                     AllowedDefWHCalendars = allowedWH;
                     OnPropertyChanged("WorkingHoursCalendarsModel");
                 });
