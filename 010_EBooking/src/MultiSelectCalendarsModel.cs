@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 
 namespace EBooking
@@ -26,8 +27,8 @@ namespace EBooking
             this.noneTitle = noneTitle;
         }
 
-        /// <summary>Ids of the chosen calendars; a new list after every change.</summary>
-        public IObservable<List<Guid>> SelectedCalendarGuids => selectedCalendarGuids;
+        /// <summary>Ids of the chosen calendars; a new list after every change (the empty start value is not sent).</summary>
+        public IObservable<List<Guid>> SelectedCalendarGuids => selectedCalendarGuids.Skip(1);
 
         /// <summary>Names of the chosen calendars, or the none-text.</summary>
         public string SelectionTitle

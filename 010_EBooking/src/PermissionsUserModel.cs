@@ -308,8 +308,6 @@ namespace EBooking
             readCalendarsselectedCalendarGuidsSubscribtion = _readCalendarsModel.SelectedCalendarGuids.Subscribe(
                 allowed =>
                 {
-                    // The picker replays its empty start value on subscribing, before any user is chosen.
-                    if (ActiveUser == null) return;
                     AllowedReadCalendars = allowed;
                     OnPropertyChanged("ReadCalendarsModel");
                 });
@@ -317,7 +315,6 @@ namespace EBooking
             editCalendarsSelectedCalendarGuidsSubscribtion = _editCalendarsModel.SelectedCalendarGuids.Subscribe(
                 allowedEdit =>
                 {
-                    if (ActiveUser == null) return;
                     AllowedEditCalendars = allowedEdit;
                     OnPropertyChanged("EditCalendarsModel");
                 });
@@ -325,7 +322,6 @@ namespace EBooking
             workingHoursCalendarsSelectedCalendarGuidsSubscribtion = _workingHoursCalendarsModel.SelectedCalendarGuids.Subscribe(
                 allowedWH =>
                 {
-                    if (ActiveUser == null) return;
                     AllowedDefWHCalendars = allowedWH;
                     OnPropertyChanged("WorkingHoursCalendarsModel");
                 });
