@@ -263,6 +263,14 @@ namespace EBooking
             }
         }
 
+        private void LeftPanel_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            if (model != null)
+            {
+                model.LeftInfoPannelScrollVisible = ((ScrollViewer)sender).ComputedVerticalScrollBarVisibility == Visibility.Visible;
+            }
+        }
+
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (model != null)
