@@ -222,7 +222,7 @@ namespace MSQL.MLang
     {
       decimal result = 0;
       int start = index;
-      int div = 1;
+      decimal div = 1;
       bool floatDelta = false;
 
       for (;
@@ -263,15 +263,15 @@ namespace MSQL.MLang
     private string ctiEntryRef()
     {
       int iIndexStart = index;
-      char c = radek[index];
+      char c = index < radek.Length ? radek[index] : '\0';
       if (index < radek.Length)
       {
         if (Char.IsLetterOrDigit(c) || c == '^' || c == '%')
         {
-          c = radek[++index];
+          c = ++index < radek.Length ? radek[index] : '\0';
           while (index < radek.Length && (Char.IsLetterOrDigit(c) || c == '^' || c == '%'))
           {
-            c = radek[++index];
+            c = ++index < radek.Length ? radek[index] : '\0';
           };
           index--;
           ctiAtom();
@@ -295,7 +295,7 @@ namespace MSQL.MLang
       {
         ctiAtom();
         ns = ctiText();
-        if (symbol != Vstupy.svislitko && symbol != Vstupy.lhZavorka)
+        if (symbol != Vstupy.svislitko && symbol != Vstupy.phZavorka)
         {
           throw new MLangParserException("za namespace chybi | nebo ]");
         }
@@ -498,12 +498,12 @@ namespace MSQL.MLang
         }
 
         index--;
-        if (radek[index] != '\"')
+        if (index < radek.Length && radek[index] != '\"')
         {
           index--;
         }
 
-        if (radek[index] != '\"')
+        if (index >= radek.Length || radek[index] != '\"')
         {
           index = start;
           throw new MLangParserException(string.Format("Chybi druhe uvozovky k mistu {0}", start));
@@ -657,7 +657,7 @@ namespace MSQL.MLang
 
     private void srovnani(char znak)
     {
-      if (radek[index] == znak)
+      if (index < radek.Length && radek[index] == znak)
         ctiAtom();
       else
         throw new MLangParserException(string.Format("na pozici {0} byl ocekavan znak {1}", index, znak));
