@@ -19,7 +19,7 @@ namespace MSQL.MLang
     public MValue(string text)
     {
       decimal number;
-      if (decimal.TryParse(text, out number))
+      if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out number))
       {
         this.Number = number;
         this.Text = null;
