@@ -31,9 +31,9 @@ namespace valvivex.servercore
 			string dbName = DatabaseAisInfoHelper.GenerateDbName(dbid);
 			DatabaseAisInfo retDbAisInfo = Create(dbName, serverConfig);
 			Logger.WriteToLog(ssIntf, "-Create"
-				, retDbAisInfo.DbName
-				, retDbAisInfo.AisUrl
-				, retDbAisInfo.ApplicationInfo?.OuterXml
+				, retDbAisInfo?.DbName
+				, retDbAisInfo?.AisUrl
+				, retDbAisInfo?.ApplicationInfo?.OuterXml
 				);
 			return retDbAisInfo;
 		}
