@@ -48,6 +48,9 @@ namespace valvivex.servermanager
         Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}.EX|{2}|{3}|{4}|{5}"
                , ssIntf.DisplayName, "EvroVioPostgresMainDbConnection", DateTime.Now.ToString("o"), con
                , connectionNumber, e));
+        if (con != null) {
+          con.Dispose();
+        }
         throw;
       }
     }
@@ -59,12 +62,12 @@ namespace valvivex.servermanager
       Trace.WriteLineIf(ssIntfDebug.Enabled, string.Format("[{0}]|+{1}|{2}|{3}"
                , ssIntfDebug.DisplayName, "Dispose", DateTime.Now.ToString("o"), disposed));
 
+      var c = EvroVioPostgresConnectionHelper.ConnectionCount;
       if (!disposed) {
         con.Dispose();
         disposed = true;
+        c = System.Threading.Interlocked.Decrement(ref EvroVioPostgresConnectionHelper.ConnectionCount);
       }
-
-      var c = System.Threading.Interlocked.Decrement(ref EvroVioPostgresConnectionHelper.ConnectionCount);
         Trace.WriteLineIf(ssIntfDebug.Enabled, string.Format("[{0}]|-{1}|{2}|{3}|{4}|{5}"
                , ssIntfDebug.DisplayName, "Dispose", DateTime.Now.ToString("o"), disposed, connectionNumber, c));
     }
