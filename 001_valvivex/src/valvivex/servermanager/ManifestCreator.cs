@@ -56,7 +56,7 @@ namespace valvivex.servermanager
       var moulesFiles = Directory.GetFiles(config.CoreDir, dbId.ToString("N") + ".*.location");
       foreach (var modFilePath in moulesFiles) {
         var mapElement = Doc.CreateElement("map");
-        var dotSplit = modFilePath.Split('.');
+        var dotSplit = Path.GetFileName(modFilePath).Split('.');
 
         if (dotSplit.Length != 0) {
           var modul = dotSplit[1].ToUpperInvariant();
