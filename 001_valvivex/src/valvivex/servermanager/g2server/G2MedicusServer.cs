@@ -46,7 +46,7 @@ namespace valvivex.servermanager.g2server
                 ParselastPat(lastPat, out lastIdpac, out lastPrijmeni, out lastJmeno);
                 sql = ("SELECT kar.idpac, kar.prijmeni, kar.jmeno, kar.rodcis"
                   + " FROM kar"
-                  + " WHERE kar.vyrazen = 'N' AND kar.idpac<>? AND ((kar.prijmeni>?) OR (kar.prijmeni=? AND kar.jmeno>?))"
+                  + " WHERE kar.vyrazen = 'N' AND kar.idpac<>? AND ((kar.prijmeni>?) OR (kar.prijmeni=? AND kar.jmeno>?) OR (kar.prijmeni=? AND kar.jmeno=? AND kar.idpac>?))"
                   + " ORDER BY kar.prijmeni, kar.jmeno, kar.idpac"
                   + " rows 1 to " + rowLimit);
             }
@@ -68,6 +68,21 @@ namespace valvivex.servermanager.g2server
 
                 using (var tran = cn.BeginTransaction())
                 {
+                    if (lastIdpac != 0)
+                    {
+                        using (var cmdLast = new FirebirdSql.Data.FirebirdClient.FbCommand("SELECT kar.prijmeni, kar.jmeno FROM kar WHERE kar.idpac=?", cn, tran))
+                        {
+                            cmdLast.Parameters.AddWithValue("@lastIdpac", lastIdpac);
+                            using (var drLast = cmdLast.ExecuteReader())
+                            {
+                                if (drLast.Read())
+                                {
+                                    lastPrijmeni = drLast.GetValue(0) as string ?? "";
+                                    lastJmeno = drLast.GetValue(1) as string ?? "";
+                                }
+                            }
+                        }
+                    }
                     using (var cmd = new FirebirdSql.Data.FirebirdClient.FbCommand(sql, cn, tran))
                     {
                         if (!String.IsNullOrEmpty(lastPat))
@@ -76,6 +91,9 @@ namespace valvivex.servermanager.g2server
                             cmd.Parameters.AddWithValue("@lastPrijmeni", lastPrijmeni);
                             cmd.Parameters.AddWithValue("@lastPrijmeni1", lastPrijmeni);
                             cmd.Parameters.AddWithValue("@lastJmeno", lastJmeno);
+                            cmd.Parameters.AddWithValue("@lastPrijmeni2", lastPrijmeni);
+                            cmd.Parameters.AddWithValue("@lastJmeno1", lastJmeno);
+                            cmd.Parameters.AddWithValue("@lastIdpac1", lastIdpac);
                         }
                         using (var dr = cmd.ExecuteReader())
                         {
@@ -106,7 +124,7 @@ namespace valvivex.servermanager.g2server
             {
                 pacs = new JArray();
             }
-            string paramListPlaceholders = String.Join(",", new string('?', pacs.Count).ToCharArray());
+            string paramListPlaceholders = pacs.Count == 0 ? "NULL" : String.Join(",", new string('?', pacs.Count).ToCharArray());
             string sql = (
                 @"select kar.idpac, kar.prijmeni, kar.jmeno, kar.rodcis, kar.datnar, kar.trvulice, kar.trvobec, kar.trvpsc, kar.poj,
                (select first 1 kontakt from karkontakt where idpac = kar.idpac and typ = 1 order by auto_cgms desc nulls last, poradi asc) as telefon,
