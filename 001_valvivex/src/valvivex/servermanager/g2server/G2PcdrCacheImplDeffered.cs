@@ -47,6 +47,8 @@ namespace valvivex.servermanager.g2server
         Trace.WriteLineIf(ssIntf.Enabled, String.Format("[{0}]|Dispose.invokeQueueSemaphore.Disposed - waiting for threadEnd|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), backgroundthread.ManagedThreadId));
 
         backgroundthread.Join();
+        cts.Dispose();
+        disposeEvent.Dispose();
         Trace.WriteLineIf(ssIntf.Enabled, String.Format("[{0}]|this.inner disposed|{1}|{2}|{3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), id, backgroundthread.ManagedThreadId));
       }
       catch (Exception ex)
@@ -228,6 +230,21 @@ namespace valvivex.servermanager.g2server
       catch (Exception exx)
       {
         Trace.WriteLineIf(ssIntf.Enabled, String.Format("[{0}]|-threadProc|EXCEPTION|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), exx.ToString()));
+      }
+      finally
+      {
+        if (inner != null)
+        {
+          try
+          {
+            inner.Dispose();
+          }
+          catch (Exception exd)
+          {
+            Trace.WriteLine(exd.ToString());
+          }
+          inner = null;
+        }
       }
       Trace.WriteLineIf(ssIntf.Enabled, String.Format("[{0}]|-threadProc|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
     }
