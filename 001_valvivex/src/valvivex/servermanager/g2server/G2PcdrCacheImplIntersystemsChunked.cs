@@ -42,6 +42,7 @@ namespace valvivex.servermanager.g2server
                     else
                     {
                         result = innerResult;
+                        innerResults.Clear();
                         break;
                     }
                 } while (countOfResults >= 300);
