@@ -30,6 +30,7 @@ namespace valvivex.servermanager.g2server
           o["g2Func"] = g2Func;
           o["inputJson"] = inputJson;
 
+          Directory.CreateDirectory("c:\\a\\cache");
           File.WriteAllText(Path.Combine("c:\\a\\cache", filenamein ), o.ToString());
 
           JObject jo;
