@@ -95,6 +95,8 @@ namespace valvivex.servermanager.g2server
 
       public G2PcdrCacheOverEvrovioImpl( string aisUrl )
       {
+         this.aisType = this.AisType;
+         this.aisUrl = aisUrl;
          string sdbid = this.LookupDbid( this.AisType, aisUrl );
          this.dbid = Guid.Parse( sdbid );
       }
