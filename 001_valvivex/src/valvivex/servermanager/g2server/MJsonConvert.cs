@@ -66,7 +66,7 @@ namespace valvivex.servermanager.g2server
       int index = 0;
       foreach (JProperty x in jObject.Properties())
       {
-        if ((index++).ToString() != x.Name)
+        if ((++index).ToString() != x.Name)
         {
           hasIntegerKeys = false;
           break;
@@ -175,7 +175,7 @@ namespace valvivex.servermanager.g2server
 
     private static void optimizeJson(JContainer result)
     {
-      foreach (JToken item in result.Children())
+      foreach (JToken item in new List<JToken>(result.Children()))
       {
         if ((item is JObject) || (item is JArray))
           optimizeJson((JContainer)item);
@@ -191,7 +191,7 @@ namespace valvivex.servermanager.g2server
         {
           // replace converted node
           if (jResult.Parent != null)
-            ((JProperty)jResult.Parent).Value = jResult[""];
+            jResult.Replace(jResult[""]);
         }
         else if (canConvertObjectToArray(jResult))
         {
