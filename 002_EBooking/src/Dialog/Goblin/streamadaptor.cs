@@ -7,6 +7,7 @@
  */
 using System;
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.IO;
 
@@ -97,10 +98,19 @@ namespace Dialog.Goblin
             {
                 throw new ArgumentException("musi byt nula", "offset");
             }
-            IntPtr read = new IntPtr(0);
-            Array.Clear(buffer, 0, buffer.Length);
-            inner.Read(buffer, count, read);
-            int returnValue = read.ToInt32();
+            IntPtr read = Marshal.AllocHGlobal(sizeof(int));
+            int returnValue;
+            try
+            {
+                Marshal.WriteInt32(read, 0);
+                Array.Clear(buffer, 0, buffer.Length);
+                inner.Read(buffer, count, read);
+                returnValue = Marshal.ReadInt32(read);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(read);
+            }
             if (returnValue == 0)
             {
                 returnValue = Array.IndexOf<byte>(buffer, 0);
@@ -133,9 +143,17 @@ namespace Dialog.Goblin
                 default:
                     throw new ArgumentException("Neplatný parametr origin", "origin");
             }
-            IntPtr newPosition = IntPtr.Zero;
-            inner.Seek(offset, column, newPosition);
-            return newPosition.ToInt64();
+            IntPtr newPosition = Marshal.AllocHGlobal(sizeof(long));
+            try
+            {
+                Marshal.WriteInt64(newPosition, 0);
+                inner.Seek(offset, column, newPosition);
+                return Marshal.ReadInt64(newPosition);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(newPosition);
+            }
         }
 
         public override void SetLength(long value)
@@ -144,13 +162,13 @@ namespace Dialog.Goblin
         }
 
         /// <summary>
-        /// Writes only when count is greater than offset. With offset 2 and count 5, buffer[2..6]
+        /// Writes only when count is greater than zero. With offset 2 and count 5, buffer[2..6]
         /// is copied into a new 5-byte array before writing. With offset 0, the caller's buffer is
         /// passed unchanged.
         /// </summary>
         public override void Write(byte[] buffer, int offset, int count)
         {
-            if (count > offset)
+            if (count > 0)
             {
                 if (offset > 0)
                 {
