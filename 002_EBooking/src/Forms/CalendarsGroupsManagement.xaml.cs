@@ -158,6 +158,7 @@ namespace EBooking.Forms
             {
                 case "Return":
                     modifyItem();
+                    e.Handled = true;
                     break;
 
                 case "Insert":
