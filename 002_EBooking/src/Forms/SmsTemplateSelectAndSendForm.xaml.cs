@@ -30,9 +30,10 @@ namespace EBooking.Forms
             {
                 // A null or empty template array falls back to one entry built from
                 // DefaultSmsTemplate.
+                SMSTemplate selected = model.DefaultSmsTemplate;
                 if(model.AllSmsTemplates == null || model.AllSmsTemplates.Length == 0)
                 {
-                    this.combo.Enum.Add(new IoEnumItem(model.DefaultSmsTemplate, model.DefaultSmsTemplate.Name));
+                    this.combo.Enum.Add(new IoEnumItem(selected, selected.Name));
                 }
                 else
                 {
@@ -42,7 +43,18 @@ namespace EBooking.Forms
                     }
                 }
                 // Preselects the entry whose name matches the current default template.
-                this.combo.Value = model.DefaultSmsTemplate.Name;
+                if(model.AllSmsTemplates != null)
+                {
+                    foreach(var sms in model.AllSmsTemplates)
+                    {
+                        if(sms.Name == model.DefaultSmsTemplate.Name)
+                        {
+                            selected = sms;
+                            break;
+                        }
+                    }
+                }
+                this.combo.Value = selected;
             }
         }
 
