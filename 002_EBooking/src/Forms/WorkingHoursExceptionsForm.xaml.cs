@@ -275,6 +275,7 @@ namespace EBooking.Forms
       if(model != null)
       {
         // This runs on every Loaded event, which can occur more than once.
+        model.PropertyChanged -= model_PropertyChanged;
         model.PropertyChanged += model_PropertyChanged;
 
         var list = model.GetAllPlanningSources().Select(item => new IoEnumItem(item, item.Name)).ToList();
@@ -288,6 +289,7 @@ namespace EBooking.Forms
         this.sourceFilterListBox.Value = list.Where(item => ((PlanningSource)item.Value).Id == Guid.Empty).Select(item => (PlanningSource)item.Value).FirstOrDefault();
       }
 
+      this.sourceFilterListBox.ValueChanged -= sourceFilterListBox_ValueChanged;
       this.sourceFilterListBox.ValueChanged += sourceFilterListBox_ValueChanged;
     }
   }
