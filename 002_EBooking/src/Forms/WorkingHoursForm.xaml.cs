@@ -361,7 +361,7 @@ namespace EBooking.Forms
 					}
 				}
 
-			if (beginTime.Hours > 24)
+			if (beginTime.TotalHours >= 24)
 				{
 				return;
 				}
@@ -377,7 +377,7 @@ namespace EBooking.Forms
 				beginTime = new TimeSpan(0, 0, 0);
 				}
 
-			if (endTime.Hours > 24)
+			if (endTime.TotalHours >= 24)
 				{
 				endTime = new TimeSpan(23, 59, 59);
 				}
@@ -410,7 +410,7 @@ namespace EBooking.Forms
 				workDef.segDataList.Add(nSd);
 
 				dataGridVar.Add(workDef);
-				dataGrid.SelectedIndex += 1;
+				dataGrid.SelectedIndex = dataGridVar.Count - 1;
 				isNewDefinition = true;
 				editedRow = dataGrid.SelectedIndex;
 				this.setActiveSeg(nSd);
@@ -1416,6 +1416,12 @@ namespace EBooking.Forms
 				}
 
 			// Only a successful save leaves edit mode and re-enables the list buttons.
+			this.prevStartDate = this.startDate;
+			this.origDefList.Clear();
+			foreach (cz.valvivex.com.EBooking.TimeSegmentDef segData in this.segDataList)
+				{
+				this.origDefList.Add(new cz.valvivex.com.EBooking.TimeSegmentDef(segData));
+				}
 			this.modified = true;
 			this.isEditAllowed = false;
 			this.isEditedItemFresh = false;
@@ -1447,6 +1453,7 @@ namespace EBooking.Forms
 				ActiveSeg.BeginTime = (TimeSpan)beginTimeTb.Value;
 				ActiveVSeg.RefreshAppearance();
 				setVisualSegments();
+				setActiveSeg(ActiveSeg);
 
 				return;
 				}
@@ -1461,6 +1468,7 @@ namespace EBooking.Forms
 				ActiveSeg.EndTime = (TimeSpan)endTimeTb.Value;
 				ActiveVSeg.RefreshAppearance();
 				setVisualSegments();
+				setActiveSeg(ActiveSeg);
 
 				return;
 				}
