@@ -46,6 +46,11 @@ namespace EBooking.FormsEmbeded
         /// events fired while the form is first being filled.
         /// </summary>
         private bool loaded = false;
+
+        /// <summary>
+        /// Model whose DurationChanged event currently updates this form.
+        /// </summary>
+        private IAppointmentEmbededModel durationModel = null;
         
 
         /// <summary>
@@ -436,10 +441,10 @@ namespace EBooking.FormsEmbeded
             SetIOEnumCategoriesFromModel(model);
             // nastaveni formulare v modelu abychom mohli listen na updateDuration
             model.AppointmentForm = this;
-            model.DurationChanged += (int duration) =>
-            {
-                this.durationTb.Value = duration;
-            };
+            if (durationModel != null)
+                durationModel.DurationChanged -= model_DurationChanged;
+            durationModel = model;
+            model.DurationChanged += model_DurationChanged;
             durationTb.Value = model.Duration;
             // The items carry the calendar names: calendarFilter.Value is bound two-way to the
             // model's CalendarFilterName, whose setter finds the calendar by name.
@@ -473,6 +478,11 @@ namespace EBooking.FormsEmbeded
 
             model.SetDurationValidator();
             Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]-Load|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), model));
+        }
+
+        private void model_DurationChanged(int duration)
+        {
+            this.durationTb.Value = duration;
         }
 
         /// <summary>
@@ -536,7 +546,7 @@ namespace EBooking.FormsEmbeded
             // When not entering a new patient by hand, Escape, Enter, Tab and F9 pass through, and
             // any other key opens the picker and is swallowed, so the name can only come from the
             // picker.
-            if (!(bool)newPatientCb.Value)
+            if (!(newPatientCb.Value != null && (bool)newPatientCb.Value))
             {
                 if (e.Key == Key.Escape || e.Key == Key.Return || e.Key == Key.Tab || e.Key == Key.F9)
                 {
