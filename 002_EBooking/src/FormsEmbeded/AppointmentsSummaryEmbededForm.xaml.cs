@@ -7,6 +7,7 @@
  */
 using System;
 using System.Linq;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -20,25 +21,33 @@ namespace EBooking.FormsEmbeded
 	public partial class AppointmentsSummaryEmbededForm : UserControl
 	{
 		private bool presentersObserverSet = false;
+		private PropertyChangedEventHandler presentersChangedHandler;
 
 		public AppointmentsSummaryEmbededForm()
 		{
 			this.Initialized += AppointmentsSummaryEmbededForm_Initialized;
 			InitializeComponent();
+			this.presentersChangedHandler = (x, args) =>
+			{
+				if (args.PropertyName == "AppointmentsPresenters")
+				{
+					this.setViewCollectionFilter();
+				}
+			};
 			this.DataContextChanged += (sender, e) =>
 			{
+				var oldModel = e.OldValue as AppointmentsSummaryEmbededFormModel;
+				if (oldModel != null)
+				{
+					oldModel.PropertyChanged -= this.presentersChangedHandler;
+				}
+
 				var model = this.DataContext as AppointmentsSummaryEmbededFormModel;
 
 				if (model != null)
 				{
 					model.Init(this.Dispatcher);
-					model.PropertyChanged += (x, args) =>
-					{
-						if (args.PropertyName == "AppointmentsPresenters")
-						{
-							this.setViewCollectionFilter();
-						}
-					};
+					model.PropertyChanged += this.presentersChangedHandler;
 				}
 			};
 		}
