@@ -13,6 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Data;
+using System.ComponentModel;
 using CxControls;
 
 namespace EBooking.FormsEmbeded
@@ -29,12 +30,20 @@ namespace EBooking.FormsEmbeded
 		/// </summary>
 		private bool presentersObserverSet = false;
 
+		private PropertyChangedEventHandler modelPropertyChangedHandler;
+
 		public ClickDocAppForApprovalSumEmbededForm()
 		{
 			this.Initialized += ClickDocAppForApprovalSumEmbededForm_Initialized;
 			InitializeComponent();
 			this.DataContextChanged += (sender, e) =>
 			{
+				var oldModel = e.OldValue as ClickDocAppForApprovalSumEmbededFormModel;
+				if (oldModel != null && this.modelPropertyChangedHandler != null)
+				{
+					oldModel.PropertyChanged -= this.modelPropertyChangedHandler;
+					this.modelPropertyChangedHandler = null;
+				}
 				var model = this.DataContext as ClickDocAppForApprovalSumEmbededFormModel;
 				if (model != null)
 				{
@@ -43,7 +52,7 @@ namespace EBooking.FormsEmbeded
 					// ClickDocAppForApprovalPresenters.
 					this.setPresentersCollectionListener(model);
 					model.Init(this.Dispatcher);
-					model.PropertyChanged += (x, args) =>
+					this.modelPropertyChangedHandler = (x, args) =>
 					{
 						switch (args.PropertyName)
 						{
@@ -65,6 +74,7 @@ namespace EBooking.FormsEmbeded
 								break;
 						}
 					};
+					model.PropertyChanged += this.modelPropertyChangedHandler;
 				}
 			};
 		}
