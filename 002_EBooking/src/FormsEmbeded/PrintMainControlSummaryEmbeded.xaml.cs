@@ -55,6 +55,8 @@ namespace EBooking.FormsEmbeded
 		public PrintMainControlSummaryEmbeded(){
 			this.InitializeComponent();
 			this.DataContextChanged += (sender, e) => {
+				var oldModel = e.OldValue as PrintMainModel;
+				if (oldModel != null) oldModel.PropertyChanged -= mainModel_PropertyChanged;
 				// Deferred through the dispatcher so the wiring runs after the DataContext change
 				// has finished, not inside the change notification.
 				this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => {
@@ -74,6 +76,7 @@ namespace EBooking.FormsEmbeded
 						PrintLayoutModel.HeaderColumnsItemsControlActualWidthService = new Func<double>(() => {
 							return 720;
 						});
+						mainModel.PropertyChanged -= mainModel_PropertyChanged;
 						mainModel.PropertyChanged += mainModel_PropertyChanged;
 						// Emits only when the item containers have been generated, so the model
 						// can react once rows really exist.
