@@ -49,6 +49,12 @@ namespace EBooking.Print
 
             DataContextChanged += (sender, e) =>
             {
+                PrintMainModel oldModel = e.OldValue as PrintMainModel;
+                if (oldModel != null)
+                {
+                    oldModel.SelectedTemplateReady -= mainModel_SelectedTemplateReady;
+                    oldModel.PropertyChanged -= MainModel_PropertyChanged;
+                }
                 // Subscribing is queued on the dispatcher, so it reads whatever DataContext holds
                 // when the queued action runs, not during the change event.
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
@@ -56,6 +62,8 @@ namespace EBooking.Print
                     PrintMainModel printMainModel = this.DataContext as PrintMainModel;
                     if (printMainModel != null)
                     {
+                        printMainModel.SelectedTemplateReady -= mainModel_SelectedTemplateReady;
+                        printMainModel.PropertyChanged -= MainModel_PropertyChanged;
                         printMainModel.SelectedTemplateReady += mainModel_SelectedTemplateReady;
                         printMainModel.PropertyChanged += MainModel_PropertyChanged;
                     }
