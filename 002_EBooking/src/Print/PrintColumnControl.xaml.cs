@@ -33,6 +33,10 @@ namespace EBooking.Print
         /// width.
         /// </summary>
         System.Nullable<System.Windows.Point> startPoint;
+        /// <summary>
+        /// Model whose events this control currently listens to.
+        /// </summary>
+        IPrintColumnExtended hookedModel;
         
         public PrintColumnControl()
         {
@@ -45,15 +49,18 @@ namespace EBooking.Print
                     this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         var c = this.DataContext as IPrintColumnExtended;
+                        if (hookedModel != null)
+                        {
+                            hookedModel.PropertyChanged -= Model_PropertyChanged;
+                            if (hookedModel is PrintHeaderColumnModel)
+                            {
+                                (hookedModel as PrintHeaderColumnModel).MouseMoved -= PrintColumnControl_MouseMoved;
+                            }
+                        }
+                        hookedModel = c;
                         if (c != null)
                         {
-                            c.PropertyChanged += (propChanged_s, propChanged_e) =>
-                            {
-                                if (propChanged_e.PropertyName == "IsFiltered")
-                                {
-                                    SetFilterVisibility();
-                                }
-                            };
+                            c.PropertyChanged += Model_PropertyChanged;
                             // Run once at once so the button matches a filter the model already
                             // has.
                             SetFilterVisibility();
@@ -65,6 +72,14 @@ namespace EBooking.Print
                         }
                     }));
                 };
+        }
+
+        private void Model_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "IsFiltered")
+            {
+                SetFilterVisibility();
+            }
         }
 
         private void FilterButton_Click(object sender, RoutedEventArgs e)
