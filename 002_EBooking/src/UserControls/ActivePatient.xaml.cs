@@ -83,6 +83,10 @@ namespace EBooking.UserControls
         private void activePatient_SelectPatient()
         {
             Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+activePatient_SelectPatient|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
+            if (PresentationSource.FromVisual(activePatientName) == null)
+            {
+                return;
+            }
             System.Windows.Point relativeLocation = TransformToAncestor(this).Transform(new Point(0, 0));
             Point posPoint = activePatientName.PointToScreen(new Point(-20, -17));
 
