@@ -410,16 +410,22 @@ namespace EBooking.UserControls
         /// </summary>
         private void listBox1_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            if (isDragOn || !e.LeftButton.HasFlag(MouseButtonState.Pressed))
+            if (isDragOn)
                 return;
 
             var lb = sender as ListBox;
+            if (!e.LeftButton.HasFlag(MouseButtonState.Pressed))
+            {
+                dragPreviousPoint = e.GetPosition(lb);
+                return;
+            }
             var drag = e.GetPosition(lb);
 
             if (Math.Abs(drag.X - dragPreviousPoint.X) > 2 || Math.Abs(drag.Y - dragPreviousPoint.Y) > 2)
             {
                 var item = GetObjectDataFromPoint(lb, e.GetPosition(lb));
-                if (item is CxButton) return;
+                for (DependencyObject d = lb.InputHitTest(drag) as Visual; d != null && d != lb; d = VisualTreeHelper.GetParent(d))
+                    if (d is CxButton) return;
 
                 isDragOn = true;
                 var fe = item as FrameworkElement;
@@ -435,6 +441,8 @@ namespace EBooking.UserControls
                     // A failed drag resets the state so that a new drag can start.
                     resetDragDrop();
                 }
+
+                resetDragDrop();
             }
             else
             {
