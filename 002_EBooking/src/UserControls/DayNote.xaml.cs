@@ -5,6 +5,7 @@
  * edit mode.
  */
 using System;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -17,6 +18,19 @@ namespace EBooking.UserControls
     /// </summary>
     public partial class DayNoteControl : UserControl
     {
+        private DayNoteModel subscribedModel;
+
+        private void Model_PropertyChanged(object pcs, PropertyChangedEventArgs pce)
+        {
+            var model = pcs as DayNoteModel;
+            // Focus moves only when edit mode is switched on; leaving edit mode
+            // does not move it.
+            if (pce.PropertyName == "IsEditMode" && model != null && model.IsEditMode)
+            {
+                editTextBox.Focus();
+            }
+        }
+
         public DayNoteControl()
         {
             InitializeComponent();
@@ -28,16 +42,15 @@ namespace EBooking.UserControls
                     // null DataContext passes through to the check below.
                     var model = (DayNoteModel)this.DataContext;
 
+                    if (subscribedModel != null)
+                    {
+                        subscribedModel.PropertyChanged -= Model_PropertyChanged;
+                    }
+                    subscribedModel = model;
+
                     if (model != null)
                     {
-                        model.PropertyChanged += (pcs, pce) => {
-                            // Focus moves only when edit mode is switched on; leaving edit mode
-                            // does not move it.
-                            if (pce.PropertyName == "IsEditMode" && model.IsEditMode)
-                            {
-                                editTextBox.Focus();
-                            }
-                        };
+                        model.PropertyChanged += Model_PropertyChanged;
                     }
                 }));
             };
