@@ -154,6 +154,8 @@ namespace EBooking.UserControls {
             Date.Text = date;
             //tyden
             CultureInfo ci = System.Threading.Thread.CurrentThread.CurrentCulture;
+            first = first ?? vs;
+            last = last ?? vs;
             DateTime adate = first.Date;
             Week.Text = ci.Calendar.GetWeekOfYear(adate, CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday) + ". týden";
 
@@ -221,6 +223,7 @@ namespace EBooking.UserControls {
                 this.WorkingHours.Text = "Neurčena (" + TimeSpanToHourMin(worktime) + " )";
             } else {
                 string stext = TimeSpanToHourMin(worktime + deftime);
+                worktime = worktime + deftime;
                 if (deftime.TotalMinutes > 0) {
                     stext = stext + " (Neurčena " + TimeSpanToHourMin(deftime) + " )";
                 }
