@@ -5,6 +5,7 @@
  */
 namespace EBooking.UserControls {
     using System;
+    using System.ComponentModel;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
@@ -18,6 +19,16 @@ namespace EBooking.UserControls {
     /// Interaction logic for PatientNoteControl.xaml
     /// </summary>
     public partial class PatientNoteControl : UserControl {
+        private PatientNoteModel subscribedModel;
+        private PropertyChangedEventHandler subscribedHandler;
+
+        private void UnsubscribeModel() {
+            if (subscribedModel != null) {
+                subscribedModel.PropertyChanged -= subscribedHandler;
+                subscribedModel = null;
+                subscribedHandler = null;
+            }
+        }
         /// <summary>
         /// Subscribing is deferred to DataBind priority after each data context change, and the
         /// cast accepts only a PatientNoteModel or null. Each new model gets its own handler, which
@@ -28,14 +39,19 @@ namespace EBooking.UserControls {
 
             //Set focus to edit box when editing started
             this.DataContextChanged += (s, e) => {
+                UnsubscribeModel();
                 this.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() => {
+                    UnsubscribeModel();
                     PatientNoteModel model = (PatientNoteModel)this.DataContext;
                     if (model != null) {
-                        model.PropertyChanged += (pcs, pce) => {
+                        PropertyChangedEventHandler handler = (pcs, pce) => {
                             if (pce.PropertyName == nameof(model.IsEditMode) && model.IsEditMode) {
                                 this.editTextBox.Focus();
                             }
                         };
+                        model.PropertyChanged += handler;
+                        subscribedModel = model;
+                        subscribedHandler = handler;
                     }
                 }));
             };
