@@ -62,6 +62,7 @@ namespace EBooking
                    var stopWatch = new Stopwatch();
                    Exception evrovioInitializedException = null;
                    var aisDbId = Guid.Empty;
+                   var answerLock = new object();
                    stopWatch.Start();
                    // Each pass starts one probe task and then sleeps; the loop ends when a probe
                    // has stored an answer in aisExists, when a fatal error has been recorded, or
@@ -77,7 +78,19 @@ namespace EBooking
                            // to the continuation below.
                            evrovioClient.GetCert( out version );
                            Trace.WriteLineIf( ssIntf.Enabled, string.Format( "[{0}]|GetCert called|{1}", ssIntf.DisplayName, DateTime.Now.ToString( "o" ) ) );
-                           aisExists = evrovioClient.AisGetInfoByUrl( out manifest, out serverName, out serverPort, out aisDbId, initStruct.AisType, initStruct.AisUrl );
+                           System.Xml.XmlElement probeManifest;
+                           Guid probeDbId;
+                           var probeExists = evrovioClient.AisGetInfoByUrl( out probeManifest, out serverName, out serverPort, out probeDbId, initStruct.AisType, initStruct.AisUrl );
+                           lock ( answerLock )
+                           {
+                               // Only the first answer is kept; later probes leave the stored results alone.
+                               if ( !aisExists.HasValue )
+                               {
+                                   manifest = probeManifest;
+                                   aisDbId = probeDbId;
+                                   aisExists = probeExists;
+                               }
+                           }
                            if ( aisExists.HasValue && aisExists.Value )
                            {
                                // The id is published to the parent as soon as an existing database
@@ -193,6 +206,14 @@ namespace EBooking
                      if ( initTask.IsFaulted )
                      {
                          warmupFailed( initTask.Exception, "initTask.IsFaulted", new StackTrace( true ) );
+                     }
+                     try
+                     {
+                         evrovioClient.Close();
+                     }
+                     catch ( Exception )
+                     {
+                         evrovioClient.Abort();
                      }
                  } );
         }
