@@ -29,6 +29,11 @@ public partial class NewDaysegmentUserControl : UserControl
 
         this.DataContextChanged += (sender, e) =>
         {
+            var oldModel = e.OldValue as NewDaysegmentModel;
+            if (oldModel != null)
+            {
+                oldModel.Reloaded -= LoadFaces;
+            }
             // Deferred at DataBind priority; each new model gets its own Reloaded subscription and
             // question service.
             this.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new Action(() =>
@@ -36,6 +41,7 @@ public partial class NewDaysegmentUserControl : UserControl
                 var model = DataContext as NewDaysegmentModel;
                 if (model != null)
                 {
+                    model.Reloaded -= LoadFaces;
                     model.Reloaded += LoadFaces;
                     model.QuestionMessageService = (caption, msg) =>
                     {
