@@ -33,6 +33,8 @@ namespace EBooking.WorkingHours
 				{
 					this.Dispatcher.BeginInvoke(DispatcherPriority.DataBind, new System.Action(() =>
 						{
+							selectedRuleScrollDescription?.Dispose();
+							selectedRuleScrollDescription = null;
 							var dtx = this.DataContext as UserCalendarsPreviewModel;
 							if (dtx != null)
 							{
