@@ -186,7 +186,7 @@ namespace EBooking.WorkingHours
             // true. A null or false value keeps the int.MaxValue limits set on maximizing.
             if (WindowState == System.Windows.WindowState.Maximized)
             {
-                if (model.FullScreenWithVisiblePanel.HasValue)
+                if (model != null && model.FullScreenWithVisiblePanel.HasValue)
                 {
                     if (model.FullScreenWithVisiblePanel.Value)
                     {
