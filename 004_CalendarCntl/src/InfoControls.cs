@@ -123,6 +123,7 @@ namespace CalendarCntl
 
         internal InfoInsert(IAppointment a) : this()
         {
+            Appointment = a as VisualAppointment;
             Pacient.Value = a.Label;
             Date.Value = a.Date;
             BeginTime.Value = a.BeginTime;
