@@ -878,7 +878,7 @@ namespace CalendarCntl
             var r = BeginTime.ToString("hh\\:mm") + " - " + EndTime.ToString("hh\\:mm");
             var s = Label;
             if (s == null || s == "")
-                s = Patients.Select(p => p.Name).FirstOrDefault();
+                s = Patients?.Select(p => p.Name).FirstOrDefault();
             if (s == null) s = "";
             var t = Activity;
             if (t == null) t = "";
@@ -895,7 +895,7 @@ namespace CalendarCntl
             var s = Label;
             if (s == null) s = "";
             if (s == "")
-                s = Patients.Select(p => p.Name).FirstOrDefault();
+                s = Patients?.Select(p => p.Name).FirstOrDefault();
             r += " " + s;
 
             var i = Id;
@@ -2371,9 +2371,9 @@ namespace CalendarCntl
                 if (nds == null)
                 {
                     var fds = Base.ViewFirstVisualSegment;
-                    var cnc = NavigationCommand.Next;
+                    var cnc = NavigationCommand.Previous;
                     if (iapp.Date >= fds.Date)
-                        cnc = NavigationCommand.Previous;
+                        cnc = NavigationCommand.Next;
                     Base.Navigation(cnc, this);
                 }
                 else if (!nds.IsEqual(VisualDateSegment))
