@@ -413,7 +413,7 @@ namespace CalendarCntl {
             dc.DrawText(fmt, pt);
             if (VisualDateSegment.PermanentDisplayNumberOfOrders && numberOfOrders != null) {
                 Rect noRect = new Rect();
-                noRect.X += rect.Width;
+                noRect.X += rect.Left + rect.Width;
                 noRect.Y += 0;
                 noRect.Width = 20;
                 noRect.Height = rect.Height;
