@@ -1037,7 +1037,7 @@ namespace CalendarCntl {
                     item.CalcRect = new Rect(left, top, rectapps.Width - offset, height);
                     item.ArrangeRect = new Rect(left, top + 2, width, height);
                     item.Level = level;
-                    Panel.SetZIndex(vapp, vapp.Level);
+                    Panel.SetZIndex(item, item.Level);
                     item.Row = row;
                     item.Column = column;
                     row++;
@@ -1169,7 +1169,7 @@ namespace CalendarCntl {
                     item.CalcRect = new Rect(left, top, width, rectapps.Height - offset);
                     item.ArrangeRect = new Rect(left + 2, top, width, height);
                     item.Level = level;
-                    Panel.SetZIndex(vapp, vapp.Level);
+                    Panel.SetZIndex(item, item.Level);
                     item.Row = row;
                     item.Column = column;
                     column++;
