@@ -257,7 +257,7 @@ namespace CalendarCntl
         }
         /// <summary>
         /// Picks the fill brush by the numeric value of Color. A negative value becomes 0, and a
-        /// value above the collection count becomes count - 1. DividerPen, FrameBrush and TextBrush
+        /// value at or above the collection count becomes count - 1. DividerPen, FrameBrush and TextBrush
         /// follow the same rule, so one face selects the same position in each of the four
         /// collections.
         /// </summary>
@@ -270,7 +270,7 @@ namespace CalendarCntl
                 {
                     idx = 0;
                 }
-                if (idx > count)
+                if (idx >= count)
                 {
                     idx = count - 1;
                 }
