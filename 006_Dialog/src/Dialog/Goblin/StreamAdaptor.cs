@@ -70,10 +70,16 @@ namespace Dialog.Goblin
         {
             IntPtr ptrToInt32 = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(int)));
 
-            strm.Read(buffer, buffer.Length, ptrToInt32);
-            int bytesRead = Marshal.ReadInt32(ptrToInt32);
-
-            Marshal.FreeCoTaskMem(ptrToInt32);
+            int bytesRead;
+            try
+            {
+                strm.Read(buffer, buffer.Length, ptrToInt32);
+                bytesRead = Marshal.ReadInt32(ptrToInt32);
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(ptrToInt32);
+            }
 
             return bytesRead;
         }
@@ -86,10 +92,16 @@ namespace Dialog.Goblin
         {
             IntPtr ptrToInt32 = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(int)));
 
-            strm.Write(buffer, buffer.Length, ptrToInt32);
-            int bytesWritten = Marshal.ReadInt32(ptrToInt32);
-
-            Marshal.FreeCoTaskMem(ptrToInt32);
+            int bytesWritten;
+            try
+            {
+                strm.Write(buffer, buffer.Length, ptrToInt32);
+                bytesWritten = Marshal.ReadInt32(ptrToInt32);
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(ptrToInt32);
+            }
 
             return bytesWritten;
         }
@@ -103,11 +115,17 @@ namespace Dialog.Goblin
 
             IntPtr ptrToInt32 = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(int)));
 
-            Array.Clear(buffer, 0, buffer.Length);
-            inner.Read(buffer, count, ptrToInt32);
-            int bytesRead = Marshal.ReadInt32(ptrToInt32);
-
-            Marshal.FreeCoTaskMem(ptrToInt32);
+            int bytesRead;
+            try
+            {
+                Array.Clear(buffer, 0, buffer.Length);
+                inner.Read(buffer, count, ptrToInt32);
+                bytesRead = Marshal.ReadInt32(ptrToInt32);
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(ptrToInt32);
+            }
 
             if ( bytesRead == 0)
             {
@@ -153,24 +171,36 @@ namespace Dialog.Goblin
             }
 
             IntPtr res;
-            res = default(IntPtr);
-            inner.Seek(offset, seekOrigin, res);
-
-            return res.ToInt64();
+            res = Marshal.AllocCoTaskMem(sizeof(long));
+            try
+            {
+                inner.Seek(offset, seekOrigin, res);
+                return Marshal.ReadInt64(res);
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(res);
+            }
         }
 
         /// <summary>
         /// IStream.Seek vyžaduje ukazatel na novou pozici,
         /// tato varianta je obalkou, která toto přidělí a po skončení uvolní
         /// </summary>
-        internal static int RawSeek(IStream strm, long dlibMove, int dwOrigin)
+        internal static long RawSeek(IStream strm, long dlibMove, int dwOrigin)
         {
-            IntPtr ptrToInt32 = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(int)));
+            IntPtr ptrToInt32 = Marshal.AllocCoTaskMem(sizeof(long));
 
-            strm.Seek(dlibMove, dwOrigin, ptrToInt32);
-            int bytesRead = Marshal.ReadInt32(ptrToInt32);
-
-            Marshal.FreeCoTaskMem(ptrToInt32);
+            long bytesRead;
+            try
+            {
+                strm.Seek(dlibMove, dwOrigin, ptrToInt32);
+                bytesRead = Marshal.ReadInt64(ptrToInt32);
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(ptrToInt32);
+            }
 
             return bytesRead;
         }
@@ -182,7 +212,7 @@ namespace Dialog.Goblin
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            if (count > offset)
+            if (count > 0)
             {
                 if (offset > 0)
                 {
