@@ -82,6 +82,7 @@ namespace EBooking
                 catch (InvalidOperationException ex)
                 {
                     Trace.WriteLineIf(ssIntf.Enabled, ex.ToString());
+                    application = Application.Current;
                 }
 
                 starterAssembly = Assembly.LoadWithPartialName("EBooking");
@@ -214,7 +215,7 @@ namespace EBooking
                 if (!string.IsNullOrWhiteSpace(userId))
                 {
                     string[] ids = userId.Split(new char[] { '|' });
-                    if (ids.Length >= 1) { int.TryParse(ids[0], out result); }
+                    if (ids.Length >= 1 && !int.TryParse(ids[0], out result)) { result = -1; }
                 }
                 return result;
             }
@@ -524,6 +525,7 @@ namespace EBooking
                                 if (!parentAlive)
                                 {
                                     Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|Parent proces je ukončen, je potřeba ukončit ebooking.");
+                                    timer?.Dispose();
                                     Close();
                                 }
                             }, szPid, WATCHDOG_TIMER, WATCHDOG_TIMER);
