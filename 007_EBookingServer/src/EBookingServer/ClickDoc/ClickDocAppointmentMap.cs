@@ -28,6 +28,17 @@
     return Equals(obj as ClickDocAppointmentMap);
     }
 
+    public override int GetHashCode()
+    {
+    unchecked
+    {
+    int hash = 17;
+    hash = hash * 31 + AppointmentIdAis.GetHashCode();
+    hash = hash * 31 + (AppointmentIdClickDoc != null ? AppointmentIdClickDoc.GetHashCode() : 0);
+    return hash;
+    }
+    }
+
     public override string ToString()
     {
     return string.Format("{0}|{1}", AppointmentIdAis, AppointmentIdClickDoc);
