@@ -36,6 +36,7 @@ namespace EBookingServer.ClickDoc
         public void ClearAuthTokenInCache(String client_id, String client_secrect)
         {
             var compoundKey = new Tuple<string, string>(client_id, client_secrect);
+            lock (dicUserBearerToken)
             if (dicUserBearerToken.ContainsKey(compoundKey))
             {
                 dicUserBearerToken.Remove(compoundKey);
@@ -57,6 +58,8 @@ namespace EBookingServer.ClickDoc
                  $"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}",
                  client_id, "***", installation_id));
 
+                lock (dicUserBearerToken)
+                {
                 if (!dicUserBearerToken.ContainsKey(new Tuple<string, string>(client_id, client_secrect)))
                 { // try to access
                     var tokenResponse = GetServerToken(useClickDocProxy);
@@ -87,6 +90,7 @@ namespace EBookingServer.ClickDoc
                         tokenResponse = newTokenResponse;
                     }
                     accessToken = tokenResponse.Token;
+                }
                 }
             }
             catch (Exception)
@@ -154,10 +158,12 @@ namespace EBookingServer.ClickDoc
                     stream.Write(data, 0, data.Length);
                 }
 
-                var cancelSource = new System.Threading.CancellationTokenSource();
+                var cancelSource = new System.Threading.CancellationTokenSource(timeout);
                 var readInterface = request.BeginGetResponse(null, null);
                 System.Threading.WaitHandle.WaitAny(new System.Threading.WaitHandle[]
                     { cancelSource.Token.WaitHandle, readInterface.AsyncWaitHandle });
+                if (cancelSource.IsCancellationRequested)
+                    request.Abort();
                 cancelSource.Token.ThrowIfCancellationRequested();
 
 
@@ -191,7 +197,8 @@ namespace EBookingServer.ClickDoc
 
                 if (e.Response != null)
                 {
-                    var stream = e.Response.GetResponseStream();
+                    using (e.Response)
+                    using (var stream = e.Response.GetResponseStream())
                     if (stream != null)
                     {
                         using (var ms = new MemoryStream())
