@@ -199,10 +199,13 @@ namespace EBookingServer.ClickDoc
                     }
                 }
 
-                CancellationTokenSource cancelTokenSrc = new CancellationTokenSource();
+                CancellationTokenSource cancelTokenSrc = new CancellationTokenSource(rqTimeout);
 
                 IAsyncResult w = webReq.BeginGetResponse(null, null);
-                WaitHandle.WaitAny(new WaitHandle[] { cancelTokenSrc.Token.WaitHandle, w.AsyncWaitHandle });
+                if (WaitHandle.WaitAny(new WaitHandle[] { cancelTokenSrc.Token.WaitHandle, w.AsyncWaitHandle }) == 0)
+                {
+                    webReq.Abort();
+                }
                 cancelTokenSrc.Token.ThrowIfCancellationRequested();
 
                 using (var webResponse = webReq.EndGetResponse(w))
@@ -227,7 +230,8 @@ namespace EBookingServer.ClickDoc
 
                 if (ex.Response != null)
                 {
-                    var webStream = ex.Response.GetResponseStream();
+                    using (ex.Response)
+                    using (var webStream = ex.Response.GetResponseStream())
                     if (webStream != null)
                     {
                         using (var memoryStream = new MemoryStream())
