@@ -25,15 +25,15 @@ namespace EBookingServer
     public static String GetHash<T>(this object instance)
       where T : HashAlgorithm, new()
     {
-      var hashAlgorithm = new T();
-      return instance.computeHash(hashAlgorithm);
+      using (var hashAlgorithm = new T())
+        return instance.computeHash(hashAlgorithm);
     }
 
     public static String GetKeyedHash<T>(this object instance, byte[] key)
       where T : KeyedHashAlgorithm, new()
     {
-      var keyedHashAlgorithm = new T() { Key = key };
-      return instance.computeHash(keyedHashAlgorithm);
+      using (var keyedHashAlgorithm = new T() { Key = key })
+        return instance.computeHash(keyedHashAlgorithm);
     }
 
     public static String GetMD5Hash(this object instance)
