@@ -70,7 +70,7 @@ namespace EBookingServer.DBTypes
 
         public override string ToString()
         {
-            return String.Format($"{Id}|{Name}");
+            return $"{Id}|{Name}";
         }
 
     }
