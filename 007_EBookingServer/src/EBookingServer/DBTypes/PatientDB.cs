@@ -45,7 +45,7 @@ namespace EBookingServer.DBTypes
                 return Name + " ?";
 
             Int32.TryParse(Rc.Substring(0, 2), out l_year);
-            if (l_year >= 53 || Rc.Length == 10)
+            if (l_year >= 53 || Rc.Replace("/", "").Length == 9)
             {
                 l_year += 1900;
             }
