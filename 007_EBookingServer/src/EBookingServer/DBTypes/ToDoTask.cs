@@ -67,6 +67,7 @@ namespace EBookingServer.DBTypes
                 toDoTask.Note = toDoTaskDb.note;
                 toDoTask.PatientId = toDoTaskDb.pac_id;
                 toDoTask.PatientName = toDoTaskDb.patient_name;
+                toDoTask.PatientNameDate = toDoTaskDb.patient_name_date;
                 toDoTask.StartDate = toDoTaskDb.start_date;
                 toDoTask.EndDate = toDoTaskDb.end_date;
                 toDoTask.UserIdAuthor = toDoTaskDb.user_id_author;
