@@ -285,6 +285,7 @@ namespace EBookingServer
 
             foreach (var item in categories)
             {
+                changeDesr = "";
                 if (origCategs == null)
                     changeDesr = "";
                 else
