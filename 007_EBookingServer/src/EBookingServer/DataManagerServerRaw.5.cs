@@ -309,6 +309,7 @@ namespace EBookingServer
                 catch (Exception ex)
                 {
                     _ = ex.Message;
+                    throw;
                 }
 
                 cache.RevokeCalendarWHDefinition(rule.CalendarId);
