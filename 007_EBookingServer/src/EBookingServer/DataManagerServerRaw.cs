@@ -378,8 +378,8 @@ namespace EBookingServer
         {
             var query = serviceScript.Query;
             var con = this.con.Connection;
-            var tran = con.BeginTransaction();
             var res = 0;
+            using (var tran = con.BeginTransaction())
             using (var cmd = con.CreateCommand())
             {
                 cmd.Transaction = tran;
