@@ -38,6 +38,8 @@ namespace EBookingServer
 
         private MemoryCache cache;
 
+        private static readonly object idLock = new object();
+
         /// <summary>Konstruktor instance</summary>
         public EBookingCache()
         {
@@ -253,11 +255,15 @@ namespace EBookingServer
         public Guid GetNationalHolidayAppointment(string hash)
         {
             Trace.WriteLineIf(ssIntf.Enabled, String.Format("[{0}]|+GetNationalHolidayAppointmentId|{1}|{2}", ssIntf.DisplayName, String.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId), hash));
-            var id = cache.Get(NationalHolidayAppointmentKey(hash)) as Guid?;
-            if (id == null)
+            Guid? id;
+            lock (idLock)
             {
-                id = Guid.NewGuid();
-                SetNationalHolidayAppointment(hash, id.Value);
+                id = cache.Get(NationalHolidayAppointmentKey(hash)) as Guid?;
+                if (id == null)
+                {
+                    id = Guid.NewGuid();
+                    SetNationalHolidayAppointment(hash, id.Value);
+                }
             }
             return id.Value;
         }
@@ -326,11 +332,15 @@ namespace EBookingServer
         public Guid GetWHBlockedAppointment(string hash)
         {
             Trace.WriteLineIf(ssIntf.Enabled, String.Format("[{0}]|+GetWHBlockedAppointment|{1}|{2}", ssIntf.DisplayName, String.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId), hash));
-            Guid? id = cache.Get(WHBlockedAppointmentKey(hash)) as Guid?;
-            if (id == null)
+            Guid? id;
+            lock (idLock)
             {
-                id = Guid.NewGuid();
-                SetWHBlockedAppointment(hash, id.Value);
+                id = cache.Get(WHBlockedAppointmentKey(hash)) as Guid?;
+                if (id == null)
+                {
+                    id = Guid.NewGuid();
+                    SetWHBlockedAppointment(hash, id.Value);
+                }
             }
             Trace.WriteLineIf(ssIntf.Enabled, String.Format("[{0}]|-GetWHBlockedAppointment|{1}|{2}|", ssIntf.DisplayName, String.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId), id.HasValue));
             return id.Value;
@@ -1347,7 +1357,7 @@ namespace EBookingServer
 
         private string nextReminderEmessageIdsForAppointmentIdKey(Guid appointmentId, DateTime appChangeRef)
         {
-            return String.Format("nextReminderEmessageIdsForAppointmentIdKey.{0}.{1}", appointmentId.ToString(), appChangeRef);
+            return String.Format("nextReminderEmessageIdsForAppointmentIdKey.{0}.{1}", appointmentId.ToString(), appChangeRef.ToString("o"));
         }
 
         private string g2QueueAppsKeys(Guid appId)
