@@ -31,6 +31,17 @@ namespace EBookingServer.EServices
             return Equals(obj as EsAppointmentMap);
         }
 
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + appointment_id.GetHashCode();
+                hash = hash * 31 + (vxappointmentuid != null ? vxappointmentuid.GetHashCode() : 0);
+                return hash;
+            }
+        }
+
         public override string ToString()
         {
             return string.Format("{0}|{1}", appointment_id, vxappointmentuid);
