@@ -57,8 +57,6 @@ namespace EBookingServer.EServices
 
             if (isServerLifeClientEnabled)
             {
-                esSynchronizerTimer = new System.Threading.Timer(timerProc, timerSubject, TimeSpan.FromSeconds(0), TimeSpan.FromSeconds(CHECK_NEW_APPOINTMENTS_TIMEOUT_SECONDS));
-
                 subscription = timerSubject
                     .Do((bcktick) => { Trace.WriteLine(string.Format("EservicesSynchronizerBackgroundJob.timer|{0}|{1}", bcktick, DateTime.Now.ToString("o"))); })
                     .ObserveOn(Scheduler.ThreadPool)
@@ -106,6 +104,8 @@ namespace EBookingServer.EServices
                         () => { Trace.WriteLine(string.Format("[{0}]|EservicesSynchronizerBackgroundJob.OnCompleted|{1}|{2}|{3}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId), isRunning, Thread.CurrentThread.ManagedThreadId)); }
                     )
                     ;
+
+                esSynchronizerTimer = new System.Threading.Timer(timerProc, timerSubject, TimeSpan.FromSeconds(0), TimeSpan.FromSeconds(CHECK_NEW_APPOINTMENTS_TIMEOUT_SECONDS));
             }
             Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|EservicesSynchronizerBackgroundJob|{1}|{2}|{3}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId), isRunning, Thread.CurrentThread.ManagedThreadId));
         }
