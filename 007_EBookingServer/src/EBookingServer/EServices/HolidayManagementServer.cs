@@ -37,7 +37,7 @@ namespace EBookingServer.EServices
 
         public static List<EbookingContract.ESERVICES.Holiday> TrimHolidaysToCurrentDate(IEnumerable<EbookingContract.ESERVICES.Holiday> generatedSvatkyForAllYears)
         {
-            return generatedSvatkyForAllYears.Where(x => DateTime.ParseExact(x.StartDate, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture)>=DateTime.Now).ToList();
+            return generatedSvatkyForAllYears.Where(x => DateTime.ParseExact(x.StartDate, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture)>=DateTime.Today).ToList();
         }
     }
 }
