@@ -24,7 +24,7 @@ namespace EBookingServer.EServices
                     && ((JObject)patient).TryGetValue("patientaisid", out JToken patientaisid)
                     && patientaisid is JValue)
                 {
-                    string patientaisid2 = ((JValue)patientaisid).Value.ToString();
+                    string patientaisid2 = ((JValue)patientaisid).Value?.ToString();
                     if (!String.IsNullOrEmpty(patientaisid2))
                     {
                         patientAisId = String.Format("{0}_{1}", dbid, patientaisid2);
