@@ -142,7 +142,13 @@ namespace EBookingServer.ExternalCalendars {
         private void PerformCancelAppointment(Guid appId) {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+PerformCancelAppointment|{$"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}"}|{appId}");
             try {
-                KerioSynchronizer.DeleteAppointment(configs, appId);
+                try {
+                    KerioSynchronizer.DeleteAppointment(configs, appId);
+                }
+                catch (Exception ex) {
+                    Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|EXCEPTION KerioSynchronizer.DeleteAppointment|{$"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}"}|{appId}");
+                    Trace.WriteLine($"{ex.ToString()}");
+                }
                 foreach (var i in innerNotinificationClients) {
                     try {
                         i.CancelAppointment(appId);
@@ -171,13 +177,19 @@ namespace EBookingServer.ExternalCalendars {
         private void PerformSetAppointment(cz.valvivex.com.EBooking.Appointment app) {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+PerformSetAppointment|{$"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}"}|{app}");
             try {
-                if (app != null) {
-                    if (configs.GetKerioConfigByCalendarId(app.CalendarId) != null) {
-                        KerioSynchronizer.PutAppointment(configs, app);
+                try {
+                    if (app != null) {
+                        if (configs.GetKerioConfigByCalendarId(app.CalendarId) != null) {
+                            KerioSynchronizer.PutAppointment(configs, app);
+                        }
+                        else {
+                            KerioSynchronizer.DeleteAppointment(configs, app.Id);
+                        }
                     }
-                    else {
-                        KerioSynchronizer.DeleteAppointment(configs, app.Id);
-                    }
+                }
+                catch (Exception ex) {
+                    Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|EXCEPTION KerioSynchronizer.PerformSetAppointment|{$"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}"}|{app}");
+                    Trace.WriteLine($"{ex.ToString()}");
                 }
                 foreach (var i in innerNotinificationClients) {
                     try {
