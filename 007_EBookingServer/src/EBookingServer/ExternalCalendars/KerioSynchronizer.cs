@@ -22,11 +22,23 @@ namespace EBookingServer.ExternalCalendars
 
 		public static void DeleteAppointment(IExternalCalendarSynchronizerConfigs configs, Guid appId)
 		{
+			Exception firstError = null;
 			foreach (var cal in configs.KerioCalendarConfigs)
 			{
-				KerioSynchronizer cli = new KerioSynchronizer(cal.KerioConfig);
-				cli.DeleteAppointment(appId, cal.KerioUrlWithUserName);
+				try
+				{
+					KerioSynchronizer cli = new KerioSynchronizer(cal.KerioConfig);
+					cli.DeleteAppointment(appId, cal.KerioUrlWithUserName);
+				}
+				catch (Exception ex)
+				{
+					Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|!DeleteAppointment|{1}|{2}|{3}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId), appId, ex));
+					if (firstError == null)
+						firstError = ex;
+				}
 			}
+			if (firstError != null)
+				throw firstError;
 		}
 
 		public static void PutAppointment(IExternalCalendarSynchronizerConfigs configs, cz.valvivex.com.EBooking.Appointment app)
