@@ -21,9 +21,9 @@ namespace EBookingServer.ExternalCalendars
 			builder.AppendLine("DTSTART:" + appTime(app.Date, app.BeginTime));
 			builder.AppendLine("DTEND:" + appTime(app.Date, app.EndTime));
 			builder.AppendLine("UID:" + GenerateUid(app.Id));
-			builder.AppendLine("DESCRIPTION:" + app.Note);
+			builder.AppendLine("DESCRIPTION:" + escapeText(app.Note));
 			builder.AppendLine("LOCATION:PC DOKTOR");
-			builder.AppendLine("SUMMARY:" + app.Label);
+			builder.AppendLine("SUMMARY:" + escapeText(app.Label));
 			builder.AppendLine("END:VEVENT");
 			builder.AppendLine("END:VCALENDAR");
 			string vcalendar = builder.ToString();
@@ -64,7 +64,7 @@ namespace EBookingServer.ExternalCalendars
 
 				var authString = $"{username}:{password}";
 
-				var svcCred = Convert.ToBase64String(ASCIIEncoding.ASCII.GetBytes(authString));
+				var svcCred = Convert.ToBase64String(Encoding.UTF8.GetBytes(authString));
 
 				string proxySetting = System.Configuration.ConfigurationManager.AppSettings["proxy"];
 				if (string.IsNullOrWhiteSpace(proxySetting) || "0".Equals(proxySetting))
@@ -144,6 +144,13 @@ namespace EBookingServer.ExternalCalendars
 		private static string appTime(DateTime appDate, TimeSpan appBeginTime)
 		{
 			return appDate.ToString("yyyyMMdd") + "T" + appBeginTime.ToString("hhmmss");
+		}
+
+		private static string escapeText(string text)
+		{
+			if (text == null)
+				return null;
+			return text.Replace("\\", "\\\\").Replace(";", "\\;").Replace(",", "\\,").Replace("\r\n", "\\n").Replace("\r", "\\n").Replace("\n", "\\n");
 		}
 	}
 }
