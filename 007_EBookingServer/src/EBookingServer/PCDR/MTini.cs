@@ -504,7 +504,7 @@ namespace EBookingServer.PCDR
 				return -1;
 			}
 
-			KEY = undupC(E(keyVal, 1, bpos - 2), '=');
+			KEY = E(keyVal, 1, bpos - 2);
 			VAL = E(keyVal, bpos, keyVal.Length);
 
 			return 1;
