@@ -132,10 +132,13 @@ namespace EBookingServer
             {
                 if (e.Response != null)
                 {
-                    var rcs = e.Response.GetResponseStream();
-                    if (rcs != null)
+                    using (e.Response)
+                    using (var rcs = e.Response.GetResponseStream())
                     {
-                        rcs.CopyTo(ms);
+                        if (rcs != null)
+                        {
+                            rcs.CopyTo(ms);
+                        }
                     }
                 }
                 ms.Seek(0, SeekOrigin.Begin);
@@ -167,8 +170,11 @@ namespace EBookingServer
             string resourceFileName = "print_columns.xml";
             string fileName = Path.Combine(Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName), @"PlanPrint", resourceFileName);
 
-            XDocument xdoc = XDocument.Load(System.IO.File.Exists(fileName) ? System.IO.File.OpenRead(fileName) : System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("EBookingServer.PlanPrint." + resourceFileName));
-            return xdoc;
+            using (Stream columnsStream = System.IO.File.Exists(fileName) ? System.IO.File.OpenRead(fileName) : System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("EBookingServer.PlanPrint." + resourceFileName))
+            {
+                XDocument xdoc = XDocument.Load(columnsStream);
+                return xdoc;
+            }
         }
 
         /// <summary>Gets print data for list of appointments
@@ -199,7 +205,7 @@ namespace EBookingServer
                 {
                     DateTime startDate = DateTime.MinValue;
                     DateTime endDate = DateTime.MaxValue;
-                    if (dateRefs != null && dateRefs.Length > 1)
+                    if (dateRefs != null && dateRefs.Length > 0)
                     {
                         startDate = dateRefs.Select(x => x.Date).OrderBy(x => x).ToArray().First().Date;
                         endDate = dateRefs.Select(x => x.Date).OrderBy(x => x).ToArray().Last().Date;
@@ -391,7 +397,8 @@ namespace EBookingServer
                     bool nFree = true;
                     foreach (var app2 in appointmentsArray)
                     {
-                        if ((app2.BeginTime <= free && app2.EndTime >= freeEndTime) || (app2.BeginTime <= free && app2.EndTime > free))
+                        if (app2.Date == app.Date && app2.CalendarId == app.CalendarId
+                            && ((app2.BeginTime <= free && app2.EndTime >= freeEndTime) || (app2.BeginTime <= free && app2.EndTime > free)))
                         {
                             nFree = false;
                         }
@@ -806,7 +813,7 @@ namespace EBookingServer
                             //check existing app
                             bool nFree = !printAppointments.Any(app => app.CalendarId == wSegment.CalendarId
                                 && app.Date == wSegment.Date
-                                && ((app.BeginTime <= free && app.EndTime >= freeEndTime) || (app.BeginTime <= free && app.EndTime > free))
+                                && ((app.BeginTime <= free && app.EndTime >= freeEndTime) || (app.BeginTime <= free && app.EndTime > free) || (app.BeginTime > free && app.BeginTime < freeEndTime))
                                 );
 
                             if (nFree)
