@@ -97,8 +97,14 @@ namespace EBookingServer
 					int port = 12379;
 					string database = moniker.Split('.')[0];
 					string connStr = String.Format("Server=127.0.0.1;Port={2};Database={3};User ID={0};Password={1};Encoding=UTF8;CommandTimeout=180;Pooling=True;MaxPoolSize={4};MinPoolSize=5;Connection Idle Lifetime=300;Enlist=false", user, user, port, database, CommandTimeout);
-					conNpgsql = new NpgsqlConnection(connStr);
-					conNpgsql.Open();
+					NpgsqlConnection created = new NpgsqlConnection(connStr);
+					try {
+						created.Open();
+					} catch {
+						created.Dispose();
+						throw;
+					}
+					conNpgsql = created;
 				}
 				local = conNpgsql;
 			}
