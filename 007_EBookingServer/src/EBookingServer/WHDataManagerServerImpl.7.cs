@@ -40,11 +40,12 @@ namespace EBookingServer
             var ruleDaysDefinitions = 
                 from r in whs.Values.SelectMany(r => r)
                 where r.StartDate <= seg.Date && r.EndDate >= seg.Date
+                orderby (int)r.Type descending, r.RecordInsertDate
                 select new KeyValuePair<string, Tuple<Guid, DayDefinition>>(r.UserID, Tuple.Create(r.ID, r.DaysDefinitions.Where(dd => dd.DayOfWeek == dayOfWeek || dd.DayOfWeek == splittedDayOfWeek).FirstOrDefault()));
 
             var userActivities = new Dictionary<String, UserActivityDef[]>();
 
-            var userTimeSegments = ruleDaysDefinitions.ToDictionary(kv => kv.Key, kv => Tuple.Create(kv.Value.Item1, GetUserDaySegsReadyToBeTimeSegments(kv.Value.Item2).ToArray()))
+            var userTimeSegments = ruleDaysDefinitions.GroupBy(kv => kv.Key).Select(g => g.First()).ToDictionary(kv => kv.Key, kv => Tuple.Create(kv.Value.Item1, GetUserDaySegsReadyToBeTimeSegments(kv.Value.Item2).ToArray()))
                               .Select(kv =>
                               {
                                   var userid = kv.Key;
@@ -95,7 +96,7 @@ namespace EBookingServer
             var inputs = userSegments.SelectMany(s => s.Value.Select(d => new { userId = s.Key, dateSeg = d })).ToArray();
             var outputs =
                 from i in inputs
-                let rules = util.GetUserWHRules(States.Mirrored, i.dateSeg).Values.SelectMany(x => x)
+                let rules = util.GetUserWHRules(States.Mirrored, i.dateSeg).Where(kv => kv.Key == i.userId).SelectMany(kv => kv.Value)
                 let sortedRules = rules.OrderByDescending(r => (int)r.Type).ThenBy(r => r.RecordInsertDate)
                 let rdd = util
                     .GetRelevantDaysDefinitions(rules.ToArray(), i.dateSeg)
@@ -106,7 +107,7 @@ namespace EBookingServer
                     daySegmentRef = dsr,
                     userId = i.userId,
                 };
-            return outputs.ToDictionary(el => el.userId, el => TimeSegmentDefDiviser.Divide(this, el.daySegmentRef));
+            return outputs.ToLookup(el => el.userId, el => TimeSegmentDefDiviser.Divide(this, el.daySegmentRef)).ToDictionary(g => g.Key, g => g.SelectMany(ts => ts).ToArray());
         }
 
         public bool MigrateCalendarToUserWorkingHours(Guid calendarId, string calendarName, DateTime migrateFromDate)
@@ -126,7 +127,7 @@ namespace EBookingServer
         public bool MigrateCalendarToUserWorkingHoursDeprecated(Guid calendarId, string calendarName, DateTime migrateFromDateBoundary)
         {
             string[] specialities = this.GetSpecialityList();
-            User[] users = this.GetUser().Where(u => u != null && !string.IsNullOrEmpty(u.Specialty.Trim()) && specialities.Contains(u.Specialty.Trim())).ToArray();
+            User[] users = this.GetUser().Where(u => u != null && !string.IsNullOrWhiteSpace(u.Specialty) && specialities.Contains(u.Specialty.Trim())).ToArray();
             
             Dictionary<string, cz.valvivex.com.EBooking.UserActivityDef[]> userActivities = new Dictionary<string, cz.valvivex.com.EBooking.UserActivityDef[]>();
             
@@ -185,9 +186,9 @@ namespace EBookingServer
             var result = ExportWHModel(userid);
             
             var results =
-                from inp in inputs
+                (from inp in inputs
                 let res = this.MigrateSingleUserCalendar(result, userid, inp.Calendar, inp.User)
-                select res;
+                select res).ToArray();
 
             var counttotal = 0;
             var countphase01 = 0;
@@ -211,7 +212,7 @@ namespace EBookingServer
             Message processMes = this.GetMessage().FirstOrDefault(m => m.MsgText.StartsWith("<ADMIN/> <<< Working Hours migration", StringComparison.Ordinal));
             string processMesText = (processMes == null) ? string.Empty : processMes.MsgText;
 
-            string messText = string.Format(processMesText, "ok", messText = "No user calendars to migrate there. No any user are in specialities defined in log host XML", counttotal, migratedRules, countphase01 + countphase02 + countphase03 + countphase04, countphase01, countphase02, countphase03, countphase04);
+            string messText = string.Format(processMesText, "ok", counttotal, migratedRules, countphase01 + countphase02 + countphase03 + countphase04, countphase01, countphase02, countphase03, countphase04);
             
             if(counttotal > 0)
                 this.AcknowledgeAutoMigration(counttotal, Guid.NewGuid(), AutomMigrateFinishedMessage(this.GetMessage(EmptyGuidArray)), userid);
@@ -238,9 +239,9 @@ namespace EBookingServer
                 from c in util.GetCalendarIds(u, EmptyGuidArray)
                 select new { Calendar = c, User = u };
             var results =
-                from inp in inputs
+                (from inp in inputs
                 let res = this.CompelSingleUserCalendar(userid, inp.Calendar, inp.User)
-                select res;
+                select res).ToArray();
 
             var counttotal = 0;
             var countphase01 = 0;
@@ -279,7 +280,7 @@ namespace EBookingServer
 
             string temp = Path.GetTempFileName();
             File.WriteAllBytes(temp, exportResult.ZippedExcelFile);
-            string exportSavePath = string.Format(@"{0}ExportBackup\ExportWH_{1}.zip", AppDomain.CurrentDomain.BaseDirectory, DateTime.Now.ToString("yyyyMMdd-hhmmss"));
+            string exportSavePath = string.Format(@"{0}ExportBackup\ExportWH_{1}.zip", AppDomain.CurrentDomain.BaseDirectory, DateTime.Now.ToString("yyyyMMdd-HHmmss"));
 
             if (!Directory.Exists(Path.GetDirectoryName(exportSavePath)))
                 Directory.CreateDirectory(Path.GetDirectoryName(exportSavePath));
@@ -306,7 +307,7 @@ namespace EBookingServer
             if(specialitiesElement == null)
                 return "No specialities are managed there";
 
-            string[] specialities = this.GetUser().Select(u => u.Specialty.Trim()).Where(spec => !string.IsNullOrEmpty(spec)).ToArray();
+            string[] specialities = this.GetUser().Select(u => (u.Specialty ?? string.Empty).Trim()).Where(spec => !string.IsNullOrEmpty(spec)).ToArray();
             var specialityBlocks = specialitiesElement.Elements().Where(e => e.Attribute(IDString) != null && specialities.Contains(e.Attribute(IDString).Value));
             var necessaryActivities = new Dictionary<string, GlobalActivityDef[]>();
             var whActivities = this.GetGlobalActivities(false);
@@ -352,7 +353,7 @@ namespace EBookingServer
                                    UserName = ess.GetUser(new UserIdent(r.UserID)).First().UserFullName,
                                    CalendarName = ess.GetCalendar(r.CalendarID).Label,
                                    RuleTypeInfo = r.Type.ToString(),
-                                   InvalidActivitiesLabels = string.Join(", ", acts.Select(aId => wActivities.FirstOrDefault(wa => wa.ID == aId.ID).Label)),
+                                   InvalidActivitiesLabels = string.Join(", ", acts.Where(aId => !filtered.Any(f => f.ID == aId.ID)).Select(aId => wActivities.FirstOrDefault(wa => wa.ID == aId.ID)?.Label ?? aId.ID.ToString())),
                                };
 
             var elements = from ir in invalidRules
@@ -463,7 +464,7 @@ namespace EBookingServer
             var inputs = userSegments.SelectMany(s => s.Value.Select(d => new { userId = s.Key, dateSeg = d })).ToArray();
             var outputs =
                 from input in inputs
-                from state in userRuleSegs.Keys
+                let state = userRuleSegs.Where(ur => ur.Key == input.userId).Select(ur => ur.Value.Key).FirstOrDefault()
                 let rules = from ur in userRuleSegs where ur.Key == input.userId from r in ur.Value.Value where r != null select r 
                 let relevantRule = rules.OrderByDescending(r => (int)r.Type).ThenBy(r => r.RecordInsertDate).FirstOrDefault()
                 let rdd = util
