@@ -80,7 +80,7 @@ namespace EBookingServer
 
                         if (e.Hour == 0 && e.Minute == 0 && e.Second == 0)
                         {
-                            e = new DateTime(weDef.EndDate.Year, weDef.EndDate.Month, weDef.EndDate.Day, 23, 59, 59);
+                            e = new DateTime(day.Year, day.Month, day.Day, 23, 59, 59);
                         }
                         holiday.BeginDate = s.Date;
                         holiday.BeginTime = s.TimeOfDay;
@@ -310,7 +310,7 @@ namespace EBookingServer
                 bool hasesCal = false;
                 if (escals != null)
                 {
-                    hasesCal = usercalids.Any(usercal => escalsIDs.Contains(usercal)) || escals.Any(cal => ((cal.OwnerAisId.Split('_'))[1] == user.AisId.ToString()));
+                    hasesCal = usercalids.Any(usercal => escalsIDs.Contains(usercal)) || escals.Any(cal => (cal.OwnerAisId?.Split('_').ElementAtOrDefault(1) == user.AisId.ToString()));
                 }
 
                 var alreadyCalc = data.Where(u => u.User.AisId == user.AisId).FirstOrDefault();
