@@ -84,7 +84,23 @@ namespace EBookingServer.client.eMessage
 
         public void Dispose()
         {
-            ebServer.Close();
+            if (ebServer.State == CommunicationState.Faulted)
+            {
+                ebServer.Abort();
+                return;
+            }
+            try
+            {
+                ebServer.Close();
+            }
+            catch (CommunicationException)
+            {
+                ebServer.Abort();
+            }
+            catch (TimeoutException)
+            {
+                ebServer.Abort();
+            }
         }
         public EmessageEventDoc[] GetEventsSmsTrueStatus(Guid[] previewStateItems)
         {
