@@ -82,7 +82,7 @@ namespace EBookingServer.g3assist {
 
                 if (receipt == null) {
                     a.appointmentIdAis = null;
-                    error = lifeClient.createAppointments(new[] { a }, skipNotification: false, out appointmentReceipts);
+                    error = lifeClient.createAppointments(new[] { a }, skipNotification, out appointmentReceipts);
                     if (error == null && (appointmentReceipts.Length > 0)) {
                         receipt = appointmentReceipts[0];
                         appointmentRq.AppointmentUid = receipt.appointmentUid;
@@ -105,8 +105,7 @@ namespace EBookingServer.g3assist {
                 for (int i = 0; i < ((AppointmentXmls.Length + 100 - 1) / 100); i++) {
                     var startPosition = i * 100;
 
-                    var chunk = new XmlElement[Math.Min(AppointmentXmls.Length - startPosition, 100)];
-                    Array.Copy(AppointmentXmls, startPosition, chunk, 0, chunk.Length);
+                    var chunk = AppointmentXmls.Skip(startPosition).Take(Math.Min(AppointmentXmls.Length - startPosition, 100)).Select(ar => ar.Element).ToArray();
 
                     var error = CreateAppointmentsInternal(chunk);
 
@@ -153,7 +152,7 @@ namespace EBookingServer.g3assist {
             root.AppendChild(doc.CreateElement("plugin")).InnerText = "host:vitax";
             root.AppendChild(doc.CreateElement("function")).InnerText = "getPendingAppointmentRequests";
             var paramNameJson = root.AppendChild(doc.CreateElement("paramNameJson"));
-            paramNameJson.AppendChild(doc.CreateElement("vxInstitutionUid")).InnerText = "21ddf606-6aa4-412d-9d3e-3865e4cb8018";
+            paramNameJson.AppendChild(doc.CreateElement("vxInstitutionUid")).InnerText = VxInstitutionId;
             root.AppendChild(doc.CreateElement("hr")).InnerText = "0";
             root.AppendChild(doc.CreateElement("callResult")).InnerText = "0";
             root.AppendChild(doc.CreateElement("errorMessage")).InnerText = "";
