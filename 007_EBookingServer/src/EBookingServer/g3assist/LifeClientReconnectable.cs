@@ -75,6 +75,7 @@ namespace EBookingServer.g3assist
                                 {
                                     int closeRes = lifeClient.LifeClient.closeSession(sessionId);
                                     TraceLine($"closeRes because of ERROR_46 {sessionId} {closeRes}");
+                                    _sessionId = null;
                                 }
 
                                 errEbooking = new EsError(
@@ -138,6 +139,7 @@ namespace EBookingServer.g3assist
                                 {
                                     int closeRes = lifeClient.LifeClient.closeSession(sessionId);
                                     TraceLine($"closeRes because of ERROR_46 {sessionId} {closeRes}");
+                                    _sessionId = null;
                                 }
 
                                 errEbooking = new EsError(
@@ -193,6 +195,7 @@ namespace EBookingServer.g3assist
                                 {
                                     int closeRes = lifeClient.LifeClient.closeSession(sessionId);
                                     TraceLine($"closeRes because of ERROR_46 {sessionId} {closeRes}");
+                                    _sessionId = null;
                                 }
 
                                 errEbooking = new EsError(
@@ -273,6 +276,7 @@ namespace EBookingServer.g3assist
                                 {
                                     int closeRes = lifeClient.LifeClient.closeSession(sessionId);
                                     TraceLine($"closeRes because of ERROR_46 {sessionId} {closeRes}");
+                                    _sessionId = null;
                                 }
 
                                 errEbooking = new EsError(
@@ -328,6 +332,7 @@ namespace EBookingServer.g3assist
                                 {
                                     int closeRes = lifeClient.LifeClient.closeSession(sessionId);
                                     TraceLine($"closeRes because of ERROR_46 {sessionId} {closeRes}");
+                                    _sessionId = null;
                                 }
 
                                 errEbooking = new EsError(
@@ -435,6 +440,7 @@ namespace EBookingServer.g3assist
                                 {
                                     int closeRes = lifeClient.LifeClient.closeSession(sessionId);
                                     TraceLine($"closeRes because of ERROR_46 {sessionId} {closeRes}");
+                                    _sessionId = null;
                                 }
 
                                 errEbooking = new EsError(
@@ -516,6 +522,7 @@ namespace EBookingServer.g3assist
                     {
                         int closeRes = lifeClientLog.closeSession(sessionId);
                         TraceLine($"closeRes after failure {closeRes}");
+                        sessionId = null;
                     }
                 }
             }
