@@ -11,6 +11,8 @@ namespace ECommunicationServerService.service
     public LoginInfoClientSideAdaptor(valvivex.lib.service.ILoginInfoServerSide2 loginInfo, string serverVersion, string serviceInstanceID)
     {
       this.inner = loginInfo;
+      this.serverVersion = serverVersion;
+      this.serviceInstanceID = serviceInstanceID;
     }
 
     public LoginInfoClientSideAdaptor(valvivex.lib.service.ILoginInfoServerSide2 loginInfo)
