@@ -221,7 +221,8 @@ namespace EBooking
 				if (pendingInfo.infoLast.newAppointment != null)
 				{
 					var calendar = inner.GetCalendar(pendingInfo.infoLast.newAppointment.CalendarId);
-					newPhysicianAisId = calendar.OwnerAisId;
+					if (calendar != null)
+						newPhysicianAisId = calendar.OwnerAisId;
 				}
 				else
 					newPhysicianAisId = null;
