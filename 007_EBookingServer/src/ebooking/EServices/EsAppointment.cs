@@ -290,7 +290,7 @@ namespace EBooking.EServices
             bool retval = vxPatienty.Equals(vxPatientx);
             if (retval == false)
             {
-                retval = !(vxPatientx is EsWithoutPatient) && !(vxPatienty is EsWithoutPatient);
+                retval = (vxPatientx is EsWithoutPatient) && (vxPatienty is EsWithoutPatient);
             }
             
             return retval;
