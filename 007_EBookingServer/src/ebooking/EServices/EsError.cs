@@ -46,9 +46,9 @@ namespace EBooking.EServices {
     public XmlElement ToXmlElement(XmlDocument doc) {
       var error = doc.CreateElement("esError");
 
-      error.AppendChild(CreateStringElement(doc, "ErrorCode", ErrObject.errorCode.ToString(CultureInfo.InvariantCulture)));
-      error.AppendChild(CreateStringElement(doc, "Description", ErrObject.errorDetails));
-      error.AppendChild(CreateStringElement(doc, "ErrorMessage", ErrObject.errorMessage));
+      error.AppendChild(CreateStringElement(doc, "ErrorCode", ErrObject == null ? "" : ErrObject.errorCode.ToString(CultureInfo.InvariantCulture)));
+      error.AppendChild(CreateStringElement(doc, "Description", ErrObject == null ? "" : ErrObject.errorDetails));
+      error.AppendChild(CreateStringElement(doc, "ErrorMessage", ErrObject == null ? "" : ErrObject.errorMessage));
       error.AppendChild(CreateStringElement(doc, "Function", FuncName));
       error.AppendChild(CreateStringElement(doc, "Timestamp", DateTime.Now.ToString("o")));
       if (this != null && RelatedAppInfo != null) {
