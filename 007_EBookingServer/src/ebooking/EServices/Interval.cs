@@ -39,7 +39,7 @@ namespace EBooking.EServices
             switch (repeatPeriod)
             {
                 case RepeatPeriod.None:
-                    if (startDate < until && from < startDate)
+                    if (startDate < until && from <= startDate)
                         return new[] { startDate };
                     break;
                 case RepeatPeriod.Weekly:
