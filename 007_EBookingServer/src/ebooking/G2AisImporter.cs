@@ -212,8 +212,10 @@ namespace EBooking
                 {
                     foreach (User u in users)
                     {
-                        if (u.AisId == int.Parse(c.OwnerAisId.Split('_')[1]))
-                            calUserDef.Add(int.Parse(c.OwnerAisId.Split('_')[1]), c.Id);
+                        string[] ownerParts = c.OwnerAisId.Split('_');
+                        int ownerId;
+                        if (ownerParts.Length > 1 && int.TryParse(ownerParts[1], out ownerId) && u.AisId == ownerId)
+                            calUserDef.Add(ownerId, c.Id);
                     }
                 }
 
@@ -289,7 +291,7 @@ namespace EBooking
 
                         if (reservation.GetAttribute("reservationDef") != string.Empty)
                         {
-                            string resDef = reservation.GetAttribute("reservationDef");
+                            string resDef = reservation.GetAttribute("reservationDef").ToUpper();
 
                             string CalUserName;
                             // Only a definition found in the map sets the note and colour, and an
@@ -501,6 +503,9 @@ namespace EBooking
                                 if (duration > minutesToEndOfDay)
                                 {
                                     gApp.Duration = minutesToEndOfDay;
+                                    string baseNote = gApp.Note;
+                                    if (reservation.GetAttribute("note") != string.Empty)
+                                        gApp.Note = reservation.GetAttribute("note") + "\n" + gApp.Note;
                                     // Each save uses a login whose AisUserId is the reservation's
                                     // relationId, so the appointment is attributed to that user.
                                     inner.SetAppointmentForImport(gApp, null, createLoginInfoWithUserId(loginInfo, int.Parse(reservation.GetAttribute("relationId"))));
@@ -523,7 +528,7 @@ namespace EBooking
                                         gApp.BeginTime = new TimeSpan(0, 0, 0);
                                         gApp.Duration = duration > minutesToEndOfDay ? minutesToEndOfDay : duration;
                                         gApp.EndTime = TimeSpan.FromMinutes(gApp.Duration);
-                                        gApp.Note = string.Format("{0} Objednávka zasahující do více dní - rozděleno při importu dat.\n{1}", replacedId, gApp.Note);
+                                        gApp.Note = string.Format("{0} Objednávka zasahující do více dní - rozděleno při importu dat.\n{1}", replacedId, baseNote);
                                         duration -= minutesToEndOfDay;
                                         // The note attribute is put in front of the note on each
                                         // saved part.
@@ -545,6 +550,7 @@ namespace EBooking
                             else
                             {
                                 gApp.Duration = 15;
+                                inner.SetAppointmentForImport(gApp, null, createLoginInfoWithUserId(loginInfo, int.Parse(reservation.GetAttribute("relationId"))));
                             }
                         }
                     }
