@@ -698,7 +698,7 @@ namespace EBooking
 
                 var jOut = Inner.Invoke("ValidApp", jIn);
 
-                ret = new ValidAppResponse(loginInfo.AisDbId, jOut);
+                ret = new ValidAppResponse(loginInfo?.AisDbId ?? dbid, jOut);
             }
 
             Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-G2ConnectorAdaptor.ValidApp|{1}|{2}|{3}|{4}|{5}",
