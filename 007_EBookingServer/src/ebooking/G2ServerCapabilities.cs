@@ -59,13 +59,16 @@ namespace EBooking
         public Boolean IsServerCapableOfMethod(Guid dbid, string methodName)
         {
             Boolean result = true;
-            if (serverCapabilitiesDict != null)
+            lock (serverCapabilitiesDictLock)
             {
-                if (serverCapabilitiesDict.ContainsKey(methodName))
+                if (serverCapabilitiesDict != null)
                 {
-                    if (serverCapabilitiesDict[methodName].Contains(dbid))
+                    if (serverCapabilitiesDict.ContainsKey(methodName))
                     {
-                        result = false;
+                        if (serverCapabilitiesDict[methodName].Contains(dbid))
+                        {
+                            result = false;
+                        }
                     }
                 }
             }
