@@ -9,6 +9,7 @@ namespace EBooking
         public static IEnumerable<string[]> ToRecords(string s)
     {
       var record = new Queue<string>();
+      if (s.TrimStart('{').TrimEnd('}').Length == 0) yield break;
       foreach (var chunk in arrayChunkEnumeration(s.TrimStart('{').TrimEnd('}')))
       {
         foreach (var itemChunk in arrayChunkEnumeration(chunk.Trim('"').Replace("\\\"", "\"").Replace("\\\\", "\\").TrimStart('(').TrimEnd(')')))
@@ -27,7 +28,7 @@ namespace EBooking
       var braceCount = 0;
       var startIndex = 0;
       var len = source.Length;
-      for (var i = 0; i != len; ++i)
+      for (var i = 0; i < len; ++i)
       {
         switch (source[i])
         {
