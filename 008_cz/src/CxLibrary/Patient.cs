@@ -143,7 +143,7 @@ namespace CxLibrary
 			try
 			{
 				int year = int.Parse(rc.Substring(0, 2));
-				if (year > DateTime.Now.Year - 2000)
+				if (year > DateTime.Now.Year - 2000 || rc.Count(char.IsDigit) == 9)
 				{
 					year = 1900 + year;
 				}
