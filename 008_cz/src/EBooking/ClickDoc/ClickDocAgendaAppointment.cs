@@ -737,7 +737,10 @@ namespace EBooking.ClickDoc
                 app.Color = activityColor;
                 app.BeginTime = BeginTime;
                 app.Date = Date;
-                app.Duration = (int)((EndTime - BeginTime).TotalMinutes);
+                if (EndTime != TimeSpan.MinValue && BeginTime != TimeSpan.MinValue)
+                {
+                    app.Duration = (int)((EndTime - BeginTime).TotalMinutes);
+                }
                 app.EndTime = EndTime;
 
                 Guid id;
