@@ -85,10 +85,10 @@ namespace EBooking.ClickDoc
                 var beginDT = StartTimeFromClickDoc;
                 if (!string.IsNullOrWhiteSpace(beginDT))
                 {
-                    var beginDate = DateTime.MinValue;
+                    DateTimeOffset beginDate;
                     //2016-04-21T12:00:00+02:00
-                    DateTime.TryParse(beginDT, CultureInfo.InvariantCulture, DateTimeStyles.None, out beginDate);
-                    dt = beginDate.Date;
+                    DateTimeOffset.TryParse(beginDT, CultureInfo.InvariantCulture, DateTimeStyles.None, out beginDate);
+                    dt = beginDate.DateTime.Date;
                 }
 
                 return dt;
@@ -281,10 +281,10 @@ namespace EBooking.ClickDoc
                 var endDT = EndTimeFromClickDoc;
                 if (!string.IsNullOrWhiteSpace(endDT))
                 {
-                    var endDate = DateTime.MinValue;
+                    DateTimeOffset endDate;
                     //2016-04-21T12:00:00+02:00
-                    DateTime.TryParse(endDT, CultureInfo.InvariantCulture, DateTimeStyles.None, out endDate);
-                    dt = endDate.Date;
+                    DateTimeOffset.TryParse(endDT, CultureInfo.InvariantCulture, DateTimeStyles.None, out endDate);
+                    dt = endDate.DateTime.Date;
                 }
 
                 return dt;
@@ -691,7 +691,7 @@ namespace EBooking.ClickDoc
             ClickDocHoliday holiday = null;
 
             var cdHolidayNote = NoteClickDoc.StartsWith(ClickDocHoliday.ClickDocHoliday_NotePrefix());
-            if (cdHolidayNote)
+            if (cdHolidayNote && CalendarIdAis != null)
             {
                 holiday = new ClickDocHoliday();
                 Guid guid;
