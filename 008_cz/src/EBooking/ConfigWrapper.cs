@@ -2738,7 +2738,7 @@ namespace EBooking
                     }
                     catch (FormatException)
                     {
-                        result = default(T?);
+                        throw;
                     }
                 }
                 else
