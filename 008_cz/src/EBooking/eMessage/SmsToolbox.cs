@@ -359,7 +359,7 @@ namespace EBooking.eMessage
             // odeslani na vyplnene telefonni cislo app.Patient[0] - patientInfos[0] v tomto poradi
             if (pac != null && string.IsNullOrWhiteSpace(phoneTo))
             {
-                if (patientInfos.TryGetValue(pac.PatientAisId, out cz.valvivex.com.EBooking.Patient nullablePatientFullInfo))
+                if (pac.PatientAisId != null && patientInfos.TryGetValue(pac.PatientAisId, out cz.valvivex.com.EBooking.Patient nullablePatientFullInfo))
                 {
                     if (nullablePatientFullInfo != null && nullablePatientFullInfo.Contacts != null)
                     {
