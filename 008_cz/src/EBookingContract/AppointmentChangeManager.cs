@@ -78,7 +78,7 @@ namespace EbookingContract
             var changeList = new List<string>();
             foreach (var ch in changes)
             {
-                var _currentChange = ch.Split('=');
+                var _currentChange = ch.Split(new[] { '=' }, 2);
                 var changedProperty = _currentChange[0];
                 changeList.Add(changedProperty);
                 var fieldName = GetTextByPropertyName(changedProperty);
