@@ -71,6 +71,7 @@ namespace EbookingContract.ClickDoc
         {
             var chds = new ClickDocHoliday()
             {
+                Id = Id,
                 WHException = WHException,
                 ClickDocId = ClickDocId,
                 CalendarId = CalendarId,
