@@ -62,7 +62,7 @@ namespace EbookingContract
                 valString = "NULL";
             }
 
-            if (this.Value != null && this.Value is IEnumerable)
+            if (this.Value != null && this.Value is IEnumerable && !(this.Value is string) && !(this.Value is XmlElement))
             {
                 StringBuilder stringBuilder = new StringBuilder();
 
