@@ -21,8 +21,8 @@ namespace EbookingContract
         {
             return
                 string.Format(
-                              "EventType:{0}|EventDetailData:{1}|Id:{2}|SourceId:{3}|SourceType:{4}|{5}|{6}|{7}|{8}|{9}|{10}|{11}|{12}",
-                              EventTypeId, EventDetailData, Id, SourceId, SourceType, AisAuthUserId, AisAuthUserId,
+                              "EventType:{0}|EventDetailData:{1}|Id:{2}|SourceId:{3}|SourceType:{4}|{5}|{6}|{7}|{8}|{9}|{10}|{11}|{12}|{13}",
+                              EventTypeId, EventDetailData, Id, SourceId, SourceType, AisAuthUserId,
                               Author, CompName, UserId, ProtocolDateTime, ProtocolType, ShortText, Time, ToolTipText);
         }
     }
