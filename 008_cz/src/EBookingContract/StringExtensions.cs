@@ -7,6 +7,8 @@ namespace EbookingContract
     {
         public static string FirstCharToUpper(string input)
         {
+            if (input == string.Empty)
+                return input;
             return input.First().ToString().ToUpper() + input.Substring(1).ToLower();
            
         }
