@@ -25,6 +25,7 @@ namespace EbookingContract
             this.PatientName = orig.PatientName;
             this.PatientNameDate = orig.PatientNameDate;
             this.ResolutionType = orig.ResolutionType;
+            this.ResolutionDate = orig.ResolutionDate;
             this.StartDate = orig.StartDate;
             this.UserIdAuthor = orig.UserIdAuthor;
             this.UserIdResolved = orig.UserIdResolved;
