@@ -15,7 +15,7 @@ namespace EBookingContract
 
         public int GetHashCode(ToDoTask obj)
         {
-            return obj.GetHashCode();
+            return obj.Id.ToString().GetHashCode();
         }
     }
 }
