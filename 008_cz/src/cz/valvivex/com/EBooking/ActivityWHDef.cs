@@ -50,6 +50,10 @@ namespace cz.valvivex.com.EBooking
             {
                 return inner.CalendarId;
             }
+            private set
+            {
+                inner.CalendarId = value;
+            }
         }
 
         [DataMember]
@@ -58,6 +62,10 @@ namespace cz.valvivex.com.EBooking
             get
             {
                 return inner.Color;
+            }
+            private set
+            {
+                inner.Color = value;
             }
         }
 
@@ -68,6 +76,10 @@ namespace cz.valvivex.com.EBooking
             {
                 return inner.Duration;
             }
+            private set
+            {
+                inner.Duration = value;
+            }
         }
 
         [DataMember]
@@ -77,6 +89,10 @@ namespace cz.valvivex.com.EBooking
             {
                 return inner.Id;
             }
+            private set
+            {
+                inner.Id = value;
+            }
         }
 
         [DataMember]
@@ -85,6 +101,10 @@ namespace cz.valvivex.com.EBooking
             get
             {
                 return inner.Label;
+            }
+            private set
+            {
+                inner.Label = value;
             }
         }
 
@@ -99,6 +119,12 @@ namespace cz.valvivex.com.EBooking
             {
                 inner.Note = value;
             }
+        }
+
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            inner = new ActivityType();
         }
 
         public ActivityWHDef Clone()
