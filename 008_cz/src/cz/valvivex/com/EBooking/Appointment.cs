@@ -128,6 +128,10 @@ namespace cz.valvivex.com.EBooking
                 var xml = dbXmls[i, 0].ToString();
                 XmlDocument xmlDocument = new XmlDocument();
                 xmlDocument.XmlResolver = null;
+                if (string.IsNullOrWhiteSpace(xml))
+                {
+                    continue;
+                }
                 xmlDocument.LoadXml(xml);
                 if (EsAppointments == null)
                 {
@@ -465,7 +469,7 @@ namespace cz.valvivex.com.EBooking
             }
             if (this.Activity != prev.Activity)
             {
-                rec += "Activity=" + prev.Activity.ToString() + "|";
+                rec += "Activity=" + prev.Activity + "|";
             }
             if (this.Color != prev.Color)
             {
@@ -519,10 +523,10 @@ namespace cz.valvivex.com.EBooking
 
             if ((this.Patients != null && this.Patients.Count > 0) || (prev.Patients != null && prev.Patients.Count > 0))
             {
-                foreach (var pp in this.Patients)
+                foreach (var pp in this.Patients ?? Enumerable.Empty<Patient>())
                 {
                     bool ok = false;
-                    foreach (var ppOld in prev.Patients)
+                    foreach (var ppOld in prev.Patients ?? Enumerable.Empty<Patient>())
                     {
                         if (pp.PatientAisId == ppOld.PatientAisId)
                         {
@@ -535,10 +539,10 @@ namespace cz.valvivex.com.EBooking
                     }
                 }
 
-                foreach (var pp in prev.Patients)
+                foreach (var pp in prev.Patients ?? Enumerable.Empty<Patient>())
                 {
                     bool ok = false;
-                    foreach (var ppn in this.Patients)
+                    foreach (var ppn in this.Patients ?? Enumerable.Empty<Patient>())
                     {
                         if (ppn.PatientAisId == pp.PatientAisId)
                         {
