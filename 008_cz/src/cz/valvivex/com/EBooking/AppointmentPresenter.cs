@@ -402,6 +402,8 @@ namespace cz.valvivex.com.EBooking
             this.PresenceState = app.PresenceState;
             this.PresenceStateDate = app.PresenceStateDate;
             this.ParticipationConfirmed = app.ParticipationConfirmed;
+            this.Canceled = app.Canceled;
+            this.PrimaryAppointment = app.PrimaryAppointment;
             this.Patients = app.Patients;
             this.appointmentConfig = appointmentConfig;
         }
@@ -498,7 +500,7 @@ namespace cz.valvivex.com.EBooking
 
             if (this.Activity != prev.Activity)
             {
-                diff += "Activity=" + prev.Activity.ToString() + "|" ;
+                diff += "Activity=" + prev.Activity + "|" ;
             }
 
             if (this.Color != prev.Color)
@@ -559,10 +561,10 @@ namespace cz.valvivex.com.EBooking
 
             if ((this.Patients != null && this.Patients.Count > 0) || (prev.Patients != null && prev.Patients.Count > 0))
             {
-                foreach (Patient actual in this.Patients)
+                foreach (Patient actual in this.Patients ?? new List<Patient>())
                 {
                     bool isFound = false;
-                    foreach (Patient prevPatient in prev.Patients)
+                    foreach (Patient prevPatient in prev.Patients ?? new List<Patient>())
                     {
                         if (actual.PatientAisId == prevPatient.PatientAisId)
                         {
@@ -574,10 +576,10 @@ namespace cz.valvivex.com.EBooking
                         diff += "Patient+=" + actual.PatientAisId + "|";
                     }
                 }
-                foreach (Patient prevPatient in prev.Patients)
+                foreach (Patient prevPatient in prev.Patients ?? new List<Patient>())
                 {
                     bool isFound = false;
-                    foreach (Patient actual in this.Patients)
+                    foreach (Patient actual in this.Patients ?? new List<Patient>())
                     {
                         if (actual.PatientAisId == prevPatient.PatientAisId)
                         {
@@ -664,7 +666,7 @@ namespace cz.valvivex.com.EBooking
 
         public void SaveToStream(System.IO.Stream stream)
         {
-            DataContractSerializer serializer = new DataContractSerializer(typeof(Appointment));
+            DataContractSerializer serializer = new DataContractSerializer(typeof(AppointmentPrintPresenter));
             using (XmlWriter writer = XmlWriter.Create(stream, new XmlWriterSettings { CloseOutput = false }))
             {
                 serializer.WriteObject(writer, this);
