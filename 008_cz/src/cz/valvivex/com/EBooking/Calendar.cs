@@ -115,9 +115,9 @@ namespace cz.valvivex.com.EBooking
             if (OwnerAisId != cal.OwnerAisId) retval += "OwnerAisId=" + cal.OwnerAisId + "|";
             if (ResourceType.ToString() != cal.ResourceType.ToString()) retval += "ResourceType=" + cal.ResourceType.ToString() + "|";
             if (EServicesActive != cal.EServicesActive) retval += "EServicesActive=" + cal.EServicesActive.ToString() + "|";
-            if (ContactPhone != cal.ContactPhone) retval += "ContactPhone=" + ContactPhone + "|";
+            if (ContactPhone != cal.ContactPhone) retval += "ContactPhone=" + cal.ContactPhone + "|";
             if (SmsTemplateId != cal.SmsTemplateId)
-                retval += "SmsTemplateId=" + SmsTemplateId.ToString() + "|";
+                retval += "SmsTemplateId=" + cal.SmsTemplateId.ToString() + "|";
 
 
             return retval;
