@@ -106,7 +106,7 @@ public class CalendarsGroup
 
     public override String ToString()
     {
-        return String.Format(String.Format("{0}|{1}", Id, Name));
+        return String.Format("{0}|{1}", Id, Name);
     }
 
     private static void CheckGuidArrays(ref Guid[] up)
