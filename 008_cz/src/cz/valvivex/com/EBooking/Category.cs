@@ -104,9 +104,9 @@ namespace cz.valvivex.com.EBooking
         {
             return (new object[] { 
                                     this.Id.ToString(),
-                                    this.AppointmentBackgroundColor.ToString(),
-                                    this.AppointmentFrameColor.ToString(),
-                                    this.AppointmentTextColor.ToString(),
+                                    this.AppointmentBackgroundColor == null ? "" : this.AppointmentBackgroundColor,
+                                    this.AppointmentFrameColor == null ? "" : this.AppointmentFrameColor,
+                                    this.AppointmentTextColor == null ? "" : this.AppointmentTextColor,
                                     this.Label == null ? "" : this.Label });
         }
 
