@@ -44,7 +44,7 @@ namespace cz.valvivex.com.EBooking
             item = clickDocInfoItems.Where(itm => itm.Property == "environment").FirstOrDefault();
             if (item != null && !string.IsNullOrEmpty(item.Value))
             {
-                Enum.TryParse(item.Value, out env);
+                if (Enum.TryParse(item.Value, out EbookingContract.ClickDoc.ClickDocEnvironment xEnv)) env = xEnv;
             }
             Environment = env;
 
@@ -73,22 +73,22 @@ namespace cz.valvivex.com.EBooking
 
             int gpl_partperiod = 10;
             item = clickDocInfoItems.Where(itm => itm.Property == "gpl_partperiod").FirstOrDefault();
-            if (item != null) int.TryParse(item.Value, out gpl_partperiod);
+            if (item != null && int.TryParse(item.Value, out int xGplPartperiod)) gpl_partperiod = xGplPartperiod;
             Gpl_partperiod = gpl_partperiod;
 
             int gpl_partlimit = 1000;
             item = clickDocInfoItems.Where(itm => itm.Property == "gpl_partlimit").FirstOrDefault();
-            if (item != null) int.TryParse(item.Value, out gpl_partlimit);
+            if (item != null && int.TryParse(item.Value, out int xGplPartlimit)) gpl_partlimit = xGplPartlimit;
             Gpl_partlimit = gpl_partlimit;
 
             int gpl_shortperiod = 1440;
             item = clickDocInfoItems.Where(itm => itm.Property == "gpl_shortperiod").FirstOrDefault();
-            if (item != null) int.TryParse(item.Value, out gpl_shortperiod);
+            if (item != null && int.TryParse(item.Value, out int xGplShortperiod)) gpl_shortperiod = xGplShortperiod;
             Gpl_shortperiod = gpl_shortperiod;
 
             int gpl_longperiod = 14400;
             item = clickDocInfoItems.Where(itm => itm.Property == "gpl_longperiod").FirstOrDefault();
-            if (item != null) int.TryParse(item.Value, out gpl_longperiod);
+            if (item != null && int.TryParse(item.Value, out int xGplLongperiod)) gpl_longperiod = xGplLongperiod;
             Gpl_longperiod = gpl_longperiod;
 
             EbookingContract.ClickDoc.ClickDocPatsSyncMode pats_sync_mode = EbookingContract.ClickDoc.ClickDocPatsSyncMode.NONE;
@@ -118,12 +118,12 @@ namespace cz.valvivex.com.EBooking
             int pats_info_partlimit = gpl_partlimit / 10;
             if (pats_info_partlimit < 10) pats_info_partlimit = 10;
             item = clickDocInfoItems.Where(itm => itm.Property == "pats_info_partlimit").FirstOrDefault();
-            if (item != null) int.TryParse(item.Value, out pats_info_partlimit);
+            if (item != null && int.TryParse(item.Value, out int xPatsInfoPartlimit)) pats_info_partlimit = xPatsInfoPartlimit;
             Pats_info_partlimit = pats_info_partlimit;
 
             bool appPat_automatch_on = true;
             item = clickDocInfoItems.Where(itm => itm.Property == "apppat_automatch_on").FirstOrDefault();
-            if (item != null) bool.TryParse(item.Value, out appPat_automatch_on);
+            if (item != null && bool.TryParse(item.Value, out bool xAppPatAutomatchOn)) appPat_automatch_on = xAppPatAutomatchOn;
             AppPat_automatch_on = appPat_automatch_on;
 
             int appPat_automatch_period = 10;
