@@ -149,7 +149,7 @@ namespace cz.valvivex.com.EBooking
         /// <returns></returns>
         public DaySegmentDef Copy(bool emptyGuid)
         {
-            return new DaySegmentDef(emptyGuid ? Guid.Empty : this.ID, this.StartTime, this.EndTime, this.PrimaryActivityGroup.Copy(emptyGuid), this.Type, this.Color);
+            return new DaySegmentDef(emptyGuid ? Guid.Empty : this.ID, this.StartTime, this.EndTime, this.PrimaryActivityGroup == null ? null : this.PrimaryActivityGroup.Copy(emptyGuid), this.Type, this.Color);
         }
     }
 }
