@@ -29,6 +29,7 @@ namespace cz.valvivex.com.EBooking
         /// <value>
         /// The duration.
         /// </value>
+        [DataMember]
         public int Duration { get; set; }
 
         /// <summary>
@@ -37,6 +38,7 @@ namespace cz.valvivex.com.EBooking
         /// <value>
         /// The ID.
         /// </value>
+        [DataMember]
         public Guid ID { get; set; }
 
         /// <summary>
@@ -45,6 +47,7 @@ namespace cz.valvivex.com.EBooking
         /// <value>
         /// The label.
         /// </value>
+        [DataMember]
         public string Label { get; set; }
 
         /// <summary>
