@@ -131,7 +131,7 @@ namespace cz.valvivex.com.EBooking
             {
                 int year = 0;
 
-                if (Rc.Length < 2)
+                if (Rc == null || Rc.Length < 2)
                 {
                     return Name + " ?";
                 }
