@@ -53,7 +53,7 @@ namespace cz.valvivex.com.EBooking
             rec[1] = this.OwnerID;
             rec[2] = this.Label;
             rec[3] = this.Type;
-            rec[4] = Template.ToString();
+            rec[4] = this.Template;
 
             return rec;
         }
