@@ -46,6 +46,7 @@ public class TimeSegmentDef
         Color = seg.Color;
         Note = seg.Note;
         Canceled = seg.Canceled;
+        ActivityTypes = seg.ActivityTypes == null ? null : new List<ActivityType>(seg.ActivityTypes);
     }
 
     [DataMember]
