@@ -32,6 +32,8 @@ public class User
         ICP = user.ICP;
         Specialty = user.Specialty;
         IsDisabled = user.IsDisabled;
+        AvatarHash = user.AvatarHash;
+        RedirectedTo = user.RedirectedTo;
     }
 
     [DataMember]
