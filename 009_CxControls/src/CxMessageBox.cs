@@ -18,7 +18,7 @@ using System.Windows.Media;
 using System.Windows;
 namespace CxControls
 {
-    [ContentProperty("Message")]
+    [ContentProperty("Body")]
     public class CxMessageBox : Control
     {
 		/// <summary>
@@ -133,10 +133,10 @@ namespace CxControls
 			}
 			if (e.Key == Key.Enter)
 			{
-				// Buttons must not be null here, because Where throws on a null source; only the
-				// first button of each SysName counts.
-				var okBtn = Buttons.Where(btn => btn.SysName == CxButtons.OK).FirstOrDefault();
-				var escBtn = Buttons.Where(btn => btn.SysName == CxButtons.Cancel).FirstOrDefault();
+				// A null Buttons counts as an empty collection; only the first button of each
+				// SysName counts.
+				var okBtn = (Buttons ?? Enumerable.Empty<CxButton>()).Where(btn => btn.SysName == CxButtons.OK).FirstOrDefault();
+				var escBtn = (Buttons ?? Enumerable.Empty<CxButton>()).Where(btn => btn.SysName == CxButtons.Cancel).FirstOrDefault();
 				if (okBtn != null)
 				{
 					// Example: with OK and Cancel present and focus on Cancel, this block is
@@ -230,6 +230,7 @@ namespace CxControls
 			BUTTONS_AREA = GetTemplateChild("BUTTONS_AREA") as Border;
 			BUTTONS = GetTemplateChild("BUTTONS") as StackPanel;
 			base.OnApplyTemplate();
+			OnTextAlignmentChanged(this, new DependencyPropertyChangedEventArgs(TextAlignmentProperty, TextAlignment, TextAlignment));
 			// Initializations
 
 			CheckComponentVisibility();
@@ -263,7 +264,7 @@ namespace CxControls
 			else
 			{
 				ICON.Source = MessageIcon;
-				Visibility = Visibility.Visible;
+				ICON.Visibility = Visibility.Visible;
 			}
 
 			var btns = Buttons;
@@ -279,6 +280,7 @@ namespace CxControls
 				{
 					// A right margin of 5 units spaces neighbouring buttons.
 					btn.Margin = new Thickness(0, 0, 5, 0);
+					btn.Click -= Button_Click;
 					btn.Click += Button_Click;
 					BUTTONS.Children.Add(btn);
 					n++;
