@@ -62,7 +62,7 @@ namespace CxControls
 				}
 
 				var ncont = new Grid();
-				ncont.Children.Add((UIElement)value);
+				ncont.Children.Add(value as UIElement ?? new ContentPresenter() { Content = value });
 				this.Child = ncont;
 			}
 		}
@@ -138,7 +138,20 @@ namespace CxControls
 		// Close on timer elapse - set isopen to false
 		private void OnCloseTimer(object sender, EventArgs e)
 		{
+			_timer?.Stop();
 			this.IsOpen = false;
+		}
+
+
+		// Restart the close timer each time the popup opens
+		protected override void OnOpened(EventArgs e)
+		{
+			base.OnOpened(e);
+
+			if (_timer != null && CloseTimer.TotalMilliseconds > 0)
+			{
+				_timer.Start();
+			}
 		}
 
 
@@ -233,7 +246,7 @@ namespace CxControls
 			this.PreviewMouseDown += this.InsidePreviewMouse;
 
 			// disable all controls
-			bool wenabled = IsEnabled;
+			bool wenabled = par.IsEnabled;
 
 			if (PopupMode == 0 || PopupMode == QuitMode.ClickIn)
 			{
@@ -257,6 +270,8 @@ namespace CxControls
 
 				System.Threading.Thread.Sleep(20);
 			}
+
+			_timer?.Stop();
 
 			// controls restore
 			if (wenabled)
