@@ -161,8 +161,9 @@ namespace CxControls
 				}
 				curr += tickStep;
 			}
-			minPointerPos = getPositionFromValue(minExcluded ? min - 1 : min);
+			minPointerPos = getPositionFromValue(minExcluded ? min + 1 : min);
 			maxPointerPos = getPositionFromValue(maxExcluded ? max - 1 : max);
+			pointer.Margin = new Thickness(getPositionFromValue(val), 0, 0, 0);
 			setPointer();
 		}
 
@@ -178,6 +179,7 @@ namespace CxControls
 
 		private int getValueFromPosition(int position)
 		{
+			if (tickStep <= 0) return val;
 			position -= SCALE_MARGIN;
 			position += tickStep / 2;
 			int value = position / tickStep;
@@ -198,7 +200,7 @@ namespace CxControls
 		{
 			var p = e.GetPosition(pointer);
 			if (!pointerMoved) {
-				if (p.X > pointer.Width / 2 &&  val < max) val++; else if (val > min) val--;
+				if (p.X > pointer.Width / 2) { if (val < max) val++; } else if (val > min) val--;
 				if (maxExcluded && val == max) val--;
 				if (minExcluded && val == min) val++;
 				setPointer ();
