@@ -88,7 +88,7 @@ namespace CxControls
                 return value.ToString();
             }
             else
-                return base.CanConvertTo(context, dtype);
+                return base.ConvertTo(context, culture, value, dtype);
         }
 
         public override TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
