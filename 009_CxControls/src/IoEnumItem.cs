@@ -23,7 +23,8 @@ namespace CxControls
             : this(value, text)
         {
             this.Value = value;
-            this.Text = text;
+            if (!string.IsNullOrEmpty(text))
+                this.Text = text;
             this.Presenter = presenter;
         }
 
