@@ -37,7 +37,7 @@ namespace CxControls
 
       set
         {
-        if ( value != _value )
+        if ( !object.Equals( value, _value ) )
           {
           _value = value;
           OnValueChanged( _value );
