@@ -82,10 +82,12 @@ namespace CxControls
 
       if ( !res || valueInt < 0 )
         {
-        if ( text != "" )
+        if ( text != "" && value != null )
           {
           text = value.ToString();
-          validatorValue = int.Parse( value.ToString() );
+          int prevValue;
+          if ( int.TryParse( text, out prevValue ) )
+            validatorValue = prevValue;
           }
 
         result = null;
@@ -108,6 +110,7 @@ namespace CxControls
           }
         if ( valueInt > MaxDurationToMidnight )
           {
+          isSaveEnabled = false;
           errMessage = "Objednávka zasahuje do dalšího dne!";
           result = new IoError( "Objednávka zasahuje do dalšího dne!" );
           validatorValue = MaxDurationToMidnight;
