@@ -29,9 +29,9 @@ namespace CxControls
                     TimeSpan v = (System.TimeSpan)value;
                     string f = Format;
                     if (f == null)
-                        f = "hh:mm";
+                        f = "hh\\:mm";
                     else if (f == "")
-                        f = "hh:mm:ss";
+                        f = "hh\\:mm\\:ss";
                     ret = v.ToString(f, ci);
                 }
                 else
@@ -86,7 +86,7 @@ namespace CxControls
                     //neg cislo
                     if (t0 < 0)
                         throw new Exception();
-                    int h = t0 % 100;
+                    int h = t0;
                     int m = int.Parse(t[1]);
                     //neg cislo
                     if (m < 0)
