@@ -26,9 +26,9 @@ namespace CxControls
                     TimeSpan v = (System.TimeSpan)value;
                     string f = Format;
                     if (f == null)
-                        f = "hh:mm";
+                        f = "hh\\:mm";
                     else if (f == "")
-                        f = "hh:mm:ss";
+                        f = "hh\\:mm\\:ss";
                     ret = v.ToString(f, ci);
                 }
                 else
@@ -67,7 +67,12 @@ namespace CxControls
                     //HH < 24
                     //MM < 60
                     //povolený zápis, když jsou HH MM nebo zapsané prvím znakem, tj H X nebo H X X nebo H X X X
-                    if (t0 < 24)
+                    if (t[0].Length == 4 && t0 / 100 < 24 && t0 % 100 < 60)
+                    {
+                        h = t0 / 100;
+                        m = (t0 % 100);
+                    }
+                    else if (t0 < 24)
                         h = t0;
                     else if (t0 / 10 < 24 && t0 % 10 < 6)
                     {
