@@ -1,7 +1,7 @@
 /*
  * A generic designer converter for properties that name a class derived from T. The property grid
- * keeps and shows the name as a string, and GetStandardValues lists every loaded non-generic
- * subtype of T. CreateObject later turns such a name into an instance. Listed names are short for
+ * keeps and shows the name as a string, and GetStandardValues lists every loaded non-generic,
+ * instantiable subtype of T. CreateObject later turns such a name into an instance. Listed names are short for
  * this namespace and full otherwise, the same form CreateObject accepts.
  */
 using System;
@@ -30,10 +30,12 @@ namespace CxControls
             string nsp = typeof(IoXxxxTypeConverter<T>).Namespace; //jmenný prostor: "CxControls"
             // A name without a dot gets this namespace prepended, so "IoPicker_Enum" becomes
             // "CxControls.IoPicker_Enum". Without an assembly qualifier, Type.GetType finds types
-            // only in this assembly or mscorlib. An unknown name yields null, on which
+            // only in this assembly or mscorlib, so the other loaded assemblies are searched too.
+            // An unknown name yields null, on which
             // Activator.CreateInstance throws. The type needs a public parameterless constructor.
             if (name.Split('.').Count() == 1) name = nsp + "." + name;
-            return (T)Activator.CreateInstance(System.Type.GetType(name));
+            Type t = System.Type.GetType(name) ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(x => x != null);
+            return (T)Activator.CreateInstance(t);
         }
 
 
@@ -65,7 +67,7 @@ namespace CxControls
                 if (value == null) return "";
                 return value.ToString();
             }
-            else return base.CanConvertTo(context, dtype);
+            else return base.ConvertTo(context, culture, value, dtype);
         }
 
         public override TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
@@ -77,11 +79,15 @@ namespace CxControls
             //vyhledání ve všech načtených assembly
             foreach (var assemb in AppDomain.CurrentDomain.GetAssemblies())
             {
-                foreach (var item in assemb.GetTypes())
+                Type[] types;
+                try { types = assemb.GetTypes(); }
+                catch (System.Reflection.ReflectionTypeLoadException) { continue; }
+                foreach (var item in types)
                 {
                     // Keeps only strict subtypes of T from every loaded assembly, excluding T
-                    // itself and generic types.
-                    if (type.IsAssignableFrom(item) && (type != item) && (!item.IsGenericType))
+                    // itself, generic types and types that cannot be instantiated.
+                    if (type.IsAssignableFrom(item) && (type != item) && (!item.IsGenericType)
+                        && !item.IsAbstract && (item.IsValueType || item.GetConstructor(Type.EmptyTypes) != null))
                     {
                         // Uses short names for this namespace and full names otherwise, which
                         // matches how CreateObject adds the namespace back.
