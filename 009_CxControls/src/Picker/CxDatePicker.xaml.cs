@@ -49,7 +49,6 @@ namespace CxControls.Picker
             InitializeComponent();
 
             PreviousCalendar = previous;
-            NextCalendar = next;
             IsPrimary = isPrim;
             if (!isPrim)
             {
@@ -60,6 +59,7 @@ namespace CxControls.Picker
             daysList = new List<LabelOfDay>(6 * 8);
             init();
             DataContext = new CxDatePickerModel();
+            NextCalendar = next;
 
             MouseWheel += CxDatePicker_MouseWheel;
             popup1.Opened += popup1_Opened;
@@ -895,7 +895,7 @@ namespace CxControls.Picker
 
             if (IsPickerMode)
             {
-                SelectDate(this, date);
+                SelectDate?.Invoke(this, date);
                 e.Handled = true;
                 return;
             }
