@@ -102,7 +102,9 @@ namespace CxControls
         {
         string t = c.GetType().Name;
         if(c is Popup) return (Popup)c;
-        c = VisualTreeHelper.GetParent(c) as UIElement;
+        DependencyObject p = VisualTreeHelper.GetParent(c);
+        if(p == null) p = LogicalTreeHelper.GetParent(c);
+        c = p as UIElement;
         } while(c != null);
       return null;
       }
@@ -525,7 +527,7 @@ namespace CxControls
       Monitor m = elm.MyMonitor();
       // prvne udelej monitor
       xy = new Point(xy.X + m.Bounds.Left,xy.Y + m.Bounds.Top);
-      elm.PointFromScreen(xy);
+      xy = elm.PointFromScreen(xy);
       return xy;
       } // MyMonitor
     public static Point PointScreenFromMonitor (this Monitor m,Point xy)
@@ -575,6 +577,7 @@ namespace CxControls
       Color c;
       if(color == "") c = Colors.Transparent;
       else c = (Color)ColorConverter.ConvertFromString(color);
+      c.A = (byte)(c.A * opacity);
       return c;
       }
 
