@@ -83,7 +83,7 @@ namespace EBooking
                         // In icon mode, a multi-word label longer than 3 characters becomes its
                         // first word plus the first letter of the second, so "Free time" gives
                         // "Freet". A single-word label is kept whole however long it is.
-                        string[] parts = actLabel.Split(new char[] {' '});
+                        string[] parts = actLabel.Split(new char[] {' '}, StringSplitOptions.RemoveEmptyEntries);
                         if (parts.Length > 1) {
                             actLabel = parts[0] + parts[1].Substring(0, 1);
                         }
