@@ -10,7 +10,7 @@ namespace EBooking
   {
     private readonly PropertyChangedEventHandler propertyChangedHandler;
     private IActiveCalendarModelParent parent;
-    private static BooleanSwitch ssIntf = new BooleanSwitch(typeof(ActiveActivityModel).Name.ToLowerInvariant(), string.Concat("Protokoluje rozhranni ", typeof(ActiveActivityModel).ToString()), "1");
+    private static BooleanSwitch ssIntf = new BooleanSwitch(typeof(ActiveCalendarModel).Name.ToLowerInvariant(), string.Concat("Protokoluje rozhranni ", typeof(ActiveCalendarModel).ToString()), "1");
 
     public event Action PopCalendarSelectionEvent;
     public event PropertyChangedEventHandler PropertyChanged;
