@@ -19,6 +19,7 @@ namespace EBooking
         private ActivePatientContactsItemModel mouseHoverItemModel;
         private IActivePatientContactsModelParent parent;
         private bool patientHasContacts;
+        private int? requestedPatientAisId;
 
         private readonly PropertyChangedEventHandler propertyChangedHandler;
 
@@ -133,12 +134,14 @@ namespace EBooking
         {
             this.dispatcher = dispatcher;
 
-            this.getPatientInfoSubscription = this.getPatientInfoRequest.ObserveOn(dispatcher)
+            this.getPatientInfoSubscription = this.getPatientInfoRequest
                 .Throttle(TimeSpan.FromMilliseconds(300))
-                .Select(x => this.parent.GetPatientInfoObservable(x)).Switch()
-                .Subscribe(patient =>
+                .Select(x => this.parent.GetPatientInfoObservable(x).Select(p => Tuple.Create(x, p))).Switch()
+                .ObserveOn(dispatcher)
+                .Subscribe(result =>
                 {
-                    if (patient != null && patient.Contacts != null && patient.Contacts.Count > 0)
+                    var patient = result.Item2;
+                    if (this.requestedPatientAisId == result.Item1 && patient != null && patient.Contacts != null && patient.Contacts.Count > 0)
                     {
                         this.loadItemModels(patient.Contacts);
                         this.patientHasContacts = true;
@@ -167,6 +170,17 @@ namespace EBooking
         {
             this.patientHasContacts = false;
             this.currentPat = null;
+            this.requestedPatientAisId = null;
+            if (this.PatientContacts != null)
+            {
+                foreach (var vm in this.PatientContacts)
+                {
+                    if (vm != null)
+                    {
+                        vm.Dispose();
+                    }
+                }
+            }
             this.PatientContacts = new ActivePatientContactsItemModel[0];
 
             if (this.parent.ActivePatientAbstract != null && this.parent.ActivePatientAbstract.PatientType == AbstractPatient.AbstractPatientType.Real
@@ -182,6 +196,7 @@ namespace EBooking
                 int patientAisId = 0;
                 if (int.TryParse(this.parent.ActivePatientAbstract.PatientReal.PatientAisId, out patientAisId))
                 {
+                    this.requestedPatientAisId = patientAisId;
                     this.getPatientInfoRequest.OnNext(patientAisId);
                 }
             }
