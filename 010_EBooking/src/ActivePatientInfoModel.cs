@@ -402,7 +402,7 @@ namespace EBooking
 
             this.getPatientsInfo2Subscription = this.getPatientsInfo2Request.ObserveOn(dispatcher)
                 .Throttle(TimeSpan.FromMilliseconds(300))
-                .Select(x => this.parent.GetPatientsInfo2Observable(x.PacIds, x.DataRequest)).Switch()
+                .Select(x => this.logAndSkipFailure(this.parent.GetPatientsInfo2Observable(x.PacIds, x.DataRequest))).Switch()
                 .Subscribe(paciCrates =>
                 {
                     if (paciCrates != null && paciCrates.Length == 1)
@@ -422,10 +422,20 @@ namespace EBooking
                 });
         }
 
+        private IObservable<T> logAndSkipFailure<T>(IObservable<T> source)
+        {
+            return source.Catch((Exception ex) =>
+            {
+                ValvivexContainer.FailException(ex, " getPatientsInfo2");
+                return Observable.Empty<T>();
+            });
+        }
+
         private void ActivePatientAbstractChanged()
         {
             this.realPatientSelected = false;
             this.currentPat = null;
+            this.currentPaciCrate = null;
 
             if (this.parent.ActivePatientAbstract != null && this.parent.ActivePatientAbstract.PatientType == AbstractPatient.AbstractPatientType.Real)
             {
