@@ -128,7 +128,7 @@ namespace EBooking
         {
             get
             {
-                return this.parent.ActivePatient != null;
+                return this.parent.ActivePatient != null && this.parent.PatientNote == true;
             }
         }
 

@@ -40,6 +40,8 @@ namespace EBooking
 
         MainWindowLayouts MainWindowLayout { get; }
 
+        bool? PatientNote { get; }
+
         IPatientSearchDataManager PatientSearch { get; }
 
         /// <summary> Enqueue g2 open patient data request.</summary>
