@@ -31,7 +31,10 @@ namespace EBooking.Avatars
                 byte[] buffer = Convert.FromBase64String(base64String);
                 ms.Write(buffer, 0, buffer.Length);
                 ms.Position = 0;
-                bitmap = new Bitmap(ms);
+                using (Bitmap decoded = new Bitmap(ms))
+                {
+                    bitmap = new Bitmap(decoded);
+                }
             }
 
             return bitmap;
