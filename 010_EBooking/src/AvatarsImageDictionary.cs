@@ -56,6 +56,7 @@ namespace EBooking
 				using( Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream ("EBooking.Avatars.Images." + imageName) ) {
 					image = new BitmapImage();
 					image.BeginInit ();
+					image.CacheOption = BitmapCacheOption.OnLoad;
 					image.StreamSource = stream;
 					image.EndInit();
 				}
