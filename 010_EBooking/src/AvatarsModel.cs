@@ -89,6 +89,7 @@ namespace EBooking
             avatarWrapper.AvatarImage = avatarImage;
 
             avatarWrapper.AvatarString = BitmapExtensions.GetBase64ImageStringFromBitmap(image);
+            image.Dispose();
 
             SelectedAvatar = avatarWrapper;
         }
@@ -137,9 +138,11 @@ namespace EBooking
 
                             var avatar = new AvatarWrapper(this, userAvatar);
 
+                            var decodedBitmap = BitmapExtensions.GetBitmapFromBase64String(userAvatar.AvatarString);
                             BitmapImage image = BitmapExtensions.GetBitmapImageFromBitmap(
-                                BitmapExtensions.GetBitmapFromBase64String(userAvatar.AvatarString),
+                                decodedBitmap,
                                 BitmapCacheOption.OnLoad);
+                            decodedBitmap.Dispose();
 
                             avatar.AvatarImage = image;
 
