@@ -53,6 +53,9 @@ namespace EBooking
           case "DisplNameType":
             if(PropertyChanged!=null) {
               Trace.WriteLineIf(ssIntf.Enabled, string.Format(@"PROPERTYCHANGED|{1}|{2}|{0}|{3}", "DisplNameType", this.ToString(), DateTime.Now.ToString("o"), ""));
+              PropertyChanged(this, new PropertyChangedEventArgs("DisplNameType"));
+              PropertyChanged(this, new PropertyChangedEventArgs("IsVisible"));
+              PropertyChanged(this, new PropertyChangedEventArgs("Label"));
             }
             break;
           case "IsScrollBarVisible":
