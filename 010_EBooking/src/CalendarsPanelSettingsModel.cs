@@ -40,6 +40,7 @@ namespace EBooking
 
 			set
 			{
+				if (value != true) return;
 				this.modified = true;
 				this.calendarsPanelTextSizeType = CalendarsPanelTextSizeTypes.Large;
 
@@ -180,6 +181,7 @@ namespace EBooking
 			}
 			set
 			{
+				if (!value) return;
 				this.modified = true;
 				this.calendarsPanelSortType = CalendarsPanelSortTypes.Custom;
 
