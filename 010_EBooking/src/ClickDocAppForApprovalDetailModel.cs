@@ -293,14 +293,17 @@ namespace EBooking
 
         private void mainOpacityTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // Below 1.0 each tick raises a MainOpacity change. Once the value reaches 1.0 it is
-            // clamped there and the timer stops.
+            // Each tick that changes the value raises a MainOpacity change. Once the value reaches
+            // 1.0 it is clamped there and the timer stops.
+            bool wasBelowFull = mainOpacity < 1.0;
             if (mainOpacity < 1.0)
                 mainOpacity += 0.02;
 
             if (mainOpacity >= 1.0) {
                 mainOpacity = 1.0;
                 mainOpacityTimer.Stop();
+                if (wasBelowFull)
+                    OnPropertyChanged("MainOpacity");
             } else {
                 OnPropertyChanged("MainOpacity");
             }
