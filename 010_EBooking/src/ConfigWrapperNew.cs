@@ -674,10 +674,10 @@ namespace EBooking
             {
                 if (this.isXmlDocummentNotEqual(value, this.inner.DefaultEmailTemplate))
                 {
-                    this.configPartSubject.OnNext(new ConfigPart() { PropertyName = "DefaultEmailTemplate", ElementLocation = "global_Template", SubElement = "emailMessageService", ParameterName = "", Value = value.DocumentElement });
+                    this.configPartSubject.OnNext(new ConfigPart() { PropertyName = "DefaultEmailTemplate", ElementLocation = "global_Template", SubElement = "emailMessageService", ParameterName = "", Value = value?.DocumentElement });
                     this.inner.DefaultEmailTemplate = value;
                 }
-                if (!this.inner.DefaultEmailTemplateId.HasValue || (value != null && value.DocumentElement.Attributes["id"].Value != this.inner.DefaultEmailTemplateId.Value.ToString()))
+                if (value != null && (!this.inner.DefaultEmailTemplateId.HasValue || value.DocumentElement.Attributes["id"].Value != this.inner.DefaultEmailTemplateId.Value.ToString()))
                 {
                     var result = value.DocumentElement.Attributes["id"].Value;
                     var value1 = Guid.Empty;
@@ -716,10 +716,10 @@ namespace EBooking
             {
                 if (this.isXmlDocummentNotEqual(value, this.inner.DefaultSmsForChDateTemplate))
                 {
-                    this.configPartSubject.OnNext(new ConfigPart() { PropertyName = "DefaultSmsForChDateTemplate", ElementLocation = "global_Template", SubElement = "shortMessageServiceForChDate", ParameterName = "", Value = value.DocumentElement });
+                    this.configPartSubject.OnNext(new ConfigPart() { PropertyName = "DefaultSmsForChDateTemplate", ElementLocation = "global_Template", SubElement = "shortMessageServiceForChDate", ParameterName = "", Value = value?.DocumentElement });
                     this.inner.DefaultSmsForChDateTemplate = value;
                 }
-                if (!this.inner.DefaultSmsForChDateTemplateId.HasValue || (value != null && value.DocumentElement.Attributes["id"].Value != this.inner.DefaultSmsForChDateTemplateId.Value.ToString()))
+                if (value != null && (!this.inner.DefaultSmsForChDateTemplateId.HasValue || value.DocumentElement.Attributes["id"].Value != this.inner.DefaultSmsForChDateTemplateId.Value.ToString()))
                 {
                     var result = value.DocumentElement.Attributes["id"].Value;
                     var value1 = Guid.Empty;
@@ -757,10 +757,10 @@ namespace EBooking
             {
                 if (this.isXmlDocummentNotEqual(value, this.inner.DefaultSmsForStornoTemplate))
                 {
-                    this.configPartSubject.OnNext(new ConfigPart() { PropertyName = "DefaultSmsForStornoTemplate", ElementLocation = "global_Template", SubElement = "shortMessageServiceForStorno", ParameterName = "", Value = value.DocumentElement });
+                    this.configPartSubject.OnNext(new ConfigPart() { PropertyName = "DefaultSmsForStornoTemplate", ElementLocation = "global_Template", SubElement = "shortMessageServiceForStorno", ParameterName = "", Value = value?.DocumentElement });
                     this.inner.DefaultSmsForStornoTemplate = value;
                 }
-                if (!this.inner.DefaultSmsForStornoTemplateId.HasValue || (value != null && value.DocumentElement.Attributes["id"].Value != this.inner.DefaultSmsForStornoTemplateId.Value.ToString()))
+                if (value != null && (!this.inner.DefaultSmsForStornoTemplateId.HasValue || value.DocumentElement.Attributes["id"].Value != this.inner.DefaultSmsForStornoTemplateId.Value.ToString()))
                 {
 
                     var result = value.DocumentElement.Attributes["id"].Value;
@@ -799,10 +799,10 @@ namespace EBooking
             {
                 if (this.isXmlDocummentNotEqual(value, this.inner.DefaultSmsTemplate))
                 {
-                    this.configPartSubject.OnNext(new ConfigPart() { PropertyName = "DefaultSmsTemplate", ElementLocation = "global_Template", SubElement = "shortMessageService", ParameterName = "", Value = value.DocumentElement });
+                    this.configPartSubject.OnNext(new ConfigPart() { PropertyName = "DefaultSmsTemplate", ElementLocation = "global_Template", SubElement = "shortMessageService", ParameterName = "", Value = value?.DocumentElement });
                     this.inner.DefaultSmsTemplate = value;
                 }
-                if (!this.inner.DefaultSmsTemplateId.HasValue || (value != null && value.DocumentElement.Attributes["id"].Value != this.inner.DefaultSmsTemplateId.Value.ToString()))
+                if (value != null && (!this.inner.DefaultSmsTemplateId.HasValue || value.DocumentElement.Attributes["id"].Value != this.inner.DefaultSmsTemplateId.Value.ToString()))
                 {
                     var result = value.DocumentElement.Attributes["id"].Value;
                     var value1 = Guid.Empty;
@@ -2319,7 +2319,7 @@ namespace EBooking
                 }
                 catch (Exception exi)
                 {
-                    Trace.WriteLine(ssIntf.Enabled, string.Format("[{0}]|xDispose|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), exi.ToString()));
+                    Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|xDispose|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), exi.ToString()));
                 }
                 finally
                 {
