@@ -49,6 +49,8 @@ namespace EBooking
 
             var whrule = rule.FirstOrDefault(r => r.Id == ruleid);
 
+            if (whrule == null) return;
+
             var dayofweek = dateTime.DayOfWeek.ConvertFromDayOfWeek();
 
             var dayDef = whrule.DaysDefinitions.FirstOrDefault(dd => dd.DayOfWeek == dayofweek);
