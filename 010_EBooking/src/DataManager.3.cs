@@ -167,6 +167,11 @@ namespace EBooking
                 Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|Dispose - client cache is null|" + DateTime.Now.ToString("o"));
             }
 
+            if (disposableServer != null)
+            {
+                disposableServer.Dispose();
+            }
+
             Trace.WriteLineIf(ssIntf.Enabled, "[" + ssIntf.DisplayName + "]|-Dispose|" + DateTime.Now.ToString("o"));
         }
 
