@@ -246,7 +246,7 @@ namespace EBooking
 
                 RemoveAllNamespaces(
                     XElement.Parse(
-                        GenerateDailyPatientQueue(new cz.valvivex.com.EBooking.DateSegmentRef[] { new cz.valvivex.com.EBooking.DateSegmentRef { CalendarId = calen.Id, Date = DateTime.Today } }, AppToAppCli(aps, Config), calens,null,null).DocumentElement.OuterXml
+                        GenerateDailyPatientQueue(new cz.valvivex.com.EBooking.DateSegmentRef[] { new cz.valvivex.com.EBooking.DateSegmentRef { CalendarId = calen.Id, Date = dat } }, AppToAppCli(aps, Config), calens,null,null).DocumentElement.OuterXml
                         )
                     )
                     .Save(fronta);
