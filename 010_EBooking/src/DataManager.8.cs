@@ -73,8 +73,15 @@ namespace EBooking
                 }
                 final = final.Trim();
                 toSlit = 50 - orgLength - 3;
-                final = final.Substring(0, final.Length - Math.Abs(toSlit)) + "...";
-                final = final + " " + arr[arr.Count() - 1];
+                if (final.Length >= Math.Abs(toSlit))
+                {
+                    final = final.Substring(0, final.Length - Math.Abs(toSlit)) + "...";
+                    final = final + " " + arr[arr.Count() - 1];
+                }
+                else
+                {
+                    final = app.Label.Substring(0, 50 - 3) + "...";
+                }
                 app.Label = final;
             }
 
