@@ -125,7 +125,7 @@ namespace EBooking
 
 				return xElement;
 			}
-			return new XElement(xmlDocument.Name.LocalName, xmlDocument.Elements().Select(el => RemoveAllNamespaces(el)));
+			return new XElement(xmlDocument.Name.LocalName, xmlDocument.Attributes().Where(a => !a.IsNamespaceDeclaration).Select(a => new XAttribute(a.Name.LocalName, a.Value)), xmlDocument.Elements().Select(el => RemoveAllNamespaces(el)));
 		}
 		#endregion
 
@@ -260,7 +260,7 @@ namespace EBooking
 			.Select(res =>
 			{
 				DailyPatientQueue daily = new DailyPatientQueue();
-				return GenerateDailyPatientQueue(new DateSegmentRef[] { new DateSegmentRef { CalendarId = res.CalInfo.Calen.Id, Date = DateTime.Today } }, res.Appointments, res.CalInfo.Calens, null, null).DocumentElement;
+				return GenerateDailyPatientQueue(new DateSegmentRef[] { new DateSegmentRef { CalendarId = res.CalInfo.Calen.Id, Date = date } }, res.Appointments, res.CalInfo.Calens, null, null).DocumentElement;
 			});
 
 			return obs1;
@@ -357,7 +357,8 @@ namespace EBooking
 			
 			List<cz.valvivex.com.EBooking.User> users = GetUsers();
 			
-			while (TryUpdateRedirectedAisId(ref usedAisId, users));
+			HashSet<int> visitedAisIds = new HashSet<int> { aisId };
+			while (TryUpdateRedirectedAisId(ref usedAisId, users) && visitedAisIds.Add(usedAisId));
 
 			Trace.WriteLineIf(ssIntf.Enabled, String.Format("[{0}]|-LookupRealRedirectedUserAisId|{1}|{2}->{3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), aisId, usedAisId));
 			return usedAisId;
