@@ -53,11 +53,12 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	
 	public System.IAsyncResult BeginInvokeXml<Rq>(int userId, string function, Rq input, System.AsyncCallback callback, object asyncState) where Rq : class {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}|{4}|{5}", ssIntf.DisplayName, "BeginInvokeXml", System.DateTime.Now.ToString("o"), userId, function, input));
-		System.Threading.Tasks.Task<System.Xml.XmlDocument> task = System.Threading.Tasks.Task<System.Xml.XmlDocument>.Factory.StartNew(() => {
+		System.Threading.Tasks.Task<System.Xml.XmlDocument> task = System.Threading.Tasks.Task<System.Xml.XmlDocument>.Factory.StartNew((s) => {
 				System.Xml.XmlDocument ret = this.InvokeXml<Rq>(userId, function, input);
 				System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}|{4}|{5}|{6}", ssIntf.DisplayName, "EndInvokeXml", System.DateTime.Now.ToString("o"), userId, function, input, ret));
 				return ret;
-				});
+				}, asyncState);
+		if (callback != null) task.ContinueWith(t => callback(t));
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}|{4}|{5}|{6}", ssIntf.DisplayName, "BeginInvokeXml", System.DateTime.Now.ToString("o"), userId, function, input, task));
 		return task;
 	}
@@ -93,9 +94,11 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	}
 	
 	public System.IAsyncResult BeginStreamedInvoke<Rq, Rs>(int userId, string function, Rq input, System.AsyncCallback callback, object asyncState) where Rq : class where Rs : class {
-		return System.Threading.Tasks.Task<Rs>.Factory.StartNew(() => {
+		System.Threading.Tasks.Task<Rs> task = System.Threading.Tasks.Task<Rs>.Factory.StartNew((s) => {
 				return this.StreamedInvoke<Rq, Rs>(userId, function, input);
-				});
+				}, asyncState);
+		if (callback != null) task.ContinueWith(t => callback(t));
+		return task;
 	}
 	
 	/// <summary>
