@@ -299,7 +299,7 @@ namespace EBooking.EServices
         String.Format("[{0}]|+get_StateCallCustomfunctionAsync|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
       var argsMember = new object[4] { plugin, function, paramJson, string.Empty };
 
-      ParameterModifier pm0 = new ParameterModifier(5);
+      ParameterModifier pm0 = new ParameterModifier(argsMember.Length);
       pm0[3] = true;
       ParameterModifier[] pma = { pm0 };
       var result = (int)ComDpConnector.GetType().InvokeMember("StateCallCustomfunctionAsync", getBindingFlags(ComDpConnector), null, ComDpConnector, argsMember, pma, null, null);
@@ -422,7 +422,7 @@ namespace EBooking.EServices
     {
       object[] argsMember = new object[4] { asyncCookie, (int)0, string.Empty, xml };
 
-      ParameterModifier pm0 = new ParameterModifier(7);
+      ParameterModifier pm0 = new ParameterModifier(argsMember.Length);
       pm0[1] = true;
       pm0[2] = true;
       ParameterModifier[] pma = { pm0 };
@@ -437,7 +437,7 @@ namespace EBooking.EServices
       if (json != null && json != "null")
       {
         Trace.WriteLineIf(ssIntf.Enabled == true,
-            String.Format($"[{ssIntf.DisplayName}]|SetOnDpJson|{DateTime.Now.ToString("o")}|{json}"));
+            String.Format("[{0}]|SetOnDpJson|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), json));
 
         jsonObserver.OnNext(json);
       }
