@@ -320,6 +320,7 @@ namespace EBooking.EServices
 			get
 			{
 				List<SynchroCreateParam> results = new List<SynchroCreateParam>();
+				if (!(el.SelectSingleNode("appointmentCreate") is XmlElement)) return results.ToArray();
 				foreach (List<XElement> elmContent in XElement.Parse(((XmlElement)(el.SelectSingleNode("appointmentCreate"))).OuterXml).Elements().ToList().Select((x, i) => new { Index = i, Value = x }).GroupBy(x => x.Index / 50).Select(x => x.Select(v => v.Value).ToList()).ToList())
 				{
 					XElement ll = new XElement("appointmentCreate", elmContent.Select(x => x));
@@ -347,6 +348,7 @@ namespace EBooking.EServices
 			get
 			{
 				List<SynchroDeleteParam> results = new List<SynchroDeleteParam>();
+				if (!(el.SelectSingleNode("appointmentDelete") is XmlElement)) return results.ToArray();
 				foreach (List<XElement> elmContent in XElement.Parse(((XmlElement)(el.SelectSingleNode("appointmentDelete"))).OuterXml).Elements().ToList().Select((x, i) => new { Index = i, Value = x }).GroupBy(x => x.Index / 50).Select(x => x.Select(v => v.Value).ToList()).ToList())
 				{
 					XElement ll = new XElement("appointmentDelete", elmContent.Select(x => x));
@@ -453,7 +455,7 @@ namespace EBooking.EServices
 		public void ApplyResult(JObject resultJ)
 		{
 			JArray appointmentreceiptJObjectsJArray = resultJ["appointmentreceipt"] is JArray appointmentreceiptArray ?
-					appointmentreceiptArray : new JArray(resultJ["appointmentreceipt"]);
+					appointmentreceiptArray : (resultJ["appointmentreceipt"] != null ? new JArray(resultJ["appointmentreceipt"]) : null);
 
 			if (appointmentreceiptJObjectsJArray != null)
 			{
