@@ -158,6 +158,7 @@ namespace EBooking.EServices
             if (asyncResult == null) throw new ArgumentNullException(nameof(asyncResult));
             if (!(asyncResult is callEservicesStatemMachine)) { throw new InvalidCastException("Byl očekáván asyncResult typu CallEservicesStatemMachine"); }
             var esm = asyncResult as callEservicesStatemMachine;
+            esm.AsyncWaitHandle.WaitOne();
             var result = esm.Result;
             var asyncCookie = esm.AsyncToken;
             esm.Dispose();
@@ -241,6 +242,7 @@ namespace EBooking.EServices
             public bool IsCompleted { get { return completed; } }
             public void Dispose() {
                 if(subscription!=null)subscription.Dispose();
+                if(doneEv!=null)doneEv.Dispose();
             }
 
             public readonly string AsyncToken;
