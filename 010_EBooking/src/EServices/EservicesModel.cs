@@ -199,6 +199,11 @@ namespace EBooking.EServices
 
         public void Dispose()
         {
+            if (this.core != null && this.propertyChangedHandler != null)
+            {
+                this.core.PropertyChanged -= this.propertyChangedHandler;
+                this.propertyChangedHandler = null;
+            }
         }
 
         public void EnqueueG2OpenPatientDataRequest(string g2PatientId)
