@@ -28,6 +28,7 @@ namespace EBooking.EServices
         #region Properties
         AppointmentRequestCatalog appointmentRequestCatalog;
         EservicesModelCore core;
+        PropertyChangedEventHandler corePropertyChanged;
         IEservicesModelCoreParent parent;
         SynchroOperationsCache synchroOperationsCache = new SynchroOperationsCache();
 
@@ -133,11 +134,12 @@ namespace EBooking.EServices
             this.parent = parent;
             appointmentRequestCatalog = new AppointmentRequestCatalog(this);
             core = eservicesModelCoreShared;
-            core.PropertyChanged += (s, e) =>
+            corePropertyChanged = (s, e) =>
             {
                 if (PropertyChanged != null && e.PropertyName == nameof(core.UntilDateInCloud))
                     PropertyChanged(this, new PropertyChangedEventArgs(e.PropertyName));
             };
+            core.PropertyChanged += corePropertyChanged;
 
             var processSuccesfulObserver =
                 this.processObserver
@@ -170,6 +172,10 @@ namespace EBooking.EServices
                         Observable.Defer(
                         () => Observable.FromAsyncPattern<string, JObject, IStateCallCustomfunctionResult>(cli.BeginCallEservices, cli.EndCallEservices)
                             .Invoke(tuple.VitaXFunction, tuple.InputJson)
+                            .Catch((Exception ex) => Observable.Return(ex)
+                                            .Do(x => core.ProcessEServicesError(new EservicesErrorExceptionWrapper(x)))
+                                            .Select(x => default(IStateCallCustomfunctionResult))
+                            )
                             .Select(dpRes => new { AppointmentRequestOperation = tuple.AppointmentRequestOperation, StateCallCustomFunctionResult = dpRes })
                     )
                 )
@@ -245,6 +251,10 @@ namespace EBooking.EServices
                     Observable.Defer(() =>
                         Observable.FromAsyncPattern<String, JObject, IStateCallCustomfunctionResult>(cli.BeginCallEservices, cli.EndCallEservices)
                             .Invoke("getPendingAppointmentRequests", new JObject { { "vxInstitutionUid", uid } })
+                            .Catch((Exception ex) => Observable.Return(ex)
+                                            .Do(e => core.ProcessEServicesError(new EservicesErrorExceptionWrapper(e)))
+                                            .Select(e => default(IStateCallCustomfunctionResult))
+                            )
                     )
                 )
                 .Where(res => res != null && res.CallResult == "0" && res.DpError == null)
@@ -353,6 +363,11 @@ namespace EBooking.EServices
 
         public void Dispose()
         {
+            if (this.core != null && this.corePropertyChanged != null)
+            {
+                this.core.PropertyChanged -= this.corePropertyChanged;
+            }
+
             if (this.processSuccesfulObserverConnect != null)
             {
                 this.processSuccesfulObserverConnect.Dispose();
