@@ -133,6 +133,7 @@ namespace EBooking.EServices
 		#region EservicesModelServer Members
 		AppointmentRequestCatalog appointmentRequestCatalog; // uložné místo rozdělení AppointmentRequestOperationModels na dvě skupiny: potvrzené a čekající
 		EservicesModelCore core;
+		PropertyChangedEventHandler corePropertyChangedHandler;
 
 		public void CloseEsPanelIfOpened()
 		{
@@ -206,7 +207,7 @@ namespace EBooking.EServices
             core = eservicesModelCoreShared;
             if (core != null)
             {
-                core.PropertyChanged += (s, e) =>
+                core.PropertyChanged += corePropertyChangedHandler = (s, e) =>
                 {
                     if (this.PropertyChanged != null && e != null)
                     {
@@ -256,6 +257,11 @@ namespace EBooking.EServices
 			{
 				getPendingAppointmentsSubscription.Dispose();
 				getPendingAppointmentsSubscription = null;
+			}
+			if (core != null && corePropertyChangedHandler != null)
+			{
+				core.PropertyChanged -= corePropertyChangedHandler;
+				corePropertyChangedHandler = null;
 			}
 		}
 
@@ -313,7 +319,7 @@ namespace EBooking.EServices
 				{
 					Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|getPendingAppointmentsSubscription.Tick|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), tick));
 				})
-				.SelectMany(dummy => parent.GetPendingAppointmentsServerResultObservable())
+				.SelectMany(dummy => Observable.Defer(() => parent.GetPendingAppointmentsServerResultObservable()).Catch(Observable.Empty<GetPendingAppointmentsServerResult>()))
 				.Do(serverResult =>
 				{
 					Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|getPendingAppointmentsSubscription.serverResult|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), serverResult));
@@ -329,7 +335,7 @@ namespace EBooking.EServices
 								("getPendingAppointmentRequests", JObjectParser.Parse("{\"vxInstitutionUid\":\"" + core.Uid + "\"}")))
 							.SelectMany(res =>
 							{
-								Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|getPendingAppointmentRequests vitax call received|{1}|{2}|{3}|{4}|{5}", ssIntf.DisplayName, DateTime.Now.ToString("o"), core.Uid, core.Cli.IsVitaXConnected, res, res.ReturnParamJson));
+								Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|getPendingAppointmentRequests vitax call received|{1}|{2}|{3}|{4}|{5}", ssIntf.DisplayName, DateTime.Now.ToString("o"), core.Uid, core.Cli.IsVitaXConnected, res, (res != null) ? (object)res.ReturnParamJson : null));
 								if ((res != null) && (res.CallResult == "0") && (res.DpError == null))
 								{
 									Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|vitax call successful calling GetPendingAppointments|{1}|{2}|{3}|{4}", ssIntf.DisplayName, DateTime.Now.ToString("o"), core.Uid, core.Cli.IsVitaXConnected, res));
@@ -353,7 +359,8 @@ namespace EBooking.EServices
 							{
 								Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|before retry GetPendingAppointmentsServerResult|{1}|{2}|{3}|{4}", ssIntf.DisplayName, DateTime.Now.ToString("o"), core.Uid, core.Cli.IsVitaXConnected, (getPendingAppointmentsResult2 != null) ? getPendingAppointmentsResult2.OuterXml : null));
 								return parent.GetPendingAppointmentsServerResultObservable();
-							});
+							})
+							.Catch(Observable.Empty<GetPendingAppointmentsServerResult>());
 					}
 					return Observable.Return(serverResult);
 				})
@@ -431,7 +438,21 @@ namespace EBooking.EServices
 				.SelectMany(
 					appointmentRequestOperation =>
 					{
-						IObservable<XmlElement> performAppointmentRequestOperationObservable = parent.PerformAppointmentRequestOperationObservable(appointmentRequestOperation);
+						IObservable<XmlElement> performAppointmentRequestOperationObservable = Observable.Defer(() => parent.PerformAppointmentRequestOperationObservable(appointmentRequestOperation))
+							.Catch((Exception ex) =>
+							{
+								Trace.WriteLine("PerformAppointmentRequestOperation failed: " + ex);
+								dispatcher.BeginInvoke(new Action(() =>
+								{
+									foreach (var obj in appointmentRequestOperation.AppointmentReceipts)
+									{
+										appointmentRequestCatalog.UpdateAsyncStatus(obj.AppointmentUid, AsyncStatus.Error);
+									}
+									UpdateAppointmentRequestOperationModels();
+									OnPropertyChanged("IsPendingAppointment");
+								}));
+								return Observable.Empty<XmlElement>();
+							});
 
 						return
 						from serverResult in performAppointmentRequestOperationObservable
@@ -472,6 +493,10 @@ namespace EBooking.EServices
 							}
 						}
 					}
+
+					eservicesCommitErrors = null;
+					OnPropertyChanged("EservicesErrors");
+					OnPropertyChanged("IsError");
 
 					foreach (var obj in oprationAndAsyncResult.AppointmentRequestOperation.AppointmentReceipts)
 					{
