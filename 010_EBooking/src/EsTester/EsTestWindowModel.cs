@@ -249,6 +249,7 @@ namespace EsTester
             var tailexe = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), @"baretail.exe");
             p.StartInfo = new ProcessStartInfo(tailexe, fileArguments);
             p.Start();
+            p.Dispose();
         }
 
         public string[] functions()
