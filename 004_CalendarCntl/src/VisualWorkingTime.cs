@@ -290,7 +290,7 @@ namespace CalendarCntl
                 {
                     idx = 0;
                 }
-                if (idx > count)
+                if (idx >= count)
                 {
                     idx = count - 1;
                 }
@@ -306,7 +306,7 @@ namespace CalendarCntl
                 {
                     idx = 0;
                 }
-                if (idx > count)
+                if (idx >= count)
                 {
                     idx = count - 1;
                 }
@@ -322,7 +322,7 @@ namespace CalendarCntl
                 {
                     idx = 0;
                 }
-                if (idx > count)
+                if (idx >= count)
                 {
                     idx = count - 1;
                 }
@@ -868,7 +868,7 @@ namespace CalendarCntl
             {
                 idx = 0;
             }
-            if (idx > count)
+            if (idx >= count)
             {
                 idx = count - 1;
             }
