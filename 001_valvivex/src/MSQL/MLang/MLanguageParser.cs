@@ -473,7 +473,7 @@ namespace MSQL.MLang
     private string ctiText()
     {
       string result = "";
-      if (radek[index] != '\"')
+      if (index >= radek.Length || radek[index] != '\"')
       {
         throw new MLangParserException(string.Format("Na pozici {0} je ocekavan text zacinajici uvozovkama", index));
       }
