@@ -241,6 +241,7 @@ namespace EBooking.Forms
                     break;
                 case "Return":
                     modifyItem();
+                    e.Handled = true;
                     break;
             }
         }
