@@ -30,9 +30,10 @@ namespace EBooking.Forms
 
                 // A null or empty template array falls back to a one-item list holding just the
                 // default template.
+                EmailTemplate selected = model.DefaultEmailTemplate;
                 if (model.AlEmailTemplates == null || model.AlEmailTemplates.Length == 0)
                 {
-                    combo.Enum.Add(new IoEnumItem(model.DefaultEmailTemplate, model.DefaultEmailTemplate.Name));
+                    combo.Enum.Add(new IoEnumItem(selected, selected.Name));
 
                 }
                 else
@@ -41,9 +42,10 @@ namespace EBooking.Forms
                     {
                         combo.Enum.Add(new IoEnumItem(og, og.Name));
                     }
+                    selected = model.AlEmailTemplates.FirstOrDefault(x => x.Name == selected.Name) ?? selected;
                 }
                 // The preselection is matched by the default template's name, not by the object.
-                combo.Value = model.DefaultEmailTemplate.Name;
+                combo.Value = selected;
             }
         }
 
