@@ -222,5 +222,24 @@ namespace CxControls.Tests
             Assert.Equal("", new IoValidator_Text().ConvertToValue(""));
             Assert.Null(new IoValidator(true) { IsRequired = true }.ConvertToValue(""));
         }
+
+        [Fact]
+        public void Time_FourDigitsWithLeadingZero_AreHoursAndMinutes()
+        {
+            Assert.Equal(new TimeSpan(0, 5, 0), new IoValidator_Time().ConvertToValue("0005"));
+        }
+
+        [Fact]
+        public void Span_HundredHoursOrMore_KeepsTheHours()
+        {
+            Assert.Equal(new TimeSpan(100, 30, 0), new IoValidator_Span().ConvertToValue("100:30"));
+        }
+
+        [Fact]
+        public void AppDuration_GarbageWithNoPreviousValue_IsNoValue()
+        {
+            string t = "abc";
+            Assert.Null(new IoValidator_AppDuration().ConvertTextOnTheFly(ref t));
+        }
     }
 }
