@@ -212,10 +212,16 @@ namespace EBookingServer.ExternalCalendars {
         private void PerformSetPreappointmentToFalse(cz.valvivex.com.EBooking.Appointment app) {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+PerformSetPreappointmentToFalse|{$"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}"}|{app}");
             try {
-                if (app != null) {
-                    if (configs.GetKerioConfigByCalendarId(app.CalendarId) != null) {
-                        KerioSynchronizer.PutAppointment(configs, app);
+                try {
+                    if (app != null) {
+                        if (configs.GetKerioConfigByCalendarId(app.CalendarId) != null) {
+                            KerioSynchronizer.PutAppointment(configs, app);
+                        }
                     }
+                }
+                catch (Exception ex) {
+                    Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|EXCEPTION KerioSynchronizer.PerformSetPreappointmentToFalse|{$"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}"}|{app}");
+                    Trace.WriteLine($"{ex.ToString()}");
                 }
                 foreach (var i in innerNotinificationClients) {
                     try {
@@ -238,10 +244,16 @@ namespace EBookingServer.ExternalCalendars {
         private void PerformUnCancelAppointment(cz.valvivex.com.EBooking.Appointment app) {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+PerformUnCancelAppointment|{$"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}"}|{app}");
             try {
-                if (app != null) {
-                    if (configs.GetKerioConfigByCalendarId(app.CalendarId) != null) {
-                        KerioSynchronizer.PutAppointment(configs, app);
+                try {
+                    if (app != null) {
+                        if (configs.GetKerioConfigByCalendarId(app.CalendarId) != null) {
+                            KerioSynchronizer.PutAppointment(configs, app);
+                        }
                     }
+                }
+                catch (Exception ex) {
+                    Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|EXCEPTION KerioSynchronizer.PerformUnCancelAppointment|{$"{DateTime.Now:o}|R{System.Threading.Thread.CurrentThread.ManagedThreadId}"}|{app}");
+                    Trace.WriteLine($"{ex.ToString()}");
                 }
                 foreach (var i in innerNotinificationClients) {
                     try {
