@@ -398,7 +398,7 @@ namespace EBookingServer
                     foreach (var app2 in appointmentsArray)
                     {
                         if (app2.Date == app.Date && app2.CalendarId == app.CalendarId
-                            && ((app2.BeginTime <= free && app2.EndTime >= freeEndTime) || (app2.BeginTime <= free && app2.EndTime > free)))
+                            && ((app2.BeginTime <= free && app2.EndTime >= freeEndTime) || (app2.BeginTime <= free && app2.EndTime > free) || (app2.BeginTime > free && app2.BeginTime < freeEndTime)))
                         {
                             nFree = false;
                         }
