@@ -431,7 +431,7 @@ namespace EBookingServer
                     userId = i.userId,
                     state = state
                 };
-            return outputs.Where(el => el.state == States.Modified).ToDictionary(el => el.userId, el => TimeSegmentDefDiviser.Divide(this, el.daySegmentRef));
+            return outputs.Where(el => el.state == States.Modified).ToLookup(el => el.userId, el => TimeSegmentDefDiviser.Divide(this, el.daySegmentRef)).ToDictionary(g => g.Key, g => g.SelectMany(ts => ts).ToArray());
         }
 
         public IDictionary<string, DaySegmentDef[]> EvaluateDefaultTimeSegments(IDictionary<string, DateSegmentRef[]> userSegments)
@@ -440,7 +440,7 @@ namespace EBookingServer
             var inputs = userSegments.SelectMany(s => s.Value.Select(d => new { userId = s.Key, dateSeg = d })).ToArray();
             var outputs =
                 from input in inputs
-                let rules = util.GetUserWHRules(States.Mirrored, input.dateSeg).Values.SelectMany(x => x)
+                let rules = util.GetUserWHRules(States.Mirrored, input.dateSeg).Where(kv => kv.Key == input.userId).SelectMany(kv => kv.Value)
                 let relevantRule = rules.OrderByDescending(r => (int)r.Type).ThenBy(r => r.RecordInsertDate).FirstOrDefault()
                 let rdd = util
                     .GetRelevantDaysDefinitions(new WHRuleDef[] { relevantRule }, input.dateSeg)
