@@ -33,7 +33,7 @@ namespace EBookingServer
             foreach (var calendarTss in tsByCalendar)
             {
                 Calendar calendar = loginInfoCalendars.FirstOrDefault(c => c.Id == calendarTss.Key);
-                string userid = calendar.OwnerAisId.Split('_')[1];
+                string userid = calendar.OwnerAisId?.Split('_').ElementAtOrDefault(1);
                 User user = loginInfoUsers.FirstOrDefault(usr => usr.AisId.ToString() == userid);
                 bool esWasActive = calendar.EServicesActive;
                 bool isArtificial = false;
