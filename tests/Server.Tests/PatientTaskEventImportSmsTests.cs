@@ -267,5 +267,20 @@ namespace Server.Tests
                 return wc.UploadData(url, Encoding.UTF8.GetBytes(body));
             }
         }
+
+        [Fact]
+        public void A_reservation_exported_without_a_duration_is_imported_as_a_quarter_of_an_hour()
+        {
+            var userId = random.Next(1000, 9999);
+            var day = SomeFutureDay();
+            var reservationId = Guid.NewGuid();
+            var export = PcdrExport(userId, day, reservationId);
+            ((XmlElement)export.SelectSingleNode("reservation")).RemoveAttribute("duration");
+
+            client.Call("ImportDataFromAIS", ("g2Data", export), ("aisUserId", 1), ("compName", "TESTPC"), ("clientId", client.ClientId));
+
+            var app = Appointments(CalendarOfImported(userId).Id, day).Single(a => a.Id == reservationId);
+            Assert.Equal((TimeSpan.FromHours(9.5), TimeSpan.FromHours(9.75)), (app.BeginTime, app.EndTime));
+        }
     }
 }

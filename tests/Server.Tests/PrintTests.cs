@@ -244,5 +244,19 @@ namespace Server.Tests
                 Assert.DoesNotContain(rows, r => r.AppointmentID == outside.Id);
             }
         }
+
+        [Fact]
+        public void A_patients_history_of_one_day_holds_the_patients_appointments_of_that_day_only()
+        {
+            var cal = TwoCalendars()[0];
+            var date = AppointmentJobsTests.SomeFutureDay();
+            var inside = Book(cal, date, 13, "105");
+            var outside = Book(cal, date.AddDays(3), 13, "105");
+
+            var history = PrintData(PrintPlanModeEnum.PatientHistory, new[] { new DateSegmentRef { Date = date } }, "105");
+
+            Assert.Contains(history, r => r.AppointmentID == inside.Id);
+            Assert.DoesNotContain(history, r => r.AppointmentID == outside.Id);
+        }
     }
 }

@@ -144,5 +144,18 @@ namespace ServerWH.Tests
             Assert.Equal("Vakcína", act.EsActivity.Label);
             Assert.False(act.IsEservicesEnabled);
         }
+
+        [Fact]
+        public void AnExceptionOverSeveralDaysEndingAtMidnightGivesOneHolidayForEachDay()
+        {
+            var parent = practiceWithMondayRule();
+            parent.Exceptions.Add(new WHExceptionDef { Id = Guid.NewGuid(), Type = WHExceptionType.ALL_INSTITUTION, StartDate = Monday, EndDate = Monday.AddDays(2), StartTime = new TimeSpan(12, 0, 0), EndTime = TimeSpan.Zero, IsAllDay = false, Note = "Školení" });
+            var wh = new WHDataManagerServerImpl(parent, parent);
+
+            var holidays = wh.GetClickDocHolidaysFromWHExceptions(new[] { parent.CalendarId });
+
+            Assert.Equal(new[] { Monday, Monday.AddDays(1), Monday.AddDays(2) }, holidays.Select(h => h.BeginDate).OrderBy(d => d));
+            Assert.All(holidays, h => Assert.Equal((h.BeginDate, new TimeSpan(23, 59, 59)), (h.EndDate, h.EndTime)));
+        }
     }
 }
