@@ -96,7 +96,7 @@ namespace EBooking.ClickDoc
                 string tempStr = StartTimeFromClickDoc;
                 if (!string.IsNullOrWhiteSpace(tempStr))
                 {
-                    DateTime.TryParse(tempStr, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime start);
+                    DateTimeOffset.TryParse(tempStr, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTimeOffset start);
                     result = start.Date;
                 }
                 return result;
@@ -303,7 +303,7 @@ namespace EBooking.ClickDoc
                 string tempStr = EndTimeFromClickDoc;
                 if (!string.IsNullOrWhiteSpace(tempStr))
                 {
-                    DateTime.TryParse(tempStr, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime end);
+                    DateTimeOffset.TryParse(tempStr, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTimeOffset end);
                     result = end.Date;
                 }
                 return result;
