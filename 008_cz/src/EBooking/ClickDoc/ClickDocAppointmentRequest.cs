@@ -617,7 +617,8 @@ namespace EBooking.ClickDoc
                 app.Color = appFace;
                 app.BeginTime = BeginTime;
                 app.Date = Date;
-                app.Duration = (int) (EndTime.Subtract(BeginTime)).TotalMinutes;
+                if (EndTime != TimeSpan.MinValue && BeginTime != TimeSpan.MinValue)
+                    app.Duration = (int) (EndTime.Subtract(BeginTime)).TotalMinutes;
                 app.EndTime = EndTime;
                 Guid guid;
                 if (AppointmentIdAis != null && Guid.TryParse(AppointmentIdAis, out guid) && !Guid.Empty.Equals(guid))
