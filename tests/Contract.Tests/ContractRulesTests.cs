@@ -57,5 +57,34 @@ namespace Contract.Tests
             Assert.Equal("800201/1234", p.Rc);
             Assert.Equal("jan@example.cz", p.Email);
         }
+
+        [Fact]
+        public void A_changed_note_containing_an_equals_sign_is_read_back_whole()
+        {
+            var app = new Appointment { Id = Guid.NewGuid(), Note = "Kontrola" };
+
+            new AppointmentChangeManager(app, new Calendar[0], new Category[0]).GetChanges(new[] { "Note=TK 120/80, puls=72" }, ActionType.Modify);
+
+            Assert.Equal("TK 120/80, puls=72", app.Note);
+        }
+
+        [Fact]
+        public void A_nine_digit_birth_number_is_of_the_last_century()
+        {
+            Assert.True(CxLibrary.Patient.TryGetBirthdayFromRc("250612/123", out var birthDay));
+            Assert.Equal(new DateTime(1925, 6, 12), birthDay);
+        }
+
+        [Fact]
+        public void A_ClickDoc_appointment_without_an_end_time_is_still_converted()
+        {
+            var agenda = Guid.NewGuid();
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<appointment><start_time>2025-04-22T10:00:00+02:00</start_time><date>2025-04-22</date></appointment>");
+
+            var app = new EBooking.ClickDoc.ClickDocAgendaAppointment(agenda, doc.DocumentElement).ToAppointment(new ClickDocActivityDef[0], AppointmentSource.ClickDoc);
+
+            Assert.Equal(agenda, app.CalendarId);
+        }
     }
 }
