@@ -112,7 +112,7 @@ namespace cz.valvivex.com.EBooking
 
             int pats_updcheck_period = 15;
             item = clickDocInfoItems.Where(itm => itm.Property == "pats_updcheck_period").FirstOrDefault();
-            if (item != null) int.TryParse(item.Value, out pats_updcheck_period);
+            if (item != null && int.TryParse(item.Value, out int xPatsUpdcheckPeriod)) pats_updcheck_period = xPatsUpdcheckPeriod;
             Pats_updcheck_period = pats_updcheck_period;
 
             int pats_info_partlimit = gpl_partlimit / 10;
@@ -128,7 +128,7 @@ namespace cz.valvivex.com.EBooking
 
             int appPat_automatch_period = 10;
             item = clickDocInfoItems.Where(itm => itm.Property == "apppat_automatch_period").FirstOrDefault();
-            if (item != null) int.TryParse(item.Value, out appPat_automatch_period);
+            if (item != null && int.TryParse(item.Value, out int xAppPatAutomatchPeriod)) appPat_automatch_period = xAppPatAutomatchPeriod;
             AppPat_automatch_period = appPat_automatch_period;
 
             bool appconsist_on = false;
