@@ -91,9 +91,9 @@ namespace cz.valvivex.com.EBooking
         public string CrearteChangeRec(Category prev)
         {
             string retval = "";
-            if (AppointmentBackgroundColor != prev.AppointmentBackgroundColor) retval += "AppointmentBackgroundColor=" + prev.AppointmentBackgroundColor.ToString() + "|";
-            if (AppointmentFrameColor != prev.AppointmentFrameColor) retval += "AppointmentFrameColor=" + prev.AppointmentFrameColor.ToString() + "|";
-            if (AppointmentTextColor != prev.AppointmentTextColor) retval += "AppointmentTextColor=" + prev.AppointmentTextColor.ToString() + "|";
+            if (AppointmentBackgroundColor != prev.AppointmentBackgroundColor) retval += "AppointmentBackgroundColor=" + prev.AppointmentBackgroundColor + "|";
+            if (AppointmentFrameColor != prev.AppointmentFrameColor) retval += "AppointmentFrameColor=" + prev.AppointmentFrameColor + "|";
+            if (AppointmentTextColor != prev.AppointmentTextColor) retval += "AppointmentTextColor=" + prev.AppointmentTextColor + "|";
             if (Label != prev.Label) retval += "Label=" + prev.Label + "|";
 
             return retval;
