@@ -86,5 +86,36 @@ namespace Contract.Tests
 
             Assert.Equal(agenda, app.CalendarId);
         }
+
+        [Fact]
+        public void An_appointment_read_with_an_empty_eservices_row_keeps_the_other_rows()
+        {
+            var rec = new Appointment { Id = Guid.NewGuid(), CalendarId = Guid.NewGuid(), Date = new DateTime(2025, 4, 22), BeginTime = TimeSpan.FromHours(8), EndTime = TimeSpan.FromHours(9), Duration = 60 }.CreateDbRecord(true);
+
+            var app = new Appointment(rec, new object[0, 6], new object[,] { { "<appointment><appointmentstatus>accepted</appointmentstatus></appointment>" }, { "" } });
+
+            Assert.Equal("accepted", Assert.Single(app.EsAppointments).InnerText);
+        }
+
+        [Fact]
+        public void ClickDoc_settings_left_empty_keep_their_defaults()
+        {
+            var info = new ClickDocInfo(new[] { new ClickDocInfoItem("gpl_partperiod", ""), new ClickDocInfoItem("gpl_partlimit", ""), new ClickDocInfoItem("apppat_automatch_on", "") }, "inst");
+
+            Assert.Equal(10, info.Gpl_partperiod);
+            Assert.Equal(1000, info.Gpl_partlimit);
+            Assert.True(info.AppPat_automatch_on);
+        }
+
+        [Fact]
+        public void A_print_presenter_of_a_cancelled_appointment_is_cancelled_and_prints_as_text()
+        {
+            var app = new Appointment { Id = Guid.NewGuid(), CalendarId = Guid.NewGuid(), Date = new DateTime(2025, 4, 22), BeginTime = TimeSpan.FromHours(8), EndTime = TimeSpan.FromHours(9), Label = "Kontrola", Canceled = true };
+
+            var presenter = new AppointmentPrintPresenter(app, null, "Ordinace");
+
+            Assert.True(presenter.Canceled);
+            Assert.Contains("Kontrola", presenter.ToString());
+        }
     }
 }
