@@ -400,9 +400,10 @@ namespace EBooking
         {
             this.dispatcher = dispatcher;
 
-            this.getPatientsInfo2Subscription = this.getPatientsInfo2Request.ObserveOn(dispatcher)
+            this.getPatientsInfo2Subscription = this.getPatientsInfo2Request
                 .Throttle(TimeSpan.FromMilliseconds(300))
                 .Select(x => this.logAndSkipFailure(this.parent.GetPatientsInfo2Observable(x.PacIds, x.DataRequest))).Switch()
+                .ObserveOn(dispatcher)
                 .Subscribe(paciCrates =>
                 {
                     if (paciCrates != null && paciCrates.Length == 1)
