@@ -15,8 +15,10 @@ namespace EBooking
 
             if (avatarType == AvatarType.CUSTOM_IMAGE)
             {
+                var decodedBitmap = BitmapExtensions.GetBitmapFromBase64String(avatarString);
                 image = BitmapExtensions.GetBitmapImageFromBitmap(
-                BitmapExtensions.GetBitmapFromBase64String(avatarString), BitmapCacheOption.OnLoad);
+                decodedBitmap, BitmapCacheOption.OnLoad);
+                decodedBitmap.Dispose();
             }
             else
             {
