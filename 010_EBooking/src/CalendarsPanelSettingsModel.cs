@@ -59,6 +59,7 @@ namespace EBooking
 			}
 			set
 			{
+				if (value != true) return;
 				this.modified = true;
 				this.calendarsPanelTextSizeType = CalendarsPanelTextSizeTypes.Normal;
 
@@ -78,6 +79,7 @@ namespace EBooking
 
 			set
 			{
+				if (value != true) return;
 				this.modified = true;
 				this.calendarsPanelTextSizeType = CalendarsPanelTextSizeTypes.Small;
 
@@ -96,6 +98,7 @@ namespace EBooking
 			}
 			set
 			{
+				if (!value) return;
 				this.modified = true;
 				this.calendarsPanelDisplNameType = CalendarsPanelDisplNameTypes.ByLength;
 
@@ -115,6 +118,7 @@ namespace EBooking
 
 			set
 			{
+				if (!value) return;
 				this.modified = true;
 				this.calendarsPanelDisplNameType = CalendarsPanelDisplNameTypes.FullName;
 
@@ -133,6 +137,7 @@ namespace EBooking
 			}
 			set
 			{
+				if (!value) return;
 				this.modified = true;
 				this.calendarsPanelDisplNameType = CalendarsPanelDisplNameTypes.ShortName;
 
@@ -201,6 +206,7 @@ namespace EBooking
 
 			set
 			{
+				if (!value) return;
 				this.modified = true;
 				this.calendarsPanelSortType = CalendarsPanelSortTypes.FullName;
 
@@ -219,6 +225,7 @@ namespace EBooking
 			}
 			set
 			{
+				if (!value) return;
 				this.modified = true;
 				this.calendarsPanelSortType = CalendarsPanelSortTypes.ShortName;
 
