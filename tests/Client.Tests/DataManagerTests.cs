@@ -178,5 +178,35 @@ namespace Client.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void A_label_of_more_than_fifty_characters_without_a_space_is_cut_to_fifty_and_the_appointment_saved()
+        {
+            using (var dataManager = Connect(out _))
+            {
+                var calendar = CalendarOfUser1(dataManager);
+                var day = DateTime.Today.AddDays(30 + random.Next(3000));
+                var label = "clienttestlonglabel" + Guid.NewGuid().ToString("N") + "0123456789";
+                var booked = NewAppointment(calendar.Id, day, 12, label);
+                dataManager.SetAppointment(booked, null);
+                var saved = dataManager.FetchAppointments(new[] { new DateSegmentRef(calendar.Id, day) }, dataManager.Config)
+                    .Timeout(TimeSpan.FromSeconds(60)).Wait().Single(a => a.Id == booked.Id);
+                Assert.Equal(label.Substring(0, 47) + "...", saved.Label);
+            }
+        }
+
+        [Fact]
+        public void The_waiting_list_of_a_day_other_than_today_is_dated_with_that_day()
+        {
+            using (var dataManager = Connect(out _))
+            {
+                CalendarOfUser1(dataManager);
+                var day = DateTime.Today.AddDays(30 + random.Next(3000));
+                var fronta = new MemoryStream();
+                dataManager.GetWaitListForDay(1, fronta, day);
+                var queue = XElement.Load(new MemoryStream(fronta.ToArray()));
+                Assert.Equal(day, DateTime.Parse(queue.Elements().Single(e => e.Name.LocalName == "Datum").Value).Date);
+            }
+        }
     }
 }
