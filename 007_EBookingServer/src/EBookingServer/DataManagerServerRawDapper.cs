@@ -325,9 +325,9 @@ namespace EBookingServer
         {
             var cmdTxt = serviceScript.Query;
             var connection = con.Connection;
-            var trans = connection.BeginTransaction();
             var returnvalue = 0;
 
+            using (var trans = connection.BeginTransaction())
             using (var cmd = connection.CreateCommand())
             {
                 cmd.Transaction = trans;
