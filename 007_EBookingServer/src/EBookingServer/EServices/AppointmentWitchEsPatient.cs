@@ -253,6 +253,11 @@ namespace EBookingServer.EServices
             return Equals(obj as AppointmentId);
         }
 
+        public override int GetHashCode()
+        {
+            return id.GetHashCode();
+        }
+
         public override string ToString()
         {
             return String.Format("{0}", this.id);
