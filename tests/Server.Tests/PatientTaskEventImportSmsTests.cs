@@ -282,5 +282,15 @@ namespace Server.Tests
             var app = Appointments(CalendarOfImported(userId).Id, day).Single(a => a.Id == reservationId);
             Assert.Equal((TimeSpan.FromHours(9.5), TimeSpan.FromHours(9.75)), (app.BeginTime, app.EndTime));
         }
+
+        [Fact]
+        public void A_task_is_read_back_with_the_date_of_its_patient_name()
+        {
+            var patientId = random.Next(100000, 999999);
+            var task = new ToDoTask { Id = Guid.NewGuid().ToString(), Label = "Kontrola", PatientId = patientId.ToString(), PatientName = "Pacient", PatientNameDate = DateTime.Today.AddDays(-3), Priority = 1, Repetition = 1, StartDate = DateTime.Today, EndDate = DateTime.Today.AddDays(30) };
+            client.Call("SetToDoTask", ("toDoTask", task));
+
+            Assert.Equal(task.PatientNameDate, client.Call<ToDoTask[]>("GetToDoTasksByPatient", ("patId", patientId), ("includeInactive", false)).Single().PatientNameDate);
+        }
     }
 }

@@ -116,5 +116,22 @@ namespace Server.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void A_category_missing_from_the_original_list_is_logged_as_created()
+        {
+            var categories = client.Call<Category[]>("GetCategories");
+            var changed = categories.Select(c => new Category { Id = c.Id, Label = c.Label, AppointmentBackgroundColor = c.AppointmentBackgroundColor, AppointmentFrameColor = c.AppointmentFrameColor, AppointmentTextColor = c.AppointmentTextColor }).ToList();
+            changed[changed.Count - 2].Label = "Kategorie " + suffix;
+            client.Call("SetCategories", ("categories", changed), ("origCategs", categories.Take(categories.Length - 1).ToList()), ("aisUserId", 1), ("compName", "TESTPC"));
+
+            using (var db = new Npgsql.NpgsqlConnection($"Host=127.0.0.1;Port=12379;Username=ebooking;Password=ebooking;Database=ais{server.Dbid:N}"))
+            using (var cmd = new Npgsql.NpgsqlCommand("SELECT action_type FROM ebooking.change_log WHERE doc_id = @id ORDER BY time_stamp DESC LIMIT 1", db))
+            {
+                cmd.Parameters.AddWithValue("id", new Guid(changed.Last().Id.ToString().PadLeft(32, '0')));
+                db.Open();
+                Assert.Equal("Create", cmd.ExecuteScalar());
+            }
+        }
     }
 }
