@@ -36,6 +36,7 @@ namespace EBooking.G2Contract {
         .Merge(changeObserver)
         .Merge(windowOpenSubject)
         .Select((tick) => {
+          this.day = DateTime.Today;
           //seek appointments from beginning of the day
           var calendarsDictionary = dataManager.Calendars.ToDictionary(
             cal => cal.Id
