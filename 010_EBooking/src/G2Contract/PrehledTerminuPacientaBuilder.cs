@@ -295,6 +295,7 @@ namespace EBooking.G2Contract
                 }
                 return retval;
             })
+                        .Distinct()
                         .Select(u => new DoctorPresenter
                         {
                             Id = GetDoktorFullId(u.AisId, aisDbId),
