@@ -425,7 +425,9 @@ namespace EBooking
             var dateSegmentRefs = printdata.Select(app => new DateSegmentRef(app.CalendarID, app.StartDate)).Distinct().ToArray();
             var apps = this.DataManager.GetAppointmentsWithContact(dateSegmentRefs, true).Where(app=>printdata.Any(pd=>pd.AppointmentID == app.Id)).ToArray();
             //with contact information
-            this.SendEmailByApps(apps, true);
+            var result = this.SendEmailByApps(apps, true);
+            if (!string.IsNullOrEmpty(result) && this.MessageService != null)
+                this.MessageService("Odeslání emailu se nezdařilo", result);
         }
 
         private void sendEmailsByAppsCore(IEnumerable<AppointmentCli> appsWithEmail)
