@@ -947,7 +947,7 @@ namespace EBooking
                         this.DisplayRangeEx = DisplayRangeTypeEx.Day;
                         break;
                     case 5:
-                        this.DisplayRangeEx = DisplayRangeTypeEx.Week;
+                        this.DisplayRangeEx = DisplayRangeTypeEx.WorkWeek;
                         break;
                     case 7:
                         this.DisplayRangeEx = DisplayRangeTypeEx.Week;
