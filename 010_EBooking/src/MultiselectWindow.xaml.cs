@@ -254,10 +254,10 @@ namespace EBooking
         /// </summary>
         public void Dispose()
         {
-            _firstObjectsList.Clear();
+            ClearFirstObjectsList();
             _firstObjectsList.CollectionChanged -= ObservableFirstObjectList_CollectionChanged;
 
-            _nextObjectsList.Clear();
+            ClearNextObjectsList();
             _nextObjectsList.CollectionChanged -= ObservableNextObjectList_CollectionChanged;
         }
 
@@ -308,7 +308,7 @@ namespace EBooking
                 {
                     if (firstItemsOriginal != null)
                     {
-                        this.FirstObjectsList.Clear();
+                        ClearFirstObjectsList();
                         foreach (ISelectable item in firstItemsOriginal)
                         {
                             this.FirstObjectsList.Add(item);
@@ -352,7 +352,7 @@ namespace EBooking
 
                     // Clearing and refilling replaces the visible items in place, so bindings keep
                     // the same collection instance.
-                    _firstObjectsList.Clear();
+                    ClearFirstObjectsList();
                     foreach (ISelectable filteredItem in filteredFirstItems)
                     {
                         _firstObjectsList.Add(filteredItem);
@@ -371,7 +371,7 @@ namespace EBooking
                 {
                     if (nextItemsOriginal != null)
                     {
-                        this.NextObjectsList.Clear();
+                        ClearNextObjectsList();
                         foreach (ISelectable item in nextItemsOriginal)
                         {
                             this.NextObjectsList.Add(item);
@@ -406,7 +406,7 @@ namespace EBooking
                         }
                     }
 
-                    _nextObjectsList.Clear();
+                    ClearNextObjectsList();
                     foreach (ISelectable filteredItem in filteredNextItems)
                     {
                         _nextObjectsList.Add(filteredItem);
@@ -489,6 +489,20 @@ namespace EBooking
         {
             foreach (ISelectable sel in _nextObjectsList)
                 sel.IsSelected = value;
+        }
+
+        private void ClearFirstObjectsList()
+        {
+            foreach (SelectableObject sel in _firstObjectsList)
+                sel.PropertyChanged -= SelectableFirstObjectPropertyChanged;
+            _firstObjectsList.Clear();
+        }
+
+        private void ClearNextObjectsList()
+        {
+            foreach (SelectableObject sel in _nextObjectsList)
+                sel.PropertyChanged -= SelectableNextObjectPropertyChanged;
+            _nextObjectsList.Clear();
         }
 
         private void OnPropertyChanged(string propertyName)
