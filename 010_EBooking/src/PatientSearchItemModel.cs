@@ -92,7 +92,7 @@ namespace EBooking
             {
                 string patNote = string.Empty;
 
-                if(!string.IsNullOrEmpty(PatientNote)) patNote = PatientNote ?? string.Empty;
+                if(!string.IsNullOrEmpty(PatientNote)) patNote = string.IsNullOrEmpty(tasksNote) ? PatientNote : $" | {PatientNote}";
                 
                 return $"{tasksNote}{patNote}".Trim();
             }
