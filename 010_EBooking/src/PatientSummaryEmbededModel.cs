@@ -275,6 +275,7 @@ namespace EBooking
             XmlDocument doc = new XmlDocument();
             if (SelectedPatient == null)
             {
+                _appPresenters?.ForEach(p => p.Dispose());
                 _appPresenters = new List<PatientAppPresenter>();
                 _selectedApp = null;
                 _calendarsWithPatientAppointments = null;
