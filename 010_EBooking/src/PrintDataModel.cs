@@ -38,6 +38,7 @@ namespace EBooking
         private string _emailFromOrigNote = string.Empty;
         private string _phonenumber;
         private string _telFromOrigNote = string.Empty;
+        private string _mobFromOrigNote = string.Empty;
         private string _mobilenumber;
         private IPrintDataModelParent _parent;
         string _patientName;
@@ -50,11 +51,12 @@ namespace EBooking
             _parent = parent;
             if (printData.Cancelled || ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(printData.StatusWeb) == ApprovalStatus.Schvaleno || ClickDocApprovalStatusExtraConverter.ToClickDocApprovalStatus(printData.StatusWeb) == ApprovalStatus.Zamitnuto)
             {
-                this.appProtocolSubscription = this.appProtocolRequest.ObserveOn(dispatcher)
+                this.appProtocolSubscription = this.appProtocolRequest
                     .Throttle(TimeSpan.FromMilliseconds(300))
                     .DistinctUntilChanged()
                     .Select(x => _parent.GetAppointmentProtocolDocument(x))
                     .Switch()
+                    .ObserveOn(dispatcher)
                     .Subscribe(events =>
                     {
                         this._events = events;
@@ -248,7 +250,7 @@ namespace EBooking
                 var parent = this._parent as PrintMainModel;
                 if (parent != null && string.IsNullOrEmpty(_mobilenumber) && parent.TemplateModel != null && parent.TemplateModel.ExtractPatPersonalDataFromNote)
                 {
-                    return this._telFromOrigNote;
+                    return this._mobFromOrigNote;
                 }
                 return _mobilenumber;
             }
@@ -576,11 +578,12 @@ namespace EBooking
                 telFromOrigNote = m.Groups["TELEPHONE"].Value.Trim();
             }
 
+            this._mobFromOrigNote = string.Empty;
             rex = new Regex(PATMOB, RegexOptions.Multiline | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
             m = rex.Match("\r\n" + origNote);
             if (m.Success)
             {
-                telFromOrigNote = m.Groups["MOBILE"].Value.Trim();
+                this._mobFromOrigNote = m.Groups["MOBILE"].Value.Trim();
             }
 
             var r1 = new Regex(RC, RegexOptions.Multiline | RegexOptions.IgnoreCase);
