@@ -164,11 +164,15 @@ namespace EBooking
                             }
                             else
                             {
-                                var deltaPart = Math.Abs(delta) / columnsCount;
+                                var remaining = Math.Abs(delta);
+                                var left = columnsCount;
 
-                                foreach (var col in columns)
+                                foreach (var col in columns.OrderBy(c => c.Width - colMinWidth))
                                 {
+                                    var deltaPart = Math.Min(remaining / left, col.Width - colMinWidth);
                                     col.SetWidthWithoutResizingNeighbours(col.Width - deltaPart);
+                                    remaining -= deltaPart;
+                                    left--;
                                 }
                             }
                         }
