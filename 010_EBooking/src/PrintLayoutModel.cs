@@ -68,6 +68,12 @@ namespace EBooking
                         foundChild = (T)child;
                         break;
                     }
+
+                    foundChild = FindFirstChild<T>(child, childName);
+                    if (foundChild != null)
+                    {
+                        break;
+                    }
                 }
                 else
                 {
@@ -483,7 +489,12 @@ namespace EBooking
                 }
             }
 
-            PrintGroupColumnModel groupColumn = this.SelectedGroupColumns.First(c => c.ID == id);
+            PrintGroupColumnModel groupColumn = this.SelectedGroupColumns.FirstOrDefault(c => c.ID == id);
+            if (groupColumn == null)
+            {
+                return;
+            }
+
             groupColumn.SortingVisibility = isSorted ? Visibility.Visible : Visibility.Collapsed;
             groupColumn.Direction = sortDirection == "0" ? ListSortDirection.Ascending : ListSortDirection.Descending;
             groupColumn.FilteredObjects = filteredObjects;
@@ -582,13 +593,6 @@ namespace EBooking
                 this.parent.PrintPlanMode == PrintPlanModeEnum.CynolinBreakSchedule || this.parent.PrintPlanMode == PrintPlanModeEnum.CynolinMonthlyResolution)
             {
                 gridControlFactory.SetBinding(Grid.ToolTipProperty, new Binding("ToolTipPresence") { FallbackValue = "Popis není dostupný." });
-            }
-
-            foreach (var header in this.SelectedHeaderColumns)
-            {
-                FrameworkElementFactory columnDefinition = new FrameworkElementFactory(typeof(ColumnDefinition));
-                columnDefinition.SetValue(ColumnDefinition.WidthProperty, new GridLength(header.Width, GridUnitType.Pixel));
-                gridControlFactory.AppendChild(columnDefinition);
             }
 
             for (int columnIndex = 0; columnIndex < this.SelectedHeaderColumns.Count; columnIndex++)
@@ -762,6 +766,7 @@ namespace EBooking
                 }
                 else
                 {
+                    this.SelectedHeaderColumns.Remove(insertedModel);
                     int index = this.SelectedGroupColumns.IndexOf(modelToInsertAt);
                     this.SelectedGroupColumns.Insert(index, new PrintGroupColumnModel(this, insertedModel.ColumnData));
                 }
@@ -785,7 +790,7 @@ namespace EBooking
                         }
                         else
                         {
-                            PrintGroupColumnModel oldGroup = this.SelectedGroupColumns.FirstOrDefault(c => c.ID == parentid && c.ContainsAvailableColumn(modelToInsertAt.ID));
+                            PrintGroupColumnModel oldGroup = this.SelectedGroupColumns.FirstOrDefault(c => c.ID == parentid && c.ContainsAvailableColumn(insertedModel.ID));
                             if (oldGroup != null)
                             {
                                 oldGroup.RemoveAvailableColumn(insertedModel.ID);
@@ -968,6 +973,11 @@ namespace EBooking
                 {
                     Guid parentid = modelToInsertAt.ColumnGroupID;
                     PrintGroupColumnModel parentColumnModel = this.SelectedGroupColumns.FirstOrDefault(c => c.ID == parentid && c.ContainsAvailableColumn(modelToInsertAt.ID));
+                    if (parentColumnModel == null)
+                    {
+                        return;
+                    }
+
                     PrintGroupColumnModel oldGroupColumnModel = this.SelectedGroupColumns.FirstOrDefault(c => c.ID == parentid && c.ContainsAvailableColumn(insertedModel.ID));
                     if (oldGroupColumnModel != null)
                     {
