@@ -128,7 +128,7 @@ namespace EBooking
         public bool IsFavouriteOnComputer
         {
             get { return _isFavouriteOnComputer; }
-            set { _isFavouriteOnComputer = value; OnPropertyChanged("IsFavourite"); }
+            set { _isFavouriteOnComputer = value; OnPropertyChanged("IsFavouriteOnComputer"); }
         }
 
         [Bindable(true)]
@@ -195,7 +195,7 @@ namespace EBooking
         public int PrintFontSize
         {
             get { return this._fontsize; }
-            set { this._fontsize = value; }
+            set { this._fontsize = value; this.NotifyFontSize(); }
         }
 
         [Bindable(true)]
@@ -235,6 +235,8 @@ namespace EBooking
                     this._selectedTemplateSubject.OnNext(this._selectedTemplate);
                 }
                 this.OnPropertyChanged("SelectedTemplate");
+                this.OnPropertyChanged("IsDayPrintPlanMode");
+                this.OnPropertyChanged("IsPatientPrintPlanMode");
                 this.OnPropertyChanged("AdvancedSettingsText");
             }
         }
@@ -399,6 +401,7 @@ namespace EBooking
                 this.AppointmentLabelForceDegreeToSuffix = this.previousTemplateSettings.AppointmentLabelForceDegreeToSuffix;
                 this.BirthDayInsteadBirthNumber = this.previousTemplateSettings.BirthDayInsteadBirthNumber;
                 this.ExtractPatPersonalDataFromNote = this.previousTemplateSettings.ExtractPatPersonalDataFromNote;
+                this.PrintColumnHeader = this.previousTemplateSettings.PrintColumnHeader;
             }
             else
             {
