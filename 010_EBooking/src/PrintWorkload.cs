@@ -64,7 +64,7 @@ namespace EBooking
                         {
                             // Days form the outer loop, so the result is ordered by day and then
                             // by calendar.
-                            foreach(var cal in SelectedCals)
+                            foreach(var cal in SelectedCals ?? new Guid[0])
                             {
                                 wl.Add(new DateSegmentRef() { Date = Date.AddDays(i - weekOffset), CalendarId = cal });
                             }
@@ -88,7 +88,7 @@ namespace EBooking
                         for (int i = 0; i < DateTime.DaysInMonth(Date.Year, Date.Month); i++)
                         {
                             DateTime dn = d.AddDays(i);
-                            foreach (var cal in SelectedCals)
+                            foreach (var cal in SelectedCals ?? new Guid[0])
                             {
                                 ml.Add(new DateSegmentRef() { Date = dn, CalendarId = cal });
                             }
@@ -105,7 +105,7 @@ namespace EBooking
                 case PrintPlanModeEnum.patientSummary:
                 case PrintPlanModeEnum.CUSTOM:
                     List<DateSegmentRef> cl = new List<DateSegmentRef>();
-                    Guid[] calendars = SelectedCals;
+                    Guid[] calendars = allcalendars ? SelectedCals ?? new Guid[0] : new[] { Calendar };
                     // AllCals replaces SelectedCals only when both allcalendars is true and
                     // AllCals is not null.
                     if (allcalendars && AllCals != null)
