@@ -275,8 +275,8 @@ namespace EBooking
             }
             else
             {
-                // Without patients the line ends with three empty fields.
-                sb.Append(";;;");
+                // Without patients the line ends with five empty fields.
+                sb.Append(";;;;;");
             }
             return sb.ToString();
         }
