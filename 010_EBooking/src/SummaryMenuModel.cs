@@ -112,13 +112,13 @@ namespace EBooking
                     .Merge(this.parent.ToDoTaskClickedObservable.Select((object dummy) => -2L))
                     .Throttle(TimeSpan.FromSeconds(3.0))
                     .Select((long foooo) => this.parent.GetSatisfactoryToDoTasksObservable((from cal in this.parent.SelCalens
-                                                                                             select cal.Id).ToArray<Guid>(), new DateTime?(DateTime.Now), new DateTime?(DateTime.MaxValue)))
-                    .Switch()
+                                                                                             select cal.Id).ToArray<Guid>(), new DateTime?(DateTime.Now), new DateTime?(DateTime.MaxValue))
                     .Catch((Exception ex) =>
                     {
                         Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|REFRESH TODOTASKS FAILED|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), ex.ToString()));
                         return Observable.Return<ToDoTaskSatisfactionSugest[]>(null);
-                    })
+                    }))
+                    .Switch()
                     .Subscribe(delegate (ToDoTaskSatisfactionSugest[] tasksWithSatisfactions)
                     {
                         if (this.tasksWithSatisfactionsPrevious == null || tasksWithSatisfactions == null)
