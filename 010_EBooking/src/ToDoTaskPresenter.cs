@@ -109,6 +109,10 @@ namespace EBooking
                 {
                     this.Data.ResolutionType = "NONE";
                 }
+
+                this.OnPropertyChanged("Done");
+                this.OnPropertyChanged("ResolutionLabel");
+                this.OnPropertyChanged("ToolTipRow");
             }
         }
 
