@@ -292,14 +292,19 @@ namespace EBooking
             {
                 this.detailPresenter = new AppToPatientWrapper(this.parent.SelectedApp);
                 this.detailPresenterOriginal = new AppToPatientWrapper(this.parent.SelectedApp);
-                OnPropertyChanged("ForeName");
-                OnPropertyChanged("SureName");
-                OnPropertyChanged("Note");
-                OnPropertyChanged("Rc");
-                OnPropertyChanged("Phone");
-                OnPropertyChanged("Email");
-                OnPropertyChanged("InsuranceCode");
             }
+            else
+            {
+                this.detailPresenter = null;
+                this.detailPresenterOriginal = null;
+            }
+            OnPropertyChanged("ForeName");
+            OnPropertyChanged("SureName");
+            OnPropertyChanged("Note");
+            OnPropertyChanged("Rc");
+            OnPropertyChanged("Phone");
+            OnPropertyChanged("Email");
+            OnPropertyChanged("InsuranceCode");
         }
 
         void mainOpacityTimer_Elapsed(object sender, ElapsedEventArgs e)
