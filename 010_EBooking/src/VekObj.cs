@@ -261,7 +261,7 @@ namespace EBooking
             pocetDni = datum.Day - datumNarodenie.Day;
             if (pocetDni < 0)
             {
-                pocetDni = DateTime.DaysInMonth(datumNarodenie.Year, datumNarodenie.Month) - datumNarodenie.Day + datum.Day;
+                pocetDni = Math.Max(DateTime.DaysInMonth(datum.AddMonths(-1).Year, datum.AddMonths(-1).Month) - datumNarodenie.Day, 0) + datum.Day;
                 pocetMesiacov = pocetMesiacov - 1;
             }
 
