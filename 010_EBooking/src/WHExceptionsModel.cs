@@ -292,13 +292,14 @@ for(int i = 0; i < count; i++) {
 catID = i;
 if(!appFaces)
 catID += 100;
+string label = i.ToString();
 foreach(Category cat in categories) {
 if(cat.Id == catID) {
-string label = cat.Label;
+label = cat.Label;
 break;
 }
 }
-AppoimtmentFaceItem face = new AppoimtmentFaceItem(i, faces[i, 0], faces[i, 1], faces[i, 2], i.ToString());
+AppoimtmentFaceItem face = new AppoimtmentFaceItem(i, faces[i, 0], faces[i, 1], faces[i, 2], label);
 _faces[i] = face;
 }
 }
@@ -396,6 +397,9 @@ private void StornoWHExceptionClick()
 if(IsEditMode)
 {
 IsEditMode = false;
+int idx = WHExceptions.IndexOf(selectedItem);
+if(idx >= 0 && previouslySelectedItem != null)
+WHExceptions[idx] = previouslySelectedItem;
 selectedItem = previouslySelectedItem;
 if(selectedItem == null)
 selectedItem = WHExceptions.FirstOrDefault();
@@ -431,7 +435,7 @@ if(selectedItem.StartDate == selectedItem.EndDate && selectedItem.StartTime > se
 ErrorMessageService("Datum a čas začátku dovolené nesmí být před její ukončením.");
 return false;
 }
-if(selectedItem.EndDate - selectedItem.StartDate > TimeSpan.FromDays(355)) {
+if(selectedItem.EndDate > selectedItem.StartDate.AddYears(1)) {
 ErrorMessageService("Dovolená nesmí trvat déle než jeden rok, zkontrolujte prosím datum Od Do, případně nastavte pro toto období novou pracovní dobu.");
 return false;
 }
