@@ -20,6 +20,7 @@ namespace EBooking
         public void Dispose()
 		{
             subscription.Dispose();
+            resultReadyEvent.Dispose();
 		}
 
         public void SetResult(XElement doc)
