@@ -127,7 +127,16 @@ namespace EBooking.WorkingHours
                 Task.Factory.StartNew(() =>
                 {
 
-                    ClickDocCalsWHInfoDef[] calInfos = this.datamanager.GetClickDocCalsWHInfo();
+                    ClickDocCalsWHInfoDef[] calInfos;
+                    try
+                    {
+                        calInfos = this.datamanager.GetClickDocCalsWHInfo();
+                    }
+                    catch (Exception ex)
+                    {
+                        dispatcher.BeginInvoke(new Action(() => MessageBox.Show(ex.Message)));
+                        return;
+                    }
                     if (calInfos != null)
                         _clickDocCalsWHInfos = calInfos.Select(u => new ClickDocCalsWHInfoPresenter(u, this)).ToArray();
 
