@@ -163,6 +163,9 @@ namespace EBooking.WorkingHours
 
         private void AddCalendarToUserCollectionClick()
         {
+            if (SelectedCalendar == null)
+                return;
+
             parent.AddCalendarToUserCalendars(SelectedCalendar.Calendar.Id);
 
             Clear();
