@@ -217,10 +217,21 @@ namespace EBooking.WorkingHours
         {
             Task.Factory.StartNew(() =>
             {
-                var info = this.datamanager.GetUsersWHInfo();
-                if (info != null)
+                try
                 {
-                    _userWHInfos = info.Select(u => new UserWHInfoPresenter(u, this)).ToArray();
+                    var info = this.datamanager.GetUsersWHInfo();
+                    if (info != null)
+                    {
+                        _userWHInfos = info.Select(u => new UserWHInfoPresenter(u, this)).ToArray();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    var errorService = this.ErrorMessageService;
+                    if (errorService != null)
+                    {
+                        dispatcher.BeginInvoke(new Action(() => errorService(ex.Message)), DispatcherPriority.Normal);
+                    }
                 }
 
                 dispatcher.BeginInvoke(
