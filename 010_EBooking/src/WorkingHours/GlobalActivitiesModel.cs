@@ -490,7 +490,17 @@ namespace EBooking.WorkingHours
                     NotifyView();
 
 	            }));
-	        });
+	        }).ContinueWith(t =>
+	        {
+	            string message = t.Exception.GetBaseException().Message;
+	            dispatcher.BeginInvoke(new Action(() =>
+	            {
+	                if (ErrorMessageService != null)
+	                {
+	                    ErrorMessageService(message);
+	                }
+	            }));
+	        }, TaskContinuationOptions.OnlyOnFaulted);
 	    }
 
 	    private void LoadFaces(bool appFaces)
@@ -621,6 +631,7 @@ namespace EBooking.WorkingHours
 	    private void NewGlobalActivity()
 		{
 		     previouslySelectedItem = selectedItem;
+             isNewItem = true;
              IsEditMode = true;
              selectedItem = new GlobalActivityPresenter(this, new GlobalActivityDef() { ID = Guid.NewGuid(), RecommendedDuration = 30}, new UserActivityDef() { ID = Guid.NewGuid(), Duration = -1 }, new ClickDocActivityDef() { ID = Guid.NewGuid() });
 
@@ -673,6 +684,7 @@ namespace EBooking.WorkingHours
                 parent.SetClickDocActivity(clickda);
 
                 IsEditMode = false;
+                isNewItem = false;
                 this.LoadData(dispatcher);
 			}
 		}
@@ -757,9 +769,10 @@ namespace EBooking.WorkingHours
 
 		private void StornoGlobalActivity()
 		{
-			if (selectedItem.Id == Guid.Empty)
+			if (selectedItem.Id == Guid.Empty || isNewItem)
 			{
 				IsEditMode = false;
+                isNewItem = false;
                 selectedItem = previouslySelectedItem;
 			}
 			else
@@ -798,6 +811,7 @@ namespace EBooking.WorkingHours
         private IDisposable editAllowedSubscription;
 
         private GlobalActivityPresenter previouslySelectedItem;
+        private bool isNewItem;
 
 	    private string filterstring;
 
