@@ -18,6 +18,7 @@ namespace EBooking.WorkingHours
 
         Task migrationTask;
         WorkingHoursInfo _workingHoursInfo = null;
+        bool _migrationFailed = false;
 
         #endregion Fields
 
@@ -46,7 +47,7 @@ namespace EBooking.WorkingHours
             {
                 string text = "Aktualizace proběhla úspěšně.";
 
-                if (this.MigrationResult != null && !this.MigrationResult.IsValid)
+                if (this._migrationFailed || (this.MigrationResult != null && !this.MigrationResult.IsValid))
                 {
                     text = "Aktualizace pracovní doby se nezdařila. Prosím, kontaktujte linku podpory 555 000 123.";
                     return text;
@@ -96,6 +97,7 @@ namespace EBooking.WorkingHours
             {
                 ValidationResponse response = null;
                 WorkingHoursInfo workingHoursInfo = null;
+                bool failed = false;
                 try
                 {
                     response = datamanager.MigrateWorkingHours(false);
@@ -109,10 +111,20 @@ namespace EBooking.WorkingHours
                     {
                         if (DateTime.Now - started > TimeSpan.FromMinutes(2))
                         {
+                            failed = true;
                             break;
                         }
 
-                        workingHoursInfo = datamanager.GetWorkingHoursInfo();
+                        try
+                        {
+                            workingHoursInfo = datamanager.GetWorkingHoursInfo();
+                        }
+                        catch (Exception pollEx)
+                        {
+                            Trace.TraceError(pollEx.Message);
+                            failed = true;
+                            break;
+                        }
                         if (!workingHoursInfo.MigrationNeeded)
                         {
                             break;
@@ -121,11 +133,17 @@ namespace EBooking.WorkingHours
                         Thread.Sleep(TimeSpan.FromMilliseconds(1500));
                     }
                 }
+                catch (Exception ex)
+                {
+                    Trace.TraceError(ex.Message);
+                    failed = true;
+                }
 
                 dispatcher.BeginInvoke(
                     new Action(() =>
                     {
                         MigrationResult = response;
+                        _migrationFailed = failed;
                         _workingHoursInfo = workingHoursInfo;
                         if (TaskFinished != null)
                         {
