@@ -297,12 +297,13 @@ namespace EBooking.WorkingHours
             }
             else
             {
-                _startTime = TimeSpan.FromHours(13);
-                _endTime = TimeSpan.FromHours(8);
+                _startTime = TimeSpan.FromHours(8);
+                _endTime = TimeSpan.FromHours(13);
                 _selectedAppFace = (AppointmentFace)(-1);
                 _type = TimeSegmentType.Timed;
                 _calendarID = vApp.CalendarId.HasValue ? vApp.CalendarId.Value : Guid.Empty;
                 selectedActivities = new Guid[0];
+                origDaysegment = new DaySegmentDefPresenter() { ActivityGroup = new ActivityGroup() };
             }
         }
         public void MoveAllToLeft()
