@@ -100,7 +100,7 @@ namespace EBooking.WorkingHours
             OffSet = 0;
 
             int daysToadd = (int)(rightDate - leftDate).TotalDays;
-            leftDate = DateTime.Now;
+            leftDate = date;
             rightDate = leftDate.AddDays(daysToadd);
 
             Render(0);
