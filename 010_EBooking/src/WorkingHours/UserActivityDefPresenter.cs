@@ -90,6 +90,7 @@ namespace EBooking.WorkingHours
                     OnPropertyChanged("Label");
                     OnPropertyChanged("Note");
                     OnPropertyChanged("Duration");
+                    OnPropertyChanged("DurationStr");
                 }
             }
         }
