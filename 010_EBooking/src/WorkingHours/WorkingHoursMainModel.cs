@@ -66,7 +66,7 @@ namespace EBooking.WorkingHours
                 {
                     if(string.IsNullOrEmpty(loggedUser.ICP)) //super logged as default - take first VLZ user
                     {
-                        activeUserId = users.FirstOrDefault(u => "VLZ".Contains(u.Role.ToUpper())).AisId.ToString();
+                        activeUserId = users.FirstOrDefault(u => !string.IsNullOrEmpty(u.Role) && "VLZ".Contains(u.Role.ToUpper()))?.AisId.ToString() ?? activeUserId;
                     }
                     else
                     {
@@ -75,12 +75,12 @@ namespace EBooking.WorkingHours
                 }
                 else if (loggedUser.Role == "O")
                 {
-                    activeUserId = users.FirstOrDefault(u => "VLZ".Contains(u.Role.ToUpper())).AisId.ToString();
+                    activeUserId = users.FirstOrDefault(u => !string.IsNullOrEmpty(u.Role) && "VLZ".Contains(u.Role.ToUpper()))?.AisId.ToString() ?? activeUserId;
                 }
             }
             else
             {
-                activeUserId = users.FirstOrDefault(u => "VLZ".Contains(u.Role.ToUpper())).AisId.ToString();
+                activeUserId = users.FirstOrDefault(u => !string.IsNullOrEmpty(u.Role) && "VLZ".Contains(u.Role.ToUpper()))?.AisId.ToString() ?? activeUserId;
             }
 
 
