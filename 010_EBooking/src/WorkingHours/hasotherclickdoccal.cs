@@ -39,9 +39,10 @@ namespace EBooking.WorkingHours
                  .ToDictionary(kv => kv.Key, kv => kv.Value);
 
             this.Users = this.usersCalendarsDictionary.Keys.ToArray();
-            this.SelectedUser = this.Users.Where(user => user.AisId.ToString() == this.rule.UserID).FirstOrDefault();
-            if (this.SelectedUser == null)
-                this.SelectedUser = this.Users[0];
+            User owner = this.Users.Where(user => user.AisId.ToString() == this.rule.UserID).FirstOrDefault();
+            if (owner == null)
+                owner = this.Users[0];
+            this.SelectedUser = owner;
 
             this.LoadCalendarsWHDefs();
         }
@@ -149,6 +150,7 @@ namespace EBooking.WorkingHours
                     {
                         if (ruleToValidate.DaysDefinitions.Length == 1)
                         {
+                            ruleToValidate.DaysDefinitions = ruleToValidate.DaysDefinitions.CloneUsingDataContractSerializer();
                             ruleToValidate.DaysDefinitions[0].DayOfWeek = dateToCreateRule.Date.DayOfWeek.ConvertFromDayOfWeek();
                         }
                     }
