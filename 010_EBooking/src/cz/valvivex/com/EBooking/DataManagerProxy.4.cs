@@ -73,6 +73,7 @@ using cz.valvivex.com.EBooking;
             {
                 if (i.Response != null)
                 {
+                    using (i.Response)
                     if (i.Response.GetResponseStream() is Stream error)
                     {
                         using (var memoryStream = new MemoryStream())
