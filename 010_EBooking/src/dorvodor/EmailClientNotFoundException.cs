@@ -1,7 +1,8 @@
 /*
  * Signals that no mail program could be chosen; getBestEmailProgram raises it with a message when
  * the list of available programs is empty. Every constructor sets AnotherClientExist from an
- * optional argument that defaults to false, and it has no public setter, so the flag is fixed once
+ * optional argument that defaults to false (the two-argument serialization constructor passes
+ * false), and it has no public setter, so the flag is fixed once
  * the exception exists.
  */
 using System;
@@ -27,6 +28,11 @@ namespace dorvodor
             : base(message, innerException)
         {
             this.AnotherClientExist = anotherClientExist;
+        }
+
+        protected EmailClientNotFoundException(SerializationInfo info, StreamingContext context)
+            : this(info, context, false)
+        {
         }
 
         protected EmailClientNotFoundException(SerializationInfo info, StreamingContext context, bool anotherClientExist = false)
