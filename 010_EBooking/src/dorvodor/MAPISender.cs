@@ -25,6 +25,8 @@ namespace dorvodor
 
         private const int MAPI_DIALOG = 0x00000008;
 
+        private const int MAPI_USER_ABORT = 1;
+
         /// <summary>
         /// Sequential layout with the default Ansi char set, so each string field is marshaled as a
         /// pointer to an ANSI string.
@@ -81,13 +83,36 @@ namespace dorvodor
             msg.subject = email.Subject;
             msg.noteText = email.Body;
 
-            var attachments = this.getAllAttachments(email);
-            this.addAttachments(msg, attachments);
-            this.addRecipients(msg, email.Recipients);
+            int iRes;
+            try
+            {
+                var attachments = this.getAllAttachments(email);
+                this.addAttachments(msg, attachments);
+                this.addRecipients(msg, email.Recipients);
 
-            // MAPI_DIALOG | MAPI_LOGON_UI is 9: the user sees the compose dialog and, if needed, a
-            // logon prompt.
-            int iRes = MAPISendMail(sess, hwnd, msg, (MAPI_DIALOG | MAPI_LOGON_UI), 0);
+                // MAPI_DIALOG | MAPI_LOGON_UI is 9: the user sees the compose dialog and, if needed, a
+                // logon prompt.
+                iRes = MAPISendMail(sess, hwnd, msg, (MAPI_DIALOG | MAPI_LOGON_UI), 0);
+            }
+            finally
+            {
+                freeDescriptors(msg.files, msg.fileCount, typeof(MapiFileDesc));
+                freeDescriptors(msg.recips, msg.recipCount, typeof(MapiRecipDesc));
+            }
+
+            // A closed compose dialog (MAPI_USER_ABORT) is the user's choice, not a failure.
+            if (iRes != 0 && iRes != MAPI_USER_ABORT)
+                throw new EmailClientNotFoundException("Emailový program zprávu nepřevzal (chyba MAPI " + iRes + ").");
+        }
+
+        private static void freeDescriptors(IntPtr block, int count, Type type)
+        {
+            if (block == IntPtr.Zero)
+                return;
+            int size = Marshal.SizeOf(type);
+            for (int i = 0; i < count; i++)
+                Marshal.DestroyStructure((IntPtr)((long)block + (long)i * size), type);
+            Marshal.FreeHGlobal(block);
         }
 
         private void addAttachments(MapiMessage msg, string[] attachments)
