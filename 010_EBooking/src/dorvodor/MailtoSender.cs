@@ -18,8 +18,8 @@ namespace dorvodor
             StringBuilder emailUrlSb = new StringBuilder();
             emailUrlSb.Append("mailto:");
             this.addRecipients(emailUrlSb, email.Recipients);
-            emailUrlSb.Append("&subject=" + this.getEscapedString(email.Subject));
-            emailUrlSb.Append("&body=" + this.getEscapedString(email.Body));
+            emailUrlSb.Append("&subject=" + Uri.EscapeDataString(email.Subject ?? String.Empty));
+            emailUrlSb.Append("&body=" + Uri.EscapeDataString(email.Body ?? String.Empty));
 
             var atts = getAllAttachments(email);
             addAttachments(emailUrlSb, atts);
