@@ -45,7 +45,7 @@ namespace dorvodor
             var attachments = this.getAllAttachments(email);
             addAttachmentsToEmail(objMail, attachments);
 
-            mailType.InvokeMember("Display", BindingFlags.InvokeMethod, null, objMail, new object[] { objMail });
+            mailType.InvokeMember("Display", BindingFlags.InvokeMethod, null, objMail, null);
         }
 
         private void addAttachmentsToEmail(object emailObj, string[] attachments)
