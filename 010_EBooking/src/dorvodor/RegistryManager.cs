@@ -41,6 +41,7 @@ namespace dorvodor
             if (appPathKey != null)
             {
                 result = appPathKey.GetValue(string.Empty).ToString();
+                appPathKey.Dispose();
             }
             return result;
         }
@@ -90,6 +91,7 @@ namespace dorvodor
                         }
                     }
                 }
+                userChoiceKey.Dispose();
             }
             return result;
         }
@@ -108,7 +110,7 @@ namespace dorvodor
                 RegistryKey rgMapi = regObject.OpenSubKey(REG_MAPI_MAIL);
                 if (rgMapi != null)
                 {
-                    string mapiValue = rgMapi.GetValue(string.Empty).ToString().ToLower();
+                    string mapiValue = Convert.ToString(rgMapi.GetValue(string.Empty)).ToLower();
                     if (mapiValue.Contains(SEARCH_FRAGMENT_MS_OUTLOOK))
                     {
                         result.ClientType = EmailClientType.MS_OUTLOOK;
@@ -133,6 +135,7 @@ namespace dorvodor
                             result.ClientName = mapiValue;
                         }
                     }
+                    rgMapi.Dispose();
                 }
             }
             return result;
@@ -191,7 +194,11 @@ namespace dorvodor
         {
             List<EmailClientType> list = new List<EmailClientType>();
 
-            string[] mapiClientSubKeys = Registry.LocalMachine.OpenSubKey(REG_MAPI_MAIL).GetSubKeyNames();
+            string[] mapiClientSubKeys;
+            using (RegistryKey mapiKey = Registry.LocalMachine.OpenSubKey(REG_MAPI_MAIL))
+            {
+                mapiClientSubKeys = mapiKey.GetSubKeyNames();
+            }
 
             addToCollection(list, mapiClientSubKeys, SEARCH_FRAGMENT_THUNDERBIRD, EmailClientType.THUNDERBIRD);
             addToCollection(list, mapiClientSubKeys, SEARCH_FRAGMENT_MS_OUTLOOK, EmailClientType.MS_OUTLOOK);
