@@ -77,9 +77,10 @@ namespace dorvodor
 
         /// <summary>
         /// Formats AlarmTime as an iCalendar duration: a minus sign for BEFORE_START, then whole
-        /// weeks and leftover days from TotalDays, then a T section only when hours, minutes or
-        /// seconds are non-zero, with zero parts skipped. For 9 days 1 hour 30 minutes, TotalDays
-        /// is 9.0625, giving 1 week and 2 days, so the result is -P1W2DT1H30M.
+        /// weeks when nothing else remains, otherwise whole days from TotalDays, then a T section
+        /// only when hours, minutes or seconds are non-zero, with zero parts skipped; a zero offset
+        /// is written as T0S. For 9 days 1 hour 30 minutes, TotalDays is 9.0625, giving 9 days, so
+        /// the result is -P9DT1H30M.
         /// </summary>
         private string getAlarmTime()
         {
@@ -100,6 +101,12 @@ namespace dorvodor
             int minuteCount = AlarmTime.Minutes;
             int secondCount = AlarmTime.Seconds;
 
+            if (weekCount > 0 && (dayCount > 0 || hourCount > 0 || minuteCount > 0 || secondCount > 0))
+            {
+                dayCount += weekCount * 7;
+                weekCount = 0;
+            }
+
             appendIfNeeded(sb, "W", weekCount);
             appendIfNeeded(sb, "D", dayCount);
 
@@ -109,6 +116,11 @@ namespace dorvodor
                 appendIfNeeded(sb, "H", hourCount);
                 appendIfNeeded(sb, "M", minuteCount);
                 appendIfNeeded(sb, "S", secondCount);
+            }
+
+            if (sb[sb.Length - 1] == 'P')
+            {
+                sb.Append("T0S");
             }
 
             return sb.ToString();
