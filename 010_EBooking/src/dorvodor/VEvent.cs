@@ -105,10 +105,10 @@ namespace dorvodor
 
             if (IsAllDayEvent)
             {
-                sb.AppendLine(string.Format("DTSTART;VALUE=DATE:{0:yyyyMMdd}", BeginDate.ToUniversalTime()));
+                sb.AppendLine(string.Format("DTSTART;VALUE=DATE:{0:yyyyMMdd}", BeginDate));
                 // An all-day DTEND is exclusive, so a day is added: an event that begins and ends
                 // on the same day gets an end date one day after its start date.
-                sb.AppendLine(string.Format("DTEND;VALUE=DATE:{0:yyyyMMdd}", EndDate.AddDays(1.0).ToUniversalTime()));
+                sb.AppendLine(string.Format("DTEND;VALUE=DATE:{0:yyyyMMdd}", EndDate.AddDays(1.0)));
             }
             else
             {
