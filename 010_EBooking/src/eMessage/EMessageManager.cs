@@ -101,6 +101,9 @@ namespace EBooking.eMessage {
                         }
                     }
                 }
+                else {
+                    errorList.Enqueue(EMessageInitializationProblems.EMessageUrlNotDefined);
+                }
             }
             catch (Exception e) {
                 errorList.Enqueue(EMessageInitializationProblems.UnexceptedError);
