@@ -292,8 +292,8 @@ namespace EBooking {
                     Convert.ToString(processMainWindowHandle));
                 parentProcess.SetAttribute("Id", Convert.ToString(processId));
                 initializeDoc.AppendChild(parentProcess);
+                this.InvokeRemoteEbooking("InitializeCom", BindingFlags.InvokeMethod, null, new object[] {initializeDoc.OuterXml});
                 this.initializeDocXml = initializeDoc.OuterXml;
-                this.InvokeRemoteEbooking("InitializeCom", BindingFlags.InvokeMethod, null, new object[] {this.initializeDocXml});
             }
             catch (Exception ex) {
                 Trace.Fail(ex.ToString());
@@ -305,8 +305,8 @@ namespace EBooking {
         public void Login(string userId) {
             Trace.WriteLineIf(ssIntf.Enabled, string.Format(CultureInfo.InvariantCulture, "[{0}]|+Login|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o", CultureInfo.InvariantCulture), userId));
             try {
-                this.userId = userId;
                 this.InvokeRemoteEbooking("Login", BindingFlags.InvokeMethod, null, new object[] { userId });
+                this.userId = userId;
             }
             catch (Exception ex) {
                 Trace.Fail(ex.ToString());
@@ -352,8 +352,8 @@ namespace EBooking {
         public void SetAlcatrazServiceData(string alcatrazServiceData) {
             Trace.WriteLine(string.Format(CultureInfo.InvariantCulture, "[{0}]|{1}|+SetAlcatrazServiceData|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o", CultureInfo.InvariantCulture), alcatrazServiceData));
             try {
-                this.alcatrazServiceData = alcatrazServiceData;
                 this.InvokeRemoteEbooking("SetAlcatrazServiceData", BindingFlags.InvokeMethod, null, new object[] { alcatrazServiceData });
+                this.alcatrazServiceData = alcatrazServiceData;
             } catch (Exception ex) {
                 Trace.Fail(ex.ToString());
                 throw;
