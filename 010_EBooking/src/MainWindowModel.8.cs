@@ -760,21 +760,25 @@ namespace EBooking
         // ignored.
         public void SendEmailByRequest(SendEmailRequest seRequest)
         {
+            string result = null;
+
             switch (seRequest.Type)
             {
                 case SendEmailRequestTypeEnum.SendEmailByApp:
-                    SendEmailByApp(seRequest.App);
+                    result = SendEmailByApp(seRequest.App);
                     break;
                 case SendEmailRequestTypeEnum.SendEmailByApps:
-                    SendEmailByApps(seRequest.Apps, null);
+                    result = SendEmailByApps(seRequest.Apps, null);
                     break;
                 case SendEmailRequestTypeEnum.SendEmailByDateRefs:
-                    SendEmailByDateRefs(seRequest.DateRef);
+                    result = SendEmailByDateRefs(seRequest.DateRef);
                     break;
                 case SendEmailRequestTypeEnum.SendEmailByPrintDataModels:
                     SendEmailByPrintDataModels(seRequest.PrintDataModels);
                     break;
             }
+            if (!string.IsNullOrEmpty(result) && MessageService != null)
+                MessageService("Odeslání emailu se nezdařilo", result);
         }
 
         // The window handle is passed as a 32-bit integer to the SMS module; returned
