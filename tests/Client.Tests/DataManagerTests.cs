@@ -164,6 +164,29 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void The_overview_of_a_patients_appointments_for_the_host_lists_their_doctor_once()
+        {
+            using (var dataManager = Connect(out _))
+            {
+                var calendar = CalendarOfUser1(dataManager);
+                var day = DateTime.Today.AddDays(30 + random.Next(3000));
+                foreach (var hour in new[] { 13, 14 })
+                {
+                    var app = NewAppointment(calendar.Id, day, hour, "client test overview");
+                    app.Patients.Add(new Patient { PatientAisId = "103", Name = "Černý Tomáš", Rc = "7003123456" });
+                    dataManager.SetAppointment(app, null);
+                }
+                var request = new XmlDocument();
+                request.LoadXml("<PrehledTerminuPacienta pacId=\"103\"/>");
+
+                var overview = XElement.Parse(dataManager.GetG2FuncObserver("PrehledTerminuPacienta", request.DocumentElement)
+                    .Timeout(TimeSpan.FromSeconds(60)).FirstAsync().Wait().OuterXml);
+                var doctors = overview.Elements().Single(e => e.Name.LocalName == "Doctors").Elements();
+                Assert.Single(doctors, d => d.Elements().Any(e => e.Name.LocalName == "G2DoktorId" && e.Value == "1"));
+            }
+        }
+
+        [Fact]
         public void The_export_of_overlapped_eServices_appointments_takes_the_work_email_when_the_patient_has_no_personal_one()
         {
             using (var dataManager = Connect(out _))
