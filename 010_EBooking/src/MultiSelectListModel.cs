@@ -92,6 +92,7 @@ namespace EBooking
 
         public void Dispose()
         {
+            foreach (var item in itemsSource.OfType<SelectableObject>()) item.PropertyChanged -= item_PropertyChanged;
             itemsSource.Clear();
             itemsSource.CollectionChanged -= itemsSource_CollectionChanged;
             if (itemsOriginal != null)
