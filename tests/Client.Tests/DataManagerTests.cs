@@ -203,6 +203,23 @@ namespace Client.Tests
         }
 
         [Fact]
+        public void The_export_of_overlapped_eServices_appointments_gives_a_row_without_a_patient_as_many_fields_as_a_row_with_one()
+        {
+            using (var dataManager = Connect(out _))
+            {
+                var calendar = CalendarOfUser1(dataManager);
+                var withPatient = NewAppointment(calendar.Id, DateTime.Today, 8, "client test export");
+                withPatient.Patients.Add(new Patient { PatientAisId = "1", Name = "Novák Jan", Rc = "8001010001", Contacts = new System.Collections.Generic.List<Contact>() });
+                var withoutPatient = NewAppointment(calendar.Id, DateTime.Today, 9, "client test export");
+                var file = Path.GetTempFileName();
+                new ServiceFunctionsModel(null, dataManager, null, null).SaveEsAppointmentsToFile(new[] { new AppointmentCli(withPatient, null), new AppointmentCli(withoutPatient, null) }, file);
+                var rows = File.ReadAllLines(file);
+                Assert.Equal(rows[0].Count(c => c == ';'), rows[1].Count(c => c == ';'));
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void A_label_of_more_than_fifty_characters_without_a_space_is_cut_to_fifty_and_the_appointment_saved()
         {
             using (var dataManager = Connect(out _))
