@@ -26,7 +26,7 @@ namespace EBooking.WorkingHours
             this.rule = rule;
             this.SelectedDates = new ObservableCollection<SelectedDate>();
 
-            var users = this.parent.GetUsers().Where(u => "VLZ".Contains(u.Role.ToUpper()));
+            var users = this.parent.GetUsers().Where(u => !string.IsNullOrEmpty(u.Role) && "VLZ".Contains(u.Role.ToUpper()));
             var cals = this.parent.Calendars;
             this.usersCalendarsDictionary = users.Select(u => 
                 new KeyValuePair<User, CalendarWHDefWrapper[]>(u, 
