@@ -51,7 +51,7 @@ namespace EBooking.WorkingHours
             this.model = model;
             // A role passes when its upper-cased text occurs within the literal, so this is a
             // substring test, not an equality test.
-            this.users = model.GetUsers().Where(u => "VLZ".Contains(u.Role.ToUpper())).ToArray();
+            this.users = model.GetUsers().Where(u => !string.IsNullOrEmpty(u.Role) && "VLZ".Contains(u.Role.ToUpper())).ToArray();
 
             userActiveCals = model.GetUserActiveCals();
             allCals = model.GetAllCalendars();
