@@ -1,0 +1,22 @@
+using System;
+using System.Linq;
+using dorvodor;
+using Xunit;
+
+namespace Client.Tests
+{
+    /// <summary>
+    /// The e-mail pieces of the client without a mail program: the mailto link and the reminder of the attached calendar.
+    /// </summary>
+    public class EmailTests
+    {
+        [Fact]
+        public void A_subject_with_an_ampersand_stays_whole_in_the_mailto_link()
+        {
+            var email = new Email { Recipients = new[] { "jan.novak@firma.cz" }, Subject = "Objednávka: kontrola & odběr", Body = "Dobrý den" };
+            var url = new MailtoSender().CreateMailtoCommand(email).ToString();
+            var subject = url.Substring(url.IndexOf('?') + 1).Split('&').Single(p => p.StartsWith("subject=")).Substring("subject=".Length);
+            Assert.Equal(email.Subject, Uri.UnescapeDataString(subject));
+        }
+    }
+}
