@@ -18,5 +18,11 @@ namespace Client.Tests
             var subject = url.Substring(url.IndexOf('?') + 1).Split('&').Single(p => p.StartsWith("subject=")).Substring("subject=".Length);
             Assert.Equal(email.Subject, Uri.UnescapeDataString(subject));
         }
+
+        [Fact]
+        public void A_reminder_eight_days_before_the_appointment_is_written_in_days()
+        {
+            Assert.Contains("TRIGGER:-P8D" + Environment.NewLine, new VAlarm(TimeSpan.FromDays(8), "Objednávka", null).ToString());
+        }
     }
 }
