@@ -24,5 +24,11 @@ namespace Client.Tests
         {
             Assert.Contains("TRIGGER:-P8D" + Environment.NewLine, new VAlarm(TimeSpan.FromDays(8), "Objednávka", null).ToString());
         }
+
+        [Fact]
+        public void A_reminder_at_the_start_of_the_appointment_has_a_zero_duration()
+        {
+            Assert.Contains("TRIGGER:-PT0S" + Environment.NewLine, new VAlarm(TimeSpan.Zero, "Objednávka", null).ToString());
+        }
     }
 }
