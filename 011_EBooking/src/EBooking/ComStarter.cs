@@ -192,7 +192,7 @@ namespace EBooking {
         public object GetG2CreatePatientObs() {
             Trace.WriteLineIf(ssIntf.Enabled, string.Format(CultureInfo.InvariantCulture, "[{0}]|+GetG2CreatePatientDataRequestObserver|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o", CultureInfo.InvariantCulture)));
             try {
-                if (this.isGetG2CreatePatientObsCom == false) {
+                if (this.isGetG2CreatePatientObsCom == false && this._comStarter != null) {
                     this.InvokeRemoteEbookingGetG2CreatePatientObsCom(BindingFlags.InvokeMethod, null, new object[] { this.g2CreatePatientObs });
                 }
             } catch (Exception ex) {
@@ -221,7 +221,7 @@ namespace EBooking {
         public object GetG2OpenPatientObs() {
             Trace.WriteLineIf(ssIntf.Enabled, string.Format(CultureInfo.InvariantCulture, "[{0}]|+GetG2OpenPatientDataRequestObserver|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o", CultureInfo.InvariantCulture)));
             try {
-                if (this.isGetG2OpenPatientObsCom == false) {
+                if (this.isGetG2OpenPatientObsCom == false && this._comStarter != null) {
                     this.InvokeRemoteEbookingGetG2OpenPatientObsCom(BindingFlags.InvokeMethod, null, new object[] { this.g2OpenPatientObs });
                 }
             } catch (Exception ex) {
@@ -235,7 +235,7 @@ namespace EBooking {
         public object GetG2OpenPatientPersonalDataObs() {
             Trace.WriteLineIf(ssIntf.Enabled, string.Format(CultureInfo.InvariantCulture, "[{0}]|+GetG2OpenPatientPersonalDataRequestObserver|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o", CultureInfo.InvariantCulture)));
             try {
-                if (this.isGetG2OpenPatientPersonalDataObsCom == false) {
+                if (this.isGetG2OpenPatientPersonalDataObsCom == false && this._comStarter != null) {
                     this.InvokeRemoteEbookingGetG2OpenPatientPersonalDataObsCom(
                         BindingFlags.InvokeMethod, null, new object[] {this.g2OpenPatientPersonalDataObs});
                 }
