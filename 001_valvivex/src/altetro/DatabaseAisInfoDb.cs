@@ -25,8 +25,7 @@ namespace altetro
 		{
 			get
 			{
-				string aisType = DatabaseAisInfoHelper.GetAisType(this.doc);
-				return aisType;
+				return DatabaseAisInfoHelper.GetAisType(this.doc);
 			}
 		}
 
@@ -34,8 +33,7 @@ namespace altetro
 		{
 			get
 			{
-				Uri aisUrl = DatabaseAisInfoHelper.GetAisUrl(this.doc);
-				return aisUrl;
+				return DatabaseAisInfoHelper.GetAisUrl(this.doc);
 			}
 		}
 
@@ -43,8 +41,7 @@ namespace altetro
 		{
 			get
 			{
-				Guid dbid = DatabaseAisInfoHelper.DbName2DbId(this.dbName);
-				return dbid;
+				return DatabaseAisInfoHelper.DbName2DbId(this.dbName);
 			}
 		}
 

@@ -31,8 +31,7 @@ namespace ixberen
         {
             var aReal = CreateG2Interface(db);
 
-            var aNew = new G2InterfaceIndependentWrapper(aReal);
-            return aNew;
+            return new G2InterfaceIndependentWrapper(aReal);
         }
         
         public IG2Interface2 CreateG2Interface(IDatabaseAisInfo aisConfig)
@@ -52,9 +51,9 @@ namespace ixberen
                             Trace.WriteLineIf(ssIntfDebug.Enabled, String.Format("[{2}]Create - serverUri|{0}|{1}", DateTime.Now.ToString("o"), serverUri, ssIntfDebug.DisplayName));
                             if (serverUri.Scheme == "cache")
                             {
-                                CacheConnectionType khypeConnectionType = this.DetermineCacheConnectionType();
+                                CacheConnectionType cacheConnectionType = this.DetermineCacheConnectionType();
 
-                                if (khypeConnectionType == CacheConnectionType.OverEvrovio)
+                                if (cacheConnectionType == CacheConnectionType.OverEvrovio)
                                 {
                                     Trace.WriteLineIf(ssIntfDebug.Enabled, String.Format("[{1}]Create - PCDOKTOR Over Cgmsrver|{0}", DateTime.Now.ToString("o"), ssIntfDebug.DisplayName));
 
@@ -62,8 +61,8 @@ namespace ixberen
                                 }
                                 else
                                 {
-                                    Trace.WriteLineIf(ssIntfDebug.Enabled, String.Format("[{1}]Create - deffered msm|{0}|{2}", DateTime.Now.ToString("o"), ssIntfDebug.DisplayName, khypeConnectionType));
-                                    IG2InterfaceWithUrl msm = this.cacheConnections.ObtainCacheImplDeffered(aisConfig, khypeConnectionType);
+                                    Trace.WriteLineIf(ssIntfDebug.Enabled, String.Format("[{1}]Create - deffered msm|{0}|{2}", DateTime.Now.ToString("o"), ssIntfDebug.DisplayName, cacheConnectionType));
+                                    IG2InterfaceWithUrl msm = this.cacheConnections.ObtainCacheImplDeffered(aisConfig, cacheConnectionType);
                                     handler = new G2Interface2Adaptor(aisConfig.AisUrl.OriginalString, msm, false);
                                 }
                             }
@@ -115,8 +114,7 @@ namespace ixberen
 
             var binDir = currentDir.Parent;
             var rootDir = binDir.Parent;
-            var rootDirectory = rootDir.FullName.TrimEnd("\\".ToCharArray()) + @"\";
-            return rootDirectory;
+            return rootDir.FullName.TrimEnd("\\".ToCharArray()) + @"\";
         }
 
         private static string GetWholeServerConfig(string configAttribute)
@@ -124,9 +122,9 @@ namespace ixberen
             Trace.WriteLineIf(ssIntfDebug.Enabled, String.Format("[{2}]|+GetWholeServerConfig|{0}|{1}", DateTime.Now.ToString("o"), configAttribute, ssIntfDebug.DisplayName));
 
             // nacti konfigurace sam
-            string cachedirect = ConfigurationManager.AppSettings[configAttribute];
+            string configValue = ConfigurationManager.AppSettings[configAttribute];
 
-            if (string.IsNullOrWhiteSpace(cachedirect))
+            if (string.IsNullOrWhiteSpace(configValue))
             {
                 var serverCoreConfigFile = Path.Combine(GetEvroVioRootDir(), @"bin\core\valvivex.servercore.exe.config");
                 Trace.WriteLineIf(ssIntfDebug.Enabled, String.Format("[{2}]|serverCoreConfigFile|{0}|{1}", DateTime.Now.ToString("o"), serverCoreConfigFile, ssIntfDebug.DisplayName));
@@ -137,14 +135,14 @@ namespace ixberen
                     var node = doc.SelectSingleNode("/configuration/appSettings/add[@key=\"" + configAttribute + "\"]/@value");
                     if (node != null && !string.IsNullOrWhiteSpace(node.Value))
                     {
-                        cachedirect = node.Value;
+                        configValue = node.Value;
                     }
                 }
             }
 
-            Trace.WriteLineIf(ssIntfDebug.Enabled, String.Format("[{3}]|+GetWholeServerConfig|{0}|{1}|{2}", DateTime.Now.ToString("o"), configAttribute, cachedirect, ssIntfDebug.DisplayName));
+            Trace.WriteLineIf(ssIntfDebug.Enabled, String.Format("[{3}]|+GetWholeServerConfig|{0}|{1}|{2}", DateTime.Now.ToString("o"), configAttribute, configValue, ssIntfDebug.DisplayName));
 
-            return cachedirect;
+            return configValue;
         }
 
         private CacheConnectionType DetermineCacheConnectionType()

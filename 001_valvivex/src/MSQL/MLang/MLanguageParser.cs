@@ -533,8 +533,7 @@ namespace MSQL.MLang
 
       }
 
-      string result = radek.Substring(start, index - start);
-      return result;
+      return radek.Substring(start, index - start);
     }
 
     private IExpression[] ctiVarParametry()

@@ -79,16 +79,12 @@ namespace MSQL.MLang
 
     public int CompareTo(object obj)
     {
-      int retval = MValue.Compare(this, obj);
-
-      return retval;
+      return MValue.Compare(this, obj);
     }
 
     public int CompareTo(MValue other)
     {
-      int retval = MValue.Compare(this, other);
-
-      return retval;
+      return MValue.Compare(this, other);
     }
 
     public string ToMsmString()

@@ -12,7 +12,7 @@ namespace PostgresSchemaUpgrade.Services
   {
     #region Constants
 
-    private const string POSTGRES_16 = "10";
+    private const string POSTGRES_10 = "10";
 
     private const string POSTGRES_91 = "9.1";
 
@@ -54,8 +54,7 @@ namespace PostgresSchemaUpgrade.Services
 
     public string GetEvrovioRootDir()
     {
-      string retVal = this.evroviopath;
-      return retVal;
+      return this.evroviopath;
     }
 
     /// <summary>
@@ -176,7 +175,7 @@ namespace PostgresSchemaUpgrade.Services
           directoryPartFormat = "pgsql";
           break;
 
-        case POSTGRES_16:
+        case POSTGRES_10:
         case null:
           directoryPartFormat = "pgsql10";
           break;

@@ -40,14 +40,12 @@ namespace valvivex.servercore
 
 		public static DatabaseAisInfo Create(string dbName, IEvroVioConfig2 serverConfig)
 		{
-			DatabaseAisInfo databaseAisInfo = getDatabaseAisInfosByDbnameFromCon(serverConfig, dbName).FirstOrDefault();
-			return databaseAisInfo;
+			return getDatabaseAisInfosByDbnameFromCon(serverConfig, dbName).FirstOrDefault();
 		}
 
 		public static string GenerateDbName(Guid dbId)
 		{
-			string dbName = string.Format("ais{0}", dbId.ToString("N")).ToLowerInvariant();
-			return dbName;
+			return string.Format("ais{0}", dbId.ToString("N")).ToLowerInvariant();
 		}
 
 		public static IEnumerable<DatabaseAisInfo> GetAisList(IEvroVioConfig2 serverConfig)

@@ -12,8 +12,7 @@ namespace valvivex.servercore {
 		/// <returns>Возвращает строку с удвоенными одинарными кавычками</returns>
 		/// ***********************************************************************/
 		public static string EscapeSqlString(string s) {
-			string res = s.Replace("'","''"); 
-			return res;
+			return s.Replace("'","''"); 
 		}
 		public static string NormalizeAisUrlValue(string aisUrl) {
 			try {

@@ -94,8 +94,8 @@ namespace valvivex.servermanager
           while (reader.Read()) {
             string aisDbManifest;
 
-            string cmt = reader.GetString(0);
-            Guid dbid = DatabaseAisInfoHelper.DbName2DbId(cmt);
+            string databaseName = reader.GetString(0);
+            Guid dbid = DatabaseAisInfoHelper.DbName2DbId(databaseName);
 
             if (reader.IsDBNull(1)) {
               aisDbManifest = "<aisDb/>";
@@ -103,7 +103,7 @@ namespace valvivex.servermanager
               aisDbManifest = reader.GetString(1);
             }
 
-            var daisi = new DatabaseAisInfoDb(cmt, aisDbManifest);
+            var daisi = new DatabaseAisInfoDb(databaseName, aisDbManifest);
             daisiQueue.Enqueue(daisi);
           }//while
         }

@@ -12,8 +12,7 @@ namespace valvivex.servermanager
 
     public static string EscapeSqlString(string s)
     {
-      string ret = s.Replace("'", "''");
-      return ret;
+      return s.Replace("'", "''");
     }
 
     public static string EscapeSlashToBackSlash(string s)

@@ -57,11 +57,11 @@ namespace valvivex.servermanager.g2server
             cacheConnection = new G2PcdrCacheImplDeffered(aisConfig.AisUrl.Scheme
               , () => { return new g2server.G2PcdrCacheImplIntersystemsChunked(aisConfig.AisUrl.OriginalString); });
           } else {
-            var msmDll = CacheConnector.ReadMsmDir();
-            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]Create - dir|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), msmDll));
-            if (Environment.CurrentDirectory != msmDll) {
-              Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]Setting WorkingDirectory|{1}", ssIntf.DisplayName, msmDll));
-              Environment.CurrentDirectory = msmDll;
+            var msmDir = CacheConnector.ReadMsmDir();
+            Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]Create - dir|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), msmDir));
+            if (Environment.CurrentDirectory != msmDir) {
+              Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]Setting WorkingDirectory|{1}", ssIntf.DisplayName, msmDir));
+              Environment.CurrentDirectory = msmDir;
             }
 
             cacheConnection = new G2PcdrCacheImplDeffered(aisConfig.AisUrl.Scheme
@@ -90,8 +90,7 @@ namespace valvivex.servermanager.g2server
     private static string GetCacheServerAddressFromAisUrlString(string aisUrl)
     {
       var aisUri = new Uri(aisUrl);
-      var ret = string.Format("{0}:{1}", aisUri.Host, aisUri.Port);
-      return ret;
+      return string.Format("{0}:{1}", aisUri.Host, aisUri.Port);
     }
 
   }

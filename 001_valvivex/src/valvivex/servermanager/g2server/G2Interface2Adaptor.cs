@@ -26,8 +26,7 @@ namespace valvivex.servermanager.g2server
 
     public JObject Invoke(string g2Func, JContainer inputJson)
     {
-      var ret = inner.Invoke(url, g2Func, inputJson);
-      return ret;
+      return inner.Invoke(url, g2Func, inputJson);
     }
   }
 }

@@ -134,8 +134,8 @@ namespace valvivex.servermanager.g2server
             from kar
             where idpac in (" + paramListPlaceholders + ")");
 
-            var result1 = new JObject();
-            var result2 = new JArray();
+            var result = new JObject();
+            var items = new JArray();
 
             // sestavit vysledek dictionary
             var dict = new Dictionary<int, JObject>();
@@ -171,9 +171,9 @@ namespace valvivex.servermanager.g2server
 
                                 var FULLNAME = String.Format("{0} {1}", JMENO, PRIJMENI);
 
-                                var obj1 = new JObject();
-                                obj1["id"] = Convert.ToString(IDPAC, CultureInfo.InvariantCulture);
-                                var obj2 = new JObject();
+                                var item = new JObject();
+                                item["id"] = Convert.ToString(IDPAC, CultureInfo.InvariantCulture);
+                                var patient = new JObject();
 
                                 string street, guidenumber, housenumber;
                                 ParseAddress(Convert.ToString(ADDRESS, CultureInfo.InvariantCulture), out street, out guidenumber, out housenumber);
@@ -182,28 +182,28 @@ namespace valvivex.servermanager.g2server
                                 var externalsystem = DBNull.Value.Equals(EXTERNALSYSTEM) ? "" : "meddi";
                                 var title = "";
 
-                                obj2["birthnumber"] = Convert.ToString(RODCIS, CultureInfo.InvariantCulture);
-                                obj2["city"] = Convert.ToString(CITY, CultureInfo.InvariantCulture);
-                                obj2["dayofbirth"] = (DATNAR is DateTime) ? ((DateTime)DATNAR).ToString("yyyyMMdd") : "";
-                                obj2["emailaddress"] = Convert.ToString(EMAIL, CultureInfo.InvariantCulture);
-                                obj2["excluded"] = Convert.ToString(excluded, CultureInfo.InvariantCulture);
-                                obj2["externalsystem"] = Convert.ToString(externalsystem, CultureInfo.InvariantCulture);
-                                obj2["firstname"] = Convert.ToString(JMENO, CultureInfo.InvariantCulture);
-                                obj2["fullname"] = Convert.ToString(FULLNAME, CultureInfo.InvariantCulture);
-                                obj2["guidenumber"] = Convert.ToString(guidenumber, CultureInfo.InvariantCulture);
-                                obj2["housenumber"] = Convert.ToString(housenumber, CultureInfo.InvariantCulture);
-                                obj2["insurantid"] = Convert.ToString(RODCIS, CultureInfo.InvariantCulture);
-                                obj2["lastname"] = Convert.ToString(PRIJMENI, CultureInfo.InvariantCulture);
-                                obj2["mobilenumber"] = Convert.ToString(MOBIL, CultureInfo.InvariantCulture);
-                                obj2["phonenumber"] = Convert.ToString(TELEFON, CultureInfo.InvariantCulture);
-                                obj2["postcode"] = Convert.ToString(POSTCODE, CultureInfo.InvariantCulture);
-                                obj2["street"] = Convert.ToString(street, CultureInfo.InvariantCulture);
-                                obj2["title"] = Convert.ToString(title, CultureInfo.InvariantCulture);
-                                obj2["zp"] = Convert.ToString(POJ, CultureInfo.InvariantCulture);
+                                patient["birthnumber"] = Convert.ToString(RODCIS, CultureInfo.InvariantCulture);
+                                patient["city"] = Convert.ToString(CITY, CultureInfo.InvariantCulture);
+                                patient["dayofbirth"] = (DATNAR is DateTime) ? ((DateTime)DATNAR).ToString("yyyyMMdd") : "";
+                                patient["emailaddress"] = Convert.ToString(EMAIL, CultureInfo.InvariantCulture);
+                                patient["excluded"] = Convert.ToString(excluded, CultureInfo.InvariantCulture);
+                                patient["externalsystem"] = Convert.ToString(externalsystem, CultureInfo.InvariantCulture);
+                                patient["firstname"] = Convert.ToString(JMENO, CultureInfo.InvariantCulture);
+                                patient["fullname"] = Convert.ToString(FULLNAME, CultureInfo.InvariantCulture);
+                                patient["guidenumber"] = Convert.ToString(guidenumber, CultureInfo.InvariantCulture);
+                                patient["housenumber"] = Convert.ToString(housenumber, CultureInfo.InvariantCulture);
+                                patient["insurantid"] = Convert.ToString(RODCIS, CultureInfo.InvariantCulture);
+                                patient["lastname"] = Convert.ToString(PRIJMENI, CultureInfo.InvariantCulture);
+                                patient["mobilenumber"] = Convert.ToString(MOBIL, CultureInfo.InvariantCulture);
+                                patient["phonenumber"] = Convert.ToString(TELEFON, CultureInfo.InvariantCulture);
+                                patient["postcode"] = Convert.ToString(POSTCODE, CultureInfo.InvariantCulture);
+                                patient["street"] = Convert.ToString(street, CultureInfo.InvariantCulture);
+                                patient["title"] = Convert.ToString(title, CultureInfo.InvariantCulture);
+                                patient["zp"] = Convert.ToString(POJ, CultureInfo.InvariantCulture);
 
-                                obj1["patient"] = obj2;
+                                item["patient"] = patient;
 
-                                dict.Add(Convert.ToInt32(IDPAC, CultureInfo.InvariantCulture), obj1);
+                                dict.Add(Convert.ToInt32(IDPAC, CultureInfo.InvariantCulture), item);
                             }
                         }
                     }
@@ -222,13 +222,13 @@ namespace valvivex.servermanager.g2server
                     obj = new JObject();
                     obj["id"] = Convert.ToString(value, CultureInfo.InvariantCulture);
                 }
-                result2.Add(obj);
+                items.Add(obj);
             }
 
-            result1["result"] = result2;
+            result["result"] = items;
 
-            Trace.WriteLine(String.Format("-GetPacsIV|{0}", result1));
-            return result1;
+            Trace.WriteLine(String.Format("-GetPacsIV|{0}", result));
+            return result;
         }
 
         internal static JObject GetUpdatedPacs(string cnString, JObject input)
@@ -310,7 +310,7 @@ namespace valvivex.servermanager.g2server
         {
             string database, datasource; int port;
             parse_dbName(AisUrl, out database, out datasource, out port);
-            string connectionString = string.Format(
+            return string.Format(
                                         _ConnectionStringMask_Port_User_Pass,
                                         username == "" ? "INTEGSRV" : username,
                                         password == "" ? getETRZBYPwd() : password,
@@ -318,7 +318,6 @@ namespace valvivex.servermanager.g2server
                                         datasource,
                                         port
                                         );
-            return connectionString;
         }
 
         private static string decodeString(string str, out string sRet)
@@ -329,8 +328,7 @@ namespace valvivex.servermanager.g2server
 
         private static string GenerateFullName(string prijmeni, string jmeno)
         {
-            string fullname = String.Format("{0} {1}", prijmeni, jmeno);
-            return fullname;
+            return String.Format("{0} {1}", prijmeni, jmeno);
         }
 
         private static string getETRZBYPwd()

@@ -112,8 +112,7 @@ namespace valvivex.servermanager.g2server
 
       public JObject Invoke( string g2Func, JContainer inputJson )
       {
-         JObject result = internalInvoke( this.dbid.ToString("N"), g2Func, ( JObject )inputJson );
-         return result;
+         return internalInvoke( this.dbid.ToString("N"), g2Func, ( JObject )inputJson );
       }
 
       private static string getUrlAddress( string serverName, string command )
@@ -149,7 +148,7 @@ namespace valvivex.servermanager.g2server
             Trace.WriteLineIf( ssIntf.Enabled, String.Format( "[{0}]|FileUploaded|{1}", ssIntf.DisplayName,  DateTime.Now.ToString("o")) );
             using ( Stream stream = response.GetResponseStream( ) )
             {
-               Encoding enc = System.Text.Encoding.GetEncoding( ( ( HttpWebResponse ) response ).CharacterSet );
+               Encoding enc = System.Text.Encoding.GetEncoding( response.CharacterSet );
                using ( StreamReader reader = new StreamReader( stream, enc ) )
                {
                   outStream = reader.ReadToEnd( );
@@ -186,7 +185,7 @@ namespace valvivex.servermanager.g2server
             Trace.WriteLineIf( ssIntf.Enabled, String.Format( "[{0}]|FileUploaded|{1}", ssIntf.DisplayName,  DateTime.Now.ToString("o")) );
             using ( Stream stream = response.GetResponseStream( ) )
             {
-               Encoding enc = System.Text.Encoding.GetEncoding( ( ( HttpWebResponse ) response ).CharacterSet );
+               Encoding enc = System.Text.Encoding.GetEncoding( response.CharacterSet );
                using ( StreamReader reader = new StreamReader( stream, enc ) )
                {
                   outStream = reader.ReadToEnd( );
@@ -203,8 +202,7 @@ namespace valvivex.servermanager.g2server
       {
          string url = getUrlAddress( this.serverName, "GetAisList" );
          string stream = executeGet( url );
-         JObject jObject = JObjectParser.Parse( stream );
-         return jObject;
+         return JObjectParser.Parse( stream );
       }
 
       private JObject internalInvoke( string dbid, string g2Func, JObject inputJson )
@@ -240,15 +238,13 @@ namespace valvivex.servermanager.g2server
       /// <returns>dohledane dbid</returns>
       private string LookupDbid( String aisType, String aisUrl )
       {
-         String result;
          if ( this.aisListWrapper == null )
          {
             JObject aisListObject = GetAisListObject( );
             aisListWrapper = new AisListWrapper( aisListObject );
          }
 
-         result = aisListWrapper.LookupDbid( aisType, aisUrl );
-         return result;
+         return aisListWrapper.LookupDbid( aisType, aisUrl );
       }
    }
 }

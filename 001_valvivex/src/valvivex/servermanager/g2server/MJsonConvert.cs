@@ -30,8 +30,7 @@ namespace valvivex.servermanager.g2server
 
       resultW.WriteEnd();
 
-      string result = resultW.ToMsmString();
-      return result;
+      return resultW.ToMsmString();
     }
 
     public static JObject MSubtree2json(MSQL.IMSubtreeReader msmReader)
@@ -112,8 +111,8 @@ namespace valvivex.servermanager.g2server
           bKeySequence_moveNext = bKeySequence.MoveNext();
           if (aKeySequence_moveNext & bKeySequence_moveNext)
           {
-            MValue aKey = (MValue)aKeySequence.Current;
-            MValue bKey = (MValue)bKeySequence.Current;
+            MValue aKey = aKeySequence.Current;
+            MValue bKey = bKeySequence.Current;
             result = aKey.CompareTo(bKey);
             if (result == 0)
               continue;
@@ -122,12 +121,12 @@ namespace valvivex.servermanager.g2server
           }
           else if (aKeySequence_moveNext /* & bKeySequence_moveNext == false */)
           {
-            result = (int)1;
+            result = 1;
             break;
           }
           else if (bKeySequence_moveNext /* & aKeySequence_moveNext == false */)
           {
-            result = (int)-1;
+            result = -1;
             break;
           }
           else /* bKeySequence_moveNext & aKeySequence_moveNext == false */
