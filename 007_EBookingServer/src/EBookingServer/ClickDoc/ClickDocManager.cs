@@ -46,7 +46,7 @@ namespace EBookingServer.ClickDoc
 
         public void CheckAppConsistency()
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+CheckAppConsistency|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+CheckAppConsistency|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             try
             {
@@ -62,7 +62,7 @@ namespace EBookingServer.ClickDoc
                 if (!last_AisStartSignal.HasValue ||
                     last_AisStartSignal.Value.Date != dtNow.Date)
                 {
-                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|CheckAppConsistency - Stop, no AIS today|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|CheckAppConsistency - Stop, no AIS today|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                     return;
                 }
 
@@ -70,7 +70,7 @@ namespace EBookingServer.ClickDoc
                     clickDocInfo.AppConsist_start.Value.Date == dtNow.Date &&
                     !clickDocInfo.AppConsist_checkedto.HasValue)
                 {
-                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|CheckAppConsistency - Stop, today done|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|CheckAppConsistency - Stop, today done|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                     return;
                 }
 
@@ -95,7 +95,7 @@ namespace EBookingServer.ClickDoc
                 var correlators = GetCorrelators();
                 if (correlators.Agenda_dent_admin_code.Count() == 0)
                 {
-                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-CheckAppConsistency - Stop, no ClickDoc calendars found|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-CheckAppConsistency - Stop, no ClickDoc calendars found|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                     return;
                 }
 
@@ -118,16 +118,16 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xCheckAppConsistency|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xCheckAppConsistency|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-CheckAppConsistency|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-CheckAppConsistency|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         public void ConfirmAppointments(List<AppLocalRemoteIdPair> listAppLocalRemoteIdPair)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+ConfirmAppointments|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+ConfirmAppointments|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             try
             {
@@ -159,16 +159,16 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xConfirmAppointments|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xConfirmAppointments|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+ConfirmAppointments|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+ConfirmAppointments|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         public ClickDocAppointmentRequest[] GetAppointments(int app_previous_row_version, int app_current_row_version, int number_of_items_per_page)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetAppointments|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetAppointments|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             var moreItems = false;
             var result = new ClickDocAppointmentRequest[] { };
@@ -196,19 +196,19 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetAppointments|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetAppointments|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
                 result = result.Take(0).ToArray();
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetAppointments|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetAppointments|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             return result;
         }
 
         public ClickDocCorrelators GetCorrelators()
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetCorrelators|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetCorrelators|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             var result = clickDocDataManager.Cache.GetClickDocCorrelators(loginInfo.AisDbId);
             if (result == null)
@@ -232,7 +232,7 @@ namespace EBookingServer.ClickDoc
                                 cancellationTokenSource = new CancellationTokenSource();
                                 task_GetCorrelators = Task.Factory.StartNew(() =>
                                 {
-                                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetCorrelators-task|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetCorrelators-task|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
                                     try
                                     {
@@ -242,16 +242,16 @@ namespace EBookingServer.ClickDoc
                                     }
                                     catch (System.Exception ex)
                                     {
-                                        Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetCorrelators-task-GetCorrelatorsInternal|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                                        Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetCorrelators-task-GetCorrelatorsInternal|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                                         System.Diagnostics.Trace.WriteLine(ex.ToString());
                                     }
 
-                                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetCorrelators-task|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetCorrelators-task|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                                 }, cancellationTokenSource.Token);
                             }
                             catch (System.Exception ex)
                             {
-                                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetCorrelators-task|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetCorrelators-task|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                                 System.Diagnostics.Trace.WriteLine(ex.ToString());
                             }
                         }
@@ -272,7 +272,7 @@ namespace EBookingServer.ClickDoc
                     }
                     catch (System.Exception ex)
                     {
-                        Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetCorrelators-GetCorrelatorsInternal|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                        Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetCorrelators-GetCorrelatorsInternal|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                         System.Diagnostics.Trace.WriteLine(ex.ToString());
                     }
                 }
@@ -280,14 +280,14 @@ namespace EBookingServer.ClickDoc
                 result ??= new ClickDocCorrelators();
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetCorrelators|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{result.ToString()}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetCorrelators|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{result.ToString()}");
 
             return result;
         }
 
         private ClickDocCorrelators GetCorrelatorsInternal()
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetCorrelatorsInternal|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetCorrelatorsInternal|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             var result = new ClickDocCorrelators();
             try
@@ -302,19 +302,19 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetCorrelatorsInternal|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetCorrelatorsInternal|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
                 throw;
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetCorrelatorsInternal|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetCorrelatorsInternal|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             return result;
         }
 
         private ResponseJsonCurrentRowVersion GetCurrentRowVersion()
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetCurrentRowVersion|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetCurrentRowVersion|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             ResponseJsonCurrentRowVersion result = null;
             try
@@ -328,29 +328,29 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetCurrentRowVersion|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetCurrentRowVersion|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetCurrentRowVersion|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetCurrentRowVersion|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             return result;
         }
 
         public void PerformCheckExternalChanges()
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+PerformCheckExternalChanges|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+PerformCheckExternalChanges|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             if (!clickDocG2PatientsLoader.G2procIsAvailable(loginInfo.AisDbId))
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckExternalChanges - Stop, G2 proc. is unavailable|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckExternalChanges - Stop, G2 proc. is unavailable|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 return;
             }
 
             var correlators = GetCorrelators();
             if (correlators.Agenda_dent_admin_code.Count() == 0)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckExternalChanges - Stop, no ClickDoc calendars found|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckExternalChanges - Stop, no ClickDoc calendars found|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 return;
             }
 
@@ -358,7 +358,7 @@ namespace EBookingServer.ClickDoc
             var responseRowVersion = GetCurrentRowVersion();
             if (responseRowVersion == null)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckExternalChanges - Stop, CurrentRowVersion is null|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckExternalChanges - Stop, CurrentRowVersion is null|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 return;
             }
 
@@ -378,7 +378,7 @@ namespace EBookingServer.ClickDoc
                     if (agendaLocalIds.Contains(app.CalendarIdAisFromClickDoc))
                         appsQueue.Enqueue(app);
                     else
-                        Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|PerformCheckExternalChanges - fake appointment found!|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{app.ToString()}");
+                        Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|PerformCheckExternalChanges - fake appointment found!|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{app.ToString()}");
                 }
                 clickDocAppsResponse = appsQueue.ToArray();
 
@@ -467,12 +467,12 @@ namespace EBookingServer.ClickDoc
                     this.ConfirmAppointments(appsConfToPush);
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckExternalChanges|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckExternalChanges|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         public void AcceptClickDocAppForApproval(Guid appId)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+AcceptClickDocAppForApproval|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{appId}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+AcceptClickDocAppForApproval|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{appId}");
 
             var app = new ClickDocAppointmentRequest(clickDocDataManager.GetAppointmentById(appId).ClickDocAppointmentRequest);
 
@@ -493,12 +493,12 @@ namespace EBookingServer.ClickDoc
                 }
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-AcceptClickDocAppForApproval|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-AcceptClickDocAppForApproval|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         public void RejectClickDocAppForApproval(Guid appId, string reason)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+RejectClickDocAppForApproval|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{appId}|{reason}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+RejectClickDocAppForApproval|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{appId}|{reason}");
 
             var app = new ClickDocAppointmentRequest(clickDocDataManager.GetAppointmentById(appId).ClickDocAppointmentRequest);
 
@@ -515,18 +515,18 @@ namespace EBookingServer.ClickDoc
                 }
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-RejectClickDocAppForApproval|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-RejectClickDocAppForApproval|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         public void PerformCheckLocalChanges()
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+PerformCheckLocalChanges|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+PerformCheckLocalChanges|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             var dbCalendars = clickDocDataManager.GetCalendars();
             var correlators = GetCorrelators();
             if (correlators.Agenda_dent_admin_code.Count() == 0)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckLocalChanges - Stop, no ClickDoc calendars found|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckLocalChanges - Stop, no ClickDoc calendars found|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 return;
             }
 
@@ -541,12 +541,12 @@ namespace EBookingServer.ClickDoc
             var dirtyClickDocHolidays = clickDocDataManager.GetClickDocDirtyHolidays(dbAgendaGuids);
             ProcessDirtyClickDocHolidays(dirtyClickDocHolidays);
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckLocalChanges|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckLocalChanges|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         public void PerformCheckLocalLabelsChanges()
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+PerformCheckLocalLabelsChanges|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+PerformCheckLocalLabelsChanges|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             var clickDocActivities = clickDocDataManager.GetClickDocActivities();
             AppointmentTypeFaceConverter appTypFacCnv = null;
@@ -584,7 +584,7 @@ namespace EBookingServer.ClickDoc
                         }
                         catch (System.Exception ex)
                         {
-                            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xPerformCheckLocalLabelsChanges-LabelsDelete|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xPerformCheckLocalLabelsChanges-LabelsDelete|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                             System.Diagnostics.Trace.WriteLine(ex.ToString());
                         }
                     }
@@ -618,7 +618,7 @@ namespace EBookingServer.ClickDoc
                         }
                         catch (System.Exception ex)
                         {
-                            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xPerformCheckLocalLabelsChanges-LabelsPush|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xPerformCheckLocalLabelsChanges-LabelsPush|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                             System.Diagnostics.Trace.WriteLine(ex.ToString());
                         }
                     }
@@ -647,7 +647,7 @@ namespace EBookingServer.ClickDoc
                             }
                             catch (System.Exception ex)
                             {
-                                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xPerformCheckLocalLabelsChanges-LabelsDelete|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xPerformCheckLocalLabelsChanges-LabelsDelete|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                                 System.Diagnostics.Trace.WriteLine(ex.ToString());
                             }
                         }
@@ -655,12 +655,12 @@ namespace EBookingServer.ClickDoc
                 }
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckLocalLabelsChanges|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckLocalLabelsChanges|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         public void PerformCheckLocalPatientsChanges()
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+PerformCheckLocalPatientsChanges|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+PerformCheckLocalPatientsChanges|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             List<Tuple<string, string>> requestParams = new List<Tuple<string, string>>();
             var paramsCount = 0;
@@ -693,7 +693,7 @@ namespace EBookingServer.ClickDoc
                         }
                         catch (System.Exception ex)
                         {
-                            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xPerformCheckLocalPatientsChanges-PersonsPush|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xPerformCheckLocalPatientsChanges-PersonsPush|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                             System.Diagnostics.Trace.WriteLine(ex.ToString());
                         }
                         finally
@@ -726,7 +726,7 @@ namespace EBookingServer.ClickDoc
                         }
                         catch (System.Exception ex)
                         {
-                            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xPerformCheckLocalPatientsChanges-PersonsDelete|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xPerformCheckLocalPatientsChanges-PersonsDelete|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                             System.Diagnostics.Trace.WriteLine(ex.ToString());
                         }
                         finally
@@ -746,16 +746,16 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xPerformCheckLocalPatientsChanges|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xPerformCheckLocalPatientsChanges|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckLocalPatientsChanges|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-PerformCheckLocalPatientsChanges|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         public void AppPatientAutoMatch()
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+AppPatientAutoMatch|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+AppPatientAutoMatch|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             try
             {
@@ -764,14 +764,14 @@ namespace EBookingServer.ClickDoc
 
                 if (!clickDocG2PatientsLoader.G2procIsAvailable(loginInfo.AisDbId))
                 {
-                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-AppPatientAutoMatch - Stop, G2 proc. is unavailable|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-AppPatientAutoMatch - Stop, G2 proc. is unavailable|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                     return;
                 }
 
                 var correlators = GetCorrelators();
                 if (correlators.Agenda_dent_admin_code.Count() == 0)
                 {
-                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-AppPatientAutoMatch - Stop, no ClickDoc calendars found|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-AppPatientAutoMatch - Stop, no ClickDoc calendars found|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                     return;
                 }
 
@@ -784,7 +784,7 @@ namespace EBookingServer.ClickDoc
                     .Where(app => !app.Canceled &&
                                    (app.Source == AppointmentSource.EBooking ||
                                     app.Source == AppointmentSource.ClickDoc)).ToArray();
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|AppPatientAutoMatch - apps count|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{appWOPatientId.Count().ToString()}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|AppPatientAutoMatch - apps count|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{appWOPatientId.Count().ToString()}");
                 foreach (var app in appWOPatientId)
                 {
                     var clickDocApp = app.ClickDocAppointmentRequest;
@@ -797,7 +797,7 @@ namespace EBookingServer.ClickDoc
                             var patientId = this.clickDocG2PatientsLoader.GetPatientIdByRc(this.loginInfo.AisDbId, patientRC);
                             if (!string.IsNullOrEmpty(patientId))
                             {
-                                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|AppPatientAutoMatch - patient found|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{app.Id}|rc:{patientRC}|aisId:{patientId}");
+                                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|AppPatientAutoMatch - patient found|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{app.Id}|rc:{patientRC}|aisId:{patientId}");
                                 var appDB = new Appointment(app);
                                 var appEQ = new Appointment(app);
                                 var patientsEQ = this.clickDocG2PatientsLoader.GetPatientsInfoVector(this.loginInfo.AisDbId, new[] { patientId });
@@ -825,16 +825,16 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xAppPatientAutoMatch|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xAppPatientAutoMatch|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-AppPatientAutoMatch|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-AppPatientAutoMatch|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         private void AgendaAppointmentsProcessing(ClickDocAgendaAppointment[] agendaApps)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+AgendaAppointmentsProcessing|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+AgendaAppointmentsProcessing|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             ClickDocActivityDef[] clickDocActivities = null;
             var appsConfToPush = new List<AppLocalRemoteIdPair>();
@@ -922,7 +922,7 @@ namespace EBookingServer.ClickDoc
             if (appsConfToPush.Count > 0)
                 this.ConfirmAppointments(appsConfToPush);
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-AgendaAppointmentsProcessing|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-AgendaAppointmentsProcessing|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         private bool AppsEqual(Appointment app1, Appointment app2)
@@ -952,7 +952,7 @@ namespace EBookingServer.ClickDoc
 
         private ClickDocAgendaAppointment[] GetAgendaAppointmentsSegment(string agenda_local_id, DateTime dtFrom, DateTime? dtTo)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetAgendaAppointmentsSegment|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{agenda_local_id}|{dtFrom}|{(dtTo.HasValue ? dtTo.ToString() : "")}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetAgendaAppointmentsSegment|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{agenda_local_id}|{dtFrom}|{(dtTo.HasValue ? dtTo.ToString() : "")}");
 
             var response = new Queue<ClickDocAgendaAppointment>();
 
@@ -974,7 +974,7 @@ namespace EBookingServer.ClickDoc
                 }
                 catch (Newtonsoft.Json.JsonReaderException ex)
                 {
-                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetAgendaAppointmentsSegment.DeserializeXmlNode|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{ex}");
+                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetAgendaAppointmentsSegment.DeserializeXmlNode|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{ex}");
                     responsecontent = new System.Xml.XmlDocument { XmlResolver = null };
                     responsecontent.AppendChild(responsecontent.CreateElement("responseParamJson"));
                 }
@@ -994,19 +994,19 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetAgendaAppointmentsSegment|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetAgendaAppointmentsSegment|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
                 throw;
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetAgendaAppointmentsSegment|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{response.Count()}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetAgendaAppointmentsSegment|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{response.Count()}");
 
             return response.ToArray();
         }
 
         private ApprovalStatus GetAppointmentPendingStatus(string appClickDocId)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetAppointmentPendingStatus|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{appClickDocId}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetAppointmentPendingStatus|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{appClickDocId}");
 
             var pendingStatus = ApprovalStatus.None;
             var data = new List<Tuple<string, string>>();
@@ -1026,17 +1026,17 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetAppointmentPendingStatus|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{ex}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetAppointmentPendingStatus|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{ex}");
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetAppointmentPendingStatus|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{pendingStatus}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetAppointmentPendingStatus|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{pendingStatus}");
 
             return pendingStatus;
         }
 
         private bool SetPendingAppointmentStatus(string appClickDocId, ApprovalStatus approvalStatus, string reason)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+SetPendingAppointmentStatus|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{appClickDocId}|{reason}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+SetPendingAppointmentStatus|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{appClickDocId}|{reason}");
 
             var res = false;
             var data = new List<Tuple<string, string>>();
@@ -1059,17 +1059,17 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xSetPendingAppointmentStatus|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{ex}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xSetPendingAppointmentStatus|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{ex}");
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-SetPendingAppointmentStatus|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{res}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-SetPendingAppointmentStatus|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{res}");
 
             return res;
         }
 
         private ClickDocAppointmentRequest[] GetAppointmentsSegment(int app_previous_row_version, int app_current_row_version, int number_of_items_per_page)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetAppointments|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetAppointments|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             var appsQueue = new Queue<ClickDocAppointmentRequest>();
 
@@ -1090,7 +1090,7 @@ namespace EBookingServer.ClickDoc
                 }
                 catch (Newtonsoft.Json.JsonReaderException ex)
                 {
-                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|GetAppointments.DeserializeXmlNode|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{ex}");
+                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|GetAppointments.DeserializeXmlNode|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{ex}");
                     responsecontent = new System.Xml.XmlDocument { XmlResolver = null };
                     responsecontent.AppendChild(responsecontent.CreateElement("responseParamJson"));
                 }
@@ -1106,19 +1106,19 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetAppointments|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetAppointments|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
                 throw;
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetAppointments|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetAppointments|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             return appsQueue.ToArray();
         }
 
         private AppointmentToClickDoc[] GetClickDocDirtyAppointments(Guid[] clickDocCalendars)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetClickDocDirtyAppointments|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetClickDocDirtyAppointments|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             var appointmentsToClickDoc = new Queue<AppointmentToClickDoc>();
             var dirtyAppointments = clickDocDataManager.GetClickDocDirtyAppointments(clickDocCalendars);
@@ -1129,13 +1129,13 @@ namespace EBookingServer.ClickDoc
             }
          
             var result = appointmentsToClickDoc.ToArray();
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetClickDocDirtyAppointments|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetClickDocDirtyAppointments|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
             return result;
         }
 
         private void ProcessDeleteDirtyAppointment(AppointmentToClickDoc dirtyAppointment)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+ProcessDeleteDirtyAppointment|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+ProcessDeleteDirtyAppointment|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             try
             {
@@ -1172,16 +1172,16 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xProcessDeleteDirtyAppointment|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xProcessDeleteDirtyAppointment|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-ProcessDeleteDirtyAppointment|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-ProcessDeleteDirtyAppointment|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         private void ProcessDeleteDirtyClickDocHoliday(ClickDocHoliday dirtyClickDocHoliday)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+ProcessDeleteDirtyClickDocHoliday|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+ProcessDeleteDirtyClickDocHoliday|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             try
             {
@@ -1217,11 +1217,11 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xProcessDeleteDirtyClickDocHoliday|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xProcessDeleteDirtyClickDocHoliday|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-ProcessDeleteDirtyClickDocHoliday|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-ProcessDeleteDirtyClickDocHoliday|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         private void ProcessDirtyAppointments(AppointmentToClickDoc[] dirtyAppointments)
@@ -1285,7 +1285,7 @@ namespace EBookingServer.ClickDoc
 
         private void ProcessExistingDirtyAppointment(AppointmentToClickDoc dirtyAppointment, ClickDocActivityDef[] clickDocActivities, bool markAppAsDeleted)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+ProcessExistingDirtyAppointment|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+ProcessExistingDirtyAppointment|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             UpdateDirtyAppPatient(ref dirtyAppointment);
 
@@ -1312,16 +1312,16 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xProcessExistingDirtyAppointment|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xProcessExistingDirtyAppointment|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-ProcessExistingDirtyAppointment|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-ProcessExistingDirtyAppointment|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         private void ProcessUpdateDirtyClickDocHoliday(ClickDocHoliday dirtyClickDocHoliday)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+ProcessUpdateDirtyClickDocHoliday|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+ProcessUpdateDirtyClickDocHoliday|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             try
             {
@@ -1345,16 +1345,16 @@ namespace EBookingServer.ClickDoc
             }
             catch (System.Exception ex)
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xProcessUpdateDirtyClickDocHoliday|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xProcessUpdateDirtyClickDocHoliday|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 System.Diagnostics.Trace.WriteLine(ex.ToString());
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-ProcessUpdateDirtyClickDocHoliday|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-ProcessUpdateDirtyClickDocHoliday|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         private void UpdateDirtyAppPatient(ref AppointmentToClickDoc dirtyAppointment)
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+UpdateDirtyAppPatient|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+UpdateDirtyAppPatient|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             if (dirtyAppointment == null ||
                 dirtyAppointment.Appointment.Patients == null ||
@@ -1362,7 +1362,7 @@ namespace EBookingServer.ClickDoc
                 dirtyAppointment.Appointment.Patients[0] == null ||
                 string.IsNullOrWhiteSpace(dirtyAppointment.Appointment.Patients[0].PatientAisId))
             {
-                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-UpdateDirtyAppPatient|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-UpdateDirtyAppPatient|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                 return;
             }
 
@@ -1413,12 +1413,12 @@ namespace EBookingServer.ClickDoc
                     pat.Contacts = patContacts;
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-UpdateDirtyAppPatient|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-UpdateDirtyAppPatient|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
 
         private string GetExtraInfoForAppConfirmation()
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetExtraInfoForAppConfirmation|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+GetExtraInfoForAppConfirmation|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             var result = string.Empty;
 
@@ -1438,7 +1438,7 @@ namespace EBookingServer.ClickDoc
                 }
                 catch (System.Exception ex)
                 {
-                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetExtraInfoForAppConfirmation|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xGetExtraInfoForAppConfirmation|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                     System.Diagnostics.Trace.WriteLine(ex.ToString());
                 }
             }
@@ -1453,7 +1453,7 @@ namespace EBookingServer.ClickDoc
                 clientName,
                 DateTime.Now);
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetExtraInfoForAppConfirmation|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}|{result}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-GetExtraInfoForAppConfirmation|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}|{result}");
 
             return result;
         }
@@ -1469,7 +1469,7 @@ namespace EBookingServer.ClickDoc
 
         public void Dispose()
         {
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+Dispose|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|+Dispose|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
 
             if (task_GetCorrelators != null)
             {
@@ -1482,7 +1482,7 @@ namespace EBookingServer.ClickDoc
                 }
                 catch (System.Exception ex)
                 {
-                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xDispose-task_GetCorrelators|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+                    Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|xDispose-task_GetCorrelators|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
                     System.Diagnostics.Trace.WriteLine(ex.ToString());
                 }
                 finally
@@ -1492,7 +1492,7 @@ namespace EBookingServer.ClickDoc
                 }
             }
 
-            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-Dispose|{string.Format("{0:o}|R{1}", (object)System.DateTime.Now, (object)Thread.CurrentThread.ManagedThreadId)}");
+            Trace.WriteLineIf(ClickDocManager.ssIntf.Enabled, $"[{ClickDocManager.ssIntf.DisplayName}]|-Dispose|{string.Format("{0:o}|R{1}", System.DateTime.Now, Thread.CurrentThread.ManagedThreadId)}");
         }
     }
 }
