@@ -24,98 +24,98 @@ namespace EBookingServer
         private void getWebAppointments(XmlElement xmlParam, out Queue<Appointment> result, int aisUserId)
         {
             result = new Queue<Appointment>();
-            List<Guid> list = new List<Guid>();
-            DateTime dateTime = DateTime.Parse(xmlParam.GetElementsByTagName("startDate")[0].InnerText);
-            DateTime dateTime2 = DateTime.Parse(xmlParam.GetElementsByTagName("endDate")[0].InnerText);
-            string innerText = xmlParam.GetElementsByTagName("status")[0].InnerText;
-            Guid guid = Guid.Parse(xmlParam.GetElementsByTagName("calendar")[0].InnerText);
-            object[,] array = con.Query("select ebooking.appointments.id, ebooking.appointments.calendar_id, ebooking.appointments.date, ebooking.appointments.begin_time, ebooking.appointments.end_time, ebooking.appointments.label, ebooking.appointments.activity, ebooking.appointments.color, ebooking.appointments.note, ebooking.appointments.free_appointment, ebooking.appointments.source, ebooking.appointments.max_patient_num, ebooking.appointments.private_event, ebooking.appointments.pre_appointment, ebooking.appointments.web_synchronized, ebooking.appointments.primary_appointment, ebooking.appointments.duration, ebooking.appointments.canceled, ebooking.appointments.clickdoc_notify_off, ebooking.appointment_clickdoc.appointment from ebooking.appointment_clickdoc join ebooking.appointments on ebooking.appointments.id=ebooking.appointment_clickdoc.appointment_id WHERE " + ((innerText == "cancelled" || innerText == "adjusted_cancelled") ? "ebooking.appointments.canceled = true AND " : "") + ((innerText == "auto_accepted") ? "ebooking.appointments.canceled = false AND " : "") + ((innerText == "requested" || innerText == "adjusted_requested") ? "ebooking.appointments.pre_appointment = true AND ebooking.appointments.canceled = false AND " : "") + ((innerText == "accepted") ? "ebooking.appointments.pre_appointment = false AND ebooking.appointments.canceled = false AND " : "") + "ebooking.appointments.date >= @datStart AND ebooking.appointments.date <= @datEnd AND ebooking.appointments.source  IN ('Web', 'ClickDoc') " + ((guid == Guid.Empty) ? "" : "AND ebooking.appointments.calendar_id = @cal ") + "order by ebooking.appointments.date desc;", new string[3]
+            List<Guid> clickDocAppointmentIds = new List<Guid>();
+            DateTime startDate = DateTime.Parse(xmlParam.GetElementsByTagName("startDate")[0].InnerText);
+            DateTime endDate = DateTime.Parse(xmlParam.GetElementsByTagName("endDate")[0].InnerText);
+            string status = xmlParam.GetElementsByTagName("status")[0].InnerText;
+            Guid calendarId = Guid.Parse(xmlParam.GetElementsByTagName("calendar")[0].InnerText);
+            object[,] clickDocRows = con.Query("select ebooking.appointments.id, ebooking.appointments.calendar_id, ebooking.appointments.date, ebooking.appointments.begin_time, ebooking.appointments.end_time, ebooking.appointments.label, ebooking.appointments.activity, ebooking.appointments.color, ebooking.appointments.note, ebooking.appointments.free_appointment, ebooking.appointments.source, ebooking.appointments.max_patient_num, ebooking.appointments.private_event, ebooking.appointments.pre_appointment, ebooking.appointments.web_synchronized, ebooking.appointments.primary_appointment, ebooking.appointments.duration, ebooking.appointments.canceled, ebooking.appointments.clickdoc_notify_off, ebooking.appointment_clickdoc.appointment from ebooking.appointment_clickdoc join ebooking.appointments on ebooking.appointments.id=ebooking.appointment_clickdoc.appointment_id WHERE " + ((status == "cancelled" || status == "adjusted_cancelled") ? "ebooking.appointments.canceled = true AND " : "") + ((status == "auto_accepted") ? "ebooking.appointments.canceled = false AND " : "") + ((status == "requested" || status == "adjusted_requested") ? "ebooking.appointments.pre_appointment = true AND ebooking.appointments.canceled = false AND " : "") + ((status == "accepted") ? "ebooking.appointments.pre_appointment = false AND ebooking.appointments.canceled = false AND " : "") + "ebooking.appointments.date >= @datStart AND ebooking.appointments.date <= @datEnd AND ebooking.appointments.source  IN ('Web', 'ClickDoc') " + ((calendarId == Guid.Empty) ? "" : "AND ebooking.appointments.calendar_id = @cal ") + "order by ebooking.appointments.date desc;", new string[3]
             {
             "@datStart:Date",
             "@datEnd:Date",
             "@cal:Guid"
-            }, dateTime, dateTime2, guid);
-            for (int i = 0; i < array.GetLength(0); i++)
+            }, startDate, endDate, calendarId);
+            for (int i = 0; i < clickDocRows.GetLength(0); i++)
             {
-                object[,] array2 = con.Query("SELECT appointment_id, patient_ais_id, name, rc, forename, surname FROM appointed_patients WHERE appointment_id=@appid", new string[1]
+                object[,] clickDocPatients = con.Query("SELECT appointment_id, patient_ais_id, name, rc, forename, surname FROM appointed_patients WHERE appointment_id=@appid", new string[1]
                 {
                 "@appid:Guid"
-                }, array[i, 0]);
-                object[] array3 = new object[cz.valvivex.com.EBooking.Appointment.GetTableDescription().Length];
+                }, clickDocRows[i, 0]);
+                object[] clickDocAppointmentValues = new object[cz.valvivex.com.EBooking.Appointment.GetTableDescription().Length];
                 for (int j = 0; j <= 18; j++)
                 {
-                    array3[j] = array[i, j];
+                    clickDocAppointmentValues[j] = clickDocRows[i, j];
                 }
-                XmlDocument xmlDocument = new XmlDocument();
+                XmlDocument clickDocRequest = new XmlDocument();
                 try
                 {
-                    xmlDocument.LoadXml(array[i, 19].ToString());
+                    clickDocRequest.LoadXml(clickDocRows[i, 19].ToString());
                 }
                 catch (Exception ex)
                 {
                     Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|getWebAppointments-Exception|{$"{DateTime.Now:o}|R{Thread.CurrentThread.ManagedThreadId}"}|{ex.ToString()}");
                 }
-                Appointment appointment = new Appointment(array3, array2, new object[0, 0]);
-                appointment.ClickDocAppointmentRequest = xmlDocument.DocumentElement;
-                list.Add(appointment.Id);
+                Appointment appointment = new Appointment(clickDocAppointmentValues, clickDocPatients, new object[0, 0]);
+                appointment.ClickDocAppointmentRequest = clickDocRequest.DocumentElement;
+                clickDocAppointmentIds.Add(appointment.Id);
                 result.Enqueue(appointment);
             }
-            object[,] array4 = con.Query("select ebooking.appointments.id, ebooking.appointments.calendar_id, ebooking.appointments.date, ebooking.appointments.begin_time, ebooking.appointments.end_time, ebooking.appointments.label, ebooking.appointments.activity, ebooking.appointments.color, ebooking.appointments.note, ebooking.appointments.free_appointment, ebooking.appointments.source, ebooking.appointments.max_patient_num, ebooking.appointments.private_event, ebooking.appointments.pre_appointment, ebooking.appointments.web_synchronized, ebooking.appointments.primary_appointment, ebooking.appointments.duration, ebooking.appointments.canceled, ebooking.appointments.clickdoc_notify_off, ebooking.esappointments.appointment from ebooking.esappointments join ebooking.appointments on ebooking.appointments.id=ebooking.esappointments.appointment_id WHERE " + ((innerText == "cancelled" || innerText == "adjusted_cancelled") ? "ebooking.appointments.canceled = true AND " : "") + ((innerText == "auto_accepted") ? "ebooking.appointments.canceled = false AND ebooking.esappointments.appointmentstatus = @stat AND " : "") + ((innerText == "requested" || innerText == "adjusted_requested") ? "ebooking.appointments.pre_appointment = true AND ebooking.appointments.canceled = false AND ebooking.esappointments.appointmentstatus = @stat AND " : "") + ((innerText == "accepted") ? "ebooking.appointments.pre_appointment = false AND ebooking.appointments.canceled = false AND ebooking.esappointments.appointmentstatus = 'requested' AND " : "") + "ebooking.appointments.date >= @datStart AND ebooking.appointments.date <= @datEnd AND ebooking.appointments.source  IN ('Web', 'ClickDoc') " + ((guid == Guid.Empty) ? "" : "and ebooking.appointments.calendar_id = @cal ") + "order by ebooking.appointments.date desc;", new string[4]
+            object[,] esRows = con.Query("select ebooking.appointments.id, ebooking.appointments.calendar_id, ebooking.appointments.date, ebooking.appointments.begin_time, ebooking.appointments.end_time, ebooking.appointments.label, ebooking.appointments.activity, ebooking.appointments.color, ebooking.appointments.note, ebooking.appointments.free_appointment, ebooking.appointments.source, ebooking.appointments.max_patient_num, ebooking.appointments.private_event, ebooking.appointments.pre_appointment, ebooking.appointments.web_synchronized, ebooking.appointments.primary_appointment, ebooking.appointments.duration, ebooking.appointments.canceled, ebooking.appointments.clickdoc_notify_off, ebooking.esappointments.appointment from ebooking.esappointments join ebooking.appointments on ebooking.appointments.id=ebooking.esappointments.appointment_id WHERE " + ((status == "cancelled" || status == "adjusted_cancelled") ? "ebooking.appointments.canceled = true AND " : "") + ((status == "auto_accepted") ? "ebooking.appointments.canceled = false AND ebooking.esappointments.appointmentstatus = @stat AND " : "") + ((status == "requested" || status == "adjusted_requested") ? "ebooking.appointments.pre_appointment = true AND ebooking.appointments.canceled = false AND ebooking.esappointments.appointmentstatus = @stat AND " : "") + ((status == "accepted") ? "ebooking.appointments.pre_appointment = false AND ebooking.appointments.canceled = false AND ebooking.esappointments.appointmentstatus = 'requested' AND " : "") + "ebooking.appointments.date >= @datStart AND ebooking.appointments.date <= @datEnd AND ebooking.appointments.source  IN ('Web', 'ClickDoc') " + ((calendarId == Guid.Empty) ? "" : "and ebooking.appointments.calendar_id = @cal ") + "order by ebooking.appointments.date desc;", new string[4]
             {
             "@datStart:Date",
             "@datEnd:Date",
             "@stat:string",
             "@cal:Guid"
-            }, dateTime, dateTime2, innerText, guid);
-            for (int k = 0; k < array4.GetLength(0); k++)
+            }, startDate, endDate, status, calendarId);
+            for (int k = 0; k < esRows.GetLength(0); k++)
             {
-                if (list.Contains((Guid)array4[k, 0]))
+                if (clickDocAppointmentIds.Contains((Guid)esRows[k, 0]))
                 {
                     continue;
                 }
-                object[,] array5 = con.Query("SELECT appointment_id, patient_ais_id, name, rc, forename, surname FROM appointed_patients WHERE appointment_id=@appid", new string[1]
+                object[,] esPatients = con.Query("SELECT appointment_id, patient_ais_id, name, rc, forename, surname FROM appointed_patients WHERE appointment_id=@appid", new string[1]
                 {
                 "@appid:Guid"
-                }, array4[k, 0]);
-                object[] array6 = new object[cz.valvivex.com.EBooking.Appointment.GetTableDescription().Length];
+                }, esRows[k, 0]);
+                object[] esAppointmentValues = new object[cz.valvivex.com.EBooking.Appointment.GetTableDescription().Length];
                 for (int l = 0; l <= 18; l++)
                 {
-                    array6[l] = array4[k, l];
+                    esAppointmentValues[l] = esRows[k, l];
                 }
-                XmlDocument xmlDocument2 = new XmlDocument();
-                xmlDocument2.LoadXml(array4[k, 19].ToString());
-                string text = (xmlDocument2.GetElementsByTagName("appointmentstatus").Count == 0) ? "" : xmlDocument2.GetElementsByTagName("appointmentstatus")[0].InnerText;
-                if ((bool)array4[k, 17])
+                XmlDocument esAppointmentXml = new XmlDocument();
+                esAppointmentXml.LoadXml(esRows[k, 19].ToString());
+                string appointmentStatus = (esAppointmentXml.GetElementsByTagName("appointmentstatus").Count == 0) ? "" : esAppointmentXml.GetElementsByTagName("appointmentstatus")[0].InnerText;
+                if ((bool)esRows[k, 17])
                 {
-                    if (text == "")
+                    if (appointmentStatus == "")
                     {
-                        XmlElement xmlElement = xmlDocument2.CreateElement("appointmentstatus");
-                        xmlElement.InnerText = "cancelled";
-                        xmlDocument2.DocumentElement.AppendChild(xmlElement);
+                        XmlElement statusElement = esAppointmentXml.CreateElement("appointmentstatus");
+                        statusElement.InnerText = "cancelled";
+                        esAppointmentXml.DocumentElement.AppendChild(statusElement);
                     }
                     else
                     {
-                        xmlDocument2.GetElementsByTagName("appointmentstatus")[0].InnerText = "cancelled";
+                        esAppointmentXml.GetElementsByTagName("appointmentstatus")[0].InnerText = "cancelled";
                     }
                 }
-                if (!(bool)array4[k, 17] && !(bool)array4[k, 13] && text != "auto_accepted")
+                if (!(bool)esRows[k, 17] && !(bool)esRows[k, 13] && appointmentStatus != "auto_accepted")
                 {
-                    if (xmlDocument2.GetElementsByTagName("appointmentstatus").Count == 0)
+                    if (esAppointmentXml.GetElementsByTagName("appointmentstatus").Count == 0)
                     {
-                        XmlElement xmlElement2 = xmlDocument2.CreateElement("appointmentstatus");
-                        xmlElement2.InnerText = "accepted";
-                        xmlDocument2.DocumentElement.AppendChild(xmlElement2);
+                        XmlElement statusElement = esAppointmentXml.CreateElement("appointmentstatus");
+                        statusElement.InnerText = "accepted";
+                        esAppointmentXml.DocumentElement.AppendChild(statusElement);
                     }
                     else
                     {
-                        xmlDocument2.GetElementsByTagName("appointmentstatus")[0].InnerText = "accepted";
+                        esAppointmentXml.GetElementsByTagName("appointmentstatus")[0].InnerText = "accepted";
                     }
                 }
-                object[,] values2 = new object[1, 1]
+                object[,] esValues = new object[1, 1]
                 {
-                { xmlDocument2.OuterXml }
+                { esAppointmentXml.OuterXml }
                 };
-                Appointment item = new Appointment(array6, array5, values2);
+                Appointment item = new Appointment(esAppointmentValues, esPatients, esValues);
                 result.Enqueue(item);
             }
             UpdateAppointmentPresence(result.ToArray());
@@ -126,14 +126,14 @@ namespace EBookingServer
         {
             Guid? result = null;
             string commandText = "SELECT template_id FROM print_templates_favourites WHERE print_type = @type AND comp_name = @compname";
-            object[,] array = con.Query(commandText, new string[2]
+            object[,] rows = con.Query(commandText, new string[2]
             {
             "@type:string",
             "@compname:string"
             }, printPlanModeEnum.ToString(), compname);
-            if (array.GetLength(0) > 0)
+            if (rows.GetLength(0) > 0)
             {
-                result = (Guid)array[0, 0];
+                result = (Guid)rows[0, 0];
             }
             return result;
         }
@@ -141,33 +141,33 @@ namespace EBookingServer
         private void getPatientAppointments(XmlElement xmlParam, out Queue<Appointment> result, int aisUserId)
         {
             result = new Queue<Appointment>();
-            DateTime dateTime = DateTime.Parse(xmlParam.GetElementsByTagName("startDate")[0].InnerText);
-            DateTime dateTime2 = DateTime.Parse(xmlParam.GetElementsByTagName("endDate")[0].InnerText);
-            Guid guid = Guid.Parse(xmlParam.GetElementsByTagName("calendar")[0].InnerText);
-            string innerText = xmlParam.GetElementsByTagName("patient")[0].InnerText;
-            object[,] array = con.Query("select ebooking.appointments.id, ebooking.appointments.calendar_id, ebooking.appointments.date, ebooking.appointments.begin_time, ebooking.appointments.end_time, ebooking.appointments.label, ebooking.appointments.activity, ebooking.appointments.color, ebooking.appointments.note, ebooking.appointments.free_appointment, ebooking.appointments.source, ebooking.appointments.max_patient_num, ebooking.appointments.private_event, ebooking.appointments.pre_appointment, ebooking.appointments.web_synchronized, ebooking.appointments.primary_appointment, ebooking.appointments.duration, ebooking.appointments.canceled, ebooking.appointments.clickdoc_notify_off from ebooking.appointments join ebooking.appointed_patients on ebooking.appointments.id=ebooking.appointed_patients.appointment_id where ebooking.appointments.date >= @datStart and ebooking.appointments.date <= @datEnd and ebooking.appointments.canceled = false " + ((guid == Guid.Empty) ? "" : "and ebooking.appointments.calendar_id = @cal ") + "and ebooking.appointed_patients.patient_ais_id = @pat order by ebooking.appointments.date desc;", new string[4]
+            DateTime startDate = DateTime.Parse(xmlParam.GetElementsByTagName("startDate")[0].InnerText);
+            DateTime endDate = DateTime.Parse(xmlParam.GetElementsByTagName("endDate")[0].InnerText);
+            Guid calendarId = Guid.Parse(xmlParam.GetElementsByTagName("calendar")[0].InnerText);
+            string patientId = xmlParam.GetElementsByTagName("patient")[0].InnerText;
+            object[,] rows = con.Query("select ebooking.appointments.id, ebooking.appointments.calendar_id, ebooking.appointments.date, ebooking.appointments.begin_time, ebooking.appointments.end_time, ebooking.appointments.label, ebooking.appointments.activity, ebooking.appointments.color, ebooking.appointments.note, ebooking.appointments.free_appointment, ebooking.appointments.source, ebooking.appointments.max_patient_num, ebooking.appointments.private_event, ebooking.appointments.pre_appointment, ebooking.appointments.web_synchronized, ebooking.appointments.primary_appointment, ebooking.appointments.duration, ebooking.appointments.canceled, ebooking.appointments.clickdoc_notify_off from ebooking.appointments join ebooking.appointed_patients on ebooking.appointments.id=ebooking.appointed_patients.appointment_id where ebooking.appointments.date >= @datStart and ebooking.appointments.date <= @datEnd and ebooking.appointments.canceled = false " + ((calendarId == Guid.Empty) ? "" : "and ebooking.appointments.calendar_id = @cal ") + "and ebooking.appointed_patients.patient_ais_id = @pat order by ebooking.appointments.date desc;", new string[4]
             {
             "@datStart:Date",
             "@datEnd:Date",
             "@cal:Guid",
             "@pat:string"
-            }, dateTime, dateTime2, guid, innerText);
-            for (int i = 0; i < array.GetLength(0); i++)
+            }, startDate, endDate, calendarId, patientId);
+            for (int i = 0; i < rows.GetLength(0); i++)
             {
-                object[,] values = con.Query("SELECT appointment_id, patient_ais_id, name, rc, forename, surname FROM appointed_patients WHERE appointment_id=@appid", new string[1]
+                object[,] patients = con.Query("SELECT appointment_id, patient_ais_id, name, rc, forename, surname FROM appointed_patients WHERE appointment_id=@appid", new string[1]
                 {
                 "@appid:Guid"
-                }, array[i, 0]);
-                object[] array2 = new object[cz.valvivex.com.EBooking.Appointment.GetTableDescription().Length];
+                }, rows[i, 0]);
+                object[] appointmentValues = new object[cz.valvivex.com.EBooking.Appointment.GetTableDescription().Length];
                 for (int j = 0; j <= 18; j++)
                 {
-                    array2[j] = array[i, j];
+                    appointmentValues[j] = rows[i, j];
                 }
-                object[,] values2 = con.Query("SELECT appointment FROM esappointments WHERE appointment_id=@appid", new string[1]
+                object[,] esValues = con.Query("SELECT appointment FROM esappointments WHERE appointment_id=@appid", new string[1]
                 {
                 "@appid:Guid"
-                }, array[i, 0]);
-                Appointment item = new Appointment(array2, values, values2);
+                }, rows[i, 0]);
+                Appointment item = new Appointment(appointmentValues, patients, esValues);
                 result.Enqueue(item);
             }
             UpdateAppointmentPresence(result.ToArray());
@@ -177,31 +177,31 @@ namespace EBookingServer
         private void getCalendarSummaryAppointments(XmlElement xmlParam, out Queue<Appointment> result, int aisUserId)
         {
             result = new Queue<Appointment>();
-            DateTime dateTime = DateTime.Parse(xmlParam.GetElementsByTagName("startDate")[0].InnerText);
-            DateTime dateTime2 = DateTime.Parse(xmlParam.GetElementsByTagName("endDate")[0].InnerText);
-            Guid guid = Guid.Parse(xmlParam.GetElementsByTagName("calendar")[0].InnerText);
-            object[,] array = con.Query("select ebooking.appointments.id, ebooking.appointments.calendar_id, ebooking.appointments.date, ebooking.appointments.begin_time, ebooking.appointments.end_time, ebooking.appointments.label, ebooking.appointments.activity, ebooking.appointments.color, ebooking.appointments.note, ebooking.appointments.free_appointment, ebooking.appointments.source, ebooking.appointments.max_patient_num, ebooking.appointments.private_event, ebooking.appointments.pre_appointment, ebooking.appointments.web_synchronized, ebooking.appointments.primary_appointment, ebooking.appointments.duration, ebooking.appointments.canceled, ebooking.appointments.clickdoc_notify_off from ebooking.appointments where ebooking.appointments.date >= @datStart and ebooking.appointments.date <= @datEnd and ebooking.appointments.canceled = false and ebooking.appointments.source not in ('WhException', 'WhBlockedException') " + ((guid == Guid.Empty) ? "" : "and ebooking.appointments.calendar_id = @cal ") + "order by ebooking.appointments.date, ebooking.appointments.begin_time;", new string[3]
+            DateTime startDate = DateTime.Parse(xmlParam.GetElementsByTagName("startDate")[0].InnerText);
+            DateTime endDate = DateTime.Parse(xmlParam.GetElementsByTagName("endDate")[0].InnerText);
+            Guid calendarId = Guid.Parse(xmlParam.GetElementsByTagName("calendar")[0].InnerText);
+            object[,] rows = con.Query("select ebooking.appointments.id, ebooking.appointments.calendar_id, ebooking.appointments.date, ebooking.appointments.begin_time, ebooking.appointments.end_time, ebooking.appointments.label, ebooking.appointments.activity, ebooking.appointments.color, ebooking.appointments.note, ebooking.appointments.free_appointment, ebooking.appointments.source, ebooking.appointments.max_patient_num, ebooking.appointments.private_event, ebooking.appointments.pre_appointment, ebooking.appointments.web_synchronized, ebooking.appointments.primary_appointment, ebooking.appointments.duration, ebooking.appointments.canceled, ebooking.appointments.clickdoc_notify_off from ebooking.appointments where ebooking.appointments.date >= @datStart and ebooking.appointments.date <= @datEnd and ebooking.appointments.canceled = false and ebooking.appointments.source not in ('WhException', 'WhBlockedException') " + ((calendarId == Guid.Empty) ? "" : "and ebooking.appointments.calendar_id = @cal ") + "order by ebooking.appointments.date, ebooking.appointments.begin_time;", new string[3]
             {
             "@datStart:Date",
             "@datEnd:Date",
             "@cal:Guid"
-            }, dateTime, dateTime2, guid);
-            for (int i = 0; i < array.GetLength(0); i++)
+            }, startDate, endDate, calendarId);
+            for (int i = 0; i < rows.GetLength(0); i++)
             {
-                object[,] values = con.Query("SELECT appointment_id, patient_ais_id, name, rc FROM appointed_patients WHERE appointment_id=@appid", new string[1]
+                object[,] patients = con.Query("SELECT appointment_id, patient_ais_id, name, rc FROM appointed_patients WHERE appointment_id=@appid", new string[1]
                 {
                 "@appid:Guid"
-                }, array[i, 0]);
-                object[] array2 = new object[cz.valvivex.com.EBooking.Appointment.GetTableDescription().Length];
+                }, rows[i, 0]);
+                object[] appointmentValues = new object[cz.valvivex.com.EBooking.Appointment.GetTableDescription().Length];
                 for (int j = 0; j <= 18; j++)
                 {
-                    array2[j] = array[i, j];
+                    appointmentValues[j] = rows[i, j];
                 }
-                object[,] values2 = con.Query("SELECT appointment FROM esappointments WHERE appointment_id=@appid", new string[1]
+                object[,] esValues = con.Query("SELECT appointment FROM esappointments WHERE appointment_id=@appid", new string[1]
                 {
                 "@appid:Guid"
-                }, array[i, 0]);
-                result.Enqueue(new Appointment(array2, values, values2));
+                }, rows[i, 0]);
+                result.Enqueue(new Appointment(appointmentValues, patients, esValues));
             }
             UpdateAppointmentPresence(result.ToArray());
             UpdateAppointmentParticipationConfirmed(result.ToArray());
@@ -241,25 +241,25 @@ namespace EBookingServer
 
         private void getServerVersion(out Queue<Appointment> result)
         {
-            var ss = Process.GetCurrentProcess().MainModule.FileVersionInfo;
-            string labelVer = "Verze sestavení server: " + ss.FileVersion;
+            var versionInfo = Process.GetCurrentProcess().MainModule.FileVersionInfo;
+            string labelVer = "Verze sestavení server: " + versionInfo.FileVersion;
             result = new Queue<Appointment>();
             result.Enqueue(new Appointment() { Label = labelVer });
         }
 
         private IEnumerable<EsAppointment> GetUnsynchronizedAppointmentsInner(XmlDocument doc, int aisUserId)
         {
-            Appointment[] array = GetUnsynchronizedAppointmentsInner1(doc, aisUserId).ToArray();
-            UpdateAppointmentPresence(array);
-            UpdateAppointmentParticipationConfirmed(array);
+            Appointment[] appointments = GetUnsynchronizedAppointmentsInner1(doc, aisUserId).ToArray();
+            UpdateAppointmentPresence(appointments);
+            UpdateAppointmentParticipationConfirmed(appointments);
             if (ssIntfData.Enabled)
             {
-                foreach (Appointment appointment in array)
+                foreach (Appointment appointment in appointments)
                 {
                     Trace.WriteLineIf(ssIntfData.Enabled, $"UnsynchronizedAppointments|{appointment}");
                 }
             }
-            return from appointment in array
+            return from appointment in appointments
                    select new EsAppointment(dbid, appointment);
         }
 
@@ -268,7 +268,7 @@ namespace EBookingServer
             string[] PAC_COLUMNS = new string[3] { "patient_ais_id", "name", "rc" };
             object[] appointmentValues = new object[Appointment.GetTableDescription().Length];
             string text = "SELECT " + string.Join(",", Array.ConvertAll(Appointment.GetTableDescription(), (string c) => $"ebooking.appointments.{c}")) + ",ARRAY(SELECT ROW(" + string.Join(",", PAC_COLUMNS) + ") FROM ebooking.appointed_patients WHERE appointment_id=appointments.id) ,ARRAY(SELECT appointment FROM ebooking.esappointments WHERE appointment_id=appointments.id)  FROM ebooking.appointments WHERE ebooking.appointments.web_synchronized=false AND ebooking.appointments.free_appointment=false AND ebooking.appointments.pre_appointment=false AND ebooking.appointments.date >= @startDate";
-            string[] array;
+            string[] parameterNames;
             object[] values;
             string cfgDays = ConfigurationManager.AppSettings["essynchrodays"];
             int intDays = 0;
@@ -276,15 +276,15 @@ namespace EBookingServer
             {
                 Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|essynchrodaysCount|{cfgDays}");
                 text += " AND ebooking.appointments.date < @endDate";
-                array = new string[2] { "@startDate:Date", "@endDate:Date" };
+                parameterNames = new string[2] { "@startDate:Date", "@endDate:Date" };
                 values = new object[2] { DateTime.Today, DateTime.Today.AddDays(intDays) };
             }
             else
             {
-                array = new[] { "@startDate:Date" };
+                parameterNames = new[] { "@startDate:Date" };
                 values = new[] { DateTime.Today as object };
             }
-            object[,] res = con.Query(text, array, values);
+            object[,] res = con.Query(text, parameterNames, values);
             for (int ri = 0; ri < res.GetLength(0); ri++)
             {
                 for (int di = 0; di < appointmentValues.Length; di++)
@@ -316,11 +316,11 @@ namespace EBookingServer
                 }
                 else
                 {
-                    string[] array3 = (string[])res[ri, appointmentValues.Length + 1];
-                    eSValues = new object[array3.Length, 1];
-                    for (int ei = 0; ei < array3.GetLength(0); ei++)
+                    string[] esAppointments = (string[])res[ri, appointmentValues.Length + 1];
+                    eSValues = new object[esAppointments.Length, 1];
+                    for (int ei = 0; ei < esAppointments.GetLength(0); ei++)
                     {
-                        eSValues[ei, 0] = array3[ei];
+                        eSValues[ei, 0] = esAppointments[ei];
                     }
                 }
                 Appointment appointment = new Appointment(appointmentValues, patientsArray, eSValues);
@@ -335,20 +335,20 @@ namespace EBookingServer
             {
                 return;
             }
-            string text = string.Join(",", from id in appIds
+            string idList = string.Join(",", from id in appIds
                                            select "'" + id + "'");
-            string commandText = $"SELECT doc_id, author_id FROM ebooking.change_log WHERE action_type='Create' AND doc_id IN ({text})";
-            object[,] array = con.Query(commandText,new string[0], new object[0]);
-            for (int i = 0; i < array.GetLength(0); i++)
+            string commandText = $"SELECT doc_id, author_id FROM ebooking.change_log WHERE action_type='Create' AND doc_id IN ({idList})";
+            object[,] rows = con.Query(commandText,new string[0], new object[0]);
+            for (int i = 0; i < rows.GetLength(0); i++)
             {
-                Guid appID = (Guid)array[i, 0];
-                int? num = DataToolbox.ExtractUIdFromComplexUId((string)array[i, 1]);
+                Guid appID = (Guid)rows[i, 0];
+                int? authorUserId = DataToolbox.ExtractUIdFromComplexUId((string)rows[i, 1]);
                 Appointment appointment = result.FirstOrDefault((Appointment app) => app.Id == appID);
                 if (appointment != null)
                 {
-                    if (num.HasValue)
+                    if (authorUserId.HasValue)
                     {
-                        appointment.AuthorUserID = num.Value;
+                        appointment.AuthorUserID = authorUserId.Value;
                     }
                     else
                     {
@@ -370,10 +370,10 @@ namespace EBookingServer
                 values[1] = calendarId;
                 values[2] = dateTime;
                 values[17] = false;
-                object[,] array;
+                object[,] rows;
                 if (con.Database.Schema.GetIsColumnName("appointments", "created"))
                 {
-                    array = con.Query("SELECT id, calendar_id, date, begin_time, end_time, label, activity, color, note, free_appointment, source, max_patient_num, private_event, pre_appointment, web_synchronized, primary_appointment, duration, canceled, clickdoc_notify_off FROM appointments WHERE calendar_id=@calen AND date=@dat AND canceled=false AND free_appointment=@freeApp ORDER BY created", new string[3]
+                    rows = con.Query("SELECT id, calendar_id, date, begin_time, end_time, label, activity, color, note, free_appointment, source, max_patient_num, private_event, pre_appointment, web_synchronized, primary_appointment, duration, canceled, clickdoc_notify_off FROM appointments WHERE calendar_id=@calen AND date=@dat AND canceled=false AND free_appointment=@freeApp ORDER BY created", new string[3]
                     {
                     "@calen:Guid",
                     "@dat:Date",
@@ -383,77 +383,77 @@ namespace EBookingServer
                 else
                 {
                     Trace.WriteLine("Nepovedl se dotaz do Appointments s ORDER BY - spatna verze DTB?");
-                    array = con.Query("SELECT id, calendar_id, date, begin_time, end_time, label, activity, color, note, free_appointment, source, max_patient_num, private_event, pre_appointment, web_synchronized, primary_appointment, duration, canceled, clickdoc_notify_off FROM appointments WHERE calendar_id=@calen AND date=@dat AND canceled=false AND free_appointment=@freeApp", new string[3]
+                    rows = con.Query("SELECT id, calendar_id, date, begin_time, end_time, label, activity, color, note, free_appointment, source, max_patient_num, private_event, pre_appointment, web_synchronized, primary_appointment, duration, canceled, clickdoc_notify_off FROM appointments WHERE calendar_id=@calen AND date=@dat AND canceled=false AND free_appointment=@freeApp", new string[3]
                     {
                     "@calen:Guid",
                     "@dat:Date",
                     "@freeApp:Boolean"
                     }, calendarId, dateTime, freeApp);
                 }
-                if (array.Length == 0)
+                if (rows.Length == 0)
                 {
                     continue;
                 }
-                DateSegmentRef[] obj = new DateSegmentRef[1]
+                DateSegmentRef[] dateSegments = new DateSegmentRef[1]
                 {
                 new DateSegmentRef()
                 };
-                obj[0].CalendarId = calendarId;
-                obj[0].Date = dateTime;
-                TimeSegment[] workingHours = GetWorkingHours(obj);
-                bool flag = false;
+                dateSegments[0].CalendarId = calendarId;
+                dateSegments[0].Date = dateTime;
+                TimeSegment[] workingHours = GetWorkingHours(dateSegments);
+                bool hasWebSegment = false;
                 for (int j = 0; j < workingHours.Length; j++)
                 {
                     if (workingHours[j].Type == TimeSegmentType.Web)
                     {
-                        flag = true;
+                        hasWebSegment = true;
                         break;
                     }
                 }
-                if (!flag || workingHours.Length == 0)
+                if (!hasWebSegment || workingHours.Length == 0)
                 {
                     continue;
                 }
-                for (int k = 0; k < array.GetLength(0); k++)
+                for (int k = 0; k < rows.GetLength(0); k++)
                 {
-                    for (int l = 0; l < array.GetLength(1); l++)
+                    for (int l = 0; l < rows.GetLength(1); l++)
                     {
-                        values[l] = array[k, l];
+                        values[l] = rows[k, l];
                     }
                     Appointment appointment = new Appointment(values);
                     appointment.CloneUsingDataContractSerializer();
-                    bool flag2 = false;
+                    bool matchesSegment = false;
                     for (int m = 0; m < workingHours.Length; m++)
                     {
                         if (workingHours[m].BeginTime == appointment.BeginTime && workingHours[m].EndTime == appointment.EndTime)
                         {
-                            flag2 = true;
+                            matchesSegment = true;
                             break;
                         }
                     }
-                    if (flag2)
+                    if (matchesSegment)
                     {
                         continue;
                     }
                     for (int n = 0; n < workingHours.Length; n++)
                     {
-                        bool flag3 = workingHours[n].BeginTime <= appointment.BeginTime && workingHours[n].EndTime >= appointment.EndTime;
-                        bool flag4 = workingHours[n].BeginTime >= appointment.BeginTime && workingHours[n].EndTime <= appointment.EndTime;
-                        bool flag5 = workingHours[n].BeginTime < appointment.BeginTime && workingHours[n].EndTime > appointment.BeginTime;
-                        bool flag6 = workingHours[n].BeginTime > appointment.BeginTime && workingHours[n].BeginTime < appointment.EndTime;
-                        if (flag3 || flag4 || flag5 || flag6)
+                        bool segmentCoversApp = workingHours[n].BeginTime <= appointment.BeginTime && workingHours[n].EndTime >= appointment.EndTime;
+                        bool appCoversSegment = workingHours[n].BeginTime >= appointment.BeginTime && workingHours[n].EndTime <= appointment.EndTime;
+                        bool segmentOverlapsAppBegin = workingHours[n].BeginTime < appointment.BeginTime && workingHours[n].EndTime > appointment.BeginTime;
+                        bool segmentBeginsInApp = workingHours[n].BeginTime > appointment.BeginTime && workingHours[n].BeginTime < appointment.EndTime;
+                        if (segmentCoversApp || appCoversSegment || segmentOverlapsAppBegin || segmentBeginsInApp)
                         {
-                            flag2 = true;
+                            matchesSegment = true;
                             appointment.BeginTime = workingHours[n].BeginTime;
                             appointment.EndTime = workingHours[n].EndTime;
                         }
                     }
-                    if (flag2)
+                    if (matchesSegment)
                     {
                         ChangeLog changeLog = new ChangeLog(ActionType.Modify, DocType.eBooking_Appointment, appointment.Id, new DataManagerChangeLogAppointmentAdaptor(loginInfo, this, DelayedG2ChangeNotifier));
                         string[] columns = new string[4] { "id", "begin_time", "end_time", "web_synchronized" };
-                        object[] array2 = new object[4] { appointment.Id, appointment.BeginTime.ToString(), appointment.EndTime.ToString(), false };
-                        con.Update("appointments", columns, array2);
+                        object[] updateValues = new object[4] { appointment.Id, appointment.BeginTime.ToString(), appointment.EndTime.ToString(), false };
+                        con.Update("appointments", columns, updateValues);
                         cache.RevokeUnsynchronizedAppointments(dbid);
                         DateSegmentRef dateSegmentRefFromAppointment = getDateSegmentRefFromAppointment(appointment.Id);
                         cache.RevokeAppointments(dateSegmentRefFromAppointment);
@@ -469,13 +469,13 @@ namespace EBookingServer
             LogEventInfoStumb result = null;
             if (payload.EventTypeId.ToString() == "6897774c-a14e-4d3e-a3d3-303f84133020")
             {
-                string[] array = new string[3] { "id", "sourceid", "eventtypeid" };
-                object[] array2 = new object[array.Length];
-                array2[0] = payload.Id;
-                if (con.Get("events", array, ref array2))
+                string[] eventColumns = new string[3] { "id", "sourceid", "eventtypeid" };
+                object[] eventValues = new object[eventColumns.Length];
+                eventValues[0] = payload.Id;
+                if (con.Get("events", eventColumns, ref eventValues))
                 {
-                    object value = array2[1];
-                    switch (array2[2].ToString())
+                    object value = eventValues[1];
+                    switch (eventValues[2].ToString())
                     {
                         case "496d2a4d-2b84-4018-8f53-09d2e0463192":
                             payload.EventTypeId = new Guid("a0c4bfa6-81d0-4bf5-a189-8f3c4a85fd96");
@@ -501,9 +501,9 @@ namespace EBookingServer
             }
             DateTime dateTime = DateTime.Now;
             string[] columns = new string[6] { "id", "time", "userid", "sourceid", "sourcetype", "eventtypeid" };
-            object[] array3 = new object[6] { payload.Id, dateTime, userid, payload.SourceId, payload.SourceType, payload.EventTypeId };
-            Trace.WriteLineIf(ssIntf.Enabled, string.Join("|", array3));
-            con.Set("events", columns, array3);
+            object[] values = new object[6] { payload.Id, dateTime, userid, payload.SourceId, payload.SourceType, payload.EventTypeId };
+            Trace.WriteLineIf(ssIntf.Enabled, string.Join("|", values));
+            con.Set("events", columns, values);
             switch (payload.EventTypeId.ToString())
             {
                 case "a0c4bfa6-81d0-4bf5-a189-8f3c4a85fd96":
