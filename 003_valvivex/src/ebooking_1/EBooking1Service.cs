@@ -228,7 +228,7 @@ namespace valvivex.ebooking_1
 			basicBinding.Security.Mode = BasicHttpSecurityMode.None;
 
 			EndpointAddress httpEndpAddr = new EndpointAddress(httpUri);
-			ContractDescription iRestContract = ContractDescription.GetContract(typeof(EbookingContract.IMSQLWcfInterface));
+			ContractDescription iMsqlContract = ContractDescription.GetContract(typeof(EbookingContract.IMSQLWcfInterface));
 
 			Binding baseBinding;
 			var keepAlive = System.Configuration.ConfigurationManager.AppSettings["keepalive"];
@@ -254,7 +254,7 @@ namespace valvivex.ebooking_1
 				baseBinding = customBinding;
 			}
 
-			var result = new ServiceEndpoint(iRestContract, baseBinding, httpEndpAddr);
+			var result = new ServiceEndpoint(iMsqlContract, baseBinding, httpEndpAddr);
 
 			Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-createMsqlEndpoint|{1}|{2}|{3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), httpUri, result));
 
@@ -288,7 +288,7 @@ namespace valvivex.ebooking_1
 			};
 
 			CustomBinding httpBinding = new CustomBinding(webHttpBinding);
-			httpBinding.Elements.Find<WebMessageEncodingBindingElement>().ContentTypeMapper = new MyMapper();
+			httpBinding.Elements.Find<WebMessageEncodingBindingElement>().ContentTypeMapper = new RawContentTypeMapper();
 
 			Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|geting contract|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 			var iRestContract = ContractDescription.GetContract(typeof(EBooking.IRest));
@@ -303,7 +303,7 @@ namespace valvivex.ebooking_1
 		}
 
 
-		private class MyMapper : WebContentTypeMapper
+		private class RawContentTypeMapper : WebContentTypeMapper
 		{
 			public override WebContentFormat GetMessageFormatForContentType(string contentType)
 			{

@@ -93,7 +93,7 @@ namespace EBookingServer
 
       var userElement = GetConfigUserElement(element, user);
       XmlElement exists;
-      while ((exists = (XmlElement)userElement[subElement.Split('/')[0]]) != null)
+      while ((exists = userElement[subElement.Split('/')[0]]) != null)
       {
         userElement.RemoveChild(exists);
       }
@@ -114,7 +114,7 @@ namespace EBookingServer
 
       var userElement = GetConfigUserElement(element, user);
       XmlElement exists;
-      while ((exists = (XmlElement)userElement[subElement.Split('/')[0]]) != null)
+      while ((exists = userElement[subElement.Split('/')[0]]) != null)
       {
         userElement.RemoveChild(exists);
       }

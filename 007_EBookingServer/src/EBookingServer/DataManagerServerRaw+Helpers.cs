@@ -120,11 +120,9 @@ namespace EBookingServer
             if (COMLUMS.Length == res.GetLength(1))
             {
                 patients =
-                    (object[,])
                         con.Query(@"SELECT appointment_id,patient_ais_id, name, rc, forename, surname FROM appointed_patients WHERE appointment_id=@appid",
                             new[] { "@appid:Guid" }, new object[] { appid });
                 esAppointments =
-                    (object[,])
                         con.Query(@"SELECT appointment FROM esappointments WHERE appointment_id=@appid",
                             new[] { "@appid:Guid" }, new object[] { appid });
             }

@@ -210,9 +210,9 @@ namespace EBookingServer
                                 EventTypeId = (System.Guid)result[i, 0],
                                 SourceId = (System.Guid)result[i, 1],
                                 UserId = (int)result[i, 2],
-                                Time = (string)result[i, 3].ToString(),
+                                Time = result[i, 3].ToString(),
                                 Id = (Guid)result[i, 4],
-                                SourceType = (string)result[i, 5].ToString(),
+                                SourceType = result[i, 5].ToString(),
                             });
                         }
                         catch (Exception ex)

@@ -519,10 +519,10 @@ namespace EBookingServer
                 var queue = new Queue<LogEventInfo>();
                 foreach (var row in events)
                 {
-                    var temp = SetEvent(userid, row);
-                    if (temp != null)
+                    var eventInfo = SetEvent(userid, row);
+                    if (eventInfo != null)
                     {
-                        queue.Enqueue(temp);
+                        queue.Enqueue(eventInfo);
                     }
 
                 }

@@ -23,7 +23,7 @@ namespace EBookingServer {
                 for (int i = 0; i < results.GetLength(0); i++) {
                     var dayType = (DayOfWeekInIdentifier)Enum.Parse(typeof(DayOfWeekInIdentifier), (string)results[i, 0]);
                     var ruleId = (Guid)results[i, 1];
-                    if ((object)results[i, 2] != DBNull.Value) {
+                    if (results[i, 2] != DBNull.Value) {
                         var daySegmentId = (Guid)results[i, 2];
                         var activityGroupId = (Guid)results[i, 3];
                         var activityGroup = activityGroups.Where(ag => ag.GroupID == activityGroupId).FirstOrDefault();
@@ -113,7 +113,7 @@ namespace EBookingServer {
                     ga.Color = (AppointmentFace)Enum.Parse(typeof(AppointmentFace), (string)ga_results[i, 5]);
                     ga.IsNoPatEvent = (bool)ga_results[i, 6];
                     ga.ColorEvent = (AppointmentFace)Enum.Parse(typeof(AppointmentFace), (string)ga_results[i, 7]);
-                    if ((object)ga_results[i, 8] != DBNull.Value) {
+                    if (ga_results[i, 8] != DBNull.Value) {
                         var esId = (Guid)ga_results[i, 8];
                         ga.EsActivity = esActivities.Where(esact => esact.ID == esId).FirstOrDefault();
                     }
@@ -192,9 +192,9 @@ namespace EBookingServer {
                 Dictionary<Tuple<Guid, string>, Queue<GlobalActivityDef>> activityGroups = new Dictionary<Tuple<Guid, string>, Queue<GlobalActivityDef>>();
                 for (int i = 0; i < ag_results.GetLength(0); i++) {
                     var groupId = (Guid)ag_results[i, 0];
-                    var groupLabel = (ag_results[i, 2] != (object)DBNull.Value) ? ((string)ag_results[i, 2]) : String.Empty;
+                    var groupLabel = (ag_results[i, 2] != DBNull.Value) ? ((string)ag_results[i, 2]) : String.Empty;
                     var key = Tuple.Create(groupId, groupLabel);
-                    if ((object)ag_results[i, 1] != DBNull.Value) {
+                    if (ag_results[i, 1] != DBNull.Value) {
                         var activityID = (Guid)ag_results[i, 1];
                         var activty = globalActivities.Where(ua => ua.ID == activityID).FirstOrDefault();
                         if ((object)activty != null) {

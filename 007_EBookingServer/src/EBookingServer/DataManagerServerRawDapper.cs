@@ -1493,8 +1493,8 @@ namespace EBookingServer
         {
             if (COMLUMS.Length == res.GetLength(1))
             {
-                patients = (Object[,])this.con.Query("SELECT appointment_id,patient_ais_id, name, rc, forename, surname FROM appointed_patients WHERE appointment_id=@appid", new String[] { "@appid:Guid" }, new Object[] { appid });
-                esAppointments = (Object[,])this.con.Query("SELECT appointment FROM esappointments WHERE appointment_id=@appid", new String[] { "@appid:Guid" }, new Object[] { appid });
+                patients = this.con.Query("SELECT appointment_id,patient_ais_id, name, rc, forename, surname FROM appointed_patients WHERE appointment_id=@appid", new String[] { "@appid:Guid" }, new Object[] { appid });
+                esAppointments = this.con.Query("SELECT appointment FROM esappointments WHERE appointment_id=@appid", new String[] { "@appid:Guid" }, new Object[] { appid });
                 return;
             }
             Object patcell = res[ri, COMLUMS.Length];

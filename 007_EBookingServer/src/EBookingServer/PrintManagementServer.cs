@@ -172,8 +172,7 @@ namespace EBookingServer
 
             using (Stream columnsStream = System.IO.File.Exists(fileName) ? System.IO.File.OpenRead(fileName) : System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("EBookingServer.PlanPrint." + resourceFileName))
             {
-                XDocument xdoc = XDocument.Load(columnsStream);
-                return xdoc;
+                return XDocument.Load(columnsStream);
             }
         }
 

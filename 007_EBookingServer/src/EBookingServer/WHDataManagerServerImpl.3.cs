@@ -172,20 +172,18 @@ namespace EBookingServer
                     var sameWholeWeekRules = userRuleWrapperperWithoutCurrent.Where(
                         r =>
                         {
-                            bool isAFroneAToB = r.EndDate < ruleIntersected.StartDate;
-                            bool isABeforeB = r.StartDate > ruleIntersected.EndDate;
-                            bool isCase1 = !(isAFroneAToB || isABeforeB) && r.Type == WHRuleType.ONE_DAY;
-                            return isCase1;
+                            bool isABeforeB = r.EndDate < ruleIntersected.StartDate;
+                            bool isAAfterB = r.StartDate > ruleIntersected.EndDate;
+                            return !(isABeforeB || isAAfterB) && r.Type == WHRuleType.ONE_DAY;
                         }
                         ).ToArray();
 
                     var sameWeekDayRules = userRuleWrapperperWithoutCurrent.Where(
                         r =>
                         {
-                            bool isAFroneAToB = r.EndDate < ruleIntersected.StartDate;
-                            bool isABeforeB = r.StartDate > ruleIntersected.EndDate;
-                            bool isCase2 = !(isAFroneAToB || isABeforeB) && r.Type == WHRuleType.ONE_DAY;
-                            return isCase2;
+                            bool isABeforeB = r.EndDate < ruleIntersected.StartDate;
+                            bool isAAfterB = r.StartDate > ruleIntersected.EndDate;
+                            return !(isABeforeB || isAAfterB) && r.Type == WHRuleType.ONE_DAY;
                         }
                         ).ToArray();
 

@@ -156,8 +156,7 @@ namespace EBooking
 
         public Appointment GetAppointmentById(Guid appointmentId)
         {
-            Appointment app = base.GetAppointmentById(appointmentId);
-            return app;
+            return base.GetAppointmentById(appointmentId);
         }
 
         public List<HistoryData> GetAppointmentHistory(Guid appid, ChangeTicket[] changes, User[] users)

@@ -426,8 +426,7 @@ namespace EBooking
 
             Trace.WriteLine(jOut.ToString());
 
-            var xmlNode = JsonConvert.DeserializeXmlNode(jOut.ToString(), "UConf");
-            return xmlNode;
+            return JsonConvert.DeserializeXmlNode(jOut.ToString(), "UConf");
         }
 
         public IEnumerable<string> getUsers(string getUsersFunctionName, ILoginInfo loginInfo)
@@ -1187,8 +1186,8 @@ namespace EBooking
                             var value = this.TrimString(temp.Value.ToString());
                             if (false == string.IsNullOrEmpty(value))
                             {
-                                int temp2 = 0;
-                                pac.Excluded = int.TryParse(value, out temp2) ? temp2 != 0 : false;
+                                int excluded = 0;
+                                pac.Excluded = int.TryParse(value, out excluded) ? excluded != 0 : false;
                             }
 
                             break;

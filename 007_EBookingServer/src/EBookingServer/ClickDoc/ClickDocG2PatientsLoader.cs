@@ -138,9 +138,9 @@ namespace EBookingServer.ClickDoc
             get
             {
 				Trace.WriteLineIf(ssIntfDebug.Enabled, String.Format("[{0}]|+aisInfos.get|{1}|{2}", ssIntfDebug.DisplayName, String.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId), Thread.CurrentThread.ManagedThreadId));
-				var temp = parent.DatabaseAisInfoCatalog.AisInfos.Where(aisInfo => IsEbookingModuleInitialized(aisInfo)).ToArray();
-				Trace.WriteLineIf(ssIntfDebug.Enabled, String.Format("[{0}]|-aisInfos.get|{1}|{2}|{3}", ssIntfDebug.DisplayName, String.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId), Thread.CurrentThread.ManagedThreadId, temp));
-				return temp;
+				var initializedAisInfos = parent.DatabaseAisInfoCatalog.AisInfos.Where(aisInfo => IsEbookingModuleInitialized(aisInfo)).ToArray();
+				Trace.WriteLineIf(ssIntfDebug.Enabled, String.Format("[{0}]|-aisInfos.get|{1}|{2}|{3}", ssIntfDebug.DisplayName, String.Format("{0:o}|R{1}", DateTime.Now, Thread.CurrentThread.ManagedThreadId), Thread.CurrentThread.ManagedThreadId, initializedAisInfos));
+				return initializedAisInfos;
             }
         }
 

@@ -51,9 +51,7 @@ namespace EBookingServer.EServices
             rq.EbookingCalendarId = ebookingCalendarId;
             rq.PatientAisId = g2Response.PatientAisId;
             Appointment preAppointment = rq.ToAppointment(activities);
-            AppointmentWithRecomendation ret = new AppointmentWithRecomendation(preAppointment, g2Response, rq);
-
-            return ret;
+            return new AppointmentWithRecomendation(preAppointment, g2Response, rq);
         }
 
         public AppointmentRequest CreatePendingAppointment()

@@ -138,7 +138,6 @@ namespace EBookingServer.EServices
                 EsError error = GetPendingAppointments(out esCurrentAppointments);
                 if (error == null)
                 {
-                    // EVO-1462
                     string[] currentlyPendingAppointmentIds = (from pendingAppointment in esCurrentAppointments
                                                                select ((EBooking.EServices.AppointmentReceipt)pendingAppointment).AppointmentUid).ToArray();
 
@@ -348,7 +347,7 @@ namespace EBookingServer.EServices
             }
             else
             {
-                bool skipNotification = isRepairNeeded; // EVO-5229
+                bool skipNotification = isRepairNeeded;
                 EsError error = CreateAppointment(dirtyAppointment, calendars, skipNotification);
                 if (error != null)
                 {
@@ -359,7 +358,7 @@ namespace EBookingServer.EServices
         }
 
         /// <summary>
-        /// EVO-7775 APPID v zadanku
+        /// APPID v zadanku
         /// </summary>
         /// <param name="relatedAppointment"></param>
         /// <returns></returns>

@@ -10,9 +10,7 @@ namespace EBookingServer.EServices
         public static List<EbookingContract.ESERVICES.Holiday> GenerateHolidays(List<EbookingContract.ESERVICES.Holiday> dbLoadedHolidays, string vxInstitutionId, int defPeriodYears = 2)
         {
             var generatedSvatkyForAllYears = GetHolidaysForAllYears(vxInstitutionId, Enumerable.Range(DateTime.Now.Year, defPeriodYears));
-            var result = TrimHolidaysToCurrentDate(generatedSvatkyForAllYears);
-
-            return result;
+            return TrimHolidaysToCurrentDate(generatedSvatkyForAllYears);
         }
 
         public static List<EbookingContract.ESERVICES.Holiday> GetHolidaysForAllYears(string vxInstitutionId, IEnumerable<int> yearsToProcess)
