@@ -743,7 +743,7 @@ namespace EBooking
                     }
                     else
                     {
-                        emailTempl.AppendChild(emailTempl.ImportNode(((XmlNode)node).FirstChild, true));
+                        emailTempl.AppendChild(emailTempl.ImportNode(node.FirstChild, true));
                     }
                 }
                 else if (defaultTemplates != null)

@@ -823,7 +823,7 @@ namespace EBooking.ClickDoc
                 bool isFromEBOOKINGSource = (source == AppointmentSource.EBooking);
                 app.Note = GenerateNote(isFromEBOOKINGSource);
 
-                app.ClickDocAppointmentRequest = (XmlElement)Element;
+                app.ClickDocAppointmentRequest = Element;
             }
             else
             {

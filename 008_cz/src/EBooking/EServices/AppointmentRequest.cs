@@ -98,8 +98,7 @@ namespace EBooking.EServices
             get
             {
                 // eservices should guarantee format consistency
-                TimeSpan bt = TimeSpan.ParseExact(Time, "hhmmss", CultureInfo.InvariantCulture);
-                return bt;
+                return TimeSpan.ParseExact(Time, "hhmmss", CultureInfo.InvariantCulture);
             }
         }
 
@@ -313,8 +312,7 @@ namespace EBooking.EServices
             get
             {
                 // eservices should guarantee format consistency
-                TimeSpan bt = TimeSpan.ParseExact(Until, "hhmmss", CultureInfo.InvariantCulture);
-                return bt;
+                return TimeSpan.ParseExact(Until, "hhmmss", CultureInfo.InvariantCulture);
             }
         }
 

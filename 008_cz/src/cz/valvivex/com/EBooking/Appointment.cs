@@ -1,6 +1,7 @@
 using CalendarCntl;
 using CalendarCntl.Contract;
 using CalendarCntlTypes;
+using EBooking;
 using EbookingContract;
 using System;
 using System.Collections.Generic;
@@ -224,7 +225,7 @@ namespace cz.valvivex.com.EBooking
                 bool izvEmail = false;
                 if (Events != null)
                 {
-                    izvEmail = Events.Where(x => (x.EventTypeId == Guid.Parse("8f6c8567-2cf3-415e-929e-f6cfc13156d1"))).Count() > 0;
+                    izvEmail = Events.Where(x => (x.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_EMAIL_SEND))).Count() > 0;
                 }
                 return izvEmail;
             }
@@ -234,8 +235,7 @@ namespace cz.valvivex.com.EBooking
         {
             get
             {
-                bool izvNote = Note != null && Note.Length > 0;
-                return izvNote;
+                return Note != null && Note.Length > 0;
             }
         }
 
@@ -246,13 +246,13 @@ namespace cz.valvivex.com.EBooking
                 bool izvEvSms = false;
                 if (Events != null)
                 {
-                    izvEvSms = Events.Where(x => (x.EventTypeId == Guid.Parse("6897774c-a14e-4d3e-a3d3-303f84133020"))
-                        || (x.EventTypeId == Guid.Parse("a0c4bfa6-81d0-4bf5-a189-8f3c4a85fd96"))
-                        || (x.EventTypeId == Guid.Parse("269a0a20-a3f0-4e5f-9210-d3d241d72253"))
-                        || (x.EventTypeId == Guid.Parse("9376ae75-7627-4e9e-9572-d1b9f660b527"))
-                        || (x.EventTypeId == Guid.Parse("5922c5d9-4e94-40f4-93c7-8e91af65469d"))
-                        || (x.EventTypeId == Guid.Parse("9daa6e88-2943-4f2c-985e-faa485c6d421"))
-                        || (x.EventTypeId == Guid.Parse("68eb9273-0595-4f41-ab22-d0d17507b529"))).Count() > 0;
+                    izvEvSms = Events.Where(x => (x.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_SEND_SMS_REALLY_SEND))
+                        || (x.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_SEND_SMS_AFTER_APP_SAVE))
+                        || (x.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_SEND_SMS_AFTER_APP_CHDATE))
+                        || (x.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_SEND_SMS_AFTER_APP_STORNO))
+                        || (x.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_SMS_AUTOMATIC_REMINDER))
+                        || (x.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_SMS_FOR_ALL_APPOINTMENTS))
+                        || (x.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_SMS_MANUAL_SEND))).Count() > 0;
                 }
                 return izvEvSms;
             }
@@ -265,7 +265,7 @@ namespace cz.valvivex.com.EBooking
                 bool izvEvCalRem = false;
                 if (Events != null)
                 {
-                    izvEvCalRem = Events.Where(x => (x.EventTypeId == Guid.Parse("611cf013-082c-4104-84ca-50c0e699ac0e")) || (x.EventTypeId == Guid.Parse("4ce603e7-4265-444c-891b-cf41bcbcb9f5"))).Count() > 0;
+                    izvEvCalRem = Events.Where(x => (x.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_TODOTASK_CREATED)) || (x.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_TODOTASK_SATISFIED))).Count() > 0;
                 }
                 return izvEvCalRem;
             }
@@ -275,9 +275,7 @@ namespace cz.valvivex.com.EBooking
         {
             get
             {
-                bool izvEvCalRem = false;
-                izvEvCalRem = Source == AppointmentSource.ClickDoc;
-                return izvEvCalRem;
+                return Source == AppointmentSource.ClickDoc;
             }
         }
 
@@ -336,26 +334,26 @@ namespace cz.valvivex.com.EBooking
         {
             get
             {
-                ParticipationBySmsReply vys = (ParticipationBySmsReply)(-1);
+                ParticipationBySmsReply vys = ParticipationBySmsReply.Unknown;
                 if (Events != null)
                 {
-                    EventData ed = Events.Where(x => (x.EventTypeId == Guid.Parse("4af436a5-d3d1-4f2a-983d-25bf9013dfe1"))
-                        || (x.EventTypeId == Guid.Parse("4f789e78-e6a6-43d7-a684-574be75a469a"))
-                        || (x.EventTypeId == Guid.Parse("42347164-5abf-4a24-8050-8e0024c20849")))
+                    EventData ed = Events.Where(x => (x.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_SMS_POSITIVE_RESPONSE_RECEIVED))
+                        || (x.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_SMS_NEGATIVE_RESPONSE_RECEIVED))
+                        || (x.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_SMS_UNRECOGNIZED_RESPONSE_RECEIVED)))
                         .OrderByDescending(x => DateTime.TryParse(x.Time, out DateTime resultDate) ? resultDate : DateTime.MinValue)
                         .FirstOrDefault();
 
                     if (ed != null)
                     {
-                        if (ed.EventTypeId == Guid.Parse("4af436a5-d3d1-4f2a-983d-25bf9013dfe1"))// ParticipationYes
+                        if (ed.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_SMS_POSITIVE_RESPONSE_RECEIVED))// ParticipationYes
                         {
                             vys = ParticipationBySmsReply.Confirmed;
                         }
-                        else if (ed.EventTypeId == Guid.Parse("4f789e78-e6a6-43d7-a684-574be75a469a")) // ParticipationNo
+                        else if (ed.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_SMS_NEGATIVE_RESPONSE_RECEIVED)) // ParticipationNo
                         {
                             vys = ParticipationBySmsReply.Declined;
                         }
-                        else if (ed.EventTypeId == Guid.Parse("42347164-5abf-4a24-8050-8e0024c20849")) // ParticipationOther
+                        else if (ed.EventTypeId == Guid.Parse(EventConstants.EVENT_TYPE_SMS_UNRECOGNIZED_RESPONSE_RECEIVED)) // ParticipationOther
                         {
                             vys = ParticipationBySmsReply.Unrecognized;
                         }

@@ -285,8 +285,7 @@ public class UserPermissions
     public string ToJson()
     {
         CheckGuidArrays(this);
-        var json = JsonConvert.SerializeObject(this);
-        return json;
+        return JsonConvert.SerializeObject(this);
     }
 
     private static void CheckGuidArrays(UserPermissions up)
