@@ -49,9 +49,7 @@ namespace CalendarCntl
         if (height < 0)
           height = 0;
 
-        var rect = new Rect(0, 0, width, height);
-
-        return rect;
+        return new Rect(0, 0, width, height);
       }
     }
     //===============================================================================================================

@@ -1593,7 +1593,7 @@ namespace CalendarCntl
                         return;
                     }
                 if (e.Key == Key.Left || e.Key == Key.Right)
-                    if ((int) Base.Orientation == 0)
+                    if (Base.Orientation == CalendarOrientation.Horizontal)
                     {
                         if (!IsResized)
                             StartResize();

@@ -225,8 +225,7 @@ namespace CalendarCntl {
 
         protected Rect RenderRect {
             get {
-                var rect = new Rect(0, 0, ArrangeRect.Width, ArrangeRect.Height);
-                return rect;
+                return new Rect(0, 0, ArrangeRect.Width, ArrangeRect.Height);
             }
         }
 

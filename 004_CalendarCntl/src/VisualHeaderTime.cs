@@ -21,8 +21,7 @@ namespace CalendarCntl {
 		internal Rect ArrangeRect {
 			get {
 				var rect0 = Base.HdrHoursRect;
-				var rect = new Rect(0, 0, rect0.Width, rect0.Height);
-				return rect;
+				return new Rect(0, 0, rect0.Width, rect0.Height);
 			}
 		}
 
@@ -32,8 +31,7 @@ namespace CalendarCntl {
 
 		internal Rect RenderRect {
 			get {
-				var rect = new Rect(new Point(0, 0), RenderSize);
-				return rect;
+				return new Rect(new Point(0, 0), RenderSize);
 			}
 		}
 

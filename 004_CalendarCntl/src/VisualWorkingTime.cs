@@ -481,7 +481,7 @@ namespace CalendarCntl
                     // The viewport is relative to the strip's bounds: the full strip width and 10
                     // / r.Height of its height. Each cross tile is therefore 10 pixels tall
                     // whatever the block length; with r.Height 200 the viewport height is 0.05.
-                    b.Viewport = new Rect(0, 0, 1, (double)10 / (double)r.Height);
+                    b.Viewport = new Rect(0, 0, 1, 10 / r.Height);
                     // A frozen brush can't be changed, so the Viewport must be set before this
                     // call.
                     b.Freeze();
@@ -507,7 +507,7 @@ namespace CalendarCntl
                 {
                     var b = XBrush;
                     // Here each tile is 10 pixels wide along the strip and spans its full height.
-                    b.Viewport = new Rect(0, 0, (double)10 / (double)r.Width, 1);
+                    b.Viewport = new Rect(0, 0, 10 / r.Width, 1);
                     b.Freeze();
                     dc.DrawRectangle(b, null, new Rect(r.Left, r.Bottom - 8, r.Width, 6));
                 }

@@ -248,7 +248,7 @@ namespace CxControls
 			// disable all controls
 			bool wenabled = par.IsEnabled;
 
-			if (PopupMode == 0 || PopupMode == QuitMode.ClickIn)
+			if (PopupMode == QuitMode.Modal || PopupMode == QuitMode.ClickIn)
 			{
 				par.IsEnabled = false;
 			}

@@ -270,7 +270,7 @@ namespace CxControls.Picker
                 date = previousCalendar.Date.AddMonths(1);
             }
 
-            monthLabel.Content = getMonthLabel(date) as string;
+            monthLabel.Content = getMonthLabel(date);
 
             var currentMonth = date.Month;
             var currentYear = date.Year;
