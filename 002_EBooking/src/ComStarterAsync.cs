@@ -174,10 +174,7 @@ namespace EBooking {
         /// </summary>
         public int GetWindowHandle()
         {
-            int res = 0;
-            IntPtr wndH = inner.WindowHandle;
-            res = wndH.ToInt32();
-            return res;
+            return inner.WindowHandle.ToInt32();
         }
 
         /// <summary>

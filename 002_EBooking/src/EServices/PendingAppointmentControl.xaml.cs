@@ -36,8 +36,8 @@ namespace EBooking.EServices
             var aptModel = ((Control)sender).DataContext as AppointmentRequestOperationModel;
             if (aptModel != null)
             {
-                var mousePawsition = e.GetPosition(item);
-                var positionOnScreen = item.PointToScreen(mousePawsition);
+                var mousePosition = e.GetPosition(item);
+                var positionOnScreen = item.PointToScreen(mousePosition);
                 // The point is moved 35 pixels up and to the left, so a click at (500, 300) gives
                 // (465, 265) and the menu opens around the cursor; the menu closes itself once the
                 // mouse leaves it.

@@ -36,13 +36,13 @@ namespace EsTester
             ((EsTestWindowModel)this.DataContext).ExecuteButtonClick(this.esFunction.Text, myText, true);
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void LogsButton_Click(object sender, RoutedEventArgs e)
         {
             // show logs
             ((EsTestWindowModel)this.DataContext).ExecuteShowLogs();
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void AdminButton_Click(object sender, RoutedEventArgs e)
         {
             // show admin window
             ((EsTestWindowModel)this.DataContext).ExecuteShowAdmin();

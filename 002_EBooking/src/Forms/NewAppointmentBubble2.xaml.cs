@@ -235,7 +235,7 @@ namespace EBooking.Forms
         var all = activitiesList.SelectMany(a => a.Value).ToList();
         var related = new List<Activity>();
 
-        var selectedFace = ((CxTextBox)(CxListBox)e.Source).Value;
+        var selectedFace = ((CxListBox)e.Source).Value;
 
         //najdu defaultni nabizene duration, kontroluji vsude
         foreach (var i in all)
@@ -385,9 +385,9 @@ namespace EBooking.Forms
         .Where(x => x.Label == app.Activity && x.GetDuration() == app.Duration && x.Color == app.Color).Count();
       if (allActDefs > 0)
       {
-        var w = new[] { CxButton.OK };
-        string d = "Již existuje činnost s tímto názvem, trváním a kategorii.";
-        this._MyWindow()._ShowAsMessageBox("Činnost není možné uložit.", d, w, CxControls.CxMessageIcons.Error);
+        var buttons = new[] { CxButton.OK };
+        string message = "Již existuje činnost s tímto názvem, trváním a kategorii.";
+        this._MyWindow()._ShowAsMessageBox("Činnost není možné uložit.", message, buttons, CxControls.CxMessageIcons.Error);
         return;
       }
       //pridat do povolenýh činností pro kontext právě vybraného vzhledu
@@ -670,11 +670,10 @@ namespace EBooking.Forms
     /// </summary>
     private void validatorForDuration_validationCompleted(object sender, EventArgs e)
     {
-      var a = ((CxControls.IoValidator_AppDuration)sender).ValidatorValue;
-      var b = ((CxControls.IoValidator_AppDuration)sender).IsSaveEnabled;
-      durationTB.Value = a;
-      durationTB.Text = a.ToString();
-      app.Duration = a;
+      var duration = ((CxControls.IoValidator_AppDuration)sender).ValidatorValue;
+      durationTB.Value = duration;
+      durationTB.Text = duration.ToString();
+      app.Duration = duration;
       app.EndTime = app.BeginTime.Add(TimeSpan.FromMinutes(app.Duration));
       validateIsSaved();
       setTimeContent(true);

@@ -208,7 +208,7 @@ namespace EBooking.FormsEmbeded
 			if (model.ClickDocAppForApprovalPresenters != null && !this.presentersObserverSet)
 			{
 				model.ClickDocAppForApprovalPresenters.CollectionChanged +=
-					(xxx, args) =>
+					(sender, args) =>
 					{
 						this.setViewCollectionFilter();
 					};

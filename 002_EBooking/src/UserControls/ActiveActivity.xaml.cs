@@ -36,7 +36,7 @@ namespace EBooking.UserControls {
             // the popup is skipped while the control is not shown.
             if (PresentationSource.FromVisual(this) == null) return;
 
-            var fe = this as FrameworkElement;
+            FrameworkElement fe = this;
             // The anchor is the control's top-left corner moved by -20 and -17 and converted to
             // screen coordinates.
             var anchorPoint = PointToScreen(new Point(-20, -17));

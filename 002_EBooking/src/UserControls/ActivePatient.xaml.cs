@@ -94,7 +94,7 @@ namespace EBooking.UserControls
             if (model != null)
             {
 
-                FrameworkElement source = (FrameworkElement)this;
+                FrameworkElement source = this;
                 
                 // A new search model is made for each opening. It is initialised with the view's
                 // dispatcher before the window is shown, and disposed once the window returns,

@@ -240,7 +240,7 @@ namespace EBooking.UserControls
             var visibility = Visibility.Hidden;
             // The buttons start hidden and unfocusable; stack_PreviewMouseMove shows them only for
             // the row under the pointer.
-            var btn1 = new CxButton
+            var upButton = new CxButton
             {
                 Width = btnSize,
                 Height = btnSize,
@@ -253,7 +253,7 @@ namespace EBooking.UserControls
                 Visibility = visibility,
                 Focusable = false
             };
-            var btn2 = new CxButton
+            var downButton = new CxButton
             {
                 Width = btnSize,
                 Height = btnSize,
@@ -269,8 +269,8 @@ namespace EBooking.UserControls
 
             // Both buttons react on PreviewMouseLeftButtonDown, so a row moves when the button is
             // pressed rather than when it is released.
-            btn2.PreviewMouseLeftButtonDown += downButton_Click;
-            btn1.PreviewMouseLeftButtonDown += upButton_Click;
+            downButton.PreviewMouseLeftButtonDown += downButton_Click;
+            upButton.PreviewMouseLeftButtonDown += upButton_Click;
 
             // A transparent background, unlike a null one, makes the whole row hit-testable, so
             // mouse moves over the gaps between controls still reach stack_PreviewMouseMove.
@@ -283,8 +283,8 @@ namespace EBooking.UserControls
             stack.PreviewMouseMove += stack_PreviewMouseMove;
 
             stack.Children.Add(chckBox);
-            stack.Children.Add(btn2);
-            stack.Children.Add(btn1);
+            stack.Children.Add(downButton);
+            stack.Children.Add(upButton);
 
             ChckBoxes.Add(stack);
         }

@@ -52,20 +52,20 @@ namespace EBooking.UserControls
             // after it.
             if (Keyboard.Modifiers.HasFlag(ModifierKeys.Alt))
             {
-                int x;
+                int first;
                 if (!string.IsNullOrEmpty((string)saveBt.Content))
                 {
-                    x = ((string)saveBt.Content).ToUpper()[0];
+                    first = ((string)saveBt.Content).ToUpper()[0];
                 }
                 else
                 {
-                    x = 'x';
+                    first = 'x';
                 }
-                if (x == 'U' && e.SystemKey == Key.U)
+                if (first == 'U' && e.SystemKey == Key.U)
                 {
                     saveBt_Click(this, null);
                 }
-                if (x == 'V' && e.SystemKey == Key.V)
+                if (first == 'V' && e.SystemKey == Key.V)
                 {
                     saveBt_Click(this, null);
                 }

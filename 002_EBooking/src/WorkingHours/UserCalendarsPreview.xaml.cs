@@ -74,8 +74,7 @@ namespace EBooking.WorkingHours
 
 				if (user != null)
 				{
-					var tmpUser = (cz.valvivex.com.EBooking.User)user;
-					models.SetActiveUser(tmpUser);
+					models.SetActiveUser((cz.valvivex.com.EBooking.User)user);
 
 				}
 			}

@@ -69,7 +69,7 @@ namespace EBooking.WorkingHours
         private void CxContent_IsReadyChanged(object sender, RoutedEventArgs e) {
             // Rows are loaded only once the hosting content reports ready, so the first selection
             // and focus happen on a shown grid.
-            if (((CxControls.IsReadyChangedEventArgs)((object)e)).IsReady) {
+            if (((CxControls.IsReadyChangedEventArgs)e).IsReady) {
                 this.initData();
             }
         }

@@ -32,7 +32,7 @@ namespace EBooking.WorkingHours
         /// <summary>
         /// Bound to this window in the constructor and shared by the cursor and resize handlers.
         /// </summary>
-        private WindowResizer ob;
+        private WindowResizer resizer;
 
         private enum ShowWindowCommands
         {
@@ -57,7 +57,7 @@ namespace EBooking.WorkingHours
         public WorkingHoursWindow()
         {
             InitializeComponent();
-            ob = new WindowResizer(this);
+            resizer = new WindowResizer(this);
 
 
             this.DataContextChanged += (sender, e) =>
@@ -120,7 +120,7 @@ namespace EBooking.WorkingHours
             if (WindowState == WindowState.Maximized)
                 return;
 
-            ob.displayResizeCursor(sender);
+            resizer.displayResizeCursor(sender);
         }
 
         private void Drag(object sender, MouseButtonEventArgs e)
@@ -128,7 +128,7 @@ namespace EBooking.WorkingHours
             if (WindowState == WindowState.Maximized)
                 return;
 
-            ob.dragWindow();
+            resizer.dragWindow();
         }
 
         private void fullScreenButton_Click(object sender, RoutedEventArgs e)
@@ -169,7 +169,7 @@ namespace EBooking.WorkingHours
             if (WindowState == WindowState.Maximized)
                 return;
 
-            ob.resetCursor();
+            resizer.resetCursor();
         }
 
         private void Resize(object sender, MouseButtonEventArgs e)
@@ -177,7 +177,7 @@ namespace EBooking.WorkingHours
             if (WindowState == WindowState.Maximized)
                 return;
 
-            ob.resizeWindow(sender);
+            resizer.resizeWindow(sender);
         }
         private void setupWindowState()
         {

@@ -224,7 +224,7 @@ namespace EBooking
         /// <summary>
         /// QSmartchart ComTypes.IG2QComStarter inicializuje pres refflection object clientId a setClientId metodu
         /// </summary>
-        public string ClientId => Guid.NewGuid().ToString("N").ToString();
+        public string ClientId => Guid.NewGuid().ToString("N");
 
         /// <summary>
         /// Handle window hostujiciho gidgeta

@@ -189,20 +189,20 @@ namespace Dialog.Goblin
         /// </summary>
         internal static long RawSeek(IStream strm, long dlibMove, int dwOrigin)
         {
-            IntPtr ptrToInt32 = Marshal.AllocCoTaskMem(sizeof(long));
+            IntPtr ptrToInt64 = Marshal.AllocCoTaskMem(sizeof(long));
 
-            long bytesRead;
+            long newPosition;
             try
             {
-                strm.Seek(dlibMove, dwOrigin, ptrToInt32);
-                bytesRead = Marshal.ReadInt64(ptrToInt32);
+                strm.Seek(dlibMove, dwOrigin, ptrToInt64);
+                newPosition = Marshal.ReadInt64(ptrToInt64);
             }
             finally
             {
-                Marshal.FreeCoTaskMem(ptrToInt32);
+                Marshal.FreeCoTaskMem(ptrToInt64);
             }
 
-            return bytesRead;
+            return newPosition;
         }
 
         public override void SetLength(long value)
