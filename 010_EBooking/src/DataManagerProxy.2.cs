@@ -5,7 +5,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	public System.IAsyncResult BeginGetSatisfactoryToDoTasks(System.Guid[] calendars, System.Nullable<System.DateTime> startDate, System.Nullable<System.DateTime> endDate, System.AsyncCallback callback, object asyncState) {
 		string log_array_str = (calendars != null ? string.Join(",", calendars) : string.Empty);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}|{4}|{5}", ssIntf.DisplayName, "BeginGetSatisfactoryToDoTasks", System.DateTime.Now.ToString("o"), log_array_str, startDate, endDate));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(8.0).Add(TimeSpan.FromMilliseconds(10000.0));
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC).Add(TimeSpan.FromMilliseconds(10000.0));
 		System.IAsyncResult ar = base.Channel.BeginGetSatisfactoryToDoTasks(calendars, startDate, endDate, callback, asyncState);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}", ssIntf.DisplayName, "BeginGetSatisfactoryToDoTasks", System.DateTime.Now.ToString("o"), ar));
 		return ar;
@@ -13,7 +13,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	
 	public System.IAsyncResult BeginGetToDoTasks(System.DateTime startDate, System.DateTime endDate, System.AsyncCallback callback, object asyncState) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}|{4}", ssIntf.DisplayName, "BeginGetToDoTasks", System.DateTime.Now.ToString("o"), startDate, endDate));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(20.0);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
 		System.IAsyncResult ar = base.Channel.BeginGetToDoTasks(startDate, endDate, callback, asyncState);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}", ssIntf.DisplayName, "BeginGetToDoTasks", System.DateTime.Now.ToString("o"), ar));
 		return ar;
@@ -21,7 +21,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	
 	public System.IAsyncResult BeginGetToDoTasksByPatient(int patId, bool includeInactive, System.AsyncCallback callback, object asyncState) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}|{4}", ssIntf.DisplayName, "BeginGetToDoTasksByPatient", System.DateTime.Now.ToString("o"), patId, includeInactive));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
 		System.IAsyncResult ar = base.Channel.BeginGetToDoTasksByPatient(patId, includeInactive, callback, asyncState);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}", ssIntf.DisplayName, "BeginGetToDoTasksByPatient", System.DateTime.Now.ToString("o"), ar));
 		return ar;
@@ -29,7 +29,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	
 	public System.IAsyncResult BeginGetUserConfig(System.AsyncCallback callback, object asyncState) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}", ssIntf.DisplayName, "BeginGetUserConfig", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(20.0);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
 		System.IAsyncResult ar = base.Channel.BeginGetUserConfig(callback, asyncState);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}", ssIntf.DisplayName, "BeginGetUserConfig", System.DateTime.Now.ToString("o"), ar));
 		return ar;
@@ -37,7 +37,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	
 	public System.IAsyncResult BeginGetWorkingHours(cz.valvivex.com.EBooking.DateSegmentRef[] dateSegments, System.AsyncCallback callback, object asyncState) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}", ssIntf.DisplayName, "BeginGetWorkingHours", System.DateTime.Now.ToString("o"), string.Join<object>("^", dateSegments)));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0).Add(TimeSpan.FromMilliseconds(dateSegments.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC).Add(TimeSpan.FromMilliseconds(dateSegments.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));
 		System.IAsyncResult ar = base.Channel.BeginGetWorkingHours(dateSegments, callback, asyncState);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}", ssIntf.DisplayName, "BeginGetWorkingHours", System.DateTime.Now.ToString("o"), ar));
 		return ar;
@@ -65,7 +65,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	
 	public System.IAsyncResult BeginPerformAppointmentRequestOperation(string Operation, System.Xml.XmlElement[] AppointmentXmls, System.AsyncCallback callback, object asyncState) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|", ssIntf.DisplayName, "BeginPerformAppointmentRequestOperation", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
 		System.IAsyncResult ar = base.Channel.BeginPerformAppointmentRequestOperation(Operation, AppointmentXmls, callback, asyncState);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}", ssIntf.DisplayName, "BeginPerformAppointmentRequestOperation", System.DateTime.Now.ToString("o"), ar));
 		return ar;
@@ -76,7 +76,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public System.IAsyncResult BeginSetAppointment(cz.valvivex.com.EBooking.Appointment app, cz.valvivex.com.EBooking.Appointment origApp, int aisUserId, string compName, string clientId, System.AsyncCallback callback, object asyncState) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|", ssIntf.DisplayName, "BeginSetAppointment", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
 		System.IAsyncResult ar = base.Channel.BeginSetAppointment(app, origApp, aisUserId, compName, clientId, callback, asyncState);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "BeginSetAppointment", System.DateTime.Now.ToString("o")));
 		return ar;
@@ -87,7 +87,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public System.IAsyncResult BeginSetConfig(System.Xml.XmlElement config, string userId, string computerName, System.Xml.XmlElement originalConfig, System.AsyncCallback callback, object asyncState) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|", ssIntf.DisplayName, "BeginSetConfig", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
 		System.IAsyncResult ar = base.Channel.BeginSetConfig(config, userId, computerName, originalConfig, callback, asyncState);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "BeginSetConfig", System.DateTime.Now.ToString("o")));
 		return ar;
@@ -106,8 +106,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void CancelActivityType(System.Guid actId, int aisUserId, string compName) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}|{4}|{5}", ssIntf.DisplayName, "CancelActivityType", System.DateTime.Now.ToString("o"), actId, aisUserId, compName));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(8.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).CancelActivityType(actId, aisUserId, compName);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+		base.Channel.CancelActivityType(actId, aisUserId, compName);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "CancelActivityType", System.DateTime.Now.ToString("o")));
 	}
 	
@@ -116,8 +116,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void CancelAppointment(System.Guid AppointmentId, int aisUserId, string compName, string clientId) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}|{4}|{5}", ssIntf.DisplayName, "CancelAppointment", System.DateTime.Now.ToString("o"), AppointmentId, aisUserId, compName));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).CancelAppointment(AppointmentId, aisUserId, compName, clientId);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+		base.Channel.CancelAppointment(AppointmentId, aisUserId, compName, clientId);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "CancelAppointment", System.DateTime.Now.ToString("o")));
 	}
 	
@@ -126,8 +126,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void CancelG2Appointment(System.Guid AppointmentId, int aisUserId) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}|{4}", ssIntf.DisplayName, "CancelG2Appointment", System.DateTime.Now.ToString("o"), AppointmentId, aisUserId));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).CancelG2Appointment(AppointmentId, aisUserId);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+		base.Channel.CancelG2Appointment(AppointmentId, aisUserId);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "CancelG2Appointment", System.DateTime.Now.ToString("o")));
 	}
 	
@@ -136,8 +136,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public bool EvroVioConnectionTest() {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}", ssIntf.DisplayName, "EvroVioConnectionTest", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(8.0);
-		bool ret = ((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).EvroVioConnectionTest();
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+		bool ret = base.Channel.EvroVioConnectionTest();
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "EvroVioConnectionTest", System.DateTime.Now.ToString("o")));
 		return ret;
 	}
@@ -147,15 +147,15 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void ClearCachedAppsOnServer(cz.valvivex.com.EBooking.DateSegmentRef[] dateSegments) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}", ssIntf.DisplayName, "ClearCachedAppsOnServer", System.DateTime.Now.ToString("o"), string.Join<object>("^", dateSegments)));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(8.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).ClearCachedAppsOnServer(dateSegments);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+		base.Channel.ClearCachedAppsOnServer(dateSegments);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "ClearCachedAppsOnServer", System.DateTime.Now.ToString("o")));
 	}
 	
 	public void ClickDocActivation(EbookingContract.ClickDoc.ClickDocEnvironment environment, System.Guid clientId, System.Guid clientSecret) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}", ssIntf.DisplayName, "ClickDocActivation", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(8.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).ClickDocActivation(environment, clientId, clientSecret);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+		base.Channel.ClickDocActivation(environment, clientId, clientSecret);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "ClickDocActivation", System.DateTime.Now.ToString("o")));
 	}
 	
@@ -164,8 +164,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void ClickDocPatientsRunUpdate() {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}", ssIntf.DisplayName, "ClickDocPatientsRunUpdate", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(8.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).ClickDocPatientsRunUpdate();
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+		base.Channel.ClickDocPatientsRunUpdate();
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "ClickDocPatientsRunUpdate", System.DateTime.Now.ToString("o")));
 	}
 	
@@ -174,8 +174,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void ClickDocCorrelatorsRunUpdate() {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}", ssIntf.DisplayName, "ClickDocCorrelatorsRunUpdate", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(8.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).ClickDocCorrelatorsRunUpdate();
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+		base.Channel.ClickDocCorrelatorsRunUpdate();
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "ClickDocCorrelatorsRunUpdate", System.DateTime.Now.ToString("o")));
 	}
 	
@@ -184,23 +184,23 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void ClickDocSetPatientsSync(EbookingContract.ClickDoc.ClickDocPatsSyncMode pats_sync_mode, string pats_sync_extsystem) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}", ssIntf.DisplayName, "ClickDocSetPatientsSync", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(8.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).ClickDocSetPatientsSync(pats_sync_mode, pats_sync_extsystem);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+		base.Channel.ClickDocSetPatientsSync(pats_sync_mode, pats_sync_extsystem);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "ClickDocSetPatientsSync", System.DateTime.Now.ToString("o")));
 	}
 	
 	public System.Xml.XmlElement CommitCreateEsAppointments(System.Xml.XmlElement parameters) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}", ssIntf.DisplayName, "CommitCreateEsAppointments", System.DateTime.Now.ToString("o"), (parameters != null ? parameters.OuterXml : "")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
-		System.Xml.XmlElement ret = ((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).CommitCreateEsAppointments(parameters);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+		System.Xml.XmlElement ret = base.Channel.CommitCreateEsAppointments(parameters);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}", ssIntf.DisplayName, "CommitCreateEsAppointments", System.DateTime.Now.ToString("o"), ret));
 		return ret;
 	}
 	
 	public System.Xml.XmlElement CommitDeleteEsAppointments(System.Xml.XmlElement parameters) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}", ssIntf.DisplayName, "CommitDeleteEsAppointments", System.DateTime.Now.ToString("o"), (parameters != null ? parameters.OuterXml : "")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
-		System.Xml.XmlElement ret = ((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).CommitDeleteEsAppointments(parameters);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+		System.Xml.XmlElement ret = base.Channel.CommitDeleteEsAppointments(parameters);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}", ssIntf.DisplayName, "CommitDeleteEsAppointments", System.DateTime.Now.ToString("o"), ret));
 		return ret;
 	}
@@ -210,24 +210,24 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public object CommitPendingAppointment(string appointmentUid, cz.valvivex.com.EBooking.OperationType operation, System.Xml.XmlElement appointmentXml, int aisUserId, string compName, string clientId) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}|{4}|{5}", ssIntf.DisplayName, "CommitPendingAppointment", System.DateTime.Now.ToString("o"), appointmentUid, operation, appointmentXml));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
-		object ret = ((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).CommitPendingAppointment(appointmentUid, operation, appointmentXml, aisUserId, compName, clientId);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+		object ret = base.Channel.CommitPendingAppointment(appointmentUid, operation, appointmentXml, aisUserId, compName, clientId);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}", ssIntf.DisplayName, "CommitPendingAppointment", System.DateTime.Now.ToString("o"), ret));
 		return ret;
 	}
 	
 	public System.Xml.XmlElement CommitUpdateEsAppointment(System.Xml.XmlElement parameters) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|{3}", ssIntf.DisplayName, "CommitUpdateEsAppointment", System.DateTime.Now.ToString("o"), (parameters != null ? parameters.OuterXml : "")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
-		System.Xml.XmlElement ret = ((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).CommitUpdateEsAppointment(parameters);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+		System.Xml.XmlElement ret = base.Channel.CommitUpdateEsAppointment(parameters);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}", ssIntf.DisplayName, "CommitUpdateEsAppointment", System.DateTime.Now.ToString("o"), ret));
 		return ret;
 	}
 	
 	public cz.valvivex.com.EBooking.ValidationResponse CopyRuleDefinitionToAnotherRule(cz.valvivex.com.EBooking.CalendarWHDef originalCalendarDef, System.Guid whRuleFromId, System.Guid whRuleToId) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|", ssIntf.DisplayName, "CopyRuleDefinitionToAnotherRule", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
-		cz.valvivex.com.EBooking.ValidationResponse ret = ((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).CopyRuleDefinitionToAnotherRule(originalCalendarDef, whRuleFromId, whRuleToId);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+		cz.valvivex.com.EBooking.ValidationResponse ret = base.Channel.CopyRuleDefinitionToAnotherRule(originalCalendarDef, whRuleFromId, whRuleToId);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "CopyRuleDefinitionToAnotherRule", System.DateTime.Now.ToString("o")));
 		return ret;
 	}
@@ -237,8 +237,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public System.IO.Stream CreatePrintPDF(System.Xml.XmlElement dataDoc) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}", ssIntf.DisplayName, "CreatePrintPDF", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(60.0);
-		System.IO.Stream ret = ((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).CreatePrintPDF(dataDoc);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(TIMEOUT_60_SEC);
+		System.IO.Stream ret = base.Channel.CreatePrintPDF(dataDoc);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}", ssIntf.DisplayName, "CreatePrintPDF", System.DateTime.Now.ToString("o"), (ret != null)));
 		return ret;
 	}
@@ -248,8 +248,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public cz.valvivex.com.EBooking.WHRuleDef CreateWHRule(System.Guid calenidarID, string userID, System.DateTime startDate, cz.valvivex.com.EBooking.WHRuleType type) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}", ssIntf.DisplayName, "CreateWHRule", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
-		cz.valvivex.com.EBooking.WHRuleDef ret = ((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).CreateWHRule(calenidarID, userID, startDate, type);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+		cz.valvivex.com.EBooking.WHRuleDef ret = base.Channel.CreateWHRule(calenidarID, userID, startDate, type);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|{3}", ssIntf.DisplayName, "CreateWHRule", System.DateTime.Now.ToString("o"), (ret != null)));
 		return ret;
 	}
@@ -259,8 +259,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void DeleteCalendarsGroup(cz.valvivex.com.EBooking.CalendarsGroup calendarsGroup) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|", ssIntf.DisplayName, "DeleteCalendarsGroup", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(8.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).DeleteCalendarsGroup(calendarsGroup);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+		base.Channel.DeleteCalendarsGroup(calendarsGroup);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}|", ssIntf.DisplayName, "DeleteCalendarsGroup", System.DateTime.Now.ToString("o")));
 	}
 	
@@ -269,8 +269,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void DeleteEsActivity(System.Guid esActivityID) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|", ssIntf.DisplayName, "DeleteEsActivity", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).DeleteEsActivity(esActivityID);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+		base.Channel.DeleteEsActivity(esActivityID);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "DeleteEsActivity", System.DateTime.Now.ToString("o")));
 	}
 	
@@ -279,8 +279,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void DeleteGlobalActivity(System.Guid globalActivityID) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|", ssIntf.DisplayName, "DeleteGlobalActivity", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).DeleteGlobalActivity(globalActivityID);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+		base.Channel.DeleteGlobalActivity(globalActivityID);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "DeleteGlobalActivity", System.DateTime.Now.ToString("o")));
 	}
 	
@@ -289,8 +289,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void DeleteNoteFromDb(System.DateTime date) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|", ssIntf.DisplayName, "DeleteNoteFromDb", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(8.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).DeleteNoteFromDb(date);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+		base.Channel.DeleteNoteFromDb(date);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "DeleteNoteFromDb", System.DateTime.Now.ToString("o")));
 	}
 	
@@ -299,8 +299,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void DeletePatientNote(string patientId) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|", ssIntf.DisplayName, "DeletePatientNote", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(8.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).DeletePatientNote(patientId);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+		base.Channel.DeletePatientNote(patientId);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "DeletePatientNote", System.DateTime.Now.ToString("o")));
 	}
 	
@@ -309,8 +309,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void DeletePrintTemplate(System.Guid templateid) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|", ssIntf.DisplayName, "DeletePrintTemplate", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(8.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).DeletePrintTemplate(templateid);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+		base.Channel.DeletePrintTemplate(templateid);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "DeletePrintTemplate", System.DateTime.Now.ToString("o")));
 	}
 	
@@ -319,8 +319,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
 	/// </summary>
 	public void DeleteUserActivity(System.Guid activityID) {
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+{1}|{2}|", ssIntf.DisplayName, "DeleteUserActivity", System.DateTime.Now.ToString("o")));
-		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(12.0);
-		((cz.valvivex.com.EBooking.IDataManagerServer)base.Channel).DeleteUserActivity(activityID);
+		((System.ServiceModel.IClientChannel)this.Channel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+		base.Channel.DeleteUserActivity(activityID);
 		System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-{1}|{2}", ssIntf.DisplayName, "DeleteUserActivity", System.DateTime.Now.ToString("o")));
 	}
 }

@@ -25,8 +25,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public cz.valvivex.com.EBooking.PrintDataDef[] GetPrintData(cz.valvivex.com.EBooking.PrintPlanModeEnum printPlanModeEnum, cz.valvivex.com.EBooking.DateSegmentRef[] dateRefs, string patientid, cz.valvivex.com.EBooking.Appointment[] appointment, System.Nullable<bool> includeDeletedApps)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPrintData|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(30D);
-        cz.valvivex.com.EBooking.PrintDataDef[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetPrintData(printPlanModeEnum, dateRefs, patientid, appointment, includeDeletedApps);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(TIMEOUT_30_SEC);
+        cz.valvivex.com.EBooking.PrintDataDef[] result = this.Channel.GetPrintData(printPlanModeEnum, dateRefs, patientid, appointment, includeDeletedApps);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPrintData|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -34,8 +34,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public cz.valvivex.com.EBooking.PrintDataDef[] GetPrintDataForPatientSummary(System.DateTime startDate, System.DateTime endDate, string patientid, System.Nullable<bool> includeDeletedApps)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPrintDataForPatientSummary|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(30D);
-        cz.valvivex.com.EBooking.PrintDataDef[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetPrintDataForPatientSummary(startDate, endDate, patientid, includeDeletedApps);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(TIMEOUT_30_SEC);
+        cz.valvivex.com.EBooking.PrintDataDef[] result = this.Channel.GetPrintDataForPatientSummary(startDate, endDate, patientid, includeDeletedApps);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPrintDataForPatientSummary|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -43,8 +43,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public cz.valvivex.com.EBooking.PrintTemplate[] GetPrintTemplates(cz.valvivex.com.EBooking.PrintPlanModeEnum printPlanModeEnum)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPrintTemplates|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        cz.valvivex.com.EBooking.PrintTemplate[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetPrintTemplates(printPlanModeEnum);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        cz.valvivex.com.EBooking.PrintTemplate[] result = this.Channel.GetPrintTemplates(printPlanModeEnum);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPrintTemplates|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -52,8 +52,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public object[] GetProtocolDocument(System.Guid sourceId, EbookingContract.DocType doctype)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetAppointmentProtocolDocument|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), sourceId.ToString()));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        object[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetProtocolDocument(sourceId, doctype);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        object[] result = this.Channel.GetProtocolDocument(sourceId, doctype);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAppointmentProtocolDocument|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -62,8 +62,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     {
         var calendarsStr = calendars == null ? string.Empty : string.Join(",", calendars);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetSatisfactoryToDoTasks|{1}|{2}|{3}|{4}", ssIntf.DisplayName, DateTime.Now.ToString("o"), calendarsStr, startDate, endDate));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(20D);
-        EbookingContract.ToDoTaskSatisfactionSugest[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetSatisfactoryToDoTasks(calendars, startDate, endDate);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
+        EbookingContract.ToDoTaskSatisfactionSugest[] result = this.Channel.GetSatisfactoryToDoTasks(calendars, startDate, endDate);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetSatisfactoryToDoTasks|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
         return result;
     }
@@ -71,8 +71,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public System.Xml.XmlElement GetSchedulledMessages(string datumOd, string datumDo)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetSchedulledMessages|{1}|{2}|{3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), datumOd, datumDo));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        System.Xml.XmlElement result = ((cz.valvivex.com.EBooking.IeMessageServer)(this.Channel)).GetSchedulledMessages(datumOd, datumDo);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        System.Xml.XmlElement result = this.Channel.GetSchedulledMessages(datumOd, datumDo);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetSchedulledMessages|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
         return result;
     }
@@ -80,8 +80,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public EbookingContract.ServiceScript[] GetServiceScripts()
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetServiceScripts|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        EbookingContract.ServiceScript[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetServiceScripts();
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        EbookingContract.ServiceScript[] result = this.Channel.GetServiceScripts();
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetServiceScripts|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -89,8 +89,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public EbookingContract.ToDoTask[] GetToDoTasks(System.DateTime startDate, System.DateTime endDate)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetToDoTasks|{1}|{2}|{3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), startDate, endDate));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(20D);
-        EbookingContract.ToDoTask[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetToDoTasks(startDate, endDate);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
+        EbookingContract.ToDoTask[] result = this.Channel.GetToDoTasks(startDate, endDate);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetToDoTasks|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -98,8 +98,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public EbookingContract.ToDoTask[] GetToDoTasksByPatient(int patId, bool includeInactive)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetToDoTasksByPatient|{1}|{2}|{3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), patId, includeInactive));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        EbookingContract.ToDoTask[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetToDoTasksByPatient(patId, includeInactive);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        EbookingContract.ToDoTask[] result = this.Channel.GetToDoTasksByPatient(patId, includeInactive);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetToDoTasksByPatient|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -107,8 +107,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public EbookingContract.ToDoTask[] GetToDoTasksByApp(System.Guid appId)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetToDoTasksByApp|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), appId));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        EbookingContract.ToDoTask[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetToDoTasksByApp(appId);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        EbookingContract.ToDoTask[] result = this.Channel.GetToDoTasksByApp(appId);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetToDoTasksByApp|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -116,8 +116,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public cz.valvivex.com.EBooking.UserActivityDef[] GetUserActivities(string userid)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetUserActivities|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), userid));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        cz.valvivex.com.EBooking.UserActivityDef[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetUserActivities(userid);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        cz.valvivex.com.EBooking.UserActivityDef[] result = this.Channel.GetUserActivities(userid);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetUserActivities|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -125,8 +125,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public cz.valvivex.com.EBooking.UserActivityDef[] GetUserActivitiesByGlobalActivity(System.Guid globalActId)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetUserActivitiesByGlobalActivity|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), globalActId));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        cz.valvivex.com.EBooking.UserActivityDef[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetUserActivitiesByGlobalActivity(globalActId);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        cz.valvivex.com.EBooking.UserActivityDef[] result = this.Channel.GetUserActivitiesByGlobalActivity(globalActId);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetUserActivitiesByGlobalActivity|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -134,8 +134,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public cz.valvivex.com.EBooking.ActivityGroup[] GetUserActivityGroups(string userid)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetUserActivityGroups|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), userid));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        cz.valvivex.com.EBooking.ActivityGroup[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetUserActivityGroups(userid);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        cz.valvivex.com.EBooking.ActivityGroup[] result = this.Channel.GetUserActivityGroups(userid);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetUserActivityGroups|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -143,8 +143,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public System.Xml.XmlElement GetUserConfig()
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetUserConfig|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(20D);
-        System.Xml.XmlElement result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetUserConfig();
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
+        System.Xml.XmlElement result = this.Channel.GetUserConfig();
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetUserConfig|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
         return result;
     }
@@ -153,7 +153,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetUsers|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(15D);
-        cz.valvivex.com.EBooking.User[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetUsers(aisUserId, compName);
+        cz.valvivex.com.EBooking.User[] result = this.Channel.GetUsers(aisUserId, compName);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetUsers|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", result)));
         return result;
     }
@@ -162,7 +162,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetUsersAvatars|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(15D);
-        cz.valvivex.com.EBooking.AvatarDef[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetUsersAvatars(userids);
+        cz.valvivex.com.EBooking.AvatarDef[] result = this.Channel.GetUsersAvatars(userids);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetUsersAvatars|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -171,7 +171,7 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetUserWHInfo|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(15D);
-        cz.valvivex.com.EBooking.UserWHInfoDef[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetUserWHInfo();
+        cz.valvivex.com.EBooking.UserWHInfoDef[] result = this.Channel.GetUserWHInfo();
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetUserWHInfo|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -179,8 +179,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public cz.valvivex.com.EBooking.WHExceptionDef[] GetWHExceptions(System.DateTime startBeforeDate, int count, System.Guid sourceIDfilter)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetWHExceptions|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), startBeforeDate.ToString("d")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        cz.valvivex.com.EBooking.WHExceptionDef[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetWHExceptions(startBeforeDate, count, sourceIDfilter);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        cz.valvivex.com.EBooking.WHExceptionDef[] result = this.Channel.GetWHExceptions(startBeforeDate, count, sourceIDfilter);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetWHExceptions|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -188,8 +188,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public cz.valvivex.com.EBooking.WHExceptionDef[] GetWHExceptionsV(System.Guid[] sourceIDfilter)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetWHExceptions|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        cz.valvivex.com.EBooking.WHExceptionDef[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetWHExceptionsV(sourceIDfilter);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        cz.valvivex.com.EBooking.WHExceptionDef[] result = this.Channel.GetWHExceptionsV(sourceIDfilter);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetWHExceptions|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -197,8 +197,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public cz.valvivex.com.EBooking.TimeSegment[] GetWorkingHours(cz.valvivex.com.EBooking.DateSegmentRef[] dateSegments)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetWorkingHours|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", dateSegments)));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D).Add(TimeSpan.FromMilliseconds(dateSegments.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));
-        cz.valvivex.com.EBooking.TimeSegment[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetWorkingHours(dateSegments);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC).Add(TimeSpan.FromMilliseconds(dateSegments.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));
+        cz.valvivex.com.EBooking.TimeSegment[] result = this.Channel.GetWorkingHours(dateSegments);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetWorkingHours|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
         return result;
     }
@@ -206,8 +206,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public cz.valvivex.com.EBooking.TimeSegmentDef[] GetWorkingHoursDefs(System.DayOfWeek day, System.Guid calenId, System.DateTime date, bool validOnly)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetWorkingHoursDefs|{1}|{2}|{3}|{4}|{5}", ssIntf.DisplayName, DateTime.Now.ToString("o"), day, calenId, date, validOnly));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        cz.valvivex.com.EBooking.TimeSegmentDef[] result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetWorkingHoursDefs(day, calenId, date, validOnly);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        cz.valvivex.com.EBooking.TimeSegmentDef[] result = this.Channel.GetWorkingHoursDefs(day, calenId, date, validOnly);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetWorkingHoursDefs|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
         return result;
     }
@@ -215,8 +215,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public cz.valvivex.com.EBooking.WorkingHoursInfo GetWorkingHoursInfo()
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetWorkingHoursInfo|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(8D);
-        cz.valvivex.com.EBooking.WorkingHoursInfo result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).GetWorkingHoursInfo();
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+        cz.valvivex.com.EBooking.WorkingHoursInfo result = this.Channel.GetWorkingHoursInfo();
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetWorkingHoursInfo|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -225,15 +225,15 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+ImportDataFromAIS|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromMinutes(10D);
-        ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).ImportDataFromAIS(g2Data, aisUserId, compName, clientId);
+        this.Channel.ImportDataFromAIS(g2Data, aisUserId, compName, clientId);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-ImportDataFromAIS|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
     }
     
     public void ImportDataFromAISAsync(System.Xml.XmlElement g2Data)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+ImportDataFromAISAsync|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(20D);
-        ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).ImportDataFromAISAsync(g2Data);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
+        this.Channel.ImportDataFromAISAsync(g2Data);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-ImportDataFromAISAsync|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
     }
 
@@ -291,8 +291,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public cz.valvivex.com.EBooking.ValidationResponse MigrateWorkingHours(bool onlyMarkAsMigrated)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+MigrateWorkingHours|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(60D);
-        cz.valvivex.com.EBooking.ValidationResponse result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).MigrateWorkingHours(onlyMarkAsMigrated);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(TIMEOUT_60_SEC);
+        cz.valvivex.com.EBooking.ValidationResponse result = this.Channel.MigrateWorkingHours(onlyMarkAsMigrated);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-MigrateWorkingHours|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -300,8 +300,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public object PerformAppointmentRequestOperation(string Operation, System.Xml.XmlElement[] AppointmentXmls)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+PerformAppointmentRequestOperation|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), Operation));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        object result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).PerformAppointmentRequestOperation(Operation, AppointmentXmls);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        object result = this.Channel.PerformAppointmentRequestOperation(Operation, AppointmentXmls);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-PerformAppointmentRequestOperation|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -309,8 +309,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public void Ping()
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+Ping|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(8D);
-        ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).Ping();
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+        this.Channel.Ping();
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-Ping|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
     }
 
@@ -318,23 +318,23 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+RemapAllEservicesPatientIds|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(6000D);
-        ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).RemapAllEservicesPatientIds();
+        this.Channel.RemapAllEservicesPatientIds();
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-RemapAllEservicesPatientIds|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
     }
 
     public void RemoveCalendarFromUserCalendars(string userid, System.Guid calenid)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+RemoveCalendarFromUserCalendars|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(30D);
-        ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).RemoveCalendarFromUserCalendars(userid, calenid);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(TIMEOUT_30_SEC);
+        this.Channel.RemoveCalendarFromUserCalendars(userid, calenid);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-RemoveCalendarFromUserCalendars|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
     }
     
     public System.Xml.XmlElement RequestPlanPrintRemote(string compName, int aisUserId, cz.valvivex.com.EBooking.DateSegmentRef[] dateRef, cz.valvivex.com.EBooking.PrintPlanModeEnum printPlanMode, cz.valvivex.com.EBooking.Appointment[] apps, string patientName)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+RequestPlanPrintRemote.ENTERING.INTO.SERVER|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        System.Xml.XmlElement result = ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).RequestPlanPrintRemote(compName, aisUserId, dateRef, printPlanMode, apps, patientName);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        System.Xml.XmlElement result = this.Channel.RequestPlanPrintRemote(compName, aisUserId, dateRef, printPlanMode, apps, patientName);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-RequestPlanPrintRemote.ENTERING.INTO.SERVER|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         return result;
     }
@@ -342,8 +342,8 @@ public partial class DataManagerProxy : System.ServiceModel.ClientBase<cz.valviv
     public void SaveHolidayToDb(EbookingContract.ESERVICES.Holiday svatek)
     {
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+SaveHolidayToDb|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12D);
-        ((cz.valvivex.com.EBooking.IDataManagerServer)(this.Channel)).SaveHolidayToDb(svatek);
+        (this.Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+        this.Channel.SaveHolidayToDb(svatek);
         System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-SaveHolidayToDb|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
     }
 

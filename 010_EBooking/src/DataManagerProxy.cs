@@ -129,7 +129,7 @@ public partial class DataManagerProxy : ClientBase<IDataManagerServerAsync>, IDa
         Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+AddCalendarToUserCalendars|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         var varAsClient = (Channel as System.ServiceModel.IClientChannel);
         varAsClient.OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
-        ((IDataManagerServer)Channel).AddCalendarToUserCalendars(userid, calenid);
+        Channel.AddCalendarToUserCalendars(userid, calenid);
         Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-AddCalendarToUserCalendars|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
     }
 

@@ -16,7 +16,7 @@ using cz.valvivex.com.EBooking;
         /// </summary>
         public bool EServicesIsOff() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+EServicesIsOff|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(8);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
             bool result = base.Channel.EServicesIsOff();
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EServicesIsOff|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -27,7 +27,7 @@ using cz.valvivex.com.EBooking;
         /// </summary>
         public void EServicesTurnOff() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+EServicesTurnOff|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(8);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
             base.Channel.EServicesTurnOff();
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-EServicesTurnOff|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         }
@@ -37,7 +37,7 @@ using cz.valvivex.com.EBooking;
         /// </summary>
         public int ExecuteServiceScript(EbookingContract.ServiceScript script) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+ExecuteServiceScript|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(20);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
             int result = base.Channel.ExecuteServiceScript(script);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-ExecuteServiceScript|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -48,7 +48,7 @@ using cz.valvivex.com.EBooking;
         /// </summary>
         public cz.valvivex.com.EBooking.DateSegmentRef[] FindFreeTimeBlock(int duration, System.Guid[] calendarIDs, DateTime startDate, int direction) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+FindFreeTimeBlock|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), duration.ToString()));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(20);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.DateSegmentRef[] result = base.Channel.FindFreeTimeBlock(duration, calendarIDs, startDate, direction);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-FindFreeTimeBlock|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -59,7 +59,7 @@ using cz.valvivex.com.EBooking;
         /// </summary>
         public cz.valvivex.com.EBooking.DateSegmentRef[] FindFreeTimeForActivity(System.Guid activityID, System.Guid[] calendarIDs, DateTime startDate, int direction) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+FindFreeTimeForActivity|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), activityID.ToString()));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(20);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.DateSegmentRef[] result = base.Channel.FindFreeTimeForActivity(activityID, calendarIDs, startDate, direction);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-FindFreeTimeForActivity|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -67,14 +67,14 @@ using cz.valvivex.com.EBooking;
 
         public void FlushChangesByClientId(string clientId) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+FlushChangesByClientId|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), clientId));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(12);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
             base.Channel.FlushChangesByClientId(clientId);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-FlushChangesByClientId|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
         }
 
         public System.Xml.XmlElement GenerateEservicesCalendarDefinition(System.Xml.XmlElement parameters) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GenerateEservicesCalendarDefinition|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), parameters));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(60);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(GENERATEESERVICESCALENDARDEFINITION_TIMEOUT_SECONDS);
             System.Xml.XmlElement result = base.Channel.GenerateEservicesCalendarDefinition(parameters);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GenerateEservicesCalendarDefinition|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -85,7 +85,7 @@ using cz.valvivex.com.EBooking;
         /// </summary>
         public List<EbookingContract.ESERVICES.Holiday> GenerateRemoteHolidays(string vxInstitutionId, int defPeriodYears) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GenerateHolidays|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(12);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
             List<EbookingContract.ESERVICES.Holiday> result = base.Channel.GenerateRemoteHolidays(vxInstitutionId, defPeriodYears);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GenerateHolidays|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -93,7 +93,7 @@ using cz.valvivex.com.EBooking;
 
         public cz.valvivex.com.EBooking.ActivityType[] GetActivityTypes(System.Guid calenId, bool noPatActivity) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetActivityTypes|{1}|{2}|{3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), calenId, noPatActivity));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(12);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.ActivityType[] result = base.Channel.GetActivityTypes(calenId, noPatActivity);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetActivityTypes|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -104,7 +104,7 @@ using cz.valvivex.com.EBooking;
         /// </summary>
         public cz.valvivex.com.EBooking.Calendar[] GetAllCalendars() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetAllCalendars|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(12);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.Calendar[] result = base.Channel.GetAllCalendars();
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAllCalendars|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result == null ? "null result" : string.Join<object>("^", result)));
             return result;
@@ -120,7 +120,7 @@ using cz.valvivex.com.EBooking;
 
         public cz.valvivex.com.EBooking.Appointment GetAppointmentById(System.Guid appointmentId, int aisUserId) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetAppointmentById|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), appointmentId));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(12);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.Appointment result = base.Channel.GetAppointmentById(appointmentId, aisUserId);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAppointmentById|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -131,7 +131,7 @@ using cz.valvivex.com.EBooking;
         /// </summary>
         public cz.valvivex.com.EBooking.Appointment[] GetAppointments(cz.valvivex.com.EBooking.DateSegmentRef[] dateSegments, int aisUserId, bool? includeDeletedApps) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetAppointments|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", dateSegments)));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(8).Add(TimeSpan.FromMilliseconds(dateSegments.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC).Add(TimeSpan.FromMilliseconds(dateSegments.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));
             cz.valvivex.com.EBooking.Appointment[] result = base.Channel.GetAppointments(dateSegments, aisUserId, includeDeletedApps);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAppointments|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -147,7 +147,7 @@ using cz.valvivex.com.EBooking;
         public cz.valvivex.com.EBooking.Appointment[] GetAppointmentsByLabel(string labelFragment, System.Guid[] calendars, bool onlyFutureApps) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetAppointmentsByLabel|{1}|{2}|{3}|{4}", ssIntf.DisplayName, string.Format("{0:o}", DateTime.Now), labelFragment,
                     onlyFutureApps, calendars == null ? string.Empty : string.Join(",", calendars)));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(12);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.Appointment[] result = base.Channel.GetAppointmentsByLabel(labelFragment, calendars, onlyFutureApps);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAppointmentsByLabel|{1}|{2}|{3}|{4}", ssIntf.DisplayName, string.Format("{0:o}", DateTime.Now), labelFragment,
                     onlyFutureApps, calendars == null ? string.Empty : string.Join(",", calendars)));
@@ -158,9 +158,9 @@ using cz.valvivex.com.EBooking;
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetAppointmentsByXml|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), xmlParam.ToString()));
             var channel = ((System.ServiceModel.IClientChannel)(this.Channel));
             if (xmlParam.GetElementsByTagName("requestType")[0].InnerText == "calendarSummaryAppointments") {
-                channel.OperationTimeout = TimeSpan.FromSeconds(60);
+                channel.OperationTimeout = TimeSpan.FromSeconds(TIMEOUT_60_SEC);
             } else {
-                channel.OperationTimeout = TimeSpan.FromSeconds(20);
+                channel.OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
             }
             cz.valvivex.com.EBooking.Appointment[] result = base.Channel.GetAppointmentsByXml(xmlParam, aisUserId);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAppointmentsByXml|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
@@ -176,7 +176,7 @@ using cz.valvivex.com.EBooking;
             }
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled,
                 string.Format("[{0}]|+GetAppointmentsWithUnknownPatient|{1}|{2}|{3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join(",", calendars), includeFutureApps));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(20);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.Appointment[] result = base.Channel.GetAppointmentsWithUnknownPatient(calendars, includeFutureApps);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAppointmentsWithUnknownPatient|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -191,7 +191,7 @@ using cz.valvivex.com.EBooking;
             }
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled,
                 string.Format("[{0}]|+GetAppointmentsWithUnknownPatientFilter|{1}|{2}|{3}|{4}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join(",", calendars), fromDate, toDate));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(20);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.Appointment[] result = base.Channel.GetAppointmentsWithUnknownPatientFilter(calendars, fromDate, toDate);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetAppointmentsWithUnknownPatientFilter|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -210,7 +210,7 @@ using cz.valvivex.com.EBooking;
         /// </summary>
         public cz.valvivex.com.EBooking.Calendar GetCalendar(System.Guid calendarId) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetCalendar|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(8);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.Calendar result = base.Channel.GetCalendar(calendarId);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCalendar|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -218,7 +218,7 @@ using cz.valvivex.com.EBooking;
 
         public cz.valvivex.com.EBooking.Calendar[] GetCalendars() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetCalendars|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(20);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.Calendar[] result = base.Channel.GetCalendars();
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCalendars|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", result)));
             return result;
@@ -230,7 +230,7 @@ using cz.valvivex.com.EBooking;
         /// </summary>
         public cz.valvivex.com.EBooking.CalendarsGroup[] GetCalendarsGroups() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetCalendarsGroups|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(12);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.CalendarsGroup[] result = base.Channel.GetCalendarsGroups();
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCalendarsGroups|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", result)));
             return result;
@@ -241,7 +241,7 @@ using cz.valvivex.com.EBooking;
         /// </summary>
         public cz.valvivex.com.EBooking.CalendarWHDef GetCalendarWHDefinition(System.Guid calendarId) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetCalendarWHDefinition|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(12);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.CalendarWHDef result = base.Channel.GetCalendarWHDefinition(calendarId);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCalendarWHDefinition|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -260,7 +260,7 @@ using cz.valvivex.com.EBooking;
 
         public void PrepareCalendarsWHDefinitions() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+PrepareCalendarsWHDefinitions|{1}|"              , ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(8);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
             base.Channel.PrepareCalendarsWHDefinitions();
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-PrepareCalendarsWHDefinitions|{1}|"              , ssIntf.DisplayName, DateTime.Now.ToString("o")));
         }
@@ -270,7 +270,7 @@ using cz.valvivex.com.EBooking;
         /// </summary>
         public cz.valvivex.com.EBooking.CalendarWHDef[] GetCalendarWHDefinitionsByUser(string userid) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetCalendarWHDefinitionsByUser|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(20);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.CalendarWHDef[] result = base.Channel.GetCalendarWHDefinitionsByUser(userid);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCalendarWHDefinitionsByUser|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -281,7 +281,7 @@ using cz.valvivex.com.EBooking;
         /// </summary>
         public EbookingContract.WorkingHours.CalendarWHTimeSegment[] GetCalendarWHTimeSegments(Guid[] calendarsId = null) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetCalendarWHTimeSegments|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(12.0);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
             EbookingContract.WorkingHours.CalendarWHTimeSegment[] result = base.Channel.GetCalendarWHTimeSegments(calendarsId);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCalendarWHTimeSegments|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -289,7 +289,7 @@ using cz.valvivex.com.EBooking;
 
         public cz.valvivex.com.EBooking.Category[] GetCategories() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetCategories|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(12);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.Category[] result = base.Channel.GetCategories();
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCategories|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<object>("^", result)));
             return result;
@@ -297,7 +297,7 @@ using cz.valvivex.com.EBooking;
 
         public cz.valvivex.com.EBooking.ClickDocActivityDef[] GetClickDocActivities() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetClickDocActivities|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(8);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.ClickDocActivityDef[] result = base.Channel.GetClickDocActivities();
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetClickDocActivities|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -305,7 +305,7 @@ using cz.valvivex.com.EBooking;
 
         public cz.valvivex.com.EBooking.ClickDocCalsWHInfoDef[] GetClickDocCalsWHInfo() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetClickDocCalsWHInfo|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(20);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.ClickDocCalsWHInfoDef[] result = base.Channel.GetClickDocCalsWHInfo();
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetClickDocCalsWHInfo|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -313,7 +313,7 @@ using cz.valvivex.com.EBooking;
 
         public cz.valvivex.com.EBooking.ClickDocCorrelators GetClickDocCorrelators() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetClickDocCorrelators|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(20);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.ClickDocCorrelators result = base.Channel.GetClickDocCorrelators();
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetClickDocCorrelators|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -321,7 +321,7 @@ using cz.valvivex.com.EBooking;
 
         public cz.valvivex.com.EBooking.ClickDocInfo GetClickDocInfo() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetClickDocInfo|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(8);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
             cz.valvivex.com.EBooking.ClickDocInfo result = base.Channel.GetClickDocInfo();
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetClickDocInfo|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;

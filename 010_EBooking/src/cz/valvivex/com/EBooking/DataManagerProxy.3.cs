@@ -9,8 +9,8 @@ using cz.valvivex.com.EBooking;
         public Appointment[] GetClickDocPendingPreAppointments() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetClickDocPendingPreAppointments|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12).Add(TimeSpan.FromMilliseconds(12000));
-            var result = ((IDataManagerServer)base.Channel).GetClickDocPendingPreAppointments();
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC).Add(TimeSpan.FromMilliseconds(12000));
+            var result = base.Channel.GetClickDocPendingPreAppointments();
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetClickDocPendingPreAppointments|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -22,8 +22,8 @@ using cz.valvivex.com.EBooking;
             }
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetClickDocPendingPreAppointments2|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join(",", calendars)));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(20);
-            var result = ((IDataManagerServer)base.Channel).GetClickDocPendingPreAppointments2(calendars);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
+            var result = base.Channel.GetClickDocPendingPreAppointments2(calendars);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetClickDocPendingPreAppointments2|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -32,8 +32,8 @@ using cz.valvivex.com.EBooking;
         public string GetClickDocWebCalUserLink(Guid calendarId, EbookingContract.ClickDoc.ClickDocLinkDestination linkDestination) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetClickDocWebCalUserLink|{1}|{2}|{3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), calendarId, linkDestination));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(30);
-            var result = ((IDataManagerServer)base.Channel).GetClickDocWebCalUserLink(calendarId, linkDestination);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(GENERATE_CLICKDOC_WEBLINK);
+            var result = base.Channel.GetClickDocWebCalUserLink(calendarId, linkDestination);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetClickDocWebCalUserLink|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -42,8 +42,8 @@ using cz.valvivex.com.EBooking;
         public System.Xml.XmlElement GetConfig(string userId, string computerName) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetConfig|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(20);
-            var result = ((IDataManagerServer)base.Channel).GetConfig(userId, computerName);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
+            var result = base.Channel.GetConfig(userId, computerName);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetConfig|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -52,8 +52,8 @@ using cz.valvivex.com.EBooking;
         public ActivityContextGroup[] GetCurrentContextActivities(TimeSegmentWHInfo timeSegmentWHInfo, int userid, IEnumerable<Guid> pinnedCalendars, IEnumerable<Guid> activeCalendars) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetCurrentContextActivities|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(20);
-            var result = ((IDataManagerServer)base.Channel).GetCurrentContextActivities(timeSegmentWHInfo, userid, pinnedCalendars, activeCalendars);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
+            var result = base.Channel.GetCurrentContextActivities(timeSegmentWHInfo, userid, pinnedCalendars, activeCalendars);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetCurrentContextActivities|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -67,8 +67,8 @@ using cz.valvivex.com.EBooking;
             if(intervalAppointments != null && intervalAppointments.Length > 0) {
                 totalDays = (int)intervalAppointments.Select(interval => Math.Abs((interval.EndDate - interval.StartDate).TotalDays)).Aggregate((a, b) => a + b);
             }
-            channel.OperationTimeout = TimeSpan.FromSeconds(8).Add(TimeSpan.FromMilliseconds(totalDays * DATA_RELATED_TIMEOUT_FACTOR_MS));
-            var result = ((IDataManagerServer)base.Channel).GetDateIntervalAppointments(intervalAppointments);
+            channel.OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC).Add(TimeSpan.FromMilliseconds(totalDays * DATA_RELATED_TIMEOUT_FACTOR_MS));
+            var result = base.Channel.GetDateIntervalAppointments(intervalAppointments);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetDateIntervalAppointments|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -80,8 +80,8 @@ using cz.valvivex.com.EBooking;
             }
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetDateSegmentRefsAppointments|{1}|dtSegs={2}|locallyCached={3}|{4}|{5}", ssIntf.DisplayName, DateTime.Now.ToString("o"), dateSegments.Length, locallyCached == null ? "null" : locallyCached.Length.ToString(), dateSegments.Length > 0 ? dateSegments[0].ToString() : "none", includeDeletedApps.HasValue ? includeDeletedApps.Value : false));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12).Add(TimeSpan.FromMilliseconds(dateSegments.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));
-            var result = ((IDataManagerServer)base.Channel).GetDateSegmentRefsAppointments(dateSegments, locallyCached, includeDeletedApps);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC).Add(TimeSpan.FromMilliseconds(dateSegments.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));
+            var result = base.Channel.GetDateSegmentRefsAppointments(dateSegments, locallyCached, includeDeletedApps);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetDateSegmentRefsAppointments|{1}|resultKeys={2}|notCached={3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), (result != null && result.Result != null) ? result.Result.Length.ToString() : "null", (result != null && result.NotCached != null) ? result.NotCached.Length.ToString() : "null"));
             if(ssIntfData.Enabled) {
@@ -93,10 +93,10 @@ using cz.valvivex.com.EBooking;
         public EbookingContract.DayNote[] GetDaysNotes(DateTime[] days) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetDaysNotes|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join(",", days)));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(8).Add(TimeSpan.FromMilliseconds(days.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC).Add(TimeSpan.FromMilliseconds(days.Length * DATA_RELATED_TIMEOUT_FACTOR_MS));
             EbookingContract.DayNote[] dayNotes;
             try {
-                dayNotes = ((IDataManagerServer)base.Channel).GetDaysNotes(days);
+                dayNotes = base.Channel.GetDaysNotes(days);
             } catch(Exception ex) {
                 System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetDaysNotes.EX|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), ex));
                 throw;
@@ -109,8 +109,8 @@ using cz.valvivex.com.EBooking;
         public EsActivityDef[] GetEsActivities() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetEsActivities|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12);
-            var result = ((IDataManagerServer)base.Channel).GetEsActivities();
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+            var result = base.Channel.GetEsActivities();
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetEsActivities|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -119,8 +119,8 @@ using cz.valvivex.com.EBooking;
         public System.Xml.XmlElement GetEsAppointments(System.Xml.XmlElement pendingAppointments, int aisUserId, string compName, string clientId) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetEsAppointments|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(20);
-            var result = ((IDataManagerServer)base.Channel).GetEsAppointments(pendingAppointments, aisUserId, compName, clientId);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
+            var result = base.Channel.GetEsAppointments(pendingAppointments, aisUserId, compName, clientId);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetEsAppointments|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -129,8 +129,8 @@ using cz.valvivex.com.EBooking;
         public EServicesInfo GetEServicesInfo() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetEServicesInfo|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(20);
-            var result = ((IDataManagerServer)base.Channel).GetEServicesInfo();
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
+            var result = base.Channel.GetEServicesInfo();
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetEServicesInfo|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -139,8 +139,8 @@ using cz.valvivex.com.EBooking;
         public EbookingContract.EventData[] GetEventsBySource(Guid sourceId) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetEventsBySource|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), sourceId.ToString()));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12);
-            var result = ((IDataManagerServer)base.Channel).GetEventsBySource(sourceId);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+            var result = base.Channel.GetEventsBySource(sourceId);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetEventsBySource|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -149,7 +149,7 @@ using cz.valvivex.com.EBooking;
         public G2QueueAppointment[] GetG2QueueAppointments(Guid[] appIds) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetG2QueueAppointments|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join(",", appIds)));
 
-            var result = ((IDataManagerServer)base.Channel).GetG2QueueAppointments(appIds);
+            var result = base.Channel.GetG2QueueAppointments(appIds);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetG2QueueAppointments|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -158,8 +158,8 @@ using cz.valvivex.com.EBooking;
         public GlobalActivityDef[] GetGlobalActivities() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetGlobalActivities|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12);
-            var result = ((IDataManagerServer)base.Channel).GetGlobalActivities();
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+            var result = base.Channel.GetGlobalActivities();
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetGlobalActivities|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -168,8 +168,8 @@ using cz.valvivex.com.EBooking;
         public EbookingContract.HistoryData[] GetHistoryDataBySource(Guid sourceId, EbookingContract.DocType type) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetHistoryDataBySource|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), sourceId.ToString()));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12);
-            var result = ((IDataManagerServer)base.Channel).GetHistoryDataBySource(sourceId, type);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+            var result = base.Channel.GetHistoryDataBySource(sourceId, type);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetHistoryDataBySource|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -178,8 +178,8 @@ using cz.valvivex.com.EBooking;
         public EbookingContract.ImportDataStatus GetImportDataFromAISStatus() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetImportDataFromAISStatus|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(8);
-            var result = ((IDataManagerServer)base.Channel).GetImportDataFromAISStatus();
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_TIMEOUT_SEC);
+            var result = base.Channel.GetImportDataFromAISStatus();
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetImportDataFromAISStatus|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -188,8 +188,8 @@ using cz.valvivex.com.EBooking;
         public Appointment[] GetOverlappedEsAppointments(DateTime dateTimeFrom) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetOverlappedEsAppointments|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), dateTimeFrom.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(30);
-            var result = ((IDataManagerServer)base.Channel).GetOverlappedEsAppointments(dateTimeFrom);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(TIMEOUT_30_SEC);
+            var result = base.Channel.GetOverlappedEsAppointments(dateTimeFrom);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetOverlappedEsAppointments|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -198,8 +198,8 @@ using cz.valvivex.com.EBooking;
         public Patient GetPatientInfo(int aisPatId) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPatientInfo|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), aisPatId));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(15);
-            var result = ((IDataManagerServer)base.Channel).GetPatientInfo(aisPatId);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(G2_SERVER_RELATED_TIMEOUT_SEC);
+            var result = base.Channel.GetPatientInfo(aisPatId);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPatientInfo|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -208,8 +208,8 @@ using cz.valvivex.com.EBooking;
         public Patient[] GetPatients(string searchFragment, string lastPatientName, int number = 100, bool direction = true) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPatients|{1}|{2}|{3}|{4}|{5}", ssIntf.DisplayName, DateTime.Now.ToString("o"), searchFragment, lastPatientName, number, direction));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12);
-            var result = ((IDataManagerServer)base.Channel).GetPatients(searchFragment, lastPatientName, number, direction);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+            var result = base.Channel.GetPatients(searchFragment, lastPatientName, number, direction);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPatients|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<Patient>("^", result)));
             return result;
@@ -218,8 +218,8 @@ using cz.valvivex.com.EBooking;
         public EbookingContract.PatientSearchItemData[] GetPatients2(string searchFragment, string lastPatientName, int number = 100, bool direction = true) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPatients2|{1}|{2}|{3}|{4}|{5}", ssIntf.DisplayName, DateTime.Now.ToString("o"), searchFragment, lastPatientName, number, direction));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(20);
-            var result = ((IDataManagerServer)base.Channel).GetPatients2(searchFragment, lastPatientName, number, direction);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
+            var result = base.Channel.GetPatients2(searchFragment, lastPatientName, number, direction);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPatients2|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), string.Join<EbookingContract.PatientSearchItemData>("^", result)));
             return result;
@@ -229,7 +229,7 @@ using cz.valvivex.com.EBooking;
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPatientsInfo|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), aisPatIds));
 
             (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(15);
-            var result = ((IDataManagerServer)base.Channel).GetPatientsInfo(aisPatIds);
+            var result = base.Channel.GetPatientsInfo(aisPatIds);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPatientsInfo|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -239,7 +239,7 @@ using cz.valvivex.com.EBooking;
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPatientIdByRc|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), patientRc));
 
             (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(15);
-            var result = ((IDataManagerServer)base.Channel).GetPatientIdByRc(patientRc);
+            var result = base.Channel.GetPatientIdByRc(patientRc);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPatientIdByRc|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -249,7 +249,7 @@ using cz.valvivex.com.EBooking;
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPatientsInfo2|{1}|{2}|{3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), aisPatIds, string.Join(",", requestedInfo)));
 
             (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(15);
-            var result = ((IDataManagerServer)base.Channel).GetPatientsInfo2(aisPatIds, requestedInfo);
+            var result = base.Channel.GetPatientsInfo2(aisPatIds, requestedInfo);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPatientsInfo2|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), result));
             return result;
@@ -258,8 +258,8 @@ using cz.valvivex.com.EBooking;
         public EbookingContract.PatientNote[] GetPatientsNote(string[] patientAisId) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPatientsNote|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12);
-            var result = ((IDataManagerServer)base.Channel).GetPatientsNote(patientAisId);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+            var result = base.Channel.GetPatientsNote(patientAisId);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPatientsNote|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -268,8 +268,8 @@ using cz.valvivex.com.EBooking;
         public EbookingContract.PatientPresence[] GetPatientsPresence(string[] patientIds) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPatientsParesence|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12);
-            var result = ((IDataManagerServer)base.Channel).GetPatientsPresence(patientIds);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+            var result = base.Channel.GetPatientsPresence(patientIds);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPatientsParesence|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -278,8 +278,8 @@ using cz.valvivex.com.EBooking;
         public System.Xml.XmlElement GetPendingAppointments(System.Xml.XmlElement pendingAppointments, int aisUserId, string compName, string clientId) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPendingAppointments|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(20);
-            var result = ((IDataManagerServer)base.Channel).GetPendingAppointments(pendingAppointments, aisUserId, compName, clientId);
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
+            var result = base.Channel.GetPendingAppointments(pendingAppointments, aisUserId, compName, clientId);
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPendingAppointments|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -288,8 +288,8 @@ using cz.valvivex.com.EBooking;
         public System.Xml.XmlElement GetPendingAppointmentsServerResult() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPendingAppointmentsServerResult|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(20);
-            var result = ((IDataManagerServer)base.Channel).GetPendingAppointmentsServerResult();
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
+            var result = base.Channel.GetPendingAppointmentsServerResult();
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPendingAppointmentsServerResult|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -298,8 +298,8 @@ using cz.valvivex.com.EBooking;
         public PlanningSource[] GetPlanningSources() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPlanningSources|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(12);
-            var result = ((IDataManagerServer)base.Channel).GetPlanningSources();
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+            var result = base.Channel.GetPlanningSources();
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPlanningSources|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;
@@ -308,8 +308,8 @@ using cz.valvivex.com.EBooking;
         public System.Xml.XmlElement GetPrintColumns() {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+GetPrintColumns|{1}|", ssIntf.DisplayName, DateTime.Now.ToString("o")));
 
-            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(20);
-            var result = ((IDataManagerServer)base.Channel).GetPrintColumns();
+            (Channel as System.ServiceModel.IClientChannel).OperationTimeout = TimeSpan.FromSeconds(DEFAULT_LONG_TIMEOUT_SEC);
+            var result = base.Channel.GetPrintColumns();
 
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-GetPrintColumns|{1}", ssIntf.DisplayName, DateTime.Now.ToString("o")));
             return result;

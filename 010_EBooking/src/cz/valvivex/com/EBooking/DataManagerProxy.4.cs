@@ -106,7 +106,7 @@ using cz.valvivex.com.EBooking;
 		public void SaveNoteToDb( DayNote dayNote )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SaveNoteToDb|{DateTime.Now.ToString("o")}|");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
 			Channel.SaveNoteToDb(dayNote);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SaveNoteToDb|{DateTime.Now.ToString("o")}");
         }
@@ -114,7 +114,7 @@ using cz.valvivex.com.EBooking;
 		public void SetActivityType( ActivityType act, ActivityType origAct, Int32 aisUserId, String compName )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetActivityType|{DateTime.Now.ToString("o")}|{act}|{origAct}|{aisUserId}|{compName}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
 			Channel.SetActivityType(act, origAct, aisUserId, compName);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetActivityType|{DateTime.Now.ToString("o")}");
         }
@@ -122,7 +122,7 @@ using cz.valvivex.com.EBooking;
         public void SetAppointment( Appointment app, Appointment origApp, Int32 aisUserId, String compName, String clientId )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetAppointment|{DateTime.Now.ToString("o")}|{app}|{origApp}|{aisUserId}|{compName}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 12 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONGER_TIMEOUT_SEC );
 			Channel.SetAppointment(app, origApp, aisUserId, compName, clientId);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetAppointment|{DateTime.Now.ToString("o")}");
         }
@@ -130,7 +130,7 @@ using cz.valvivex.com.EBooking;
         public void SetAppointmentToQueue( Appointment app )
         {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetAppointmentToQueue|{DateTime.Now.ToString("o")}|{app}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 12 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONGER_TIMEOUT_SEC );
             Channel.SetAppointmentToQueue(app);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetAppointmentToQueue|{DateTime.Now.ToString("o")}");
         }
@@ -138,7 +138,7 @@ using cz.valvivex.com.EBooking;
         public void SetCalendar( cz.valvivex.com.EBooking.Calendar calen, cz.valvivex.com.EBooking.Calendar origCalen, Int32 aisUserId, String compName )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetCalendar|{DateTime.Now.ToString("o")}|");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
 			Channel.SetCalendar(calen, origCalen, aisUserId, compName);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetCalendar|{DateTime.Now.ToString("o")}");
         }
@@ -147,7 +147,7 @@ using cz.valvivex.com.EBooking;
                                                                     Int32 aisUserId, String compName )
                 {
                     Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetCalendarsGroup|{DateTime.Now.ToString("o")}|");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
 			Channel.SetCalendarsGroup(calendarsGroup, origCalendarsGroup, aisUserId, compName);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetCalendarsGroup|{DateTime.Now.ToString("o")}");
         }
@@ -155,7 +155,7 @@ using cz.valvivex.com.EBooking;
 		public void SetCategories( List<Category> categories, List<Category> origCategs, Int32 aisUserId, String compName )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetCategories|{DateTime.Now.ToString("o")}|");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 12 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONGER_TIMEOUT_SEC );
 			Channel.SetCategories(categories, origCategs, aisUserId, compName);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetCategories|{DateTime.Now.ToString("o")}");
         }
@@ -163,7 +163,7 @@ using cz.valvivex.com.EBooking;
 		public void SetClickDocActivity( ClickDocActivityDef clickDocActivity )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetClickDocActivity|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
 			Channel.SetClickDocActivity(clickDocActivity);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetClickDocActivity|{DateTime.Now.ToString("o")}");
         }
@@ -180,7 +180,7 @@ using cz.valvivex.com.EBooking;
 		public object SetConfig( XmlElement config, String userId, String computerName, XmlElement originalConfig = null )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetConfig|{DateTime.Now.ToString("o")}|{( config == null ? string.Empty : config.OuterXml )}|{userId}|{computerName}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 12 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONGER_TIMEOUT_SEC );
 			var result = Channel.SetConfig(config, userId, computerName, originalConfig);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetConfig|{DateTime.Now.ToString("o")}|{result}");
             return result;
@@ -189,7 +189,7 @@ using cz.valvivex.com.EBooking;
         public XmlElement SetConfigPart(ConfigPart[] confPart)
         {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetConfigPart|{DateTime.Now.ToString("o")}|{string.Join(" * ", confPart.Select(x => x.SubElement).ToArray())}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 12 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONGER_TIMEOUT_SEC );
             var i = Channel.SetConfigPart(confPart);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetConfigPart|{DateTime.Now.ToString("o")}");
             return i;
@@ -198,7 +198,7 @@ using cz.valvivex.com.EBooking;
         public void SetEsActivity( EsActivityDef esActivity )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetEsActivity|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
 			Channel.SetEsActivity(esActivity);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetEsActivity|{DateTime.Now.ToString("o")}");
         }
@@ -214,7 +214,7 @@ using cz.valvivex.com.EBooking;
         public void SetEvents(EventData[] payload)
         {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetEvents|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 20 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONG_TIMEOUT_SEC );
             Channel.SetEvents(payload);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetEvents|{DateTime.Now.ToString("o")}");
         }
@@ -222,7 +222,7 @@ using cz.valvivex.com.EBooking;
         public void SetGlobalActivity( GlobalActivityDef activity )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetGlobalActivity|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 12 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONGER_TIMEOUT_SEC );
 			Channel.SetGlobalActivity(activity);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetGlobalActivity|{DateTime.Now.ToString("o")}");
         }
@@ -230,7 +230,7 @@ using cz.valvivex.com.EBooking;
         public void SetPatientNote(PatientNote patNote)
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetPatientNote|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
 			Channel.SetPatientNote(patNote);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetPatientNote|{DateTime.Now.ToString("o")}");
         }
@@ -238,7 +238,7 @@ using cz.valvivex.com.EBooking;
         public void SetPrintTemplate( PrintTemplate template, Boolean setTemplate, Boolean setFavourites )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetPrintTemplate|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
 			Channel.SetPrintTemplate(template, setTemplate, setFavourites);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetPrintTemplate|{DateTime.Now.ToString("o")}");
         }
@@ -246,7 +246,7 @@ using cz.valvivex.com.EBooking;
 		public void SetPropertyValueInManifest( String propertyName, String value )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetPropertyValueInManifest|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
 			Channel.SetPropertyValueInManifest(propertyName, value);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetPropertyValueInManifest|{DateTime.Now.ToString("o")}");
         }
@@ -254,7 +254,7 @@ using cz.valvivex.com.EBooking;
         public void SetToDoTask( ToDoTask toDoTask )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetToDoTasks|{DateTime.Now.ToString("o")}|{toDoTask.ToString()}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 12 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONGER_TIMEOUT_SEC );
 			Channel.SetToDoTask(toDoTask);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetToDoTasks|{DateTime.Now.ToString("o")}");
         }
@@ -262,7 +262,7 @@ using cz.valvivex.com.EBooking;
         public void AcceptClickDocAppForApproval(Guid appId, Int32 aisUserId, String compName, String clientId)
         {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+AcceptClickDocAppForApproval|{DateTime.Now.ToString("o")}|{appId}|{aisUserId}|{compName}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 20 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONG_TIMEOUT_SEC );
 			Channel.AcceptClickDocAppForApproval(appId, aisUserId, compName, clientId);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-AcceptClickDocAppForApproval|{DateTime.Now.ToString("o")}");
         }
@@ -270,7 +270,7 @@ using cz.valvivex.com.EBooking;
         public void RejectClickDocAppForApproval(Guid appId, String reason, Int32 aisUserId, String compName, String clientId)
         {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+RejectClickDocAppForApproval|{DateTime.Now.ToString("o")}|{appId}|{aisUserId}|{compName}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 20 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONG_TIMEOUT_SEC );
 			Channel.RejectClickDocAppForApproval(appId, reason, aisUserId, compName, clientId);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-RejectClickDocAppForApproval|{DateTime.Now.ToString("o")}");
         }
@@ -278,7 +278,7 @@ using cz.valvivex.com.EBooking;
         public void SetUserActivity( UserActivityDef uadefs )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetUserActivity|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
 			Channel.SetUserActivity(uadefs);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetUserActivity|{DateTime.Now.ToString("o")}");
         }
@@ -286,7 +286,7 @@ using cz.valvivex.com.EBooking;
         public ActivityGroup SetUserActivityGroup( ActivityGroup userActivity )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetUserActivityGroup|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 12 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONGER_TIMEOUT_SEC );
 			var result = Channel.SetUserActivityGroup(userActivity);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetUserActivityGroup|{DateTime.Now.ToString("o")}");
             return result;
@@ -295,7 +295,7 @@ using cz.valvivex.com.EBooking;
         public void SetUserAvatar( AvatarDef avatarDef)
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetUserAvatar|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
 			Channel.SetUserAvatar(avatarDef);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetUserAvatar|{DateTime.Now.ToString("o")}");
         }
@@ -303,7 +303,7 @@ using cz.valvivex.com.EBooking;
 		public void SetUserPermissions( String aisUserId, UserPermissions perm )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetUserPermissions|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
 			Channel.SetUserPermissions(aisUserId, perm);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetUserPermissions|{DateTime.Now.ToString("o")}");
         }
@@ -311,7 +311,7 @@ using cz.valvivex.com.EBooking;
 		public void SetUserWHInfo( UserWHInfoDef userinfo )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetUserWHInfo|{DateTime.Now.ToString("o")}|{userinfo.ToString()}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 12 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONGER_TIMEOUT_SEC );
 			Channel.SetUserWHInfo(userinfo);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetUserWHInfo|{DateTime.Now.ToString("o")}");
         }
@@ -319,7 +319,7 @@ using cz.valvivex.com.EBooking;
 		public void SetWHException( WHExceptionDef whexception )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetWHException|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 12 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONGER_TIMEOUT_SEC );
 			Channel.SetWHException(whexception);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetWHException|{DateTime.Now.ToString("o")}");
         }
@@ -327,7 +327,7 @@ using cz.valvivex.com.EBooking;
 		public ValidationResponse SetWHRule( CalendarWHDef originalCalendarDef, WHRuleDef whRuleToUpdate )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetWHRule|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 12 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONGER_TIMEOUT_SEC );
 			var result = Channel.SetWHRule(originalCalendarDef, whRuleToUpdate);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetWHRule|{DateTime.Now.ToString("o")}");
             return result;
@@ -337,7 +337,7 @@ using cz.valvivex.com.EBooking;
                                                                     Int32 aisUserId, String compName, String clientId )
                 {
                     Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetWorkingHoursDefs|{DateTime.Now.ToString("o")}|");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 12 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONGER_TIMEOUT_SEC );
 			Channel.SetWorkingHoursDefs(listDefs, origListDefs, aisUserId, compName, clientId);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetWorkingHoursDefs|{DateTime.Now.ToString("o")}");
         }
@@ -345,7 +345,7 @@ using cz.valvivex.com.EBooking;
 		public ValidationResponse ValidateWHRule( CalendarWHDef originalCalendarDef, CalendarWHDef calendarDefForValidation, WHRuleDef whRuleToUpdate )
 		{
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+ValidateWHRule|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 12 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_LONGER_TIMEOUT_SEC );
 			var result = Channel.ValidateWHRule(originalCalendarDef, calendarDefForValidation, whRuleToUpdate);
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-ValidateWHRule|{DateTime.Now.ToString("o")}");
             return result;
@@ -354,7 +354,7 @@ using cz.valvivex.com.EBooking;
         public Guid[] GetSmsForStatusCheckOnClient()
         {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+GetSmsForStatusCheckOnClient|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
             var guid = Channel.GetSmsForStatusCheckOnClient();
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-GetSmsForStatusCheckOnClient|{DateTime.Now.ToString("o")}|{guid?.Length ?? 0}");
             return guid;
@@ -363,7 +363,7 @@ using cz.valvivex.com.EBooking;
         public void SetSmsStatusesOnClient( XmlElement smsDataXml)
         {
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|+SetSmsStatusesOnClient|{DateTime.Now.ToString("o")}");
-            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( 8 );
+            ( Channel as System.ServiceModel.IClientChannel ).OperationTimeout = TimeSpan.FromSeconds( DEFAULT_TIMEOUT_SEC );
             Channel.SetSmsStatusesOnClient( smsDataXml );
             Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|-SetSmsStatusesOnClient|{DateTime.Now.ToString("o")}");
         }

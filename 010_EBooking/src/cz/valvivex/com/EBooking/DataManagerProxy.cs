@@ -6,22 +6,22 @@ using cz.valvivex.com.EBooking;
         
         public void DeleteUserActivityGroup(System.Guid groupid) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+DeleteUserActivityGroup|{1}|", ssIntf.DisplayName, System.DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = System.TimeSpan.FromSeconds(12);
-            ((cz.valvivex.com.EBooking.IDataManagerServer)(base.Channel)).DeleteUserActivityGroup(groupid);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = System.TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+            base.Channel.DeleteUserActivityGroup(groupid);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-DeleteUserActivityGroup|{1}", ssIntf.DisplayName, System.DateTime.Now.ToString("o")));
         }
 
         public void DeleteWHException(cz.valvivex.com.EBooking.WHExceptionDef wHExceptionDef) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+DeleteWHException|{1}|", ssIntf.DisplayName, System.DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = System.TimeSpan.FromSeconds(12);
-            ((cz.valvivex.com.EBooking.IDataManagerServer)(base.Channel)).DeleteWHException(wHExceptionDef);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = System.TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+            base.Channel.DeleteWHException(wHExceptionDef);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-DeleteWHException|{1}", ssIntf.DisplayName, System.DateTime.Now.ToString("o")));
         }
 
         public cz.valvivex.com.EBooking.ValidationResponse DeleteWHRule(System.Guid ruleid) {
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|+DeleteWHRule|{1}|", ssIntf.DisplayName, System.DateTime.Now.ToString("o")));
-            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = System.TimeSpan.FromSeconds(12);
-            var resultValue = ((cz.valvivex.com.EBooking.IDataManagerServer)(base.Channel)).DeleteWHRule(ruleid);
+            ((System.ServiceModel.IClientChannel)(this.Channel)).OperationTimeout = System.TimeSpan.FromSeconds(DEFAULT_LONGER_TIMEOUT_SEC);
+            var resultValue = base.Channel.DeleteWHRule(ruleid);
             System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|-DeleteWHRule|{1}", ssIntf.DisplayName, System.DateTime.Now.ToString("o")));
             return resultValue;
         }
