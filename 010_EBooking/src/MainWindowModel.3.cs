@@ -948,7 +948,7 @@ namespace EBooking
             // with only block "a" available, setting "a" and "x" stores just a's ID.
             set
             {
-                List<Guid> tmp = new List<Guid>();
+                List<Guid> selectedIds = new List<Guid>();
                 if (Config != null)
                 {
                     FreeTimeBlock[] available = dataManager.GetAllFreeTimeBlocks();
@@ -956,10 +956,10 @@ namespace EBooking
                     {
                         FreeTimeBlock selectedFtb= available.Where(x => x.Label == item).FirstOrDefault();
                         if (selectedFtb != null)
-                            tmp.Add(selectedFtb.ID);
+                            selectedIds.Add(selectedFtb.ID);
                     }
                 }
-                Config.SelectedFreeTimeBlocks = tmp.ToArray();
+                Config.SelectedFreeTimeBlocks = selectedIds.ToArray();
             }
         }
 
@@ -1186,8 +1186,7 @@ namespace EBooking
         {
             get
             {
-                bool x = isDisplayRangeTypeExWorkingDaysOnly(DisplayRangeEx);
-                return x;
+                return isDisplayRangeTypeExWorkingDaysOnly(DisplayRangeEx);
             }
         }
 

@@ -431,12 +431,12 @@ namespace EBooking {
 
                     (eKey == Key.D1) || (eKey == Key.D2) || (eKey == Key.D3) || (eKey == Key.D4) || (eKey == Key.D5) ||
                     (eKey == Key.D6) || (eKey == Key.D7) || (eKey == Key.D8) || (eKey == Key.D9)) {
-                    int iNum = getKeyInt(eKey);
+                    int months = getKeyInt(eKey);
                     // Moves by whole months using DateTime.AddMonths, which clamps to the end of a
                     // shorter month. For example, 31 January plus one month gives 28 or 29
                     // February.
-                    DateTime moveToDateTime = currentCursorRefDateTime.AddMonths(iNum);
-                    if (ssIntf.Enabled) Trace.WriteLine(string.Format("[{0}]|calendarControlMoveCursorDate Ctrl+Alt+NUM|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), iNum));
+                    DateTime moveToDateTime = currentCursorRefDateTime.AddMonths(months);
+                    if (ssIntf.Enabled) Trace.WriteLine(string.Format("[{0}]|calendarControlMoveCursorDate Ctrl+Alt+NUM|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), months));
                     this.CalendarControlMoveCursorDate(moveToDateTime);
                     handled = true;
                     if (ssIntf.Enabled) Trace.WriteLine(string.Format("[{0}]|-CalendarControlPreviewKeyDown|{1}|key: {2}|handled: {3}", ssIntf.DisplayName, DateTime.Now.ToString("o"), eKey.ToString(), handled.ToString()));
@@ -451,9 +451,9 @@ namespace EBooking {
 
                     (eKey == Key.D1) || (eKey == Key.D2) || (eKey == Key.D3) || (eKey == Key.D4) || (eKey == Key.D5) ||
                     (eKey == Key.D6) || (eKey == Key.D7) || (eKey == Key.D8) || (eKey == Key.D9)) {
-                    int num = getKeyInt(eKey);
+                    int weeks = getKeyInt(eKey);
                     // The digit is multiplied by 7 days, so Ctrl+3 from 1 March moves to 22 March.
-                    DateTime moveToDateTime = currentCursorRefDateTime.AddDays(num * 7);
+                    DateTime moveToDateTime = currentCursorRefDateTime.AddDays(weeks * 7);
                     if (ssIntf.Enabled) Trace.WriteLine(string.Format("[{0}]|calendarControlMoveCursorDate klavesnice-posun_o_tyden|{1}|{2}", ssIntf.DisplayName, DateTime.Now.ToString("o"), moveToDateTime));
                     this.CalendarControlMoveCursorDate(moveToDateTime);
                     handled = true;
@@ -643,7 +643,7 @@ namespace EBooking {
             // is prepared at a time. Callers must expect a null result.
             cz.valvivex.com.EBooking.AppointmentCli app = null;
             if (!this.EmbededFormsModel.IsFormOpened(EmbededFormType.AppointmentForm)) {
-                app = new AppointmentCli((IAppointmentConfig)this.Config);
+                app = new AppointmentCli(this.Config);
                 app.Id = Guid.NewGuid();
                 // Takes the calendar from the cursor, so CurrentCursorRef must be set before this
                 // is called.

@@ -138,11 +138,11 @@ namespace EBooking
 
         public void DebuClick()
         {
-            var ss = dataManager.GetAppointmentById(Guid.Parse("bc9e4428-9829-469f-8f28-c6a6155e3e72"));
-            ss.Patients.Add(new Patient() { Name = "Rumburak Novy", PatientAisId = "42", Rc = "121254895" });
-            Appointment s = new Appointment(ss);
-            s.Note = DateTime.Now.Ticks + " " + s.Note;
-            dataManager.SetAppointment(s, ss);
+            var origApp = dataManager.GetAppointmentById(Guid.Parse("bc9e4428-9829-469f-8f28-c6a6155e3e72"));
+            origApp.Patients.Add(new Patient() { Name = "Rumburak Novy", PatientAisId = "42", Rc = "121254895" });
+            Appointment app = new Appointment(origApp);
+            app.Note = DateTime.Now.Ticks + " " + app.Note;
+            dataManager.SetAppointment(app, origApp);
         }
 
         public void DeletePrintTemplate(Guid templateid)

@@ -230,7 +230,7 @@ namespace EBooking
 
       // jen priprava v pripade ze budou smsky v dohrani automat. nastaveny..
       sendVirtualSms =
-          Observable.Timer(TimeSpan.FromSeconds(60), TimeSpan.FromSeconds(3600)). // kazdou hodinu od 7:00 do 19:00 
+          Observable.Timer(TimeSpan.FromSeconds(SENDVIRTUALSMS_PERIOD_FIRST), TimeSpan.FromSeconds(SENDVIRTUALSMS_PERIOD_NEXT)). // kazdou hodinu od 7:00 do 19:00 
             Throttle(TimeSpan.FromSeconds(Math.Min(SENDVIRTUALSMS_PERIOD_FIRST, SENDVIRTUALSMS_PERIOD_NEXT) / 2)).
             Do(tick =>
             {
@@ -301,7 +301,7 @@ namespace EBooking
       // The first check comes 120 seconds after Init, then one every 1800 seconds, throttled the
       // same way as the SMS timer.
       checkSmsStatusOnClient =
-          Observable.Timer(TimeSpan.FromSeconds(120), TimeSpan.FromSeconds(1800)).
+          Observable.Timer(TimeSpan.FromSeconds(CHECKSMSSTATUS_PERIOD_FIRST), TimeSpan.FromSeconds(CHECKSMSSTATUS_PERIOD_NEXT)).
             Throttle(TimeSpan.FromSeconds(Math.Min(CHECKSMSSTATUS_PERIOD_FIRST, CHECKSMSSTATUS_PERIOD_NEXT) / 2)).
             Do(tick =>
             {
@@ -358,8 +358,8 @@ namespace EBooking
 
         // The first check comes 15 seconds after Init, then one every 90 seconds.
         checkClickDocPendingPreAppointments =
-            Observable.Timer(TimeSpan.FromSeconds(15), 
-            TimeSpan.FromSeconds(90)).
+            Observable.Timer(TimeSpan.FromSeconds(CHECKCLICKDOCPENDINGAPPS_PERIOD_FIRST), 
+            TimeSpan.FromSeconds(CHECKCLICKDOCPENDINGAPPS_PERIOD_NEXT)).
               Throttle(TimeSpan.FromSeconds(Math.Min(CHECKCLICKDOCPENDINGAPPS_PERIOD_FIRST, CHECKCLICKDOCPENDINGAPPS_PERIOD_NEXT) / 2)).
               Do(tick =>
               {
@@ -544,7 +544,7 @@ namespace EBooking
                 }
               }
             }),
-            foo => openRequest);
+            _ => openRequest);
           else
             return Observable.Return(openRequest);
         }),
@@ -598,7 +598,7 @@ namespace EBooking
               openRequest.CalendarId = c.Id;
             }
           }),
-          foo => openRequest);
+          _ => openRequest);
         }),
         openRequest =>
         {

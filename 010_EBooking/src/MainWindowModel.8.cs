@@ -567,8 +567,7 @@ namespace EBooking
             return callback.Catch((Exception ex) => {
                 Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|PerformAppointmentRequestOperationObservable - EXCEPTION|{1}|{2}",
                     ssIntf.DisplayName, DateTime.Now.ToString("o"), ex));
-                var ret = Observable.Return<System.Xml.XmlElement>(null);
-                return ret;
+                return Observable.Return<System.Xml.XmlElement>(null);
             });
         }
 
