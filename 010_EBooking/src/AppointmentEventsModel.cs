@@ -388,8 +388,7 @@ namespace EBooking
                 }
                 setScrollViewerHeight();
                 OnPropertyChanged("SMSEventsVisible");
-                var text = String.Format("SMS({0})", count);
-                return text;
+                return String.Format("SMS({0})", count);
             }
         }
 

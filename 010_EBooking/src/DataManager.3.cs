@@ -328,8 +328,7 @@ namespace EBooking
                                         foreach (var appointment in t.Result)
                                             fromServer.Enqueue(App2AppCli(appointment, (this.Config)));
 
-                                        var result = rqCalenSegments.CachedAppointments.Concat(fromServer).ToArray();
-                                        return result;
+                                        return rqCalenSegments.CachedAppointments.Concat(fromServer).ToArray();
                                     })
                                 .ToObservable();
                         })

@@ -401,8 +401,7 @@ namespace EBooking
                     })
                     .Select(calendarDefinitionE =>
                     {
-                        var calendarConfigurationJson = JsonConvert.SerializeXmlNode(calendarDefinitionE, Newtonsoft.Json.Formatting.Indented, true);
-                        return calendarConfigurationJson;
+                        return JsonConvert.SerializeXmlNode(calendarDefinitionE, Newtonsoft.Json.Formatting.Indented, true);
                     })
                     .Select(calendarConfigurationJson =>
                     {

@@ -118,8 +118,7 @@ namespace EBooking
             {
                 foreach (var sc in this.SubColumnsData) sub.Add(sc.Clone());
             }
-            ColumnData clone = new ColumnData(this.ID, this.Label, this.ContentStringFormat, this.ColumnGroupID, this.ShowColumnID, sub.ToArray());
-            return clone;
+            return new ColumnData(this.ID, this.Label, this.ContentStringFormat, this.ColumnGroupID, this.ShowColumnID, sub.ToArray());
         }
     }
     #endregion

@@ -153,8 +153,7 @@ public MultiSelectListModel GetMultiSelectListModel(string itemsLabel)
 List<ISelectable> selectableSources = getSelectablePlanningSources();
 bool isCheckedAll = SelectedItem.Sources.Where(source => source.Id == PlanningSource.ALL_ORG_WHEXC_ID).FirstOrDefault() != null;
 IMultiSelectListStrategy strategy = new MultiSelectListStrategySelectAllWithoutAll(PlanningSource.ALL_ORG_WHEXC_TEXT, PlanningSource.ALL_ORG_WHEXC_ID, isCheckedAll);
-MultiSelectListModel model = new MultiSelectListModel(selectableSources, itemsLabel, strategy, "Vybrat", "");
-return model;
+return new MultiSelectListModel(selectableSources, itemsLabel, strategy, "Vybrat", "");
 }
 
 /*"Vrací model pro prezentační komponentu pro 2 skupiny zdrojů."*/
@@ -164,8 +163,7 @@ List<ISelectable> firstSelectables = getSelectablePlanningSources();
 List<ISelectable> nextSelectables = getSelectablePlanningSources(true);
 bool isCheckedAll = SelectedItem.Sources.Where(source => source.Id == PlanningSource.ALL_ORG_WHEXC_ID).FirstOrDefault() != null;
 IMultiSelectListStrategy strategy = new MultiSelectListStrategySelectAllWithoutAll(PlanningSource.ALL_ORG_WHEXC_TEXT, PlanningSource.ALL_ORG_WHEXC_ID, isCheckedAll);
-DoubleMultiSelectListModel model = new DoubleMultiSelectListModel(firstSelectables, firstItemsLabel, nextSelectables, nextItemsLabel, selectionSwitchTitle, strategy, "Vybrat", "");
-return model;
+return new DoubleMultiSelectListModel(firstSelectables, firstItemsLabel, nextSelectables, nextItemsLabel, selectionSwitchTitle, strategy, "Vybrat", "");
 }
 
 /*"Zavolá se metoda služby, která inicializuje dispatcher potřebný k volání eservices z jiného threadu."*/

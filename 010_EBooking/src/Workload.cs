@@ -173,18 +173,18 @@ namespace EBooking
           val = 1f;
         }
 
-        int x1 = (int)val;
+        int workLoad = (int)val;
 
         checkAndSetWHHoliday(appointments, dateRq, out bool isWholeDayHoliday, out bool isPartDayHoliday, out string wholeDayHolidayColor, out string partDayHolidayColor);
 
         if (null != dayNotes)
         {
           var dayNoteExists = Convert.ToBoolean(dayNotes.ToArray().Where(d => d.Date.Equals(dateRq.Date)).Count());
-          result.Add(new WorkLoadSegment(dateRq.Date, x1, isWholeDayHoliday, dayNoteExists, wholeDayHolidayColor, isPartDayHoliday, partDayHolidayColor));
+          result.Add(new WorkLoadSegment(dateRq.Date, workLoad, isWholeDayHoliday, dayNoteExists, wholeDayHolidayColor, isPartDayHoliday, partDayHolidayColor));
         }
         else
         {
-          result.Add(new WorkLoadSegment(dateRq.Date, x1, isWholeDayHoliday, false, wholeDayHolidayColor, isPartDayHoliday, partDayHolidayColor));
+          result.Add(new WorkLoadSegment(dateRq.Date, workLoad, isWholeDayHoliday, false, wholeDayHolidayColor, isPartDayHoliday, partDayHolidayColor));
         }
 
       }

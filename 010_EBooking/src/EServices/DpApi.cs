@@ -420,7 +420,7 @@ namespace EBooking.EServices
 
     public int PopAsyncResult(object dpConnector, string asyncCookie, out int callResult, out string jsonResult, IStream xml)
     {
-      object[] argsMember = new object[4] { asyncCookie, (int)0, string.Empty, xml };
+      object[] argsMember = new object[4] { asyncCookie, 0, string.Empty, xml };
 
       ParameterModifier pm0 = new ParameterModifier(argsMember.Length);
       pm0[1] = true;
@@ -446,8 +446,7 @@ namespace EBooking.EServices
     public int StateBeginObjectState(object dpConnector, string objectName, String objectId, String stateName, int actionId)
     {
       var argsMember = new object[4] { objectName, objectId, stateName, actionId };
-      var result = (int)dpConnector.GetType().InvokeMember("StateBeginObjectState", getBindingFlags(dpConnector), null, dpConnector, argsMember);
-      return result;
+      return (int)dpConnector.GetType().InvokeMember("StateBeginObjectState", getBindingFlags(dpConnector), null, dpConnector, argsMember);
     }
 
     public int StateCallCustomfunctionAsync(string plugin, string functionName, string inputJson, out string asyncCookie)
@@ -543,8 +542,7 @@ namespace EBooking.EServices
     public int StateCommitObjectState(object dpConnector, int stateId)
     {
       var argsMember = new object[1] { stateId };
-      var result = (int)dpConnector.GetType().InvokeMember("StateCommitObjectState", getBindingFlags(dpConnector), null, dpConnector, argsMember);
-      return result;
+      return (int)dpConnector.GetType().InvokeMember("StateCommitObjectState", getBindingFlags(dpConnector), null, dpConnector, argsMember);
     }
 
     public int StateCommitObjectStateAsJson(string json)
@@ -560,22 +558,19 @@ namespace EBooking.EServices
     public int StateCommitObjectStateAsJson(object dpConnector, string json)
     {
       var argsMember = new object[1] { json };
-      var result = (int)dpConnector.GetType().InvokeMember("StateCommitObjectStateAsJson", getBindingFlags(dpConnector), null, dpConnector, argsMember);
-      return result;
+      return (int)dpConnector.GetType().InvokeMember("StateCommitObjectStateAsJson", getBindingFlags(dpConnector), null, dpConnector, argsMember);
     }
 
     public int StateSetObjectProperty(object dpConnector, int stateId, string property, string value)
     {
       var argsMember = new object[3] { stateId, property, value };
-      var result = (int)dpConnector.GetType().InvokeMember("StateSetObjectProperty", getBindingFlags(dpConnector), null, dpConnector, argsMember);
-      return result;
+      return (int)dpConnector.GetType().InvokeMember("StateSetObjectProperty", getBindingFlags(dpConnector), null, dpConnector, argsMember);
     }
 
     public int StateSetParentObject(object dpConnector, int stateId, string parentObjectName, string parentObjectId)
     {
       var argsMember = new object[3] { stateId, parentObjectName, parentObjectId };
-      var result = (int)dpConnector.GetType().InvokeMember("StateSetParentObject", getBindingFlags(dpConnector), null, dpConnector, argsMember);
-      return result;
+      return (int)dpConnector.GetType().InvokeMember("StateSetParentObject", getBindingFlags(dpConnector), null, dpConnector, argsMember);
     }
 
     private BindingFlags getBindingFlags(object conector)

@@ -200,10 +200,8 @@ namespace EBooking.EServices
 
 		public XmlElement GenerateElement()
 		{
-			XmlDocument xmlDocument;
-			XmlElement e = (xmlDocument = JsonConvert.DeserializeXmlNode(
-				new JObject(new JProperty("getPendingAppointmentRequests", this.json)).ToString())).DocumentElement;
-			return (XmlElement)e;
+			return JsonConvert.DeserializeXmlNode(
+				new JObject(new JProperty("getPendingAppointmentRequests", this.json)).ToString()).DocumentElement;
 		}
 
 		public override string ToString()

@@ -187,8 +187,7 @@ namespace EBooking.EServices
 
         public bool CancelAsync(string asyncCookie)
         {
-            var result = DpApi.get_CancelAsync(asyncCookie);
-            return result;
+            return DpApi.get_CancelAsync(asyncCookie);
         }
 
         public bool IsVitaXConnected => DpApi.get_IsVitaXConnected();

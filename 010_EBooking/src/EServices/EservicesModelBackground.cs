@@ -447,7 +447,7 @@ namespace EBooking.EServices
             XmlElement pat107Clone = null;
             if (appointmentRequestCatalog.TryGetAppointmentRequestBuilder(appointmentUid, out var affectedAppointmentData))
             {
-                XmlElement pat107 = (XmlElement)((AppointmentReceipt)affectedAppointmentData.Request).Element;
+                XmlElement pat107 = affectedAppointmentData.Request.Element;
                 if (pat107 != null)
                 {
                     XmlElement pec112;

@@ -355,9 +355,9 @@ namespace EBooking.EServices
 								}
 								return Observable.Return<XmlElement>(null);
 							})
-							.SelectMany(getPendingAppointmentsResult2 =>
+							.SelectMany(getPendingAppointmentsResult =>
 							{
-								Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|before retry GetPendingAppointmentsServerResult|{1}|{2}|{3}|{4}", ssIntf.DisplayName, DateTime.Now.ToString("o"), core.Uid, core.Cli.IsVitaXConnected, (getPendingAppointmentsResult2 != null) ? getPendingAppointmentsResult2.OuterXml : null));
+								Trace.WriteLineIf(ssIntf.Enabled, string.Format("[{0}]|before retry GetPendingAppointmentsServerResult|{1}|{2}|{3}|{4}", ssIntf.DisplayName, DateTime.Now.ToString("o"), core.Uid, core.Cli.IsVitaXConnected, (getPendingAppointmentsResult != null) ? getPendingAppointmentsResult.OuterXml : null));
 								return parent.GetPendingAppointmentsServerResultObservable();
 							})
 							.Catch(Observable.Empty<GetPendingAppointmentsServerResult>());

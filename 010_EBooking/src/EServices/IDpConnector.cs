@@ -14,7 +14,7 @@ namespace EBooking.EServices
 
         #region Public Methods and Operators
 
-        int get_InitSetDbPath(string binaryPath, string globalFixPath, string globalVariablePath, string localPath, string p, int p_2);
+        int get_InitSetDbPath(string binaryPath, string globalFixPath, string globalVariablePath, string localPath, string dllName, int ver);
 
         int get_InitSetFlags(int flags);
 
@@ -26,7 +26,7 @@ namespace EBooking.EServices
 
         int get_StartVitaX(string vitaxPath, string loginJson);
 
-        int get_StateBeginObjectState(string p, string p_2, string p_3, int p_4);
+        int get_StateBeginObjectState(string objectName, string objectId, string stateName, int actionId);
 
         int get_StateCallCustomfunctionSynchronous(string plugin, string function, string paramJson, out string returnParamJson, int hwndParent, object xml, int maxStartTimeout);
 
@@ -34,7 +34,7 @@ namespace EBooking.EServices
 
         int get_StateCommitObjectState(int stateId);
 
-        int get_StateSetObjectProperty(int stateId, string p, string localDocPortalPath);
+        int get_StateSetObjectProperty(int stateId, string property, string value);
 
         int get_StateSetParentObject(int stateID, string parentObjectName, string parentObjekctID);
 

@@ -168,10 +168,9 @@ namespace EBooking.G2Contract
 
         private static AppointmentRef[] Appointment2AppointmentRefs(PatientAppointmentPresenter[] appointments)
         {
-            var pa2a = appointments
+            return appointments
                 .Select(ap => new AppointmentRef { AppointmentId = ap.Appointment.Id })
                 .ToArray();
-            return pa2a;
         }
 
         private RozpisTerminuPacienta BuildRozpisTerminuPacienta(AppointmentCli[] appointments)
@@ -242,8 +241,7 @@ namespace EBooking.G2Contract
 
         private static string GetDoktorFullId(int zamid, Guid aisDbId)
         {
-            string retval = $"{aisDbId}_{zamid}";
-            return retval;
+            return $"{aisDbId}_{zamid}";
         }
 
         private AppointmentSubset BuildAppointmentSubset(PatientAppointmentPresenter[] appointments, User[] doctors, Calendar[] calendars, Guid aisDbId)

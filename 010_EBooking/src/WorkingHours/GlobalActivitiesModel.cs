@@ -470,7 +470,7 @@ namespace EBooking.WorkingHours
                     .OrderBy(_ => _.g.Label)
                     .GroupJoin(resultCD, a => (Guid?)a.g.ID, cd => cd.GlobalActivityID, (a, globClickDoc) => new { a, globClickDoc })
                     .SelectMany(_ => _.a.globUser.DefaultIfEmpty<UserActivityDef>(new UserActivityDef(){ Duration = -1}), (_, item) => new { _, item })
-                    .SelectMany(_ => _._.globClickDoc.DefaultIfEmpty<ClickDocActivityDef>(new ClickDocActivityDef()), (_, itemcd) => new GlobalActivityPresenter((IGlobalActivityPresenterParent)this, _._.a.g, _.item, itemcd));
+                    .SelectMany(_ => _._.globClickDoc.DefaultIfEmpty<ClickDocActivityDef>(new ClickDocActivityDef()), (_, itemcd) => new GlobalActivityPresenter(this, _._.a.g, _.item, itemcd));
 
 
                 Dictionary<string, User> users = parent.GetUsers().Where(u => User == null ? true : u.AisId != User.AisId).ToDictionary(u => u.AisId.ToString(), u => u);
@@ -596,13 +596,13 @@ namespace EBooking.WorkingHours
 
 	            var grouped = aggregatedData.ToArray().GroupBy(a => a.UserID).ToArray();
 
-	            Queue<AggregatedUserData> users2 = new Queue<AggregatedUserData>();
+	            Queue<AggregatedUserData> aggregatedUsers = new Queue<AggregatedUserData>();
 
 	            foreach (var agregatedByUser in grouped)
 	            {
 	                if (users.ContainsKey(agregatedByUser.Key))
 	                {
-	                    var _users = new AggregatedUserData
+	                    var aggregatedUser = new AggregatedUserData
 	                       {
 	                           UserName=users[agregatedByUser.Key].Name,
 	                           CalendarRules = agregatedByUser.GroupBy(a=>a.CalendarID).Select(groupedByCal=> new AggregatedCalData
@@ -618,11 +618,11 @@ namespace EBooking.WorkingHours
 	                           }).ToArray()
 	                       };
 
-	                    users2.Enqueue(_users);
+	                    aggregatedUsers.Enqueue(aggregatedUser);
 	                }
 	            }
 
-	            ret = users2.ToArray();
+	            ret = aggregatedUsers.ToArray();
 	        }
 
 	        return ret;

@@ -30,7 +30,7 @@ namespace EBooking.eMessage {
 
         #region constructor
         public EMessageManager(IEMessageManagerParent parent) {
-            this.smsToolbox = new SmsToolbox((IEMessageManagerServerParent)parent, null);
+            this.smsToolbox = new SmsToolbox(parent, null);
             this.parent = parent;
         }
         #endregion
@@ -282,12 +282,12 @@ namespace EBooking.eMessage {
             }
 
             // diceny - aby se nekontovali powoli;
-            Guid[][] ids2 = ids.Select((id, index) => new { id = id, index = index }).GroupBy(x => x.index / 100).Select(grp => grp.Select(x => x.id).ToArray()).ToArray();
+            Guid[][] idGroups = ids.Select((id, index) => new { id = id, index = index }).GroupBy(x => x.index / 100).Select(grp => grp.Select(x => x.id).ToArray()).ToArray();
             int count = 0;
-            foreach (Guid[] idsGroup in ids2) {
+            foreach (Guid[] idsGroup in idGroups) {
                 count++;
                 string smsIdsGroupString = String.Join(",", idsGroup.Select(id => id.ToString()));
-                Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|CheckSmsStatusOnClient - smsIdsGroupString {count}/{ids2.Length}|{DateTime.Now.ToString("o")}|{smsIdsGroupString}");
+                Trace.WriteLineIf(ssIntf.Enabled, $"[{ssIntf.DisplayName}]|CheckSmsStatusOnClient - smsIdsGroupString {count}/{idGroups.Length}|{DateTime.Now.ToString("o")}|{smsIdsGroupString}");
                 var outputStream = new MemoryStream();
                 try {
                     eMessageObj.GetType().InvokeMember("GetSmsDeliveryStatuses", BindingFlags.InvokeMethod,
