@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Server.Tests
 {
-    /// <summary>Booking, reading, cancelling appointments (IDataManagerServer, gaps/server.md J1) against the running server.</summary>
+    /// <summary>Booking, reading, cancelling appointments (IDataManagerServer) against the running server.</summary>
     public class AppointmentJobsTests : IClassFixture<RunningServer>
     {
         private readonly RunningServer server;

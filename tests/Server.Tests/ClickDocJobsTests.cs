@@ -137,7 +137,7 @@ namespace Server.Tests
         }
     }
 
-    /// <summary>ClickDoc synchronization and approvals (gaps/server.md J12) through the running server and the ClickDoc stand-in.</summary>
+    /// <summary>ClickDoc synchronization and approvals through the running server and the ClickDoc stand-in.</summary>
     public class ClickDocJobsTests : IClassFixture<ClickDocFixture>
     {
         private readonly ClickDocFixture cd;

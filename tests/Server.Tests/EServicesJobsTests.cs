@@ -116,7 +116,7 @@ namespace Server.Tests
 
     /// <summary>
     /// The running server and the portal: two patients' requests in the first physician's calendar, placed after the server has
-    /// started and read by its eServices synchronization (gaps/server.md J11).
+    /// started and read by its eServices synchronization.
     /// </summary>
     public sealed class EServicesFixture : IDisposable
     {

@@ -76,7 +76,7 @@ namespace Server.Tests
         }
     }
 
-    /// <summary>Appointments of a mapped calendar pushed to Kerio (gaps/server.md §5.4).</summary>
+    /// <summary>Appointments of a mapped calendar pushed to Kerio.</summary>
     public class KerioJobsTests : IClassFixture<KerioServer>
     {
         private readonly KerioServer kerio;

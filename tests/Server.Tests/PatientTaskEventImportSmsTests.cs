@@ -14,7 +14,7 @@ namespace Server.Tests
 {
     /// <summary>
     /// Patients from G2, patient notes and presence, to-do tasks, events and history (SOAP and REST), import from the AIS and SMS
-    /// statuses (gaps/server.md J5, J7, J8, J13, J14) against the running server, the G2 stand-in and the eCommunication stand-in
+    /// statuses against the running server, the G2 stand-in and the eCommunication stand-in
     /// (served with the print renderer on 127.0.0.1:12382).
     /// </summary>
     public class PatientTaskEventImportSmsTests : IClassFixture<RunningServer>, IClassFixture<RunningRenderer>

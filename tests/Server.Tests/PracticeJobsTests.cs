@@ -10,8 +10,8 @@ using Xunit;
 namespace Server.Tests
 {
     /// <summary>
-    /// Calendars, groups, categories, users and permissions (gaps/server.md J4), day notes (J6), configuration (J10) and the
-    /// service functions (J15) against the running server.
+    /// Calendars, groups, categories, users and permissions, day notes, configuration and the
+    /// service functions against the running server.
     /// </summary>
     public class PracticeJobsTests : IClassFixture<RunningServer>
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Server.Tests
 {
-    /// <summary>Working-hours rules, activities and exceptions (gaps/server.md J2, J3) against the running server.</summary>
+    /// <summary>Working-hours rules, activities and exceptions against the running server.</summary>
     public class WorkingHoursJobsTests : IClassFixture<RunningServer>, IDisposable
     {
         private const int Nurse = 3, Physician = 2;
