@@ -1,4 +1,4 @@
-// Stand-in for the vendor's MSQL M-language syntax-tree interfaces that MValue (001_valvivex) implements: markers for a node
+// Stand-in for the vendor's MSQL M-language syntax-tree interfaces that MValue (valvivex.server) implements: markers for a node
 // usable as an expression and as a routine argument.
 namespace MSQL.MLang
 {

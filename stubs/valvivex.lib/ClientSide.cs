@@ -1,5 +1,5 @@
 // Stand-in for the client side of the vendor's valvivex.lib: the login state a client process holds (user, client id, AIS) and the
-// WCF client behaviour that hands it to the server as the X-VALVIVEX-* HTTP headers read in 003_valvivex/src/ebooking_1/WcfLoginInfo.cs
+// WCF client behaviour that hands it to the server as the X-VALVIVEX-* HTTP headers read in valvivex.ebooking-1/ebooking_1/WcfLoginInfo.cs
 // and takes the server's version and instance id from the headers of its replies.
 using System;
 using System.ServiceModel.Channels;

@@ -13,7 +13,7 @@ namespace Server.Tests
 {
     /// <summary>
     /// Starts the G2 stand-in (stubs/g2, where it is not running yet) and the service valvivex.ebooking-1.exe under
-    /// mono-service, as the README does, against the practice database made by 007_EBookingServer/setup-db.sh.
+    /// mono-service, as the README does, against the practice database made by EBookingServer/setup-db.sh.
     /// </summary>
     public sealed class RunningServer : IDisposable
     {

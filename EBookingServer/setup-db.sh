@@ -2,7 +2,7 @@
 # Sets up PostgreSQL for the EBooking server (run as root or as the postgres user; safe to run again):
 # the cluster on port 12379 (Debian postgresql, created if missing), the role ebooking/ebooking, one practice
 # database ais<dbid:N> whose database comment is its manifest, and the schema from
-# src/EBookingServer/Sql/ebooking-schema.sql.
+# EBookingServer/Sql/ebooking-schema.sql.
 #   PGVER (15), PGCLUSTER (ebooking), PGPORT (12379), DBID, AISTYPE (PCDOKTOR), AISURL (cache://127.0.0.1/DOKTOR),
 #   EVROVIO_ROOT (/var/lib/evrovio: deploy.xml), FRESH (non-empty: drop the practice database first, as CI does)
 set -e
@@ -15,7 +15,7 @@ AISTYPE=${AISTYPE:-PCDOKTOR}
 AISURL=${AISURL:-cache://127.0.0.1/DOKTOR}
 EVROVIO_ROOT=${EVROVIO_ROOT:-/var/lib/evrovio}
 HERE=$(cd "$(dirname "$0")" && pwd)
-SCHEMA=$HERE/src/EBookingServer/Sql/ebooking-schema.sql
+SCHEMA=$HERE/EBookingServer/Sql/ebooking-schema.sql
 
 DBNAME=ais$(echo "$DBID" | tr -d '{}-' | tr 'A-F' 'a-f')
 
