@@ -773,7 +773,7 @@ namespace EBooking
                     result = SendEmailByDateRefs(seRequest.DateRef);
                     break;
                 case SendEmailRequestTypeEnum.SendEmailByPrintDataModels:
-                    SendEmailByPrintDataModels(seRequest.PrintDataModels);
+                    result = SendEmailByPrintDataModels(seRequest.PrintDataModels);
                     break;
             }
             if (!string.IsNullOrEmpty(result) && MessageService != null)

@@ -420,14 +420,12 @@ namespace EBooking
             return SendEmailByApps(apps, false);
         }
 
-        private void SendEmailByPrintDataModels(PrintDataModel[] printdata)
+        private string SendEmailByPrintDataModels(PrintDataModel[] printdata)
         {
             var dateSegmentRefs = printdata.Select(app => new DateSegmentRef(app.CalendarID, app.StartDate)).Distinct().ToArray();
             var apps = this.DataManager.GetAppointmentsWithContact(dateSegmentRefs, true).Where(app=>printdata.Any(pd=>pd.AppointmentID == app.Id)).ToArray();
             //with contact information
-            var result = this.SendEmailByApps(apps, true);
-            if (!string.IsNullOrEmpty(result) && this.MessageService != null)
-                this.MessageService("Odeslání emailu se nezdařilo", result);
+            return this.SendEmailByApps(apps, true);
         }
 
         private void sendEmailsByAppsCore(IEnumerable<AppointmentCli> appsWithEmail)
