@@ -369,6 +369,13 @@ namespace EBookingServer
             return doc.DocumentElement;
         }
 
+        /// <summary>Whether an appointment takes any part of the free slot from free to freeEndTime
+        /// </summary>
+        private static bool occupiesFreeSlot(Appointment app, TimeSpan free, TimeSpan freeEndTime)
+        {
+            return (app.BeginTime <= free && app.EndTime >= freeEndTime) || (app.BeginTime <= free && app.EndTime > free) || (app.BeginTime > free && app.BeginTime < freeEndTime);
+        }
+
         /// <summary>Create fake appointments record, off planning time
         /// </summary>
         private Appointment[] AddFreeApps(DateSegmentRef[] dateRef, Appointment[] appointmentsArray)
@@ -397,7 +404,7 @@ namespace EBookingServer
                     foreach (var app2 in appointmentsArray)
                     {
                         if (app2.Date == app.Date && app2.CalendarId == app.CalendarId
-                            && ((app2.BeginTime <= free && app2.EndTime >= freeEndTime) || (app2.BeginTime <= free && app2.EndTime > free) || (app2.BeginTime > free && app2.BeginTime < freeEndTime)))
+                            && occupiesFreeSlot(app2, free, freeEndTime))
                         {
                             nFree = false;
                         }
@@ -812,7 +819,7 @@ namespace EBookingServer
                             //check existing app
                             bool nFree = !printAppointments.Any(app => app.CalendarId == wSegment.CalendarId
                                 && app.Date == wSegment.Date
-                                && ((app.BeginTime <= free && app.EndTime >= freeEndTime) || (app.BeginTime <= free && app.EndTime > free) || (app.BeginTime > free && app.BeginTime < freeEndTime))
+                                && occupiesFreeSlot(app, free, freeEndTime)
                                 );
 
                             if (nFree)
