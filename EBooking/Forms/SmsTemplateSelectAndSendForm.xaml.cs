@@ -4,6 +4,7 @@
  * the model has none. Each selection writes the chosen template back to the model's
  * DefaultSmsTemplate, so the caller reads the choice from the model after SEND.
  */
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using CxControls;
@@ -41,19 +42,9 @@ namespace EBooking.Forms
                     {
                         this.combo.Enum.Add(new IoEnumItem(sms, sms.Name));
                     }
+                    selected = model.AllSmsTemplates.FirstOrDefault(sms => sms.Name == selected.Name) ?? selected;
                 }
                 // Preselects the entry whose name matches the current default template.
-                if(model.AllSmsTemplates != null)
-                {
-                    foreach(var sms in model.AllSmsTemplates)
-                    {
-                        if(sms.Name == model.DefaultSmsTemplate.Name)
-                        {
-                            selected = sms;
-                            break;
-                        }
-                    }
-                }
                 this.combo.Value = selected;
             }
         }
