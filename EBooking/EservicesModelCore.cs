@@ -211,7 +211,7 @@ namespace EBooking
                     case UploadedConfigurationOutOfDateStatus.OutOfDate:
                         flowDocument = new FlowDocument();
                         flowDocument.FontFamily = new FontFamily("Calibri");
-                        if (uploadedConfigurationOutOfDateStatus == UploadedConfigurationOutOfDateStatus.Missed)
+                        if (uploadedConfigurationOutOfDateStatus != UploadedConfigurationOutOfDateStatus.Missed)
                         {
                             this.AddParagraph(flowDocument, String.Format("Vaše definice kalendáře v eSERVICES neumožní pacientům vytvářet objednávky po {0:d}.", untilDateInCloud));
                             this.AddParagraph(flowDocument, "Aktualizujte, prosím, definici kalendáře v eSERVICES tlačítkem \"Odeslat\u00A0definici\u00A0kalendáře\"");
