@@ -22,7 +22,7 @@ namespace EBooking
         {
             foreach (var avatar in Avatars)
             {
-                if (avatar.Type == cz.valvivex.com.EBooking.AvatarType.CUSTOM_IMAGE)
+                if (avatar != null && avatar.Type == cz.valvivex.com.EBooking.AvatarType.CUSTOM_IMAGE)
                 {
                     avatar.AvatarImage.StreamSource.Dispose();
                 }
