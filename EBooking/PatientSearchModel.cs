@@ -210,6 +210,7 @@ namespace EBooking
             {
                 presenceSubscription = Observable.FromEventPattern<NotifyCollectionChangedEventArgs>(dataGridData, "CollectionChanged")
                     .Throttle(TimeSpan.FromMilliseconds(150))
+                    .ObserveOn(dispatcher)
                     .Select(dummy => dataGridData.Select(pat => pat.PatientAisId).ToArray())
                     .Select(pacIds => dataManager.GetPatientsPresence(pacIds))
                     .Switch()
@@ -231,6 +232,7 @@ namespace EBooking
             {
                 notesSubscription = Observable.FromEventPattern<NotifyCollectionChangedEventArgs>(dataGridData, "CollectionChanged")
                     .Throttle(TimeSpan.FromMilliseconds(150))
+                    .ObserveOn(dispatcher)
                     .Select(dummy => dataGridData.Select(pat => pat.PatientAisId).ToArray())
                     .Select(pacIds => dataManager.GetPatientNoteByUsersIdObservable(pacIds))
                     .Switch()
