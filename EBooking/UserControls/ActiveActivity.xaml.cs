@@ -43,7 +43,7 @@ namespace EBooking.UserControls {
             var model = this.DataContext as ActiveActivityModel;
             if (model != null) {
                 var activitySearch = new ActivityTypesSearch(model.ActivityTypesSearch, false, false, null, null, false, false, true);
-                object rsObj = activitySearch._ShowAsEmptyWnd(fe, anchorPoint, quitMode: QuitMode.ClickOut, animationMode: AnimationMode.Fade, animationTime: model.AnimationTime);
+                object rsObj = fe._ShowAsEmptyWnd(activitySearch, anchorPoint, quitMode: QuitMode.ClickOut, animationMode: AnimationMode.Fade, animationTime: model.AnimationTime);
                 // A null result leaves both selections unchanged, but focus still returns to the
                 // calendar.
                 if (rsObj != null) {
