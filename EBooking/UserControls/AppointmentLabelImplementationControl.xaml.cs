@@ -106,7 +106,7 @@ namespace EBooking.UserControls
             }
             set
             {
-                // Null or empty input means there is no saved choice, so every item of
+                // Null or empty input means there is no saved choice, so every allowed item of
                 // AppointmentLabels.allItems gets a checked row.
                 if (value == null || value.Length == 0)
                 {
@@ -114,8 +114,8 @@ namespace EBooking.UserControls
                     return;
                 }
 
-                // The sentinel written by the getter restores every row unchecked, in allItems
-                // order.
+                // The sentinel written by the getter restores every allowed row unchecked, in
+                // allItems order.
                 if (value.Contains("allDisabled"))
                 {
                     setDefault(false);
@@ -487,15 +487,17 @@ namespace EBooking.UserControls
 
         /// <summary>
         /// Replaces all rows with one row per item of AppointmentLabels.allItems, in that order,
-        /// all checked or all unchecked. It applies no fullPatientInfo filter.
+        /// all checked or all unchecked. Full-patient-info items get rows only when fullPatientInfo
+        /// is true.
         /// </summary>
         private void setDefault(bool defaultValue = true)
         {
             ChckBoxes.Clear();
+            var items = AppointmentLabels.allItems.Where(x => fullPatientInfo || !AppointmentLabels.fullPatientInfoItems.Contains(x));
             if (defaultValue)
-                foreach (var item in AppointmentLabels.allItems) addItem(item, true);
+                foreach (var item in items) addItem(item, true);
             else
-                foreach (var item in AppointmentLabels.allItems) addItem(item, false);
+                foreach (var item in items) addItem(item, false);
         }
 
         /// <summary>
