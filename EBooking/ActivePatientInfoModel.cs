@@ -313,7 +313,7 @@ namespace EBooking
 
                         if (visit.Report.ReportRows != null && visit.Report.ReportRows.Count > 0)
                         {
-                            str = string.Format("{0}\n{1}", str, string.Join("\n", visit.Report.ReportRows.Select(x => string.Format("Dg: {0} Výkon: {1} {2} ", x.ProcedureCode, x.ProcedureCode, x.ProcedureName)).ToArray()));
+                            str = string.Format("{0}\n{1}", str, string.Join("\n", visit.Report.ReportRows.Select(x => string.Format("Dg: {0} Výkon: {1} {2} ", x.DiagnoseCode, x.ProcedureCode, x.ProcedureName)).ToArray()));
                         }
                     }
                 }
