@@ -33,6 +33,7 @@ private WHExceptionPresenter previouslySelectedItem = null;
 /*"Funkce služby pro zrušení neuložených změn."*/
 public Action CancelService { get; set; }
 public Func<string, string, bool> QuestionMessageService { private get; set; }
+public bool Modified { get; private set; }
 public event PropertyChangedEventHandler PropertyChanged;
 
 public WHExceptionsModel(IWHExceptionsModelDataManager datamanager, IWHExceptionsModelParent parent, string whexcidToSelect) {
@@ -223,6 +224,7 @@ handler(this, new PropertyChangedEventArgs(name));
 private void DeleteWHExceptionClick() {
 if(selectedItem != null && QuestionMessageService("Přejete si smazat vybranou dovolenou?", "")) {
 datamanager.DeleteWHException(selectedItem.Model);
+Modified = true;
 if(parent.Eservices != null) {
 SynchronizeCalendarsEServices();
 }
@@ -369,6 +371,7 @@ return;
 if(!validate())
 return;
 datamanager.SetWHException(selectedItem.Model);
+Modified = true;
 if(parent.Eservices != null) {
 SynchronizeCalendarsEServices();
 }

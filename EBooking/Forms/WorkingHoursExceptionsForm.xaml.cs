@@ -89,8 +89,9 @@ namespace EBooking.Forms
 
     private void closeForm()
     {
-      // The window result is "WorkingHoursExceptions" when modified is set and an empty string
-      // otherwise.
+      // The window result is "WorkingHoursExceptions" when the model has saved or deleted an
+      // exception and an empty string otherwise.
+      modified = (this.DataContext as WHExceptionsModel)?.Modified == true;
       if (this._IsMyWndReady())
         this._QuitMyWnd(modified ? "WorkingHoursExceptions" : "");
     }

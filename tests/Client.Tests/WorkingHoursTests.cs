@@ -105,6 +105,7 @@ namespace Client.Tests
 
             Assert.Empty(errors);
             Assert.Single(server.Saved);
+            Assert.True(model.Modified);
         }
 
         [Fact]
