@@ -35,7 +35,7 @@ if [ "$3" != online ]; then
     pg_ctlcluster "$1" "$2" start
 fi
 
-# the role (its name and password are fixed in SqlDatabaseConnectionLazy.cs)
+# the role (its name and password are the AppSettings EbookingDbUser and EbookingDbPassword of valvivex.ebooking-1/App.config)
 psql_pg -d postgres <<SQL
 DO \$\$ BEGIN
     IF NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = 'ebooking') THEN

@@ -93,10 +93,11 @@ namespace EBookingServer
 			lock (conNpgsqlLock) {
 				if (conNpgsql == null) {
 					int CommandTimeout = 60;
-					string user = "ebooking";
+					string user = System.Configuration.ConfigurationManager.AppSettings["EbookingDbUser"] ?? "ebooking";
+					string password = System.Configuration.ConfigurationManager.AppSettings["EbookingDbPassword"] ?? user;
 					int port = 12379;
 					string database = moniker.Split('.')[0];
-					string connStr = String.Format("Server=127.0.0.1;Port={2};Database={3};User ID={0};Password={1};Encoding=UTF8;CommandTimeout=180;Pooling=True;MaxPoolSize={4};MinPoolSize=5;Connection Idle Lifetime=300;Enlist=false", user, user, port, database, CommandTimeout);
+					string connStr = String.Format("Server=127.0.0.1;Port={2};Database={3};User ID={0};Password={1};Encoding=UTF8;CommandTimeout=180;Pooling=True;MaxPoolSize={4};MinPoolSize=5;Connection Idle Lifetime=300;Enlist=false", user, password, port, database, CommandTimeout);
 					NpgsqlConnection created = new NpgsqlConnection(connStr);
 					try {
 						created.Open();
