@@ -276,5 +276,15 @@ namespace Server.Tests
             Assert.Null(info.Gpl_start);
             Assert.Null(info.Gpl_end);
         }
+
+        [Fact]
+        public void A_multipart_form_of_fields_ends_with_its_closing_boundary()
+        {
+            var type = typeof(EBookingServer.SqlDatabaseConnectionLazy).Assembly.GetType("EBookingServer.ClickDoc.DataFromMultipartForm");
+            var form = Activator.CreateInstance(type, true);
+            type.GetMethod("AddContent").Invoke(form, new object[] { "persons[0][local_person_id]", "102" });
+            type.GetMethod("PrepareData").Invoke(form, null);
+            Assert.EndsWith("\r\n--" + type.GetProperty("boundary").GetValue(form) + "--", (string)type.GetMethod("GetData").Invoke(form, null));
+        }
     }
 }

@@ -83,10 +83,10 @@ namespace EBookingServer.ClickDoc
                     mem.Write(bytes, 0, bytesRead);
                 }
                 fStream.Close();
-
-                //Write the trailer for each file
-                mem.Write(trailer, 0, trailer.Length);
             }
+
+            //Write the trailer after the last item
+            mem.Write(trailer, 0, trailer.Length);
 
             Data = mem.ToArray();
         }
