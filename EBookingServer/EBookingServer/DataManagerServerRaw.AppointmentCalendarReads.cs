@@ -25,20 +25,20 @@ namespace EBookingServer
             if (con.Database.Schema.ExistsTable("permissionsuser"))
             {
                 object[,] data = con.Query("SELECT userid, permissions FROM permissionsuser WHERE dbid=@dbid", new string[] { "@dbid:Guid" }, new object[] { dbid });
-                try
+                for (int i = 0; i < data.GetLength(0); i++)
                 {
-                    for (int i = 0; i < data.GetLength(0); i++)
+                    try
                     {
                         string userId = (string)data[i, 0];
                         cz.valvivex.com.EBooking.UserPermissions perms = cz.valvivex.com.EBooking.UserPermissions.GetUserPermissionsFromJson(data[i, 1] as string);
                         returnValue.Add(new cz.valvivex.com.EBooking.UserPermissionsCacheWrapper(userId, perms));
                     }
-                }
-                catch (Exception ex)
-                {
-                    string message = string.Format("[{0}]|GetAllUserPermissions-zaznam s uzivatelovymi pravami nie je v spravnom formate;|{1}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId));
-                    System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, message);
-                    System.Diagnostics.Trace.TraceError(ex.Message);
+                    catch (Exception ex)
+                    {
+                        string message = string.Format("[{0}]|GetAllUserPermissions-zaznam s uzivatelovymi pravami nie je v spravnom formate;|{1}", ssIntf.DisplayName, string.Format("{0:o}|R{1}", DateTime.Now, System.Threading.Thread.CurrentThread.ManagedThreadId));
+                        System.Diagnostics.Trace.WriteLineIf(ssIntf.Enabled, message);
+                        System.Diagnostics.Trace.TraceError(ex.Message);
+                    }
                 }
             }
             else

@@ -62,6 +62,31 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void A_broken_permissions_row_costs_the_other_users_none_of_theirs()
+        {
+            var calendarId = AppointmentJobsTests.CalendarOf(client, 1);
+            using (var db = new Npgsql.NpgsqlConnection($"Host=127.0.0.1;Port=12379;Username=ebooking;Password=ebooking;Database=ais{server.Dbid:N}"))
+            // the nurse's row is written anew after the broken one, so it is read after it
+            using (var cmd = new Npgsql.NpgsqlCommand("INSERT INTO ebooking.permissionsuser VALUES (@dbid, @user, '{broken'); DELETE FROM ebooking.permissionsuser WHERE userid = 'emala'", db))
+            {
+                cmd.Parameters.AddWithValue("dbid", server.Dbid);
+                cmd.Parameters.AddWithValue("user", "broken-" + suffix);
+                db.Open();
+                cmd.ExecuteNonQuery();
+                try
+                {
+                    client.Call("SetUserPermissions", ("aisUserId", "emala"), ("perm", UserPermissions.GetPermissionsForSister(calendarId)));
+                    Assert.False(client.Call<AuthorizedUser[]>("GetAuthUsers").Single(u => u.AuthUserId == "emala").Permissions.AllowEditAllCalendars);
+                }
+                finally
+                {
+                    cmd.CommandText = "DELETE FROM ebooking.permissionsuser WHERE userid = @user";
+                    cmd.ExecuteNonQuery();
+                }
+            }
+        }
+
+        [Fact]
         public void A_day_note_is_read_for_its_day_until_deleted()
         {
             var day = AppointmentJobsTests.SomeFutureDay();
