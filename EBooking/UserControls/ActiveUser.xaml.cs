@@ -34,7 +34,7 @@ namespace EBooking.UserControls {
             var fe = activeUserNameLabel;
             var anchorPoint = fe.PointToScreen(new Point(-20, 0));
             var userSearch = new UserSearch(model.Users);
-            return userSearch._ShowAsEmptyWnd(fe, anchorPoint, quitMode: QuitMode.ClickOut, animationMode: AnimationMode.Fade, animationTime: model.AnimationTime);
+            return fe._ShowAsEmptyWnd(userSearch, anchorPoint, quitMode: QuitMode.ClickOut, animationMode: AnimationMode.Fade, animationTime: model.AnimationTime);
         }
 
         private void arrowUserListButton_Click(object sender, RoutedEventArgs e) {
