@@ -229,6 +229,23 @@ namespace Server.Tests
             Assert.True(Read(Guid.Parse((string)toReject.Element("appointmentidais"))).Canceled);
         }
 
+        [Fact]
+        public void Accepting_requests_of_which_the_portal_refuses_the_first_reports_the_refusal()
+        {
+            var refused = ClientsRequest(15);   // the portal does not know it
+            var accepted = ClientsRequest(16);
+            f.Portal.Call("requests", new { appointmentuid = (string)accepted.Element("appointmentuid"), appointmentstatus = "accepted" });
+            var read = new XElement("getPendingAppointmentRequests", new XElement("returnParamJson", refused, accepted));
+            var returned = f.Client.Call("GetPendingAppointments", ("pendingAppointments", EServicesPortal.ToXmlElement(read)), ("userId", 1), ("compName", "TESTPC"), ("clientId", f.Client.ClientId))
+                .Descendants("appointmentrequest").ToDictionary(a => (string)a.Element("appointmentuid"));
+
+            var result = f.Client.Call("PerformAppointmentRequestOperation", ("Operation", "accept"),
+                ("AppointmentXmls", new[] { refused, accepted }.Select(rq => EServicesPortal.ToXmlElement(returned[(string)rq.Element("appointmentuid")])).ToArray()));
+
+            Assert.NotEmpty(result.Descendants("esError"));
+            Assert.False(Read(Guid.Parse((string)accepted.Element("appointmentidais"))).PreAppointment);
+        }
+
         /// <summary>An appointment booked in the calendar for patient 105 that a broker's eServices appointment (for patient 103) belongs to.</summary>
         private (Appointment App, string Uid, XmlElement Parameters) BrokersEsAppointment(int hour)
         {

@@ -94,7 +94,7 @@ namespace EBookingServer.EServices
                                 parent.CancelAppointment(loginInfo, updatedAppointmentId);
                                 break;
                         }
-                        error = g3assist.PerformAppointmentRequestOperation(operationType, new EBooking.EServices.AppointmentRequest[] { saveAppointment });
+                        error = g3assist.PerformAppointmentRequestOperation(operationType, new EBooking.EServices.AppointmentRequest[] { saveAppointment }) ?? error;
                     }
                     else if ("auto_accepted".Equals(saveAppointment.Appointmentstatus))
                     {
@@ -102,13 +102,13 @@ namespace EBookingServer.EServices
                             parent.CancelAppointment(loginInfo, updatedAppointmentId);
                         }
 
-                        error = g3assist.PerformAppointmentRequestOperation(operationType, new EBooking.EServices.AppointmentRequest[] { saveAppointment });
+                        error = g3assist.PerformAppointmentRequestOperation(operationType, new EBooking.EServices.AppointmentRequest[] { saveAppointment }) ?? error;
                     }
                     else if ("cancelled".Equals(saveAppointment.Appointmentstatus)
                       || "adjusted_cancelled".Equals(saveAppointment.Appointmentstatus)
                       || "withdrawn".Equals(saveAppointment.Appointmentstatus))
                     {
-                        error = g3assist.PerformAppointmentRequestOperation( OperationType.accept, new EBooking.EServices.AppointmentRequest[] { saveAppointment });
+                        error = g3assist.PerformAppointmentRequestOperation( OperationType.accept, new EBooking.EServices.AppointmentRequest[] { saveAppointment }) ?? error;
                     }
                 }
                 else if ("auto_accepted".Equals(saveAppointment.Appointmentstatus)
@@ -117,7 +117,7 @@ namespace EBookingServer.EServices
                 {
                     if (operationType == OperationType.Cancel)
                     {
-                        error = g3assist.PerformAppointmentRequestOperation(operationType, new EBooking.EServices.AppointmentRequest[] { saveAppointment });
+                        error = g3assist.PerformAppointmentRequestOperation(operationType, new EBooking.EServices.AppointmentRequest[] { saveAppointment }) ?? error;
                     }
                 }
             }
