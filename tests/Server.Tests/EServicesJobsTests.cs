@@ -230,7 +230,7 @@ namespace Server.Tests
         }
 
         [Fact]
-        public void Accepting_requests_of_which_the_portal_refuses_the_first_reports_the_refusal()
+        public void Accepting_requests_of_which_the_portal_refuses_the_first_reports_it_and_leaves_it_a_preappointment()
         {
             var refused = ClientsRequest(15);   // the portal does not know it
             var accepted = ClientsRequest(16);
@@ -243,6 +243,7 @@ namespace Server.Tests
                 ("AppointmentXmls", new[] { refused, accepted }.Select(rq => EServicesPortal.ToXmlElement(returned[(string)rq.Element("appointmentuid")])).ToArray()));
 
             Assert.NotEmpty(result.Descendants("esError"));
+            Assert.True(Read(Guid.Parse((string)refused.Element("appointmentidais"))).PreAppointment);
             Assert.False(Read(Guid.Parse((string)accepted.Element("appointmentidais"))).PreAppointment);
         }
 

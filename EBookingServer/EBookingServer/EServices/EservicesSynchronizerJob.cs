@@ -88,13 +88,15 @@ namespace EBookingServer.EServices
                         {
                             case OperationType.accept:
                                 saveAppointment.Appointmentstatus = "accepted";
-                                parent.CommitAcceptAppointment(loginInfo, updatedAppointmentId,  new EBooking.EServices.AppointmentRequest[] { saveAppointment });
                                 break;
                             case OperationType.Cancel:
                                 parent.CancelAppointment(loginInfo, updatedAppointmentId);
                                 break;
                         }
-                        error = g3assist.PerformAppointmentRequestOperation(operationType, new EBooking.EServices.AppointmentRequest[] { saveAppointment }) ?? error;
+                        EsError requestError = g3assist.PerformAppointmentRequestOperation(operationType, new EBooking.EServices.AppointmentRequest[] { saveAppointment });
+                        if (requestError == null && operationType == OperationType.accept)
+                            parent.CommitAcceptAppointment(loginInfo, updatedAppointmentId,  new EBooking.EServices.AppointmentRequest[] { saveAppointment });
+                        error = requestError ?? error;
                     }
                     else if ("auto_accepted".Equals(saveAppointment.Appointmentstatus))
                     {
