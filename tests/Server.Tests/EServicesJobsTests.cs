@@ -319,6 +319,37 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void The_calendar_definition_for_the_portal_holds_a_weekly_rule_begun_earlier_this_week()
+        {
+            var monday = DateTime.Today.AddDays(-(((int)DateTime.Today.DayOfWeek + 6) % 7));
+            var calendar = new Calendar { Id = new Guid("5e0c7f0a-1d2b-4c3d-8e4f-5a6b7c8d9e1f"), Name = "Web týden", ShortName = "Web", Abbrev = "WEB", OwnerAisId = $"{f.Server.Dbid}_4243", ResourceType = ResourceType.Room, EServicesActive = true };
+            f.Client.Call("SetCalendar", ("calen", calendar), ("origCalen", null), ("aisUserId", 1), ("compName", "TESTPC"));
+            var es = new EsActivityDef { ID = Guid.NewGuid(), Label = "Web kontrola", IsEnabled = true };
+            f.Client.Call("SetEsActivity", ("esActivity", es));
+            var activity = new GlobalActivityDef { ID = Guid.NewGuid(), Label = "Kontrola " + Guid.NewGuid().ToString("N").Substring(0, 6), RecommendedDuration = 20, State = ActivityState.ENABLED, EsActivity = es };
+            f.Client.Call("SetGlobalActivity", ("activity", activity));
+            var rule = f.Client.Call<WHRuleDef>("CreateWHRule", ("calenidarID", calendar.Id), ("userID", "1"), ("startDate", monday), ("type", WHRuleType.ONE_WEEK));
+            var original = f.Client.Call<CalendarWHDef>("GetCalendarWHDefinition", ("calendarId", calendar.Id));
+            rule.DaysDefinitions = new[] { new DayDefinition(Guid.NewGuid(), DayOfWeekInIdentifier.PATEK, new[] {
+                new DaySegmentDef(Guid.NewGuid(), TimeSpan.FromHours(8), TimeSpan.FromHours(10), new ActivityGroup(Guid.NewGuid(), string.Empty, new[] { activity }), TimeSegmentType.ESERVICES_PAUSE, AppointmentFace.Face1) }) };
+            try
+            {
+                f.Client.Call("SetWHRule", ("originalCalendarDef", original), ("whRuleToUpdate", rule));
+
+                var definition = f.Client.Call("GenerateEservicesCalendarDefinition", ("parameters", EServicesPortal.ToXmlElement(new XElement("parameters"))))
+                    .Descendants("calendarDefinition").Single();
+
+                Assert.Contains(definition.Elements("esbookabletimegroup"), g => ((string)g.Element("exid")).StartsWith($"ONE_WEEK|Weekly|{calendar.Id}|{monday:yyyyMMdd}|"));
+            }
+            finally
+            {
+                f.Client.Call("DeleteWHRule", ("ruleid", rule.Id));
+                f.Client.Call("DeleteGlobalActivity", ("globalActivityID", activity.ID));
+                f.Client.Call("DeleteEsActivity", ("esActivityID", es.ID));
+            }
+        }
+
+        [Fact]
         public void The_eServices_information_is_the_institution_G2_names_without_its_key()
         {
             var info = f.Client.Call<EServicesInfo>("GetEServicesInfo");

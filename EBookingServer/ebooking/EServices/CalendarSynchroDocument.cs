@@ -312,7 +312,7 @@ namespace EBooking.EServices
                 }
 
                 // WEEKLY PART - datum pondeli, stredy pro sudy tyden, pondeli pro lichy tyden
-                var weeklyRuleWrapper = WHRulesInCalendarGroupByUser.SelectMany(kv => kv.Value).Where(r => r.Type == WHRuleType.ONE_WEEK && r.StartDate >= dateFrom);
+                var weeklyRuleWrapper = WHRulesInCalendarGroupByUser.SelectMany(kv => kv.Value).Where(r => r.Type == WHRuleType.ONE_WEEK && r.EndDate >= dateFrom);
                 DateTime[] weeklyStartDates = weeklyRuleWrapper.Select(r => r.StartDate).Distinct().ToArray();
                 for (int i = 0; i < weeklyStartDates.Length; i += 1)
                 {
